@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.Cache.Model
+{
+    /// <summary>
+    /// AddOrUpdate and Delete are manipulation jobs; QueryItem is the only lookup.
+    /// </summary>
+    internal enum CacheMetaDataJobType
+    {
+        AddOrUpdate,
+        Delete,
+        QueryItem
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.Onboarding.Model
+{
+    public enum SegmentationQuestionType
+    {
+        Sport,
+        TimeSpentPerWeek,
+        ExpectedValue
+    }
+}

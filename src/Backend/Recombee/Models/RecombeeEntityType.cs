@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Recombee.Models
+{
+    public enum RecombeeEntityType
+    {
+        Event,
+        Route,
+        Workout,
+        Challenge
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Recombee.Models
+{
+    public enum RecombeeEventType
+    {
+        Race,
+        GroupRide
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Route.Messages
+{
+    public enum RouteSelectionContext
+    {
+        DashboardRoute,
+        WorkoutRoute
+    }
+}

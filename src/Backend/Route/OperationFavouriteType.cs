@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Route
+{
+    public enum OperationFavouriteType
+    {
+        Add,
+        Remove
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.Route
+{
+    public enum RouteCompletion
+    {
+        NotRidden,
+        InProgress,
+        Completed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.Route.TestRider
+{
+    public enum TestRiderMode
+    {
+        Constant,
+        ConstantRandom,
+        Attack
+    }
+}

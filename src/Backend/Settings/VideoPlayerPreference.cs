@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.Settings
+{
+    public enum VideoPlayerPreference
+    {
+        None,
+        Compatibility,
+        HighQuality
+    }
+}

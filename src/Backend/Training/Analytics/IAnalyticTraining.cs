@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Training.Analytics
+{
+    public interface IAnalyticTraining
+    {
+        MainTrainingActivityAnalyticsData GetAnalyticsData();
+    }
+}

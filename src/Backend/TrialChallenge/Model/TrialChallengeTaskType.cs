@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.TrialChallenge.Model
+{
+    public enum TrialChallengeTaskType
+    {
+        RideRoute,
+        DoWorkout,
+        RideTimeTrial
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Updater
+{
+    public enum InstallerFileDownloadStatus
+    {
+        None,
+        DownloadInProgress,
+        Downloaded,
+        Failed
+    }
+}

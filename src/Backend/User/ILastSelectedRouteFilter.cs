@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.User
+{
+    public interface ILastSelectedRouteFilter
+    {
+        bool TryApplyLastSelectedFilter();
+    }
+}

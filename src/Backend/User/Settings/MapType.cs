@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.User.Settings
+{
+    public enum MapType
+    {
+        Satellite,
+        Outdoor,
+        Street
+    }
+}

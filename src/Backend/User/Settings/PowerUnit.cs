@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.User.Settings
+{
+    public enum PowerUnit
+    {
+        WattPerKg,
+        Ftp
+    }
+}

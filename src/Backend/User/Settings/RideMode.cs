@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.User.Settings
+{
+    public enum RideMode
+    {
+        Unset,
+        JustRide,
+        TimeTrial
+    }
+}

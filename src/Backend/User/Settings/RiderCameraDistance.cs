@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.User.Settings
+{
+    public enum RiderCameraDistance
+    {
+        FirstPerson,
+        Near,
+        Middle,
+        Far
+    }
+}

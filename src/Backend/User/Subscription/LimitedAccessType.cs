@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.User.Subscription
+{
+    public enum LimitedAccessType
+    {
+        None,
+        VerifyEmail,
+        TrialExpired,
+        SubscriptionExpired,
+        DeviceNotAllowed,
+        Offline
+    }
+}

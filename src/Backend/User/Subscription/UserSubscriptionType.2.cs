@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.User.Subscription
+{
+    public enum UserSubscriptionType
+    {
+        None,
+        Standard,
+        Premium
+    }
+}

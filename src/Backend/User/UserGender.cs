@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.User
+{
+    public enum UserGender
+    {
+        Male,
+        Female
+    }
+}

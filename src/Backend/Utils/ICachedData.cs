@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Utils
+{
+    public interface ICachedData
+    {
+        void ClearCachedData();
+    }
+}
