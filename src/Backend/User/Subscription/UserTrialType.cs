@@ -6,7 +6,8 @@ namespace Sydenor.Backend.User.Subscription
 		FirstRide,
 		VerifyEmail,
 		Trial,
-		TrialDevice
+		TrialDevice,
+		Expired
 	}
 
 	public static class UserTrialTypeExtensions

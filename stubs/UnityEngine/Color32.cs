@@ -1,0 +1,54 @@
+// Stand-in for the Unity engine's Color32: an RGBA colour of bytes, convertible to and from Color.
+using System;
+
+namespace UnityEngine
+{
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r;
+
+        public byte g;
+
+        public byte b;
+
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static implicit operator Color32(Color c)
+        {
+            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        }
+
+        public bool Equals(Color32 other)
+        {
+            return r == other.r && g == other.g && b == other.b && a == other.a;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Color32 c && Equals(c);
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(r, g, b, a);
+        }
+
+        public override string ToString()
+        {
+            return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+        }
+
+        private static byte ToByte(float f)
+        {
+            return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; other assets are not there yet.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        private static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".ini", ".xml", ".csv", "" };
+
+        public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static T Load<T>(string path) where T : Object
+        {
+            if (typeof(T).IsAssignableFrom(typeof(TextAsset)))
+            {
+                return LoadTextAsset(path) as T;
+            }
+            return null;
+        }
+
+        // Nothing is cached, so there is nothing to unload.
+        public static void UnloadUnusedAssets()
+        {
+        }
+
+        private static TextAsset LoadTextAsset(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+            string basePath = Path.Combine(Root, path.Replace('\\', '/').TrimStart('/'));
+            foreach (string extension in TextExtensions)
+            {
+                string file = basePath + extension;
+                if (File.Exists(file))
+                {
+                    return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
+                }
+            }
+            return null;
+        }
+    }
+}
