@@ -7,6 +7,7 @@ using PeldaRia.Configurations;
 using PeldaRia.Utils;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;
+using Sydenor.Utils;
 using UnityEngine;
 
 namespace Sydenor.Backend

@@ -1,5 +1,5 @@
 // Stand-in for fastJSON's JSON: hands on to Newtonsoft.Json. Writes public fields and properties
-// (read-only ones only when asked, [XmlIgnore] ones never), enums by name; Parse gives plain
+// (read-only ones only when asked, [XmlIgnore] ones never) under their [DataMember] names, enums by name; Parse gives plain
 // dictionaries, lists, strings, longs, doubles, bools and nulls.
 using System;
 using System.Collections.Generic;
@@ -38,6 +38,11 @@ namespace fastJSON
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 JsonProperty property = base.CreateProperty(member, memberSerialization);
+                string dataMemberName = member.GetCustomAttribute<System.Runtime.Serialization.DataMemberAttribute>()?.Name;
+                if (dataMemberName != null)
+                {
+                    property.PropertyName = dataMemberName;
+                }
                 if (member is PropertyInfo info && !info.CanWrite && !showReadOnly)
                 {
                     property.Ignored = true;

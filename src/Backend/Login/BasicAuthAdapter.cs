@@ -7,11 +7,10 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Localization;
 using Sydenor.Backend.Login.ApiOperations;
 using Sydenor.Backend.Login.Apple;
 using Sydenor.Backend.Settings;
-using Sydenor.I18n;
+using static Sydenor.I18n;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Login

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
-using I18n;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.Exception;
 using Sydenor.Backend.Category;

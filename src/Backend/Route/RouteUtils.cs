@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AiUnity.NLog.Core;
-using I18n;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;

@@ -20,7 +20,7 @@ using Sydenor.UI.AR.RiderTitle;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Training;
 using Sydenor.UI.Video;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia.AR;
 using PeldaRia.AR.Objects;
 using PeldaRia.Configurations;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Base.Utils;
 using BestHTTP.Extensions;
 using Caliburn.Micro;
-using I18N;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.CareerImpl;

@@ -21,7 +21,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
 using UnityEngine;
-using I18n = Sydenor.UI.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Dashboard
 {

@@ -1,7 +1,6 @@
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using Sydenor.UI.Factories;
-using Sydenor.Utils.Units;
 using UnityEngine;
 
 namespace Sydenor.UI.Device {

@@ -3,7 +3,7 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.Resource;
 using Sydenor.UI.Workout.Common.LoadingIndicator;
-using I18n = Sydenor.UI.Localization.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Device
 {

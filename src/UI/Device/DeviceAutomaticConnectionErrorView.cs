@@ -2,7 +2,7 @@ using PeldaRia.UI;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.Resource;
-using I18n = Sydenor.UI.Localization.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Device
 {

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Device;
-using Sydenor.Utils.Units;
 using PeldaRia.Utils.Formatters;
 
 namespace Sydenor.UI.Device

@@ -5,7 +5,7 @@ using System.Linq;
 using Sydenor.Backend;
 using PeldaRia.UI.Util;
 using UnityEngine;
-using I18n = Sydenor.UI.Localization.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Device
 {

@@ -78,7 +78,7 @@ using Sydenor.UI.Factories;
 using PeldaRia.Utils.Units;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.Backend.Training.Monitoring;
-using I18n = Sydenor.Backend.Localization.I18n;
+using I18n = Sydenor.I18n;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Training

@@ -6,7 +6,7 @@ using PeldaRia.Utils.Units;
 using Sydenor.Backend;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Device;
-using I18n = Sydenor.Backend.I18n.I18n;
+using I18n = Sydenor.I18n;
 using Sydenor.Backend.User;
 
 namespace Sydenor.UI.Common.CurrentValues

@@ -9,7 +9,7 @@ using PeldaRia.UI.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using static Sydenor.Backend.Challenge.ChallengeStatus;
-using I18n = Sydenor.Backend.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Dashboard.Challenge
 {

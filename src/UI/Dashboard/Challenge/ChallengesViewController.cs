@@ -14,7 +14,7 @@ using Sydenor.Backend.User.Subscription;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using I18n = Sydenor.Backend.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Dashboard.Challenge
 {

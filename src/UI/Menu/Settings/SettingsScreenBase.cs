@@ -1,5 +1,5 @@
 using System.Collections;
-using I18n;
+using static Sydenor.I18n;
 using Common;
 using PeldaRia.UI;
 using Sydenor.UI.Factories;

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using I18n = Sydenor.Resources.I18n.I18n;
+using I18n = Sydenor.I18n;
 using UnityEngine.UI;
 
 using Sydenor.UI.Factories;

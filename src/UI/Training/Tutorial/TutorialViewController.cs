@@ -5,7 +5,7 @@ using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Tutorial;
 using PeldaRia.UI.Controller;
 using UnityEngine;
-using I18n = Sydenor.Resources.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Training.Tutorial
 {

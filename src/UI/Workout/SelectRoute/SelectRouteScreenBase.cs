@@ -4,7 +4,7 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Workout.SelectRoute.Routes;
 using PeldaRia.UI;
-using I18n = PeldaRia.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Workout.SelectRoute
 {

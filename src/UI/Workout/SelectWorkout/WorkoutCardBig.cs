@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Workout.Common;
-using Sydenor.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Common;
-using Sydenor.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

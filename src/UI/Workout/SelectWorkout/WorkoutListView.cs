@@ -8,7 +8,7 @@ using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;
-using I18n = PeldaRia.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Workout.SelectWorkout
 {

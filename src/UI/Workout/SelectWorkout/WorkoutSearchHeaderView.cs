@@ -3,7 +3,7 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using UnityEngine;
-using I18n = PeldaRia.I18n.I18n;
+using I18n = Sydenor.I18n;
 
 namespace Sydenor.UI.Workout.SelectWorkout
 {
@@ -62,7 +62,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         {
             // The localized format receives the count as argument 0. TrimSize follows so the label
             // fits the new text.
-            resultsLabel.Text = string.Format(PeldaRia.I18n.I18n.Workout.Get("searchResultsFormat"), results).ToUpper();
+            resultsLabel.Text = string.Format(I18n.Workout.Get("searchResultsFormat"), results).ToUpper();
             resultsLabel.TrimSize();
         }
 

@@ -36,7 +36,6 @@ using Sydenor.UI.Device.Scan;
 using Sydenor.UI.Help;
 using Sydenor.UI.Learn;
 using Sydenor.UI.SelectROUVYAIWorkout;
-using Sydenor.Utils.Units;
 using Sydenor.UI.Training;
 using Sydenor.UI.Trainingv2.Overlay.ROUVYAI;
 using Sydenor.UI.Workout.FlashMessage;

@@ -4,7 +4,6 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Formatters;
 using AiUnity.Common.Utils.Time;
 using Sydenor.Backend.Workout;
-using Sydenor.Utils.Units;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
-// Stand-in for AiUnity's collection extensions: emptiness test and ForEach on any sequence.
-using System;
+// Stand-in for AiUnity's collection extensions: emptiness test of any sequence.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,14 +9,6 @@ namespace AiUnity.Common.Extensions
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
         {
             return source == null || !source.Any();
-        }
-
-        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
-        {
-            foreach (var item in source)
-            {
-                action(item);
-            }
         }
     }
 }

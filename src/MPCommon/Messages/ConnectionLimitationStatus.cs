@@ -1,0 +1,7 @@
+namespace MPCommon.Messages
+{
+    public enum ConnectionLimitationStatus
+    {
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace PeldaRia.UI
+{
+    public enum PlatformType
+    {
+        Desktop,
+        Mobile,
+        TvOS
+    }
+}
