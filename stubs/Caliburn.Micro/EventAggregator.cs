@@ -82,6 +82,11 @@ namespace Caliburn.Micro
             Publish(message, Execute.OnUIThread);
         }
 
+        public void BeginPublishOnUIThread(object message)
+        {
+            Publish(message, Execute.BeginOnUIThread);
+        }
+
         public void PublishOnBackgroundThread(object message)
         {
             Publish(message, action => Task.Run(action));

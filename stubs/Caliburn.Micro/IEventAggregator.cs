@@ -17,6 +17,8 @@ namespace Caliburn.Micro
 
         void PublishOnUIThread(object message);
 
+        void BeginPublishOnUIThread(object message);
+
         void PublishOnBackgroundThread(object message);
     }
 }

@@ -21,7 +21,7 @@ namespace Sydenor.Backend.Logging {
             if (logger == null) {
                 return null;
             }
-            var hash = objects.CountHash();
+            var hash = Util.CountHash(objects);
             if (hash != null) {
                 return logger.OncePerUser(hash.Value);
             }
@@ -54,7 +54,7 @@ namespace Sydenor.Backend.Logging {
             if (logger == null) {
                 return null;
             }
-            var hash = objects.CountHash();
+            var hash = Util.CountHash(objects);
             if (hash != null) {
                 return logger.OncePerApp(hash.Value);
             }

@@ -66,7 +66,7 @@ namespace Sydenor.Backend.Updater
             ICurrentDateTimeProvider currentDateTimeProvider,
             VersionUpdateInfoDao     versionUpdateInfoDao,
             IBuildConfig             buildConfig = null
-        ) : base(null, autoSubscribe: true)
+        ) : base(null, subscribeBeginOnUIThread: true)
         {
             this.requestManager          = requestManager          ?? IoC.Get<HttpRequestManager>();
             this.currentDateTimeProvider = currentDateTimeProvider ?? IoC.Get<ICurrentDateTimeProvider>();
@@ -257,13 +257,13 @@ namespace Sydenor.Backend.Updater
         {
             if (IsNewer(versionUpdateInfo.MinimalVersion, appVersion))
             {
-                bpl?.BeginPublishOnUIThread(new UpdateRequiredMessage(versionUpdateInfo));
+                messenger?.BeginPublishOnUIThread(new UpdateRequiredMessage(versionUpdateInfo));
                 return (true, true);
             }
 
             if (IsNewer(versionUpdateInfo.LatestVersion, appVersion))
             {
-                bpl?.BeginPublishOnUIThread(new UpdateAvailableMessage(versionUpdateInfo));
+                messenger?.BeginPublishOnUIThread(new UpdateAvailableMessage(versionUpdateInfo));
                 return (false, true);
             }
 

@@ -5,6 +5,7 @@ using Sydenor.Backend.Http;
 using PeldaRia.Logging;
 using AiUnity.NLog.Core;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Api;
 
 namespace Sydenor.Backend.Activity.AsyncState
 {

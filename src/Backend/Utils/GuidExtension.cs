@@ -1,0 +1,17 @@
+using System;
+
+namespace Sydenor.Backend.Utils
+{
+    public static class GuidExtension
+    {
+        /// <summary>
+        /// A Guid whose first eight bytes are the number, so each number gives its own Guid.
+        /// </summary>
+        public static Guid FromLong(long value)
+        {
+            var bytes = new byte[16];
+            BitConverter.GetBytes(value).CopyTo(bytes, 0);
+            return new Guid(bytes);
+        }
+    }
+}

@@ -1,0 +1,108 @@
+// Part of the servers' stand-in: starts and stops it on a port of 127.0.0.1.
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Sydenor.Server
+{
+    /// <summary>
+    /// One running server with fresh data from the seed file. The program's URLs all point at it
+    /// (see IniText): the REST API and the API gateway share the root (their clients use paths
+    /// that start with '/', and the avatar parts list replaces the gateway URL's path), the CDN is
+    /// under /cdn/, the web site and its GraphQL under /com/.
+    /// </summary>
+    public sealed class ServerHost : IDisposable
+    {
+        private readonly WebApplication app;
+
+        private ServerHost(WebApplication app, DataStore data)
+        {
+            this.app = app;
+            Data = data;
+            var addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>();
+            Port = new Uri(addresses.Addresses.First()).Port;
+        }
+
+        public int Port { get; }
+
+        /// <summary>
+        /// http://127.0.0.1:PORT/ - ends in '/'.
+        /// </summary>
+        public string BaseUrl
+        {
+            get { return "http://127.0.0.1:" + Port + "/"; }
+        }
+
+        public DataStore Data { get; }
+
+        /// <summary>
+        /// The ini lines that point every server URL of AppConfig at this server.
+        /// </summary>
+        public string IniText
+        {
+            get { return IniFor(Port); }
+        }
+
+        /// <summary>
+        /// Port 0 picks a free port.
+        /// </summary>
+        public static ServerHost Start(int port)
+        {
+            DataStore data = DataStore.Load(DataStore.SeedPath);
+
+            // The empty builder reads no settings files and logs nothing, so a test can start many
+            // servers without file watchers.
+            WebApplicationBuilder builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
+            builder.WebHost.UseKestrelCore();
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
+            builder.Services.AddRouting();
+
+            WebApplication app = builder.Build();
+            CommonEndpoints.UseSingleSlashes(app);
+            app.UseRouting();
+            CdnEndpoints.Map(app, data);
+            GatewayEndpoints.Map(app, data);
+            GraphQLEndpoints.Map(app, data);
+            CommonEndpoints.Map(app);
+
+            app.StartAsync().GetAwaiter().GetResult();
+            return new ServerHost(app, data);
+        }
+
+        public static string IniFor(int port)
+        {
+            string root = "http://127.0.0.1:" + port + "/";
+            return "ApiUrl = " + root + "\n"
+                + "ApiGatewayUrl = " + root + "\n"
+                + "CdnUrl = " + root + "cdn/\n"
+                + "MyWeb = " + root + "web/\n"
+                + "SydenorComUrl = " + root + "com/\n"
+                + "GaUrl = " + root + "ga/collect?measurement_id=stand-in&api_secret=stand-in\n"
+                + "TranslationDataUrl = " + root + "translations/\n"
+                + "AppControlCompAppHubUrl = " + root + "hub\n";
+        }
+
+        public Task WaitForShutdownAsync()
+        {
+            return app.WaitForShutdownAsync();
+        }
+
+        public async Task StopAsync()
+        {
+            await app.StopAsync();
+            await app.DisposeAsync();
+        }
+
+        public void Dispose()
+        {
+            StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
