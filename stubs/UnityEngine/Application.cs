@@ -18,6 +18,9 @@ namespace UnityEngine
 
         public static bool isMobilePlatform => false;
 
+        // A desktop player on a local network; whether a server answers is up to that server.
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+
         public static string companyName { get; set; } = "Sydenor";
 
         public static string productName { get; set; } = "Sydenor";

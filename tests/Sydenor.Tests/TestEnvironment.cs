@@ -15,7 +15,7 @@ namespace Sydenor.Tests
         [ModuleInitializer]
         internal static void Init()
         {
-            Root = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + System.Environment.ProcessId);
+            Root = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + System.Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = Path.Combine(Root, "data");
             Application.streamingAssetsPath = Path.Combine(Root, "StreamingAssets");
             Directory.CreateDirectory(Application.streamingAssetsPath);

@@ -10,7 +10,7 @@ using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using Sydenor.PeldaRia.Logging;
+using PeldaRia.Logging;
 using Sydenor.Utils.Threading;
 
 namespace Sydenor.Backend.Cache

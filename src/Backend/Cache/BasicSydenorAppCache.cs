@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Common.Cancellation;
-using Sydenor.Backend.Common.Exceptions;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using PeldaRia.Logging;

@@ -1,14 +1,10 @@
 using System.Linq;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
-using Sydenor.Model;
 using fastJSON;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Http.Util;
-using Sydenor.Backend.LegacyV1.Api.Network;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Utils.Json.Converters;
 using PeldaRia;
 using PeldaRia.Logging;
 using PeldaRia.Utils;

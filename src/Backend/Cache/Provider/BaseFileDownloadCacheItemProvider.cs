@@ -7,7 +7,6 @@ using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using PeldaRia.Config;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 

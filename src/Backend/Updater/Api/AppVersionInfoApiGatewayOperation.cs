@@ -16,6 +16,6 @@ namespace Sydenor.Backend.Updater.Api
 		private const string VersionInfoAbsolutePath = "app-versions.json";
 
 		public AppVersionInfoApiGatewayOperation(CancellationToken ct = default)
-			: base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), VersionInfoAbsolutePath, ct: ct) { }
+			: base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), VersionInfoAbsolutePath, HttpCompletionOption.ResponseContentRead, ct) { }
 	}
 }

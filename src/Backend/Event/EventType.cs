@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Event
+{
+    public enum EventType
+    {
+        Race,
+        GroupRide
+    }
+}

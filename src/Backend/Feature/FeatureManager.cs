@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using AiUnity.NLog.Core;
+using JetBrains.Annotations;
+using PeldaRia.Logging;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Refreshing;
+using Sydenor.Backend.Settings;
+using Sydenor.Backend.Utils;
+
+namespace Sydenor.Backend.Feature
+{
+    /// <summary>
+    /// The feature flags that the server gives the current user (or, before login, any user).
+    /// They are loaded again when the user changes and every ten minutes; in a debug build the
+    /// ini's FeatureFlags, when set, replace them.
+    /// </summary>
+    [UsedImplicitly]
+    public class FeatureManager : IFeatureManager, IRefreshable, IDisposable
+    {
+        private static readonly NLogger log = SydenorLogger.GetLogger(typeof(FeatureManager));
+
+        private static TimeSpan RefreshTimeSpan =>
+            AppConfig.AlwaysRefreshFromApi ? TimeSpan.FromMinutes(1) : TimeSpan.FromMinutes(10);
+
+        private readonly HttpRequestManager requestManager;
+        private readonly SchedulePolicyAsync scheduler;
+        private readonly CancellationTokenSource disposed = new CancellationTokenSource();
+        private SortedSet<FeatureFlag> flags = new SortedSet<FeatureFlag>();
+        private int userId = -1;
+
+        public FeatureManager(HttpRequestManager requestManager)
+        {
+            this.requestManager = requestManager ?? throw new ArgumentNullException(nameof(requestManager));
+            scheduler = SchedulePolicyFactory.ClockSchedulePolicyAsync((int)RefreshTimeSpan.TotalSeconds, LoadFlags);
+        }
+
+        public bool HasFlag(FeatureFlag flag)
+        {
+            return (AppConfig.FeatureFlags ?? flags).Contains(flag);
+        }
+
+        /// <summary>
+        /// -1 means no user; the flags are loaded again on the next refresh.
+        /// </summary>
+        public void SetUserId(int id)
+        {
+            userId = id;
+            scheduler.ScheduleNextRun(0);
+        }
+
+        public Task RefreshAsync()
+        {
+            return scheduler.RunIfScheduled(disposed.Token);
+        }
+
+        public void Dispose()
+        {
+            disposed.Cancel();
+        }
+
+        private async Task<ScheduledActionResult> LoadFlags(CancellationToken token)
+        {
+            var loaded = await new FeatureApiGatewayOperation(userId, token)
+                .SendAsync(requestManager, QueueId.ServiceRequests)
+                .ConfigureAwait(false);
+            flags = loaded ?? new SortedSet<FeatureFlag>();
+            log.Info($"Feature flags for user {userId}: {string.Join(", ", flags)}");
+            return ScheduledActionResultFactory.Successful;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Feature
+{
+    public interface IFeatureManager
+    {
+        bool HasFlag(FeatureFlag flag);
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine's NetworkReachability: whether the device has a network at all.
+namespace UnityEngine
+{
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+}
