@@ -398,10 +398,10 @@ namespace Sydenor.Backend
             if (userInfo?.Settings == null)
                 return;
 
-            if (userInfo.Settings.RiderLabelsVisibility != RiderLabelsVisibility.NotSet)
+            if (userInfo.Settings.RiderLabelsVisibility != RiderLabelsVisibility.Unset)
                 return;
 
-            var newVisibility = userInfo.OnBoardingDone ? RiderLabelsVisibility.Visible : RiderLabelsVisibility.Hidden;
+            var newVisibility = userInfo.OnBoardingDone ? RiderLabelsVisibility.Show : RiderLabelsVisibility.Hide;
 
             log.Info("User " + userInfo.Data.Username + " does not have set the rider labels visibility. "
                 + string.Format("New default value set: [{0}] - based on onboarding status.", newVisibility));

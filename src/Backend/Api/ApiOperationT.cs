@@ -30,7 +30,7 @@ namespace Sydenor.Backend.Api
 
         private const string FormMediaType = "application/x-www-form-urlencoded";
 
-        private readonly ApiManager apiManager;
+        private readonly ApiManager givenApiManager;
         private readonly IRetryHttpRequestAsyncPolicy retryPolicy;
         private readonly TimeSpan timeout;
         private HttpStatusCode statusCode;
@@ -45,11 +45,16 @@ namespace Sydenor.Backend.Api
         protected ApiOperation(TimeSpan timeout, ApiManager api = null, IRetryHttpRequestAsyncPolicy retryPolicy = null)
         {
             this.timeout = timeout;
-            apiManager = api;
+            givenApiManager = api;
             this.retryPolicy = retryPolicy;
         }
 
         private static bool Debug => log.IsDebugEnabled && AppConfig.DebugApiOperation;
+
+        /// <summary>
+        /// The ApiManager given at construction, else the container's.
+        /// </summary>
+        protected ApiManager apiManager => givenApiManager ?? IoC.Get<ApiManager>();
 
         /// <summary>
         /// Path of the endpoint under AppConfig.ApiUrl.
@@ -82,7 +87,7 @@ namespace Sydenor.Backend.Api
         public async Task<T> SendAsync(CancellationToken token = default, bool doNotThrowException = false)
         {
             Error = null;
-            var api = apiManager ?? IoC.Get<ApiManager>() ?? throw new InvalidOperationException("ApiManager is not registered.");
+            var api = apiManager ?? throw new InvalidOperationException("ApiManager is not registered.");
             var tokenProvider = IoC.Get<IOAuthTokenProvider>();
             var isAuthRequest = tokenProvider != null && tokenProvider.HasUserToken;
             var ct = api.ProcessOperationCancellationToken(token, isAuthRequest);

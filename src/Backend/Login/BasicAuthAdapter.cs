@@ -8,7 +8,6 @@ using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Login.ApiOperations;
-using Sydenor.Backend.Login.Apple;
 using Sydenor.Backend.Settings;
 using static Sydenor.I18n;
 using PeldaRia.Logging;
@@ -50,7 +49,7 @@ namespace Sydenor.Backend.Login
             var authOperation = new ApiOperationSignUp(defaultUsername, user, password);
             
             // Sent directly rather than through the request queue that login uses.
-            var result = await authOperation.SendRawAsync(true);
+            var result = await authOperation.SendAsync(true);
             
             return result.Token;
         }

@@ -148,7 +148,7 @@ namespace Sydenor.Backend.Login
                 // Token was deleted and not being changed
                 if (token != null)
                 {
-                    messenger.PublishOnCurrentThread(new ApiAccessTokenChangedMessage(UserId));
+                    messenger.PublishOnCurrentThread(new ApiAccessTokenChangedMessage(UserId, null));
                 }
 
                 FirebaseUid = null;
@@ -267,14 +267,14 @@ namespace Sydenor.Backend.Login
         {
             log.Warn($"OAuth: user must login again, id: {UserId}");
 
-            messenger.PublishOnCurrentThread(new ApiForceLogoutMessage(UserId));
+            messenger.PublishOnCurrentThread(new ApiForceLogoutMessage(UserId, false));
         }
 
         private void OnInvalidClient()
         {
             log.Warn($"OAuth: invalid app version: {UserId}");
 
-            messenger.PublishOnCurrentThread(new ApiForceLogoutMessage(UserId, isInvalidAppVersion: true));
+            messenger.PublishOnCurrentThread(new ApiForceLogoutMessage(UserId, invalidClient: true));
         }
 
         /// <summary>

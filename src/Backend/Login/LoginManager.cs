@@ -5,9 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
-using Appboy;
 using Caliburn.Micro;
-using Facebook.Unity;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Common.Cancellation;
@@ -543,31 +541,6 @@ namespace Sydenor.Backend.Login
 			}
 
 			return null;
-		}
-	}
-
-	/// <summary>
-	/// Binds one cancellation token to every access-token call made through it.
-	/// </summary>
-	public class OAuthTokenOnTimeContainer : IOAuthTokenContainer
-	{
-		private readonly IOAuthTokenProvider oAuthTokenProvider;
-		private readonly CancellationToken cancellationToken;
-
-		public OAuthTokenOnTimeContainer(IOAuthTokenProvider oAuthTokenProvider, CancellationToken cancellationToken)
-		{
-			this.oAuthTokenProvider = oAuthTokenProvider;
-			this.cancellationToken = cancellationToken;
-		}
-
-		public async Task<string> GetAccessTokenAsync()
-		{
-			return await oAuthTokenProvider.GetAccessTokenAsync(cancellationToken);
-		}
-
-		public void InvalidateGrantToken()
-		{
-			oAuthTokenProvider.InvalidateGrantToken(cancellationToken);
 		}
 	}
 }

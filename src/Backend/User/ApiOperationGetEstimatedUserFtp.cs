@@ -1,9 +1,6 @@
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Platform;
-using Sydenor.Backend.Utils.Assertions;
 using System.Net.Http;
-
-using Assert = Sydenor.Backend.Utils.Assertions.Assert;
 
 namespace Sydenor.Backend.User
 {

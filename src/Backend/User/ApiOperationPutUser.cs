@@ -30,15 +30,15 @@
 			 p["username"] = user.Username;
 			 p["email"] = user.Email;
 			 // Any gender other than Male is sent as female.
-			 p["sex"] = user.Gender == UserData.GenderType.Male ? "male" : "female";
+			 p["sex"] = user.Gender == UserGender.Male ? "male" : "female";
 			 // Any unit system other than Metric is sent as english-US.
-			 p["units"] = user.UnitSystem == UserData.Unit.Metric ? "metric" : "english-US";
-			 p["weight"] = user.Weight.Format();
-			 p["height"] = user.Height.Format();
-			 p["ftp"] = user.Ftp.Format();
+			 p["units"] = user.UnitSystem == PeldaRia.Utils.Units.UnitSystem.Metric ? "metric" : "english-US";
+			 p["weight"] = JsonConvertor.Format(user.Weight);
+			 p["height"] = JsonConvertor.Format(user.Height);
+			 p["ftp"] = JsonConvertor.Format(user.Ftp);
 			 p["countryid"] = user.CountryCode;
 			 p["skincolor"] = user.SkinColor;
-			 p["jersey_id"] = user.JerseyId.Format();
+			 p["jersey_id"] = JsonConvertor.Format(user.JerseyId);
 			 p["jersey_color"] = user.JerseyColor;
 			 // A birth date is sent only when one is set, so a null does not overwrite the stored
 			 // value.

@@ -59,7 +59,7 @@ namespace Sydenor.Backend.User
         public List<UserData> GetAll()
         {
             string userDirKey = StorageManager.CreateUserKey();
-            string[] subKeys = storage.GetSubKeys(userDirKey, false);
+            IEnumerable<string> subKeys = storage.GetSubKeys(userDirKey, false);
 
             List<UserData> users = new List<UserData>();
 

@@ -79,7 +79,7 @@ namespace Sydenor.Backend.User
         {
             user = null;
             cacheSyncUser.SetExpired();
-            bpl.BeginPublishOnUIThread(new UserManagerDataClearedMessage());
+            messenger.BeginPublishOnUIThread(new UserManagerDataClearedMessage());
             userDao.RemoveAll();
         }
 
@@ -134,7 +134,7 @@ namespace Sydenor.Backend.User
             // Starts a fetch without awaiting it. The fetch merges the local fields and sends them
             // back because LastUpdate is now newer.
             _ = cacheSyncUser.GetFreshAsync();
-            bpl.PublishOnUIThread(new UserDataChangedMessage(this.user));
+            messenger.PublishOnUIThread(new UserDataChangedMessage(this.user));
         }
 
         public Task<UserData> RefreshUser()
@@ -228,7 +228,7 @@ namespace Sydenor.Backend.User
                 log.Debug($"User {userId} refreshed.");
             }
 
-            bpl.PublishOnCurrentThread(new UserRefreshedMessage(user));
+            messenger.PublishOnCurrentThread(new UserRefreshedMessage(user));
 
             return user;
         }
@@ -385,7 +385,7 @@ namespace Sydenor.Backend.User
                 userDao.SaveSettings(this.settings);
             }
             
-            bpl.PublishOnUIThread(new UserSettingsChangedMessage(loadedSettings));
+            messenger.PublishOnUIThread(new UserSettingsChangedMessage(loadedSettings));
         }
     }
 }

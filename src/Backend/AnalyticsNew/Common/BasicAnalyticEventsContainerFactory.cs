@@ -6,7 +6,7 @@ using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using Sydenor.Backend.AnalyticsNew.Model;
-using Sydenor.Backend.LorvaVo.TgManager;
+using Sydenor.Backend.LorvaVo;
 using Sydenor.Backend.User;
 
 using PeldaRia.Configurations;

@@ -8,8 +8,6 @@ namespace Sydenor.Backend.Api.OAuth2 {
     using Backend.Login.ApiOperations;
     using Backend.Settings;
     using Backend.Utils;
-    using PeldaRia.Connection;
-    using Backend.Api.UnityWebRequest;
     using AiUnity.NLog.Core;
     using System.Net;
     using Common;

@@ -22,7 +22,7 @@ namespace Sydenor.Backend.Login.ApiOperations {
         protected const string Scope = "login";
 
         protected BaseTokenOperation(CancellationToken cancellationToken = default) :
-                    base(HttpMethod.Post, AppConfig.ApiUrl, AccessTokenUri, cancellationToken: cancellationToken) {
+                    base(HttpMethod.Post, AppConfig.ApiUrl, AccessTokenUri, HttpCompletionOption.ResponseContentRead, cancellationToken: cancellationToken) {
 
             AcceptJsonAsResponse = true;
         }

@@ -1,5 +1,4 @@
 using System;
-using PeldaRia.Manager.Account;
 using UnityEngine;
 
 namespace Sydenor.Backend.User.Subscription
@@ -98,7 +97,7 @@ namespace Sydenor.Backend.User.Subscription
 			return false;
 		}
 
-		public static bool HasSubscription(UserSubscriptionData subscription)
+		public static bool HasSubscription(this UserSubscriptionData subscription)
 		{
 			return HasSubscription(subscription, out _);
 		}

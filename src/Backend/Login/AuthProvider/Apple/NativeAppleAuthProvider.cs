@@ -112,7 +112,7 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
         {
             // 32 random characters make the raw nonce.
             var rawNonce = TextUtils.GenerateRandomString(32);
-            return new AppleLoginSessionNonce(rawNonce.GenerateSHA256NonceFromRawNonce(), rawNonce);
+            return new AppleLoginSessionNonce(SimpleHasher.GenerateSHA256NonceFromRawNonce(rawNonce), rawNonce);
         }
         
         public void UpdateCallbacks()

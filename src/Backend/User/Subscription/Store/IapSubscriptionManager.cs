@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
-using PeldaRia.Manager.Account;
 using PeldaRia.Utils.Security;
 using UnityEngine;
 using UnityEngine.Purchasing;

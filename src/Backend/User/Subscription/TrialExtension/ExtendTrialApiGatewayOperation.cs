@@ -1,5 +1,4 @@
 using System;
-using BestHTTP;
 using PeldaRia.Logging;
 using System.Net;
 using System.Net.Http;
@@ -19,7 +18,7 @@ namespace Sydenor.Backend.User.Subscription.TrialExtension
 		/// <summary>
 		/// campaignId becomes a single segment of the voucher-apply path.
 		/// </summary>
-		public ExtendTrialApiGatewayOperation(string campaignId) : base(HttpMethod.Post, "/subscription/campaigns/" + campaignId + "/voucher-apply")
+		public ExtendTrialApiGatewayOperation(string campaignId) : base(HttpMethod.Post, "/subscription/campaigns/" + campaignId + "/voucher-apply", System.Threading.CancellationToken.None)
 		{
 		}
 
