@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -13,15 +15,29 @@ namespace Sydenor.Server
     /// The seed file as one JSON tree; what clients send changes it. JSON nodes are not safe for
     /// use from several threads, so every read and change holds Sync: the handlers do, and a test
     /// that changes the data while the server runs should too.
+    /// A user is also the account the sign-in stand-in signs in to (email, password, firebaseUid).
+    /// Its "subscription" and "trial" are null (unpaid, no trial time) unless a test's own call
+    /// sets them (SetSubscription, SetTrial) or lets a store purchase through (AcceptStorePurchases).
     /// </summary>
     public class DataStore
     {
+        private const string UidLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         private static readonly JsonSerializerOptions WriteOptions = new JsonSerializerOptions
         {
             Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
         };
 
         private readonly JsonObject root;
+
+        /// <summary>
+        /// Refresh tokens of the sign-in service and of the OAuth2 endpoint: token to user id.
+        /// </summary>
+        private readonly Dictionary<string, int> refreshTokens = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Persistence tokens of /auth/persist: token to user id.
+        /// </summary>
+        private readonly Dictionary<string, int> persistenceTokens = new Dictionary<string, int>();
 
         private DataStore(JsonObject root)
         {
@@ -39,6 +55,20 @@ namespace Sydenor.Server
         {
             get { return root["users"].AsArray(); }
         }
+
+        /// <summary>
+        /// Voucher campaigns: {"id", "trialDays", "expired"}.
+        /// </summary>
+        public JsonArray Campaigns
+        {
+            get { return root["campaigns"].AsArray(); }
+        }
+
+        /// <summary>
+        /// False (the default) answers every store subscription bind as not verified; only a test
+        /// sets it, so that a purchase its billing stand-in let through also binds.
+        /// </summary>
+        public bool AcceptStorePurchases { get; set; }
 
         public JsonArray DefaultFeatures
         {
@@ -105,6 +135,128 @@ namespace Sydenor.Server
             }
         }
 
+        public JsonObject FindUserByEmail(string email)
+        {
+            if (string.IsNullOrWhiteSpace(email))
+            {
+                return null;
+            }
+            lock (Sync)
+            {
+                return Users.OfType<JsonObject>().FirstOrDefault(u => string.Equals((string)u["email"], email.Trim(), StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        public JsonObject FindUserByFirebaseUid(string uid)
+        {
+            if (string.IsNullOrEmpty(uid))
+            {
+                return null;
+            }
+            lock (Sync)
+            {
+                return Users.OfType<JsonObject>().FirstOrDefault(u => (string)u["firebaseUid"] == uid);
+            }
+        }
+
+        public JsonObject FindUserByUsername(string username)
+        {
+            if (string.IsNullOrWhiteSpace(username))
+            {
+                return null;
+            }
+            lock (Sync)
+            {
+                return Users.OfType<JsonObject>().FirstOrDefault(u => string.Equals((string)u["username"], username.Trim(), StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        /// <summary>
+        /// A new account with the profile of a new user: no username, account not set up, unpaid
+        /// and without trial time.
+        /// </summary>
+        public JsonObject CreateUser(string email, string password)
+        {
+            lock (Sync)
+            {
+                int id = Users.OfType<JsonObject>().Select(u => (int)u["id"]).DefaultIfEmpty(0).Max() + 1;
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                var user = new JsonObject
+                {
+                    ["id"] = id,
+                    ["firebaseUid"] = NewUid(),
+                    ["email"] = email.Trim(),
+                    ["password"] = password,
+                    ["username"] = null,
+                    ["firstName"] = null,
+                    ["lastName"] = null,
+                    ["birthDate"] = null,
+                    ["sex"] = null,
+                    ["countryId"] = null,
+                    ["lang"] = "en",
+                    ["units"] = "metric",
+                    ["weight"] = 75.0,
+                    ["height"] = 180,
+                    ["ftp"] = 200,
+                    ["emailValidated"] = false,
+                    ["active"] = false,
+                    ["accountSet"] = false,
+                    ["segmentationDone"] = false,
+                    ["tutorialCompleted"] = false,
+                    ["rideTutorialCompleted"] = false,
+                    ["roles"] = new JsonArray(),
+                    ["created"] = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                    ["lastUpdate"] = now,
+                    ["subscription"] = null,
+                    ["trial"] = null,
+                    ["features"] = DefaultFeatures.DeepClone()
+                };
+                Users.Add(user);
+                return user;
+            }
+        }
+
+        /// <summary>
+        /// Test-only: gives the user a subscription ("STANDARD" or "PREMIUM") that runs out after
+        /// the given time; null type takes it away.
+        /// </summary>
+        public void SetSubscription(int userId, string type, TimeSpan remaining)
+        {
+            SetTimed(userId, "subscription", type, remaining);
+        }
+
+        /// <summary>
+        /// Test-only: gives the user a trial ("TRIAL", "TRIAL_DEVICE", "FIRSTRIDE", "VERIFYEMAIL")
+        /// that runs out after the given time; null type takes it away.
+        /// </summary>
+        public void SetTrial(int userId, string type, TimeSpan remaining)
+        {
+            SetTimed(userId, "trial", type, remaining);
+        }
+
+        public string NewRefreshToken(int userId)
+        {
+            return NewToken(refreshTokens, userId);
+        }
+
+        /// <summary>
+        /// The user of a refresh token, null when the token is not known.
+        /// </summary>
+        public JsonObject UserOfRefreshToken(string token)
+        {
+            return UserOfToken(refreshTokens, token);
+        }
+
+        public string NewPersistenceToken(int userId)
+        {
+            return NewToken(persistenceTokens, userId);
+        }
+
+        public JsonObject UserOfPersistenceToken(string token)
+        {
+            return UserOfToken(persistenceTokens, token);
+        }
+
         public JsonObject FindEvent(int id)
         {
             lock (Sync)
@@ -135,6 +287,47 @@ namespace Sydenor.Server
             {
                 return node.ToJsonString(WriteOptions);
             }
+        }
+
+        private void SetTimed(int userId, string field, string type, TimeSpan remaining)
+        {
+            lock (Sync)
+            {
+                JsonObject user = FindById(Users, userId) ?? throw new ArgumentException("No user " + userId, nameof(userId));
+                user[field] = type == null ? null : new JsonObject
+                {
+                    ["type"] = type,
+                    ["expiresAt"] = DateTimeOffset.UtcNow.Add(remaining).ToUnixTimeSeconds()
+                };
+            }
+        }
+
+        private string NewToken(Dictionary<string, int> tokens, int userId)
+        {
+            string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
+            lock (Sync)
+            {
+                tokens[token] = userId;
+            }
+            return token;
+        }
+
+        private JsonObject UserOfToken(Dictionary<string, int> tokens, string token)
+        {
+            lock (Sync)
+            {
+                return token != null && tokens.TryGetValue(token, out int userId) ? FindById(Users, userId) : null;
+            }
+        }
+
+        private static string NewUid()
+        {
+            var uid = new StringBuilder();
+            foreach (byte b in RandomNumberGenerator.GetBytes(28))
+            {
+                uid.Append(UidLetters[b % UidLetters.Length]);
+            }
+            return uid.ToString();
         }
 
         private static JsonObject FindById(JsonArray items, int id)

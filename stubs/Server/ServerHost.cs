@@ -16,7 +16,9 @@ namespace Sydenor.Server
     /// One running server with fresh data from the seed file. The program's URLs all point at it
     /// (see IniText): the REST API and the API gateway share the root (their clients use paths
     /// that start with '/', and the avatar parts list replaces the gateway URL's path), the CDN is
-    /// under /cdn/, the web site and its GraphQL under /com/.
+    /// under /cdn/, the web site and its GraphQL under /com/. The sign-in service stand-in
+    /// (stubs/Firebase) reaches its accounts under /firebase/ from the root: its setting
+    /// Firebase.FirebaseApp.ServiceUrl is this BaseUrl (the ini's ApiGatewayUrl).
     /// </summary>
     public sealed class ServerHost : IDisposable
     {
@@ -67,6 +69,10 @@ namespace Sydenor.Server
             WebApplication app = builder.Build();
             CommonEndpoints.UseSingleSlashes(app);
             app.UseRouting();
+            var tokens = new TokenIssuer(data);
+            SignInEndpoints.Map(app, data, tokens);
+            UserEndpoints.Map(app, data, tokens);
+            SubscriptionEndpoints.Map(app, data, tokens);
             CdnEndpoints.Map(app, data);
             GatewayEndpoints.Map(app, data);
             GraphQLEndpoints.Map(app, data);

@@ -1,0 +1,8 @@
+// Stand-in for Firebase's DependencyStatus: what FirebaseApp.CheckAndFixDependenciesAsync reports.
+namespace Firebase
+{
+    public enum DependencyStatus
+    {
+        Available
+    }
+}

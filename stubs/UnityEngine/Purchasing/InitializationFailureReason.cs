@@ -1,0 +1,8 @@
+// Stand-in for Unity IAP's InitializationFailureReason: why the store did not initialize.
+namespace UnityEngine.Purchasing
+{
+    public enum InitializationFailureReason
+    {
+        NoProductsAvailable
+    }
+}
