@@ -1,9 +1,11 @@
+using System.IO;
 using AiUnity.Common.Log;
 using AiUnity.NLog.Core;
 using AiUnity.NLog.Core.Config;
 using AiUnity.NLog.Core.Targets;
 using AiUnity.NLog.Unity;
 using PeldaRia.Logging;
+using UnityEngine;
 
 namespace PeldaRia.Configurations
 {
@@ -14,8 +16,6 @@ namespace PeldaRia.Configurations
     public static class LoggerConfigurator
     {
         private const string LogLayout = "${longdate} ${level:uppercase=true} ${logger} - ${message}${onexception:${newline}${exception:format=tostring}}";
-
-        public const string LogFilePath = "${unityapp:persistentDataPath}/logs/sydenor.log";
 
         private static bool configured;
 
@@ -30,7 +30,11 @@ namespace PeldaRia.Configurations
             ConfigurationItemFactory.Default.RegisterItemsFromAssembly(typeof(UnityApplicationLayoutRenderer).Assembly);
 
             var configuration = NLogManager.Instance.Configuration;
-            var file = new FileTarget { FileName = LogFilePath, Layout = LogLayout };
+            var file = new FileTarget
+            {
+                FileName = Path.Combine(Application.persistentDataPath, "logs", "sydenor.log"),
+                Layout = LogLayout
+            };
             configuration.AddTarget("File", file);
             configuration.LoggingRules.Add(new LoggingRule("*", "*", LogLevels.Info | LogLevels.Warn | LogLevels.Error | LogLevels.Fatal | LogLevels.Assert, file));
 

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Sydenor.Tests.Backend.Settings
 {
+    [Collection(ServerCollection.Name)]
     public class AppConfigTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.NetworkChecking.Model;
 
-namespace Sydenor.Backend.NetworkChecking
+namespace Sydenor.Backend.NetworkChecking.Services
 {
     /// <summary>
     /// A service answers when a HEAD request to it gets any HTTP response within the timeout.

@@ -1,0 +1,82 @@
+using Caliburn.Micro;
+using PeldaRia.Configurations;
+using PeldaRia.Utils.Clocks;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Common.Cancellation;
+using Sydenor.Backend.Common.Misc;
+using Sydenor.Backend.Feature;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.DeepLink;
+using Sydenor.Backend.Http.DeepLink.Receiver;
+using Sydenor.Backend.Http.DeepLink.Resolver;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.NetworkChecking;
+using Sydenor.Backend.NetworkChecking.Services;
+using Sydenor.Backend.Platform;
+using Sydenor.Backend.Settings;
+using Sydenor.Backend.Storage;
+using Sydenor.Backend.Updater;
+using Sydenor.Backend.Utils.DateTimeHelper;
+
+namespace Sydenor.Tests.Backend
+{
+    /// <summary>
+    /// The backend services as AppBootstrapper and ContainerConfigurer register them (those that
+    /// compile now), in a fresh container that IoC points at: each call is a new start of the app.
+    /// </summary>
+    internal static class TestBackend
+    {
+        public static SimpleContainer Start()
+        {
+            var container = new SimpleContainer();
+            IoC.GetInstance = container.GetInstance;
+
+            container.Singleton<IEventAggregator, EventAggregator>();
+
+            IBuildConfig buildConfig = BuildConfig.GetInstance();
+            container.Instance(buildConfig);
+            container.Singleton<PlatformMethods, WindowsPlatformMethods>();
+            container.Instance<IClock>(Clock.ClockInstance);
+
+            container.Singleton<IStorageManager, StorageManager>();
+            container.Singleton<FeatureManager>();
+            container.Singleton<AppSettingsManager>();
+            container.Singleton<MiscDao>();
+            container.Singleton<MiscApiManager>();
+
+            container.Instance<IDeepLinkReceiver>(DeepLinkReceiverFactory.CreateReceiver());
+            container.Singleton<IDeepLinkResolver, SydenorDeepLinkResolver>();
+            container.Singleton<DeepLinkProcessor>();
+
+            container.Singleton<ICancellationSourceProvider, CancellationSourceProvider>();
+            var cancellationManager = new CancellationManager(container.GetInstance<ICancellationSourceProvider>());
+            container.Instance<ICancellationManager>(cancellationManager);
+            container.Instance<ICancellationTokenProvider>(cancellationManager);
+
+            container.Singleton<IHttpClientFactory, HttpClientFactory>();
+            container.Singleton<HttpRequestManager>();
+            container.Singleton<ApiManager>();
+
+            container.Singleton<ICurrentDateTimeProvider, RealDateTimeProvider>();
+
+            container.Singleton<IJwtTokenProvider, JwtTokenProvider>();
+            container.Singleton<IJwtTokenDataProvider, JwtTokenDataProvider>();
+
+            var tokenService = new BasicOAuthTokenService(container.GetInstance<IEventAggregator>(),
+                container.GetInstance<ICurrentDateTimeProvider>(),
+                container.GetInstance<IJwtTokenDataProvider>());
+            container.Instance<IOAuthTokenService>(tokenService);
+            container.Instance<IOAuthTokenProvider>(tokenService);
+
+            container.Singleton<VersionUpdateInfoDao>();
+            container.Singleton<AppVersionManager>();
+
+            container.Singleton<IApiCheckingService, HeadHttpRequestApiCheckingService>();
+            container.Singleton<INetworkCheckingManager, NetworkCheckingManager>();
+
+            return container;
+        }
+    }
+}
