@@ -1,5 +1,4 @@
 using Sydenor.Backend.User;
-using PeldaRia.Enums;
 using System;
 using Sydenor.Backend.Platform;
 

@@ -130,7 +130,7 @@ namespace Sydenor.Backend.Avatar
             {
                 // On success the setup is refetched rather than patched locally, because a preset
                 // can replace many parts at once.
-                return await otherUserAvatarSetupCache.GetForceRefreshAsync(oAuthTokenProvider.FirebaseUid, ct);
+                return await currentUserAvatarSetupCache.GetForceRefreshAsync(oAuthTokenProvider.FirebaseUid, ct);
             }
             
             // A false result from the service becomes an exception, so callers never get a setup

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Avatar.CacheItemProvider;
 using Sydenor.Backend.Avatar.Model;
-using Sydenor.Backend.Avatar.Provider;
 using Sydenor.Backend.Cache;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Settings;

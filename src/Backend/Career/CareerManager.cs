@@ -519,7 +519,7 @@ namespace Sydenor.Backend.Career
                 SaveInternal(info);
             }
             // Published even when info is null, so listeners also hear about failed refreshes.
-            bpl.PublishOnCurrentThread(new CareerInfoRefreshedMessage(info));
+            messenger.PublishOnCurrentThread(new CareerInfoRefreshedMessage(info));
             return info;
         }
         
@@ -543,7 +543,7 @@ namespace Sydenor.Backend.Career
                 // always come from the same tree.
                 ParseCareerLevelTree(tree, true, out levelsList);
             }
-            bpl.PublishOnCurrentThread(new CareerLevelsRefreshedMessage(levelsList));
+            messenger.PublishOnCurrentThread(new CareerLevelsRefreshedMessage(levelsList));
             return levelsList;
         }
 
@@ -566,7 +566,7 @@ namespace Sydenor.Backend.Career
                 SaveInternal(careerHistogramData);
             }
 
-            bpl.PublishOnCurrentThread(new CareerHistogramRefreshedMessage(careerHistogramData));
+            messenger.PublishOnCurrentThread(new CareerHistogramRefreshedMessage(careerHistogramData));
             return careerHistogramData;
         }
 
@@ -586,7 +586,7 @@ namespace Sydenor.Backend.Career
             {
                 SaveInternal(freshAchievements);
             }
-            bpl.PublishOnCurrentThread(new CareerAchievementsRefreshedMessage(freshAchievements, UserId));
+            messenger.PublishOnCurrentThread(new CareerAchievementsRefreshedMessage(freshAchievements, UserId));
             return freshAchievements;
         }
 
@@ -963,7 +963,7 @@ namespace Sydenor.Backend.Career
         private void OnCareerLevelChanged(object sender, CareerLevelChange e)
         {
             UpdateCareerHistory(e.NewLevel);
-            bpl.PublishOnCurrentThread(new CareerLevelChangedMessage(UserId, e));
+            messenger.PublishOnCurrentThread(new CareerLevelChangedMessage(UserId, e));
         }
 
         public float GetCurrentProgress()
@@ -991,7 +991,7 @@ namespace Sydenor.Backend.Career
         private void OnAchievementCompleted(object sender, CareerAchievementData completedAchievement)
         {
             Log.Info($"Achievement {completedAchievement.Id} has been completed!");
-            bpl.PublishOnCurrentThread(new CareerAchievementCompletedMessage(completedAchievement));
+            messenger.PublishOnCurrentThread(new CareerAchievementCompletedMessage(completedAchievement));
         }
 
         /// <summary>

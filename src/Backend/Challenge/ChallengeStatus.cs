@@ -1,11 +1,11 @@
 namespace Sydenor.Backend.Challenge
 {
     /// <summary>
-    /// Planned comes first, then Actual while running, then Finished.
+    /// Upcoming comes first, then Actual while running, then Finished.
     /// </summary>
     public enum ChallengeStatus
     {
-        Planned = 0,
+        Upcoming = 0,
         Actual,
         Finished
     }

@@ -9,7 +9,6 @@ using MPCommon;
 using Newtonsoft.Json.Linq;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Notification;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User;
@@ -19,7 +18,6 @@ using PeldaRia.Logging;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using UnityEngine;
-using PlayerPrefs = PeldaRia.Prefs.PlayerPrefs;
 
 namespace Sydenor.Backend.Event
 {
@@ -33,7 +31,10 @@ namespace Sydenor.Backend.Event
     {
         private static readonly NLogger Log = SydenorLogger.GetLogger();
 
-        private const String NtpServer = "time.google.com";
+        /// <summary>
+        /// The API's host (with the API URL's port, when it names one) answers NTP.
+        /// </summary>
+        private static String NtpServer => AppConfig.ApiUrl.Authority;
         private static readonly TimeSpan SynchronizationValidTimeSpan = TimeSpan.FromMinutes(60);
 
         private readonly int userId;
@@ -172,9 +173,8 @@ namespace Sydenor.Backend.Event
             }
             catch (Exception e)
             {
-                Log.Warn(
-                    $"Information about virtual group ride leader has not been downloaded from url {virtualLeaderDataUrl}.",
-                    e);
+                Log.Warn(e,
+                    $"Information about virtual group ride leader has not been downloaded from url {virtualLeaderDataUrl}.");
             }
 
             return null;
@@ -323,7 +323,7 @@ namespace Sydenor.Backend.Event
 
             if (success)
             {
-                this.EventAggregator.PublishOnCurrentThread(new ServerTimeSynchronizedMessage(serverTimeOffset));
+                this.messenger.PublishOnCurrentThread(new ServerTimeSynchronizedMessage(serverTimeOffset));
             }
 
             // Set last, so awaiting callers resume only after the state and notifications are

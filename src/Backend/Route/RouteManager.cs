@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Api.Exception;
 using Sydenor.Backend.Category;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
@@ -234,10 +233,17 @@ namespace Sydenor.Backend.Route
 
         public IReadOnlyList<RouteRecommendationData> GetRecommended()
         {
+            // A stale list is refreshed in the background; the fresh one arrives through
+            // RecommendedRoutesRefreshedMessage.
+            if (recommendedCacheSync.IsExpired())
+            {
+                _ = recommendedCacheSync.GetFreshAsync();
+            }
+
             return recommendedCacheSync.Get();
         }
 
-        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token)
+        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token = default)
         {
             var routeDetail = await detailCacheSync.GetFreshAsync(routeId, token);
             if (routeDetail == null)
@@ -352,7 +358,7 @@ namespace Sydenor.Backend.Route
             routeDao.SaveRecommended(recommendedList);
 
             // The stored list is published as a copy made by ToList.
-            bpl.PublishOnCurrentThread(new RecommendedRoutesRefreshedMessage(recommendedList.ToList()));
+            messenger.PublishOnCurrentThread(new RecommendedRoutesRefreshedMessage(recommendedList.ToList()));
 
             return recommendedList;
         }
@@ -393,7 +399,7 @@ namespace Sydenor.Backend.Route
 
             // Published even when the fetch returned null, so listeners also learn that a refresh
             // failed.
-            bpl.PublishOnCurrentThread(new RouteDetailRefreshedMessage(routeId, routeDetail));
+            messenger.PublishOnCurrentThread(new RouteDetailRefreshedMessage(routeId, routeDetail));
 
             return routeDetail;
         }
@@ -510,13 +516,13 @@ namespace Sydenor.Backend.Route
 
         protected override void PublishMessageAfterRefreshCategories(IReadOnlyList<CategoryData> categories)
         {
-            bpl.PublishOnCurrentThread(new RouteCategoriesRefreshedMessage(categories));
+            messenger.PublishOnCurrentThread(new RouteCategoriesRefreshedMessage(categories));
         }
 
         protected override void PublishMessageAfterRefreshCategoriesByCategoryId(int categoryId,
             IReadOnlyList<RouteInfoData> itemsList)
         {
-            bpl.PublishOnCurrentThread(new RoutesInfoRefreshedMessage(categoryId, itemsList));
+            messenger.PublishOnCurrentThread(new RoutesInfoRefreshedMessage(categoryId, itemsList));
         }
     }
 }

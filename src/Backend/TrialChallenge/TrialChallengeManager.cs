@@ -212,7 +212,7 @@ namespace Sydenor.Backend.TrialChallenge
 
 				// Published even when the response is null, so subscribers also get notified of an
 				// empty refresh.
-				eventAggregator.PublishOnCurrentThread (new TrialChallengeDataRefreshedMessage (response));
+				messenger.PublishOnCurrentThread (new TrialChallengeDataRefreshedMessage (response));
                 return response;
 
 			} catch (Exception e) {

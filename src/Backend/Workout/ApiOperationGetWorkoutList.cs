@@ -15,7 +15,7 @@ namespace Sydenor.Backend.Workout
             filter = new WorkoutSearchFilter()
             {
                 CategoryId = categoryId,
-                WorkoutTypes = new[] { (int)WorkoutType.TrainingWorkout, (int)WorkoutType.Test, (int)WorkoutType.TrainingPlan }
+                WorkoutTypes = new[] { (int)WorkoutKind.TrainingWorkout, (int)WorkoutKind.Test, (int)WorkoutKind.TrainingPlan }
             };
         }
 
@@ -24,7 +24,7 @@ namespace Sydenor.Backend.Workout
             filter = new WorkoutSearchFilter()
             {
                 Name = name,
-                WorkoutTypes = new[] { (int)WorkoutType.TrainingWorkout, (int)WorkoutType.Test, (int)WorkoutType.TrainingPlan }
+                WorkoutTypes = new[] { (int)WorkoutKind.TrainingWorkout, (int)WorkoutKind.Test, (int)WorkoutKind.TrainingPlan }
             };
         }
 

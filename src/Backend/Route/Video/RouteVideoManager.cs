@@ -338,7 +338,7 @@ namespace Sydenor.Backend.Route.Video
             // -1 means the free space is unknown and is passed through as is.
             long freeSpace = FilesystemUtils.GetFreeSpace(dao.GetVideosDir(), AppConfig.KeepDriveSpaceBytes);
             if (log.IsDebugEnabled)
-                log.Debug("Route videos path: " + dao.GetVideosDir() + "; available space: " + freeSpace.FormatMemory());
+                log.Debug("Route videos path: " + dao.GetVideosDir() + "; available space: " + Units.FormatMemory(freeSpace));
             
             if (freeSpace == -1)
                 return -1L;
