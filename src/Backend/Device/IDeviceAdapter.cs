@@ -3,7 +3,6 @@ namespace Sydenor.Backend.Device
     using System;
     using System.Collections.Generic;
 
-    using Backend.Device.Connection;
 
     /// <summary>
     /// Manages discovery and lifetime of devices over one or more connection interfaces; dispose it

@@ -135,10 +135,9 @@ namespace Sydenor.Backend.DeviceSet
             {
                 if (sampleSourceMapping.ContainsKey(type))
                 {
-                    // This is called with the new source, not the old one, so the old device stays
-                    // subscribed when it isn't mapped elsewhere; its samples are still ignored by
-                    // IsValidSourceForSample.
-                    RemoveSourceInternal(source, type);
+                    // The old source is removed, so it is unsubscribed when it isn't mapped
+                    // elsewhere and a later mapping does not subscribe it twice.
+                    RemoveSourceInternal(GetSource(type), type);
                 }
 
                 AddSourceInternal(source, type);

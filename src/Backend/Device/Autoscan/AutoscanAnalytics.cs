@@ -7,7 +7,6 @@ using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.UI.Device;
-using PeldaRia.Core.UserInterface;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 
@@ -183,7 +182,7 @@ namespace Sydenor.Backend.Device.Autoscan
                 analyticEventDataCollector.WithParameterValue(FinalAssignedDevices,
                     string.Join(",", deviceSet.SourceDevices.Select(d => d.Name)));
                 analyticEventDataCollector.WithParameterValue(Successful, deviceSourceType.HasFlag(DeviceSourceType.CyclingPower) ||
-                                                                          deviceSourceType.HasFlag(DeviceSourceType.CyclingPower));
+                                                                          deviceSourceType.HasFlag(DeviceSourceType.CyclingSpeedToPower));
 
                 // Devices that ended up assigned are taken off the failed list, so a device that
                 // failed once but connected later is not reported as failed.
@@ -231,6 +230,10 @@ namespace Sydenor.Backend.Device.Autoscan
                     return "START-TRAINING";
                 case AutoscanStartFromType.Tutorial:
                     return "TUTORIAL";
+                case AutoscanStartFromType.AutoscanFromRoute:
+                    return "ROUTE";
+                case AutoscanStartFromType.AutoscanFromTutorialTraining:
+                    return "TUTORIAL-TRAINING";
                 default:
                     // An unmapped start type throws here, before elapsed time or any other
                     // parameter is recorded.

@@ -2,7 +2,6 @@ using PeldaRia.Logging;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using Sydenor.Backend.Device.Ant.Common;
-using Sydenor.Backend.Device.Ant.Exceptions;
 using Sydenor.Backend.Device.Ant.Extensions;
 using Sydenor.Backend.Device.Ant.BikePower.Ctf;
 using Sydenor.Backend.Device.Ant.HeartRate;
@@ -50,13 +49,13 @@ namespace Sydenor.Backend.Device.Ant.BikePower
                 () => manufacturerRead, () =>
                 {
                     if (Debug) log.Debug($"Unable to request page {BikePowerPage.ManufacturerIdentification0X50} on {ChannelId}");
-                }, maxTries: 6, required: false));
+                }, 6));
 
             AddPageRequestCommand(new RequestPageCommandWrapper(this, CommandFactory.RequestAntPage(RequestPageDataFactory.RequestPage(BikePowerPage.ProductInformation0X51)),
                 () => productRead, () =>
                 {
                     if (Debug) log.Debug($"Unable to request page {BikePowerPage.ProductInformation0X51} on {ChannelId}");
-                }, maxTries: 6, required: false));
+                }, 6));
         }
 
         protected internal override void Release()

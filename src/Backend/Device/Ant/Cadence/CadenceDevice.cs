@@ -2,7 +2,6 @@ using PeldaRia.Logging;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using Sydenor.Backend.Device.Ant.Common;
-using Sydenor.Backend.Device.Ant.Exceptions;
 using Sydenor.Backend.Device.Ant.Extensions;
 using Sydenor.Backend.Device.Ant.HeartRate;
 using Sydenor.Backend.Device.Ant.HwInterface;
@@ -31,10 +30,10 @@ namespace Sydenor.Backend.Device.Ant.Cadence
         public double Cadence { get; private set; }
 
         /// <summary>
-        /// Rolls over at 65535 and uses a 1/1024 s time base. Value is in revolutions per second,
+        /// Rolls over at 65536 and uses a 1/1024 s time base. Value is in revolutions per second,
         /// so it is multiplied by 60 below.
         /// </summary>
-        private readonly Frequency cadenceFrequency = new Frequency(65535ul, 65535ul, 1024ul);
+        private readonly Frequency cadenceFrequency = new Frequency(65536ul, 65536ul, 1024ul);
 
         public CadenceDevice(DeviceInfo info, IDeviceEnvironment settings, IAntHwInterface hwInterface, IEventAggregator messenger = null) : base(info, settings, hwInterface, messenger)
         {
@@ -45,14 +44,14 @@ namespace Sydenor.Backend.Device.Ant.Cadence
                 () =>
                 {
                     if (Debug) log.Debug($"Unable to request page: {CadencePage.ManufacturerInfo0X02} on device {ChannelId}");
-                }, maxTries: RequestPageRetries));
+                }, RequestPageRetries));
 
             AddPageRequestCommand(new RequestPageCommandWrapper(this, CommandFactory.RequestAntPage(RequestPageDataFactory.RequestPage(CadencePage.ProductInfo0X03)),
                 () => productInfoPageValue != null,
                 () =>
                 {
                     if (Debug) log.Debug($"Unable to request page: {CadencePage.ProductInfo0X03} on device {ChannelId}");
-                }, maxTries: RequestPageRetries));
+                }, RequestPageRetries));
         }
 
         protected override void ProcessPageValue(BasePageValue pageValue)

@@ -30,6 +30,19 @@ namespace Sydenor.Backend.Device.Ant.Common
     /// </summary>
     public BatteryLifeStatus BatteryLife { get; }
 
+    /// <summary>
+    /// Fields of a battery page: the level in percent (null or 0xFF when not sent), the
+    /// fractional voltage in 1/256 V and the descriptive byte (bits 0-3 coarse voltage, bits 4-6
+    /// battery status).
+    /// </summary>
+    public BatteryStatus(byte? batteryLevel, byte fractionalVoltage, byte descriptive)
+    {
+      BatteryLife = (BatteryLifeStatus)((descriptive >> 4) & 0x07);
+      var coarseVoltage = descriptive & 0x0F;
+      Voltage = coarseVoltage == InvalidVoltageValue ? (double?)null : coarseVoltage + fractionalVoltage / FractionalVoltageResolution;
+      BatteryLevel = GetBatteryLevel(batteryLevel, BatteryLife);
+    }
+
     private static byte? GetBatteryLevel(byte? level, BatteryLifeStatus batteryStatus)
     {
       // When the percentage is missing, an estimate is derived from the coarse life status.

@@ -1,5 +1,6 @@
 using Sydenor.Backend.Device.Ant.Common;
 using Sydenor.Backend.Utils.IO;
+using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Device.Ant.FitnessEquipment
 {

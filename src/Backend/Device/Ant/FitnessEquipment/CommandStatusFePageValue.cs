@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Utils.IO;
+using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Device.Ant.FitnessEquipment
 {
@@ -13,7 +14,7 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
     {
         public CommandStatusFePageValue(byte[] data) : base(data)
         {
-            CheckPage(AntPlusCommonPage.CommandStatusResponse0X47);
+            CheckPage(FePage.CommandStatusResponse0X47);
             LastCommandId = (FePage) data.ToUInt8(1);
             CommandStatus = (CommandStatus) data.ToUInt8(3);
             // The echoed settings are read only when the command passed.

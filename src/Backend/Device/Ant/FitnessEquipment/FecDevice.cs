@@ -47,7 +47,7 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
                 // Without this flag CheckConnectedState would never pass for a trainer that
                 // ignores the page request.
                 capabilitiesRead = true;
-            }, invalidationTimeSeconds: 6, restartCommandGroup: false));
+            }, RequiredCommandRetriesCount));
         }
 
 

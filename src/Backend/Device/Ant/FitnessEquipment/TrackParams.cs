@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Device.Environment;
 using Sydenor.Backend.Utils.IO;
 using PeldaRia.Maths;
 using PeldaRia.Utils;

@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.Device.Environment;
 using Sydenor.Backend.Utils.IO;
 using PeldaRia.Maths;
 using PeldaRia.Utils;

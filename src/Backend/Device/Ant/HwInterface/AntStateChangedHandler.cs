@@ -1,0 +1,4 @@
+namespace Sydenor.Backend.Device.Ant.HwInterface
+{
+    public delegate void AntStateChangedHandler(IAntHwInterface sender, AntState state);
+}

@@ -1,0 +1,76 @@
+using AiUnity.NLog.Core;
+using PeldaRia.Logging;
+using Sydenor.Backend.Device.Commands;
+
+namespace Sydenor.Backend.Device
+{
+    /// <summary>
+    /// A trainer in the role of the set's resistance control: target power (ERG) or simulation
+    /// (slope and wind) commands go to it. A call returns whether the command was sent; the
+    /// trainer itself skips values it already holds.
+    /// </summary>
+    public class ResistanceController : WrapperDevice
+    {
+        private static readonly NLogger log = SydenorLogger.GetLogger(typeof(ResistanceController));
+
+        public ResistanceController(BaseDevice device) : base(device)
+        {
+        }
+
+        public override SourceDeviceType Type => SourceDeviceType.ResistanceController;
+
+        public CommandResponseCode? LastResponse { get; private set; }
+
+        /// <summary>
+        /// Watts the trainer last confirmed in ERG mode.
+        /// </summary>
+        public double? ConfirmedTargetPower { get; private set; }
+
+        /// <summary>
+        /// Slope (fraction) and wind resistance the trainer last confirmed in simulation mode.
+        /// </summary>
+        public SimModeParameters ConfirmedSimParameters { get; private set; }
+
+        public bool SetTargetPower(double power)
+        {
+            var command = CommandFactory.SetTargetPower((int)System.Math.Round(power), (code, response) =>
+            {
+                LastResponse = code;
+                if (code == CommandResponseCode.Success && response is short confirmed)
+                {
+                    ConfirmedTargetPower = confirmed;
+                    ConfirmedSimParameters = null;
+                }
+            });
+            return Send(command);
+        }
+
+        /// <summary>
+        /// slope is a fraction (0.01 is 1 %), windResistanceCoefficient in kg/m.
+        /// </summary>
+        public bool SetTargetSlope(double slope, double windResistanceCoefficient)
+        {
+            var command = CommandFactory.SetSimParameters(new SimModeParameters(slope, windResistanceCoefficient), (code, response) =>
+            {
+                LastResponse = code;
+                if (code == CommandResponseCode.Success && response is SimModeParameters confirmed)
+                {
+                    ConfirmedSimParameters = confirmed;
+                    ConfirmedTargetPower = null;
+                }
+            });
+            return Send(command);
+        }
+
+        private bool Send(Command command)
+        {
+            if (Released || !Device.SupportsCommands(command.Type))
+            {
+                log.Once(Device.Address, command.Type)?.Warn($"{Device} does not take {command.Type}");
+                return false;
+            }
+
+            return Device.SendCommand(command);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Sydenor.Backend.Storage;
+
+namespace Sydenor.Backend.DeviceSet
+{
+    /// <summary>
+    /// Device sets shared by every user of the app (the "global bike" setting).
+    /// </summary>
+    public class GlobalDeviceSetsDao : BaseDeviceSetsDao
+    {
+        public GlobalDeviceSetsDao(IStorageManager storage = null) : base(storage)
+        {
+        }
+
+        protected override string StorageKey => StorageManager.CreateKey("devicesets");
+    }
+}
