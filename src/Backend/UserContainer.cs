@@ -171,7 +171,7 @@ namespace Sydenor.Backend
                 ReconnectPolicy = new CompAppRetryPolicy()
             };
             Set<ISignalRAppStateProvider>(appStateProvider);
-            Set(new CompAppHub(signalR, appStateProvider, IoC.Get<EventAggregator>(), buildConfig, AppConfig.Version));
+            Set(new CompAppHub(signalR, appStateProvider, IoC.Get<IEventAggregator>(), buildConfig, AppConfig.Version));
 
             Set(new CareerManager(user.Id, null, IoC.Get<IOAuthTokenProvider>()));
 
@@ -188,7 +188,7 @@ namespace Sydenor.Backend
 
             // Only one activity manager is registered. With the flag on, IActivityManager is left
             // unset, so Get<IActivityManager>() returns null and Init skips it.
-            if (featureManager?.Contains(FeatureFlag.NewActivityUploadV2) == true)
+            if (featureManager?.HasFlag(FeatureFlag.NewActivityUploadV2) == true)
             {
                 Set(new ActivityManagerNew(new ActivityDaoNew(user.Id), requestManager));
                 log.Info("App configured to use ActivityManagerNew.");

@@ -1,5 +1,4 @@
 namespace Sydenor.Backend.AnalyticsNew {
-    using EventBus;
     using System;
     using System.Threading.Tasks;
 

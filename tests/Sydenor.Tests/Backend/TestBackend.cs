@@ -4,6 +4,11 @@ using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Common.Misc;
+using Sydenor.Backend.Device;
+using Sydenor.Backend.Device.LorvaVo;
+using Sydenor.Backend.Device.LorvaVo.Extensions;
+using Sydenor.Backend.Device.Trainers;
+using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Feature;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.DeepLink;
@@ -11,6 +16,7 @@ using Sydenor.Backend.Http.DeepLink.Receiver;
 using Sydenor.Backend.Http.DeepLink.Resolver;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Logging;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.NetworkChecking;
 using Sydenor.Backend.NetworkChecking.Services;
@@ -18,6 +24,7 @@ using Sydenor.Backend.Platform;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Updater;
+using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.DateTimeHelper;
 
 namespace Sydenor.Tests.Backend
@@ -38,13 +45,18 @@ namespace Sydenor.Tests.Backend
             IBuildConfig buildConfig = BuildConfig.GetInstance();
             container.Instance(buildConfig);
             container.Singleton<PlatformMethods, WindowsPlatformMethods>();
+            var version = container.GetInstance<PlatformMethods>().GetApplicationVersionWithBuild();
+            container.Handler<UserDao>(x => new UserDao(version, null));
             container.Instance<IClock>(Clock.ClockInstance);
+
+            container.Handler<IDeviceEnvironment>(x => DeviceEnvironment.GetInstance());
 
             container.Singleton<IStorageManager, StorageManager>();
             container.Singleton<FeatureManager>();
             container.Singleton<AppSettingsManager>();
             container.Singleton<MiscDao>();
             container.Singleton<MiscApiManager>();
+            container.Singleton<TrainerManager>();
 
             container.Instance<IDeepLinkReceiver>(DeepLinkReceiverFactory.CreateReceiver());
             container.Singleton<IDeepLinkResolver, SydenorDeepLinkResolver>();
@@ -70,6 +82,10 @@ namespace Sydenor.Tests.Backend
             container.Instance<IOAuthTokenService>(tokenService);
             container.Instance<IOAuthTokenProvider>(tokenService);
 
+            container.Singleton<GlobalDeviceSetsDao>();
+            container.Singleton<MainDeviceAdapter>();
+            container.Singleton<LogOnceManager>();
+
             container.Singleton<VersionUpdateInfoDao>();
             container.Singleton<AppVersionManager>();
 
@@ -77,6 +93,38 @@ namespace Sydenor.Tests.Backend
             container.Singleton<INetworkCheckingManager, NetworkCheckingManager>();
 
             return container;
+        }
+
+        /// <summary>
+        /// The user's DeviceSetManager as UserContainer.Configure creates it, over the started
+        /// container's MainDeviceAdapter and storage.
+        /// </summary>
+        public static DeviceSetManager CreateDeviceSetManager(UserData user)
+        {
+            var buildConfig = IoC.Get<IBuildConfig>();
+            var userManager = new UserManager(user, true);
+            var userDeviceSetsDao = new UserDeviceSetsDao(user.Id, null);
+            IDeviceSetsDao deviceSetsDao = IoC.Get<AppSettingsManager>().Load().UseGlobalBike
+                ? IoC.Get<GlobalDeviceSetsDao>()
+                : userDeviceSetsDao;
+
+            var mainDeviceAdapter = IoC.Get<MainDeviceAdapter>();
+            userManager.UpdateUserSettingByDeviceType(mainDeviceAdapter, buildConfig);
+
+            var deviceSetManager = new DeviceSetManager(
+                deviceSetsDao,
+                DeviceEnvironment.GetInstance(),
+                mainDeviceAdapter,
+                userManager,
+                AppConfig.SetSourcesTogether,
+                buildConfig.IsLorvavoApp ? BaseLorvaVoDeviceAdapter.DefaultDeviceSetData : DeviceSetData.DefaultDeviceSetsData);
+
+            if (AppConfig.ForceSimulatorEnabledOnStartUp)
+            {
+                deviceSetManager.UseSimulators = AppConfig.ForceSimulatorEnabledOnStartUp;
+            }
+
+            return deviceSetManager;
         }
     }
 }

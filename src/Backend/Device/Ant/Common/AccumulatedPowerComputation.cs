@@ -20,7 +20,7 @@ namespace Sydenor.Backend.Device.Ant.Common
     public bool Process(AccumulatedPower power)
     {
       // The first page only becomes the baseline; two pages are needed to compute a power value.
-      if (lastPower == null)
+      if (lastPower == null || power == null)
       {
         lastPower = power;
         return false;

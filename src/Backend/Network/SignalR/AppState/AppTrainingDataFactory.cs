@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Sydenor.Backend.Context.Data;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.Network.SignalR.AppState.Models.Training;
 using Sydenor.Backend.Training;

@@ -3,8 +3,6 @@ using BestHTTP.PlatformSupport.Memory;
 using BestHTTP.SignalRCore;
 using Caliburn.Micro;
 using JetBrains.Annotations;
-using Sydenor.Backend.Messages;
-using Sydenor.Backend.Utils.Network;
 
 namespace Sydenor.Backend.Network.SignalR.Hubs
 {

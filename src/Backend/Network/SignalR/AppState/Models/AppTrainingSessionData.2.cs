@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Sydenor.Backend.Settings.DataObjects;
 using Sydenor.Backend.Utils;
 
 namespace Sydenor.Backend.Network.SignalR.AppState.Models

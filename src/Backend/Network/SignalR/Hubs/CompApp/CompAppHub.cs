@@ -326,7 +326,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			catch (Exception e)
 			{
 				Log.Warn(e, "SignalR connection to CompApp AR Hub error");
-				Messenger?.PublishOnCurrentThread(
+				messenger?.PublishOnCurrentThread(
 					new CompAppHubConnectionChangeStateMessage(SignalRHubProvider.State, e.Message));
 
 				// A failed connect retries 2 seconds later and then every 30 seconds.
@@ -495,7 +495,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			});
 			SignalRHubProvider.On<string>("CompAppStateUpdate", (appState) =>
 			{
-				Messenger?.PublishOnCurrentThread(new CompAppStateUpdateMessage(appState));
+				messenger?.PublishOnCurrentThread(new CompAppStateUpdateMessage(appState));
 				if (Debug)
 				{
 					Log.Info($"SignalR incoming action:Method-CompAppStateUpdate;Data-{appState}");
@@ -551,7 +551,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			{
 				PushConnectionMessage(CompAppState.Disconnected, null);
 			}
-			Messenger?.PublishOnCurrentThread(new CompAppHubConnectionChangeStateMessage(SignalRHubProvider.State));
+			messenger?.PublishOnCurrentThread(new CompAppHubConnectionChangeStateMessage(SignalRHubProvider.State));
 		}
 
 		private void OnSignalRError(string errMsg)
@@ -586,7 +586,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			{
 				data = new CompAppConnectionData();
 			}
-			Messenger?.PublishOnCurrentThread(new CompAppConnectionMessage(action, data));
+			messenger?.PublishOnCurrentThread(new CompAppConnectionMessage(action, data));
 		}
 
 		internal void ProcessMessage(CompAppActionMessage message)
@@ -597,7 +597,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			{
 				if (appStateProvider.AppState.State == AppStateType.NoRide)
 				{
-					Messenger?.PublishOnCurrentThread(message);
+					messenger?.PublishOnCurrentThread(message);
 				}
 				else
 				{
@@ -612,7 +612,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			if (!message.Action.IsStartTrainingSessionAction() && appStateProvider.AppState.State ==
 			    default(AppStateType))
 			{
-				Messenger?.PublishOnCurrentThread(message);
+				messenger?.PublishOnCurrentThread(message);
 				return;
 			}
 			ForceSendAppState();

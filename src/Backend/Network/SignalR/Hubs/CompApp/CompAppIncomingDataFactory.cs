@@ -1,7 +1,7 @@
 using System;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
-using Sydenor.Backend.Network.SignalR.AppState.Models.AppTrainingSessionData;
+using static Sydenor.Backend.Network.SignalR.AppState.Models.AppTrainingSessionData;
 
 namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 {

@@ -1,0 +1,8 @@
+namespace MPCommon.Messages
+{
+    public enum RiderGender : byte
+    {
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,40 @@
+using LiteNetLib.Utils;
+
+namespace MPCommon.ServerCommand
+{
+    /// <summary>
+    /// One rider's values in a RidersRuntimeData message: ushort net id, float power, cadence,
+    /// distance, speed (18 bytes).
+    /// </summary>
+    public class RiderRuntimeRecord
+    {
+        public const int Size = 18;
+
+        public ushort NetId { get; set; }
+        public float Power { get; set; }
+        public float Cadence { get; set; }
+        public float Distance { get; set; }
+        public float Speed { get; set; }
+
+        public void Write(NetDataWriter writer)
+        {
+            writer.Put(NetId);
+            writer.Put(Power);
+            writer.Put(Cadence);
+            writer.Put(Distance);
+            writer.Put(Speed);
+        }
+
+        public static RiderRuntimeRecord Read(NetDataReader reader)
+        {
+            return new RiderRuntimeRecord
+            {
+                NetId = reader.GetUShort(),
+                Power = reader.GetFloat(),
+                Cadence = reader.GetFloat(),
+                Distance = reader.GetFloat(),
+                Speed = reader.GetFloat()
+            };
+        }
+    }
+}

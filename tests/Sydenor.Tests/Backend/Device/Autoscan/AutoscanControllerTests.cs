@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Sydenor.Backend.Device.Autoscan;
+using Sydenor.Backend.Device.Autoscan.Model;
+using Sydenor.Backend.User;
+using Sydenor.Tests.Backend.DeviceSet;
+using Xunit;
+
+namespace Sydenor.Tests.Backend.Device.Autoscan
+{
+    [Collection(ServerCollection.Name)]
+    public class AutoscanControllerTests : DeviceJobTest
+    {
+        public AutoscanControllerTests(ServerFixture server) : base(server)
+        {
+        }
+
+        /// <summary>
+        /// The autoscan analytics (AutoscanAnalytics) does not compile yet, so none is passed.
+        /// </summary>
+        [Fact]
+        public void AutoscanSetsTheTrainerAndTheStrapAndReportsItsPhases()
+        {
+            var scanTime = AutoscanController.ScanTime;
+            AutoscanController.ScanTime = TimeSpan.FromSeconds(1);
+            try
+            {
+                var manager = Start(new UserData { Id = 7501 });
+                var done = new ManualResetEventSlim();
+                var phases = new List<AutoscanProgress>();
+
+                var autoscan = new AutoscanController(done.Set, AutoscanStartFromType.ConnectSensor, manager, null);
+                WaitUntil(() =>
+                {
+                    if (phases.LastOrDefault() != autoscan.Progress)
+                    {
+                        phases.Add(autoscan.Progress);
+                    }
+
+                    return done.IsSet;
+                }, "the autoscan to finish", 10);
+
+                Assert.Equal(new[] { AutoscanProgress.Scan, AutoscanProgress.ConnectPower, AutoscanProgress.ConnectOther }, phases);
+                var set = manager.BikeDeviceSet;
+                Assert.Equal(TrainerMaker, set.PowerSource.SourceDevices.Single().DeviceHwData.Manufacturer);
+                Assert.Same(set.PowerSource, set.CadenceSource);
+                Assert.Same(set.PowerSource, set.ResistanceController.Device);
+                Assert.Equal(StrapMaker, set.HeartRateSource.SourceDevices.Single().DeviceHwData.Manufacturer);
+            }
+            finally
+            {
+                AutoscanController.ScanTime = scanTime;
+            }
+        }
+    }
+}
