@@ -27,6 +27,10 @@ namespace Sydenor.Server
             // Common/Misc/CustomerCare/CustomerCareInfoDataCdnOperation.cs
             endpoints.MapMethods("/cdn/contact/support_contact.json", methods,
                 (HttpContext context) => File(context, data, data.SupportContact));
+
+            // Career/Levels/CareerLevelsCdnOperation.cs: the main levels with their sublevels.
+            endpoints.MapMethods("/cdn/career/levels.json", methods,
+                (HttpContext context) => File(context, data, data.CareerLevels));
         }
 
         private static IResult File(HttpContext context, DataStore data, JsonNode content)

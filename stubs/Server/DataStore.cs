@@ -112,14 +112,74 @@ namespace Sydenor.Server
             get { return root["challenges"].AsArray(); }
         }
 
+        /// <summary>
+        /// The CDN's career/levels.json: main levels {"id" (holding "mainlevel"), "title", "color",
+        /// "badge", "sublevels": [{"id", "sydenorPoints", "badge"}]}, in ascending order of points.
+        /// </summary>
         public JsonArray CareerLevels
         {
             get { return root["careerLevels"].AsArray(); }
         }
 
+        /// <summary>
+        /// {"levels": riders per level, "percentiles": 100 point thresholds, highest first}.
+        /// </summary>
+        public JsonObject CareerHistogram
+        {
+            get { return root["careerHistogram"].AsObject(); }
+        }
+
+        /// <summary>
+        /// Achievement definitions; a user's progress is in the user's "career"."achievements" by id.
+        /// </summary>
+        public JsonArray CareerAchievements
+        {
+            get { return root["careerAchievements"].AsArray(); }
+        }
+
+        /// <summary>
+        /// Workout categories as the client lists them; "lists" marks the user's own lists
+        /// ("favourites", "own") that hold no workouts of their own.
+        /// </summary>
+        public JsonArray WorkoutCategories
+        {
+            get { return root["workoutCategories"].AsArray(); }
+        }
+
+        /// <summary>
+        /// Workouts in the REST API's fields, with "kind" (WorkoutKind), "categories" (ids) and
+        /// "favouriteOf" (user ids) kept by the server; a user's own workout has the user as
+        /// author_id.
+        /// </summary>
         public JsonArray Workouts
         {
             get { return root["workouts"].AsArray(); }
+        }
+
+        /// <summary>
+        /// Rides of workouts: {"id", "userId", "workoutId", "date", "duration", "tss", "if"}.
+        /// </summary>
+        public JsonArray WorkoutEfforts
+        {
+            get { return root["workoutEfforts"].AsArray(); }
+        }
+
+        /// <summary>
+        /// The planned TrainingPeaks workouts of the day of users whose "trainingPeaksConnected"
+        /// is true: {"id", "userId", "completed", "ftp_tp", "supported", "interval"}.
+        /// </summary>
+        public JsonArray TrainingPeaksWorkouts
+        {
+            get { return root["trainingPeaksWorkouts"].AsArray(); }
+        }
+
+        /// <summary>
+        /// {"categories", "parts", "presets"} of the avatar service; a user's setup is the user's
+        /// "avatarSetup" (the user's "avatar" is the profile picture).
+        /// </summary>
+        public JsonObject Avatar
+        {
+            get { return root["avatar"].AsObject(); }
         }
 
         public static DataStore Load(string seedPath)
@@ -255,6 +315,14 @@ namespace Sydenor.Server
         public JsonObject UserOfPersistenceToken(string token)
         {
             return UserOfToken(persistenceTokens, token);
+        }
+
+        public JsonObject FindWorkout(int id)
+        {
+            lock (Sync)
+            {
+                return FindById(Workouts, id);
+            }
         }
 
         public JsonObject FindEvent(int id)

@@ -76,6 +76,10 @@ namespace Sydenor.Server
             CdnEndpoints.Map(app, data);
             GatewayEndpoints.Map(app, data);
             GraphQLEndpoints.Map(app, data);
+            WorkoutEndpoints.Map(app, data, tokens);
+            TrainingPeaksEndpoints.Map(app, data, tokens);
+            CareerEndpoints.Map(app, data, tokens);
+            AvatarEndpoints.Map(app, data, tokens);
             CommonEndpoints.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();

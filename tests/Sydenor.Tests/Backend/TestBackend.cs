@@ -1,7 +1,10 @@
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using PeldaRia.Configurations;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Career;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Common.Misc;
 using Sydenor.Backend.Device;
@@ -23,9 +26,11 @@ using Sydenor.Backend.NetworkChecking.Services;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
+using Sydenor.Backend.TrainingPeaks;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.Backend.Workout;
 
 namespace Sydenor.Tests.Backend
 {
@@ -93,6 +98,26 @@ namespace Sydenor.Tests.Backend
             container.Singleton<INetworkCheckingManager, NetworkCheckingManager>();
 
             return container;
+        }
+
+        /// <summary>
+        /// Signs in with email and password as LoginManager does (the token in the token service,
+        /// the user's cancellation scope, the user's profile) and puts the user's managers in the
+        /// container as UserContainer.Configure creates them; returns the user.
+        /// </summary>
+        public static async Task<UserData> SignInAsync(SimpleContainer container, string email, string password)
+        {
+            OAuth2Token token = await new BasicAuthAdapter().LoginByUserCredentialsAsync(email, password);
+            var tokenService = container.GetInstance<IOAuthTokenService>();
+            tokenService.Init(token, container.GetInstance<ApiManager>().GetOAuthClient());
+            container.GetInstance<ICancellationManager>().UserInit();
+            UserData user = await new ApiOperationGetUser().SendAsync(true);
+            tokenService.SetUserId(user.Id);
+
+            container.Instance(new CareerManager(user.Id, null, container.GetInstance<IOAuthTokenProvider>()));
+            container.Instance(new WorkoutManager(user.Id));
+            container.Instance(new TrainingPeaksManager(user.Id));
+            return user;
         }
 
         /// <summary>
