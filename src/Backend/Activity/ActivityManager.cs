@@ -68,7 +68,7 @@ namespace Sydenor.Backend.Activity
 
         public Task<ActivityApiData> GetActivityFromApi(int id, CancellationToken token)
         {
-            return new ApiOperationGetActivity(id).SendAsync(token, false);
+            return new ApiOperationGetActivity(id).SendAsync(token, true);
         }
 
         #region Callbacks

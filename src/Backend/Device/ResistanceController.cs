@@ -1,6 +1,7 @@
 using AiUnity.NLog.Core;
 using PeldaRia.Logging;
 using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.Training.Physics;
 
 namespace Sydenor.Backend.Device
 {
@@ -60,6 +61,25 @@ namespace Sydenor.Backend.Device
                 }
             });
             return Send(command);
+        }
+
+        /// <summary>
+        /// Simulation for a rider: the wind resistance is the rider's Cw at that slope with the
+        /// drafting factor. forceReduction (1 for none) scales the rider's air drag and, with
+        /// reduceSlope, also the slope and rolling resistance, so e.g. 0.8 makes riding 20 %
+        /// easier.
+        /// </summary>
+        public bool SetTargetSlope(RiderPhysics physics, double slope, double draftingFactor = 0, double forceReduction = 1,
+            bool reduceSlope = false)
+        {
+            var cw = physics.GetCw(slope, draftingFactor) * forceReduction;
+            if (reduceSlope && forceReduction != 1)
+            {
+                var crr = physics.RollingResistanceCoefficient;
+                slope = (slope + crr) * forceReduction - crr;
+            }
+
+            return SetTargetSlope(slope, cw);
         }
 
         private bool Send(Command command)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.Riders;
-using PeldaRia.Maps.Route;
 using PeldaRia.Trajectories;
 using PeldaRia.Utils;
 

@@ -15,7 +15,7 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Security;
 using Sydenor.Backend.LorvaVo;
-using Sydenor.Backend.Training.Repeating;
+using Sydenor.Backend.Training.TrainingData;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Training.Timer;
@@ -25,7 +25,6 @@ using Sydenor.UI.Device;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
-using IDevice = Sydenor.Backend.Device.IDevice;
 
 namespace Sydenor.Backend.Training
 {
@@ -617,7 +616,7 @@ namespace Sydenor.Backend.Training
         {
             BikeDeviceSet setForCycling = deviceSetManager.BikeDeviceSet;
             RunDeviceSet setForRunning = deviceSetManager.RunDeviceSet;
-            if (setForCycling != null)
+            if (Sport == SportProfile.Cycling && setForCycling != null)
             {
                 activity.Statistic = new ActivityStatisticData
                 {

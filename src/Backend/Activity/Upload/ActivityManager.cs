@@ -4,17 +4,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Caliburn.Micro;
-using Sydenor.Backend.Mvvm;
-using Sydenor.Backend.Training.DataUpload;
-using Sydenor.Backend.Training.TrainingTimer;
 using Sydenor.Backend.Utils;
-using Sydenor.ExceptionManager;
-using PeldaRia.ExceptionManager;
 using PeldaRia.Utils;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Communication.Messages;
 using fastJSON;
 using System.Linq;
 using System.Text;
@@ -208,7 +202,7 @@ namespace Sydenor.Backend.Activity.Upload
 
                 log.Info($"Activity successfully uploaded -- LocalId: {activity.LocalId}, ActivityId: {activityId}");
 
-                eventAggregator.PublishOnCurrentThread(new ActivityProcessingMessage(activityId, activity.LocalId, ActivityImportState.Success));
+                messenger.PublishOnCurrentThread(new ActivityProcessingMessage(activityId, activity.LocalId, ActivityImportState.Success));
 
                 return true;
             }
@@ -218,7 +212,7 @@ namespace Sydenor.Backend.Activity.Upload
                 // already succeeded.
                 log.Warn(e, "The check of activity upload was not successful: " + e.Message);
 
-                eventAggregator.PublishOnCurrentThread(new ActivityProcessingMessage(activityId, activity.LocalId, ActivityImportState.Pending));
+                messenger.PublishOnCurrentThread(new ActivityProcessingMessage(activityId, activity.LocalId, ActivityImportState.Pending));
                 return false;
             }
         }
@@ -227,14 +221,14 @@ namespace Sydenor.Backend.Activity.Upload
         private void SetActivityAsSending(Guid localId)
         {
             sendingActivities.TryAdd(localId, 1);
-            eventAggregator.PublishOnCurrentThread(new ActivityUploadStatusMessage(localId, ActivitySendState.Sending));
+            messenger.PublishOnCurrentThread(new ActivityUploadStatusMessage(localId, ActivitySendState.Sending));
         }
 
         private void UnsetActivityAsSending(Guid localId, bool success = true)
         {
             byte value;
             sendingActivities.TryRemove(localId, out value);
-            eventAggregator.PublishOnCurrentThread(new ActivityUploadStatusMessage(localId, success ? ActivitySendState.Delivered : ActivitySendState.NotDelivered));
+            messenger.PublishOnCurrentThread(new ActivityUploadStatusMessage(localId, success ? ActivitySendState.Success : ActivitySendState.Error));
         }
     }
 

@@ -51,8 +51,8 @@ namespace Sydenor.Backend.Training.FreeRide {
             switch (activityType) {
                 // Warm-up and cool-down hold the trainer at a fixed 1% slope; other phases leave
                 // resistance unchanged.
-                case ActivityPhase.WarmUp:
-                case ActivityPhase.CoolDown:
+                case ActivityPhase.Warmup:
+                case ActivityPhase.Cooldown:
                     return controller.SetTargetSlope(MainRider.PhysicalModel, 1 / 100f);
             }
 

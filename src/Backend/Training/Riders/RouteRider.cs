@@ -223,7 +223,7 @@ namespace Sydenor.Backend.Training.Riders
             {
                 AccelerationFactor -= deltaTime / 5; // Decrease by default
             }
-            AccelerationFactor = Mathd.Clamp01(AccelerationFactor);
+            AccelerationFactor = Math.Clamp(AccelerationFactor, 0, 1);
         }
 
         private void CheckRouteDistanceModified(double oldDistance, double newDistance, double deltaTrainingTime)

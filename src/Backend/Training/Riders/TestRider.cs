@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.TestRider;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User.Settings;
