@@ -141,6 +141,11 @@ namespace PeldaRia.Trajectories
         }
 
         /// <summary>
+        /// Elevation gained (rises only) over the whole route, in metres.
+        /// </summary>
+        public double Climb => GetClimb(Length);
+
+        /// <summary>
         /// Elevation gained (rises only) from the start up to the distance, in metres.
         /// </summary>
         public double GetClimb(double distance)
