@@ -1,6 +1,8 @@
+using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Units;
+using Sydenor.Backend.Activity;
 using Sydenor.Backend.User;
 
 namespace Sydenor.Backend.LorvaVo
@@ -123,6 +125,15 @@ namespace Sydenor.Backend.LorvaVo
         public static void Volume()
         {
             log.Info("No partner software to open the volume settings");
+        }
+
+        /// <summary>
+        /// Hands a finished activity to the partner software for its own records.
+        /// </summary>
+        public Task SendTgActivityAsync(ActivityDataNew activity)
+        {
+            log.Info($"No partner software to take the activity of route {activity?.RouteId}");
+            return Task.CompletedTask;
         }
     }
 }

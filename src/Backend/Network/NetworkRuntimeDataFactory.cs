@@ -29,7 +29,7 @@ namespace Sydenor.Backend.Network
                 Username = training.MainRider.Username,
                 Id = training.MainRider.UserId,
                 IsRace = training.Race,
-                Gender = training.MainRider.Gender == RiderType.Male ? RiderGender.Male : RiderGender.Female,
+                Gender = training.MainRider.Gender == User.UserGender.Male ? RiderGender.Male : RiderGender.Female,
                 Color = GetMPColor(training.MainRider.UserColor),
                 ColorSkin = GetMPColor(training.MainRider.SkinColor),
                 JerseyId = (ushort)training.MainRider.JerseyId,

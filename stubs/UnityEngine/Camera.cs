@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's Camera: keeps its projection and clear settings; renders nothing.
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public int cullingMask { get; set; } = -1;
+
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+
+        public float depth { get; set; }
+
+        public float fieldOfView { get; set; } = 60f;
+
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        public float farClipPlane { get; set; } = 1000f;
+
+        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
+    }
+}
