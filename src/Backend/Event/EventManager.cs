@@ -189,7 +189,7 @@ namespace Sydenor.Backend.Event
                 {Password = password};
 
             // ApiOperation API call will throw SydenorApiException if registration is not succesful
-            await registerOperation.SendAsync(cancellationToken, true);
+            await registerOperation.SendAsync(cancellationToken);
 
             // If cancellation arrives after the server accepted the registration, the local
             // RacerIds list is left unchanged even though the server has the rider registered.
@@ -206,7 +206,7 @@ namespace Sydenor.Backend.Event
                 throw new ArgumentNullException(nameof(eventData));
 
             var unregisterOperation = new ApiOperationEventUnregister(eventData.Id);
-            await unregisterOperation.SendAsync(cancellationToken, true);
+            await unregisterOperation.SendAsync(cancellationToken);
 
             cancellationToken.ThrowIfCancellationRequested();
             eventData.RacerIds.Remove(this.userId);
