@@ -102,6 +102,24 @@ namespace Sydenor.Server
             get { return root["routes"].AsArray(); }
         }
 
+        /// <summary>
+        /// Route categories in the wire form of /route/categories; "favourites" marks the one that
+        /// lists a user's favourite routes and is only listed while there are some.
+        /// </summary>
+        public JsonArray RouteCategories
+        {
+            get { return root["routeCategories"].AsArray(); }
+        }
+
+        /// <summary>
+        /// The gateway's personal (trial) challenge with its tasks; "completed" maps a user id to
+        /// the ids of the tasks the user completed.
+        /// </summary>
+        public JsonObject TrialChallenge
+        {
+            get { return root["trialChallenge"].AsObject(); }
+        }
+
         public JsonArray Events
         {
             get { return root["events"].AsArray(); }
@@ -322,6 +340,14 @@ namespace Sydenor.Server
             lock (Sync)
             {
                 return FindById(Workouts, id);
+            }
+        }
+
+        public JsonObject FindRoute(int id)
+        {
+            lock (Sync)
+            {
+                return FindById(Routes, id);
             }
         }
 

@@ -18,11 +18,14 @@ namespace Sydenor.Server
     /// that start with '/', and the avatar parts list replaces the gateway URL's path), the CDN is
     /// under /cdn/, the web site and its GraphQL under /com/. The sign-in service stand-in
     /// (stubs/Firebase) reaches its accounts under /firebase/ from the root: its setting
-    /// Firebase.FirebaseApp.ServiceUrl is this BaseUrl (the ini's ApiGatewayUrl).
+    /// Firebase.FirebaseApp.ServiceUrl is this BaseUrl (the ini's ApiGatewayUrl). The recommendation
+    /// service stand-in (stubs/Recombee) asks under /recombee/, and the server time (SntpServer)
+    /// answers on the same port number over UDP.
     /// </summary>
     public sealed class ServerHost : IDisposable
     {
         private readonly WebApplication app;
+        private readonly SntpServer sntp;
 
         private ServerHost(WebApplication app, DataStore data)
         {
@@ -30,6 +33,7 @@ namespace Sydenor.Server
             Data = data;
             var addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>();
             Port = new Uri(addresses.Addresses.First()).Port;
+            sntp = new SntpServer(Port);
         }
 
         public int Port { get; }
@@ -80,6 +84,10 @@ namespace Sydenor.Server
             TrainingPeaksEndpoints.Map(app, data, tokens);
             CareerEndpoints.Map(app, data, tokens);
             AvatarEndpoints.Map(app, data, tokens);
+            RouteEndpoints.Map(app, data, tokens);
+            EventEndpoints.Map(app, data, tokens);
+            ChallengeEndpoints.Map(app, data, tokens);
+            RecombeeEndpoints.Map(app, data);
             CommonEndpoints.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();
@@ -106,6 +114,7 @@ namespace Sydenor.Server
 
         public async Task StopAsync()
         {
+            sntp.Dispose();
             await app.StopAsync();
             await app.DisposeAsync();
         }

@@ -3,8 +3,10 @@ using Caliburn.Micro;
 using PeldaRia.Configurations;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
+using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Career;
+using Sydenor.Backend.Challenge;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Common.Misc;
 using Sydenor.Backend.Device;
@@ -12,6 +14,7 @@ using Sydenor.Backend.Device.LorvaVo;
 using Sydenor.Backend.Device.LorvaVo.Extensions;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.DeviceSet;
+using Sydenor.Backend.Event;
 using Sydenor.Backend.Feature;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.DeepLink;
@@ -19,18 +22,24 @@ using Sydenor.Backend.Http.DeepLink.Receiver;
 using Sydenor.Backend.Http.DeepLink.Resolver;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
+using Sydenor.Backend.LiveSegment;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.NetworkChecking;
 using Sydenor.Backend.NetworkChecking.Services;
 using Sydenor.Backend.Platform;
+using Sydenor.Backend.Recombee;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.TrainingPeaks;
+using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Workout;
+using Sydenor.Tests.Backend.Http.DeepLink;
 
 namespace Sydenor.Tests.Backend
 {
@@ -57,6 +66,8 @@ namespace Sydenor.Tests.Backend
             container.Handler<IDeviceEnvironment>(x => DeviceEnvironment.GetInstance());
 
             container.Singleton<IStorageManager, StorageManager>();
+            container.Singleton<LargeFilesStorageManager>();
+            container.Singleton<RouteVideoManager>();
             container.Singleton<FeatureManager>();
             container.Singleton<AppSettingsManager>();
             container.Singleton<MiscDao>();
@@ -97,6 +108,8 @@ namespace Sydenor.Tests.Backend
             container.Singleton<IApiCheckingService, HeadHttpRequestApiCheckingService>();
             container.Singleton<INetworkCheckingManager, NetworkCheckingManager>();
 
+            container.GetInstance<RouteVideoManager>().Init();
+
             return container;
         }
 
@@ -114,8 +127,19 @@ namespace Sydenor.Tests.Backend
             UserData user = await new ApiOperationGetUser().SendAsync(true);
             tokenService.SetUserId(user.Id);
 
+            var userManager = new UserManager(user, true);
+            container.Instance<IUserManager>(userManager);
             container.Instance(new CareerManager(user.Id, null, container.GetInstance<IOAuthTokenProvider>()));
+            var requestManager = container.GetInstance<HttpRequestManager>();
+            // AnalyticEventManager does not compile yet: the recording one stands in for it.
+            IAnalyticEventManager analytics = container.GetInstance<IAnalyticEventManager>() ?? new RecordingAnalytics();
+            container.Instance<ILiveSegmentManager>(new LiveSegmentManager(requestManager));
+            container.Instance<ITrialChallengeManager>(new TrialChallengeManager(user.Id, requestManager, analytics, container.GetInstance<AppSettingsManager>(), null));
+            container.Instance(new RouteManager(user.Id, userManager.GetSettings().SelectedSportProfile));
             container.Instance(new WorkoutManager(user.Id));
+            container.Instance<IChallengeManager>(new ChallengeManager(user.Id));
+            container.Instance<IRecombeeManager>(new RecombeeManager(container.GetInstance<IOAuthTokenProvider>()));
+            container.Instance(new EventManager(user.Id, requestManager));
             container.Instance(new TrainingPeaksManager(user.Id));
             return user;
         }

@@ -1,0 +1,172 @@
+// Part of the servers' stand-in: the events (online races and group rides) on the REST API.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+
+namespace Sydenor.Server
+{
+    /// <summary>
+    /// Event/ApiOperation*.cs: every call needs the user's token. A seed event is {"id", "type"
+    /// ("Race" | "GroupRide"), "name", "routeId", "startInMinutes" (from the server's start),
+    /// "capacity", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
+    /// "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap",
+    /// "magnetmodespline"}; the wire form is that of EventDataFactory. All are planned.
+    /// </summary>
+    public static class EventEndpoints
+    {
+        private const int WrongPasswordCode = 4031;
+        private static readonly DateTime Started = DateTime.UtcNow;
+
+        public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens)
+        {
+            // ApiOperationGetEventsList.cs: limit, offset, type, userinvolved, finished and the
+            // sport flags (see ApiEventFilter).
+            endpoints.MapGet("/event/list", async (HttpContext context) =>
+            {
+                JsonObject user = tokens.UserOf(context.Request);
+                if (user == null)
+                {
+                    return TokenIssuer.Unauthorized();
+                }
+                Dictionary<string, string> p = await WireFormat.ReadParamsAsync(context.Request);
+                lock (data.Sync)
+                {
+                    int userId = (int)user["id"];
+                    IEnumerable<JsonObject> found = data.Events.OfType<JsonObject>()
+                        .Where(e => !p.TryGetValue("type", out string type) || string.Equals((string)e["type"], type, StringComparison.OrdinalIgnoreCase))
+                        .Where(e => !Flag(p, "userinvolved") || IsRegistered(e, userId))
+                        .Where(e => !Flag(p, "finished"))
+                        .Where(e => !Flag(p, "suitableforcycling") || ((bool?)e["cycling"] ?? false))
+                        .Where(e => !Flag(p, "suitableforrunning") || ((bool?)e["running"] ?? false))
+                        .Skip(Int(p, "offset"));
+                    if (Int(p, "limit") is int limit && limit > 0)
+                    {
+                        found = found.Take(limit);
+                    }
+                    return WireFormat.Json(new JsonArray(found.Select(e => (JsonNode)ToWire(e, data)).ToArray()));
+                }
+            });
+
+            // ApiOperationGetOnlineRaceDetail.cs: raceid.
+            endpoints.MapGet("/event/race/detail", (Func<HttpContext, Task<IResult>>)(context =>
+                WithEventAsync(context, data, tokens, "raceid", "Race", (e, userId, p) => WireFormat.Json(ToWire(e, data)))));
+
+            // ApiOperationGetGroupRideDetail.cs: groupRideId.
+            endpoints.MapGet("/event/groupride/detail", (Func<HttpContext, Task<IResult>>)(context =>
+                WithEventAsync(context, data, tokens, "groupRideId", "GroupRide", (e, userId, p) => WireFormat.Json(ToWire(e, data)))));
+
+            // ApiOperationEventRegister.cs: eventid, password; a wrong password answers 403.
+            endpoints.MapPost("/event/register", (Func<HttpContext, Task<IResult>>)(context =>
+                WithEventAsync(context, data, tokens, "eventid", null, (e, userId, p) =>
+                {
+                    string password = (string)e["password"];
+                    if (!string.IsNullOrEmpty(password) && (!p.TryGetValue("password", out string given) || given != password))
+                    {
+                        return WireFormat.Error(StatusCodes.Status403Forbidden, WrongPasswordCode, "Wrong password");
+                    }
+                    if (!IsRegistered(e, userId))
+                    {
+                        e["racers"] ??= new JsonArray();
+                        e["racers"].AsArray().Add(userId);
+                    }
+                    return WireFormat.Json(JsonValue.Create(true));
+                })));
+
+            // ApiOperationEventUnregister.cs: eventid.
+            endpoints.MapPost("/event/unregister", (Func<HttpContext, Task<IResult>>)(context =>
+                WithEventAsync(context, data, tokens, "eventid", null, (e, userId, p) =>
+                {
+                    if (e["racers"] is JsonArray racers)
+                    {
+                        foreach (JsonNode node in racers.Where(r => (int)r == userId).ToList())
+                        {
+                            racers.Remove(node);
+                        }
+                    }
+                    return WireFormat.Json(JsonValue.Create(true));
+                })));
+        }
+
+        private static JsonObject ToWire(JsonObject e, DataStore data)
+        {
+            bool groupRide = (string)e["type"] == "GroupRide";
+            JsonObject route = data.Routes.OfType<JsonObject>().FirstOrDefault(r => (int)r["id"] == (int)e["routeId"]);
+            var wire = new JsonObject
+            {
+                ["id"] = (int)e["id"],
+                ["name"] = (string)e["name"],
+                ["type"] = groupRide ? "groupride" : "race",
+                ["status"] = "planned",
+                ["routeid"] = (int)e["routeId"],
+                ["distance"] = route == null ? 0 : (double)route["length"],
+                ["starttime"] = Started.AddMinutes((int?)e["startInMinutes"] ?? 60).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+                ["ownername"] = (string)e["ownername"],
+                ["capacity"] = (int?)e["capacity"] ?? 0,
+                ["passwordrequired"] = !string.IsNullOrEmpty((string)e["password"]),
+                ["laps"] = 1,
+                ["suitableforcycling"] = (bool?)e["cycling"] ?? false,
+                ["suitableforrunning"] = (bool?)e["running"] ?? false,
+                ["racers"] = new JsonArray((e["racers"] as JsonArray ?? new JsonArray()).Select(r =>
+                {
+                    JsonObject rider = data.FindUser((int)r);
+                    return (JsonNode)new JsonObject
+                    {
+                        ["userid"] = (int)r,
+                        ["name"] = (string)rider?["username"],
+                        ["status"] = "registered"
+                    };
+                }).ToArray())
+            };
+            if (groupRide)
+            {
+                foreach (string field in new[] { "mode", "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap", "magnetmodespline" })
+                {
+                    wire[field] = e[field]?.DeepClone();
+                }
+            }
+            return wire;
+        }
+
+        private static bool IsRegistered(JsonObject e, int userId)
+        {
+            return e["racers"] is JsonArray racers && racers.Any(r => (int)r == userId);
+        }
+
+        private static bool Flag(Dictionary<string, string> p, string name)
+        {
+            return p.TryGetValue(name, out string value) && value == "1";
+        }
+
+        private static int Int(Dictionary<string, string> p, string name)
+        {
+            return p.TryGetValue(name, out string value) && int.TryParse(value, out int number) ? number : 0;
+        }
+
+        private static async Task<IResult> WithEventAsync(HttpContext context, DataStore data, TokenIssuer tokens, string idName, string type,
+            Func<JsonObject, int, Dictionary<string, string>, IResult> handle)
+        {
+            JsonObject user = tokens.UserOf(context.Request);
+            if (user == null)
+            {
+                return TokenIssuer.Unauthorized();
+            }
+            Dictionary<string, string> p = await WireFormat.ReadParamsAsync(context.Request);
+            int id = p.TryGetValue(idName, out string text) && int.TryParse(text, out int number) ? number : 0;
+            lock (data.Sync)
+            {
+                JsonObject found = data.Events.OfType<JsonObject>().FirstOrDefault(e => (int)e["id"] == id);
+                if (found == null || (type != null && (string)found["type"] != type))
+                {
+                    return ApiErrors.NotFound("Event not found: " + id);
+                }
+                return handle(found, (int)user["id"], p);
+            }
+        }
+    }
+}

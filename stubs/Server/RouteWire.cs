@@ -1,0 +1,106 @@
+// Part of the servers' stand-in: writes the seed's routes in the legacy API's route JSON.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace Sydenor.Server
+{
+    /// <summary>
+    /// A seed route is {"id", "name", "length", "points": [{"lat", "lon", "elevation", "distance"}],
+    /// "cycling", "running", "categories", "countrycode", "rating", "ratings" (user id to stars),
+    /// "favouriteOf" (user ids), "multilap", "laplength", "lapupclimb", "splits", "record" (ms),
+    /// "video", "trial"}; the wire form is that of RouteDataFactory. The video moves at 8 m/s.
+    /// </summary>
+    public static class RouteWire
+    {
+        private const double VideoMetresPerSecond = 8;
+
+        public static bool IsFavourite(JsonObject route, int userId)
+        {
+            return route["favouriteOf"] is JsonArray users && users.Any(u => (int)u == userId);
+        }
+
+        public static bool Suits(JsonObject route, string sportFlag)
+        {
+            return (bool?)route[sportFlag == "suitableforrunning" ? "running" : "cycling"] ?? false;
+        }
+
+        public static JsonObject Info(JsonObject route, int userId, string origin)
+        {
+            int id = (int)route["id"];
+            JsonArray points = route["points"].AsArray();
+            double length = (double)route["length"];
+            double upclimb = 0;
+            double maxSlope = 0;
+            for (int i = 1; i < points.Count; i++)
+            {
+                double rise = (double)points[i]["elevation"] - (double)points[i - 1]["elevation"];
+                double run = (double)points[i]["distance"] - (double)points[i - 1]["distance"];
+                upclimb += Math.Max(0, rise);
+                maxSlope = Math.Max(maxSlope, run > 0 ? rise / run * 100 : 0);
+            }
+            double avgSlope = ((double)points[points.Count - 1]["elevation"] - (double)points[0]["elevation"]) / length * 100;
+            var videos = new JsonArray();
+            if ((bool?)route["video"] ?? false)
+            {
+                videos.Add(new JsonObject
+                {
+                    ["isoflow"] = false,
+                    ["quality"] = 720,
+                    ["url"] = origin + "/video/route-" + id + ".mp4",
+                    ["size"] = RouteEndpoints.VideoSize
+                });
+            }
+            JsonObject ratings = route["ratings"] as JsonObject;
+            return new JsonObject
+            {
+                ["id"] = id,
+                ["name"] = (string)route["name"],
+                ["countrycode"] = (string)route["countrycode"] ?? "CZ",
+                ["videoscreen"] = origin + "/cdn/routes/" + id + ".jpg",
+                ["profile"] = origin + "/cdn/routes/" + id + "-profile.png",
+                ["version"] = 1,
+                ["rating"] = (int?)route["rating"] ?? 0,
+                ["ratingcount"] = ratings == null ? 0 : ratings.Count,
+                ["length"] = length,
+                ["upclimb"] = (int)Math.Round(upclimb),
+                ["maxslope"] = Math.Round(maxSlope, 2),
+                ["avgslope"] = Math.Round(avgSlope, 2),
+                ["isfavourite"] = IsFavourite(route, userId),
+                ["videos"] = videos,
+                ["suitableforcycling"] = (bool?)route["cycling"] ?? false,
+                ["suitableforrunning"] = (bool?)route["running"] ?? false,
+                ["ismultilap"] = (bool?)route["multilap"] ?? false,
+                ["laplength"] = (double?)route["laplength"] ?? 0,
+                ["lapupclimb"] = (double?)route["lapupclimb"] ?? 0,
+                ["livesegmentscount"] = route["liveSegments"] is JsonArray segments ? segments.Count : 0,
+                ["estimatedtime"] = (int)(length / VideoMetresPerSecond),
+                ["onlineusers"] = 0
+            };
+        }
+
+        public static JsonObject Detail(JsonObject route, int userId, string origin)
+        {
+            JsonArray points = route["points"].AsArray();
+            return new JsonObject
+            {
+                ["route"] = Info(route, userId, origin),
+                ["geometry"] = new JsonArray(points.Select(p => (JsonNode)new JsonObject
+                {
+                    ["latitude"] = (double)p["lat"],
+                    ["longitude"] = (double)p["lon"],
+                    ["altitude"] = (double)p["elevation"],
+                    ["distance"] = (double)p["distance"]
+                }).ToArray()),
+                ["videopoints"] = new JsonArray(points.Select(p => (JsonNode)new JsonObject
+                {
+                    ["distance"] = (double)p["distance"],
+                    ["videotime"] = (double)p["distance"] / VideoMetresPerSecond * 1000
+                }).ToArray()),
+                ["splits"] = route["splits"]?.DeepClone() ?? new JsonArray(),
+                ["record"] = (double?)route["record"] ?? 0,
+                ["userrecord"] = 0
+            };
+        }
+    }
+}

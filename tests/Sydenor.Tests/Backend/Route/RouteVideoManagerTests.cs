@@ -1,0 +1,61 @@
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Info;
+using Sydenor.Backend.Route.Video;
+using Sydenor.Backend.User.Settings;
+using Xunit;
+
+namespace Sydenor.Tests.Backend.Route
+{
+    [Collection(ServerCollection.Name)]
+    public class RouteVideoManagerTests
+    {
+        public RouteVideoManagerTests(ServerFixture server)
+        {
+            server.UseServerIni();
+        }
+
+        [Fact]
+        public async Task ARouteVideoDownloadsWithProgressPausesResumesAndIsDeletedAndACancelledOneLeavesNothing()
+        {
+            SimpleContainer container = TestBackend.Start();
+            await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
+            RouteInfoData river = (await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(11)).RouteInfo;
+            var videos = container.GetInstance<RouteVideoManager>();
+
+            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
+            Assert.False(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
+            await Until(() => videos.GetVideoDownloadProgress(11).DownloadedBytes > 0);
+            videos.PauseVideoDownload(11);
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
+            RouteVideoDownloadProgress paused = videos.GetVideoDownloadProgress(11);
+            Assert.InRange(paused.DownloadedBytes, 1, paused.TotalBytes - 1);
+
+            Assert.True(videos.ResumeVideoDownloadAsync(11));
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Done);
+            Assert.True(videos.IsValidVideoFile(11));
+            Assert.Equal(river.Videos[0].Size, videos.GetVideoDownloadProgress(11).DownloadedBytes);
+            Assert.True(videos.DeleteVideo(11));
+            Assert.False(videos.ContainsVideoFile(11));
+
+            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
+            videos.CancelVideoDownload(11);
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Cancelled);
+            Assert.Equal(0, videos.GetVideoDownloadProgress(11).DownloadedBytes);
+            Assert.True(videos.DeleteVideo(11));
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                await Task.Delay(5);
+            }
+            Assert.True(condition(), "Not reached in 10 s");
+        }
+    }
+}

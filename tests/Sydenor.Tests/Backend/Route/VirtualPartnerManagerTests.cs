@@ -1,0 +1,44 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend.Route.VirtualPartner;
+using Sydenor.Backend.Training.Riders.VirtualPartner;
+using Sydenor.Backend.User;
+using Xunit;
+
+namespace Sydenor.Tests.Backend.Route
+{
+    [Collection(ServerCollection.Name)]
+    public class VirtualPartnerManagerTests
+    {
+        public VirtualPartnerManagerTests(ServerFixture server)
+        {
+            server.UseServerIni();
+        }
+
+        [Fact]
+        public async Task PartnersAreFoundByFilterTheOwnBestRideIsThePersonalBestAndTheChosenOnesAreKept()
+        {
+            SimpleContainer container = TestBackend.Start();
+            await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
+            var userManager = container.GetInstance<IUserManager>();
+            var partners = new VirtualPartnerManager(userManager);
+
+            var strong = await VirtualPartnerManager.GetVirtualPartners(11,
+                VirtualPartnerFilterHelper.Create("3.5", VirtualPartnerOrderBy.Time, VirtualPartnerOrderDirection.Ascending), 10, 0);
+            Assert.Equal(new[] { 7003, 7002 }, strong.Select(p => p.ActivityId));
+            Assert.Equal(3.5f, strong[0].AveragePowerPerKg);
+            var slow = await VirtualPartnerManager.GetVirtualPartners(11, VirtualPartnerFilterHelper.Create("eva"), 10, 0);
+            Assert.Equal(new[] { 7004 }, slow.Select(p => p.ActivityId));
+
+            VirtualPartnerData best = await partners.LoadPersonalBest(11, CancellationToken.None);
+            Assert.Equal(7002, best.ActivityId);
+            Assert.Equal(VirtualPartnerType.MyPersonalBest, best.Type);
+            Assert.Equal(RouteRecordMode.TimeTrial, best.RecordMode);
+
+            partners.SaveChosenVirtualPartners(11, strong.Concat(slow).ToList());
+            Assert.Equal(new[] { 7003, 7002, 7004 }, new VirtualPartnerManager(userManager).LoadChosenVirtualPartners(11).Select(p => p.ActivityId));
+        }
+    }
+}
