@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; other assets are not there yet.
+// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; art (sprites) is a blank placeholder.
 using System;
 using System.IO;
 
@@ -15,6 +15,10 @@ namespace UnityEngine
             if (typeof(T).IsAssignableFrom(typeof(TextAsset)))
             {
                 return LoadTextAsset(path) as T;
+            }
+            if (typeof(T) == typeof(Sprite))
+            {
+                return new Sprite { name = path } as T;
             }
             return null;
         }

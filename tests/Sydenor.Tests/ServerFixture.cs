@@ -22,7 +22,8 @@ namespace Sydenor.Tests
 
         /// <summary>
         /// Writes the server's ini (and any extra lines, which win over it) into the data folder,
-        /// removes the streaming-assets ini and loads AppConfig again.
+        /// removes the streaming-assets ini, loads AppConfig again and points the sign-in stand-in at
+        /// the server, as the Player does.
         /// </summary>
         public void UseServerIni(string extraLines = "")
         {
@@ -31,6 +32,7 @@ namespace Sydenor.Tests
             File.Delete(Path.Combine(Application.streamingAssetsPath, "sydenor.ini"));
             AppConfig.Clear();
             AppConfig.Load();
+            Firebase.FirebaseApp.ServiceUrl = new Uri(Host.BaseUrl);
         }
 
         public void Dispose()

@@ -3,6 +3,7 @@ using PeldaRia.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend;
+using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using UnityEngine;
 using I18n = Sydenor.I18n;
@@ -88,7 +89,7 @@ namespace Sydenor.UI.Device
                     return I18n.Settings.Get("devicesHeartRateSourceLabel");
                 case DeviceSourceType.CyclingPower:
                     // CyclingPower gets a different label on mobile than on other platforms.
-                    return UIScreenUtil.Platform() == UIPlatform.Mobile ? I18n.Settings.Get("smartTrainerPowerMeterOneLine") : I18n.Settings.Get("smartTrainerBikePowerMeterOneLine");
+                    return UIScreenUtil.Platform() == PlatformType.Mobile ? I18n.Settings.Get("smartTrainerPowerMeterOneLine") : I18n.Settings.Get("smartTrainerBikePowerMeterOneLine");
                 case DeviceSourceType.RunningPower:
                     return I18n.Settings.Get("devicesPowerSourceLabel");
                 case DeviceSourceType.CyclingSpeedToPower:

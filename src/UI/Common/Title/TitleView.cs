@@ -18,7 +18,7 @@ namespace Sydenor.UI.Common.Title
         /// </summary>
         public int GetHeight()
         {
-            if (UIScreenUtil.Platform() == UIPlatform.Desktop)
+            if (UIScreenUtil.Platform() == PlatformType.Desktop)
                 return 75;
             else
                 return 100;

@@ -36,7 +36,6 @@ namespace Sydenor.Tests.Backend.Challenge
             Assert.True((await challenges.GetFreshChallengesAsync()).Single(c => c.Id == 201).IsSigned);
 
             var trial = container.GetInstance<ITrialChallengeManager>();
-            trial.Init();
             TrialChallengeData challenge = await Until(() => trial.GetTrialChallenge());
             Assert.Equal(new[] { "first-workout", "ride-river-loop", "time-trial" }, challenge.Tasks.Select(t => t.Id));
             Assert.Equal(TrialChallengeTaskType.RideRoute, challenge.Tasks[1].TaskType);

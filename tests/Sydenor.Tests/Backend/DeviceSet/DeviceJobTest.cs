@@ -5,8 +5,10 @@ using System.Linq;
 using System.Threading;
 using ANT_Managed_Library;
 using Caliburn.Micro;
+using Sydenor.Backend;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.DeviceSet;
+using Sydenor.Backend.Feature;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.UI.Device;
@@ -38,7 +40,8 @@ namespace Sydenor.Tests.Backend.DeviceSet
 
         protected DeviceSetManager Start(UserData user)
         {
-            var manager = TestBackend.CreateDeviceSetManager(user);
+            container.GetInstance<UserContainer>().Configure(user, true, container.GetInstance<FeatureManager>());
+            var manager = container.GetInstance<DeviceSetManager>();
             managers.Add(manager);
             return manager;
         }
@@ -91,13 +94,9 @@ namespace Sydenor.Tests.Backend.DeviceSet
             AntStandIn.Reset();
         }
 
-        /// <summary>
-        /// The container, and the settings initialised as ContainerConfigurer.Start does.
-        /// </summary>
         private void StartBackend()
         {
             container = TestBackend.Start();
-            container.GetInstance<AppSettingsManager>().Init(null);
         }
 
         private void Stop()

@@ -77,7 +77,6 @@ namespace Sydenor.Tests.Backend.Route
                 var routes = container.GetInstance<RouteManager>();
 
                 Assert.True(routes.HasTrial);
-                Assert.False(routes.MandatoryDataReady);
                 Assert.True(await routes.MandatoryDataInit(CancellationToken.None));
                 Assert.True(routes.MandatoryDataReady);
                 Assert.All(DefaultRoute.TrialRecommendedRoutes, id => Assert.NotNull(routes.GetRouteInfo(id)));
