@@ -15,10 +15,16 @@ namespace Sydenor.Tests.Backend
     {
         public static SimpleContainer Start()
         {
+            return Start(out _);
+        }
+
+        public static SimpleContainer Start(out AppBootstrapper bootstrapper)
+        {
             AppBootstrapper.SystemConfig();
-            var bootstrapper = new StartedBootstrapper();
-            bootstrapper.Initialize();
-            return bootstrapper.StartedContainer;
+            var started = new StartedBootstrapper();
+            started.Initialize();
+            bootstrapper = started;
+            return started.StartedContainer;
         }
 
         /// <summary>
