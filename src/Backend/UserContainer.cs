@@ -205,8 +205,6 @@ namespace Sydenor.Backend
             // and is registered twice as a refreshable.
             Set<Utils.DateTimeHelper.IServerDateTimeProvider>(eventManager);
 
-            Set(new TrainingManager());
-
             // On unsupported platforms IapSubscriptionManager is never set, and its container
             // handler yields null.
             if (IapSubscriptionManager.IsCurrentPlatformSupported)
@@ -254,6 +252,8 @@ namespace Sydenor.Backend
             }
 
             Set(deviceSetManager);
+            // TrainingManager takes the DeviceSetManager when it is built, so it comes after it.
+            Set(new TrainingManager());
 
             RegisterRefreshables();
 

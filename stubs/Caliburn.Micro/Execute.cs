@@ -1,13 +1,16 @@
-// Stand-in for Caliburn.Micro's Execute: runs actions on the UI thread, which is the thread whose
-// SynchronizationContext the host hands in (the engine's main thread); without one, actions run at once.
+// Stand-in for Caliburn.Micro's Execute: runs actions on the UI thread, which is the engine's main thread while the host runs
+// its frame loop (or the thread whose SynchronizationContext the host hands in); with neither, actions run at once.
 using System;
 using System.Threading;
+using UnityEngine;
 
 namespace Caliburn.Micro
 {
     public static class Execute
     {
         private static SynchronizationContext uiContext;
+
+        private static SynchronizationContext Context => uiContext ?? FrameRunner.MainThread;
 
         public static void InitializeWithContext(SynchronizationContext context)
         {
@@ -16,13 +19,14 @@ namespace Caliburn.Micro
 
         public static void OnUIThread(Action action)
         {
-            if (uiContext == null || SynchronizationContext.Current == uiContext)
+            SynchronizationContext context = Context;
+            if (context == null || SynchronizationContext.Current == context)
             {
                 action();
                 return;
             }
             Exception error = null;
-            uiContext.Send(_ =>
+            context.Send(_ =>
             {
                 try
                 {
@@ -41,12 +45,13 @@ namespace Caliburn.Micro
 
         public static void BeginOnUIThread(Action action)
         {
-            if (uiContext == null)
+            SynchronizationContext context = Context;
+            if (context == null)
             {
                 action();
                 return;
             }
-            uiContext.Post(_ => action(), null);
+            context.Post(_ => action(), null);
         }
     }
 }

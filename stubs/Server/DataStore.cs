@@ -70,6 +70,16 @@ namespace Sydenor.Server
         /// </summary>
         public bool AcceptStorePurchases { get; set; }
 
+        /// <summary>
+        /// The bodies the analytics collect endpoint took (AnalyticsEndpoints), oldest first.
+        /// </summary>
+        public JsonArray AnalyticsCollected { get; } = new JsonArray();
+
+        /// <summary>
+        /// Set by a test: the collect endpoint answers as if it were not there.
+        /// </summary>
+        public bool AnalyticsDown { get; set; }
+
         public JsonArray DefaultFeatures
         {
             get { return root["defaultFeatures"].AsArray(); }
@@ -128,6 +138,14 @@ namespace Sydenor.Server
         public JsonArray Challenges
         {
             get { return root["challenges"].AsArray(); }
+        }
+
+        /// <summary>
+        /// Jerseys {"id", "name", "careerLevel"} (see ArEndpoints).
+        /// </summary>
+        public JsonArray Jerseys
+        {
+            get { return root["jerseys"].AsArray(); }
         }
 
         /// <summary>

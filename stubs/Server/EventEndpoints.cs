@@ -16,7 +16,8 @@ namespace Sydenor.Server
     /// ("Race" | "GroupRide"), "name", "routeId", "startInMinutes" (from the server's start),
     /// "capacity", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
     /// "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap",
-    /// "magnetmodespline"}; the wire form is that of EventDataFactory. All are planned.
+    /// "magnetmodespline", "virtualleader" (true: the leader is a recording, served under /cdn/events/)};
+    /// the wire form is that of EventDataFactory. All are planned.
     /// </summary>
     public static class EventEndpoints
     {
@@ -49,17 +50,17 @@ namespace Sydenor.Server
                     {
                         found = found.Take(limit);
                     }
-                    return WireFormat.Json(new JsonArray(found.Select(e => (JsonNode)ToWire(e, data)).ToArray()));
+                    return WireFormat.Json(new JsonArray(found.Select(e => (JsonNode)ToWire(e, data, context.Request)).ToArray()));
                 }
             });
 
             // ApiOperationGetOnlineRaceDetail.cs: raceid.
             endpoints.MapGet("/event/race/detail", (Func<HttpContext, Task<IResult>>)(context =>
-                WithEventAsync(context, data, tokens, "raceid", "Race", (e, userId, p) => WireFormat.Json(ToWire(e, data)))));
+                WithEventAsync(context, data, tokens, "raceid", "Race", (e, userId, p) => WireFormat.Json(ToWire(e, data, context.Request)))));
 
             // ApiOperationGetGroupRideDetail.cs: groupRideId.
             endpoints.MapGet("/event/groupride/detail", (Func<HttpContext, Task<IResult>>)(context =>
-                WithEventAsync(context, data, tokens, "groupRideId", "GroupRide", (e, userId, p) => WireFormat.Json(ToWire(e, data)))));
+                WithEventAsync(context, data, tokens, "groupRideId", "GroupRide", (e, userId, p) => WireFormat.Json(ToWire(e, data, context.Request)))));
 
             // ApiOperationEventRegister.cs: eventid, password; a wrong password answers 403.
             endpoints.MapPost("/event/register", (Func<HttpContext, Task<IResult>>)(context =>
@@ -91,9 +92,37 @@ namespace Sydenor.Server
                     }
                     return WireFormat.Json(JsonValue.Create(true));
                 })));
+
+            // VirtualGroupRideLeaderCdnOperation.cs: {"routeId", "timeseries"}, the series by
+            // attribute name as base64 of gzipped JSON; the leader rides "distancemeters" evenly in
+            // "durationseconds", a sample a second.
+            endpoints.MapGet("/cdn/events/{id:int}/leader.json", (int id) =>
+            {
+                lock (data.Sync)
+                {
+                    JsonObject e = data.Events.OfType<JsonObject>().FirstOrDefault(found => (int)found["id"] == id);
+                    if (!((bool?)e?["virtualleader"] ?? false))
+                    {
+                        return Results.NotFound();
+                    }
+                    int seconds = (int)e["durationseconds"];
+                    double metres = (double)e["distancemeters"];
+                    var series = new JsonObject
+                    {
+                        ["Distance"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)(metres * t / seconds)).ToArray()),
+                        ["Speed"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)(metres / seconds * 3.6)).ToArray()),
+                        ["Power"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)150).ToArray())
+                    };
+                    return WireFormat.Json(new JsonObject
+                    {
+                        ["routeId"] = (int)e["routeId"],
+                        ["timeseries"] = Convert.ToBase64String(ArEndpoints.Gzip(series.ToJsonString()))
+                    });
+                }
+            });
         }
 
-        private static JsonObject ToWire(JsonObject e, DataStore data)
+        private static JsonObject ToWire(JsonObject e, DataStore data, HttpRequest request)
         {
             bool groupRide = (string)e["type"] == "GroupRide";
             JsonObject route = data.Routes.OfType<JsonObject>().FirstOrDefault(r => (int)r["id"] == (int)e["routeId"]);
@@ -128,6 +157,10 @@ namespace Sydenor.Server
                 foreach (string field in new[] { "mode", "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap", "magnetmodespline" })
                 {
                     wire[field] = e[field]?.DeepClone();
+                }
+                if ((bool?)e["virtualleader"] ?? false)
+                {
+                    wire["virtualleaderurl"] = request.Scheme + "://" + request.Host + "/cdn/events/" + (int)e["id"] + "/leader.json";
                 }
             }
             return wire;

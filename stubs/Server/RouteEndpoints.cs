@@ -1,5 +1,5 @@
 // Part of the servers' stand-in: the route catalogue on the REST API, the riders count and the live
-// segments on the gateway, and the route video files.
+// segments on the gateway, the route video files, and the rides of the route's records.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -83,9 +83,10 @@ namespace Sydenor.Server
             endpoints.MapGet("/route/detail", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens,
                 (route, userId, p) => WireFormat.Json(RouteWire.Detail(route, userId, Origin(context.Request))))));
 
-            // ApiOperationGetRouteSplitResults.cs: one entry a split, no results yet.
+            // ApiOperationGetRouteSplitResults.cs: the route's "splitresults" (ms), else one entry a
+            // split with no results.
             endpoints.MapGet("/route/splitresults", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens,
-                (route, userId, p) => WireFormat.Json(new JsonArray((route["splits"] as JsonArray ?? new JsonArray())
+                (route, userId, p) => WireFormat.Json(route["splitresults"]?.DeepClone() as JsonArray ?? new JsonArray((route["splits"] as JsonArray ?? new JsonArray())
                     .Select(s => (JsonNode)new JsonObject { ["distance"] = (double)s["distance"], ["results"] = new JsonArray() }).ToArray())))));
 
             // ApiOperationGetRecommendedList.cs: the routes with a recorded best time, featured.
@@ -178,16 +179,6 @@ namespace Sydenor.Server
                 return WireFormat.Json(JsonValue.Create(true));
             })));
 
-            // ApiGatewayOperationRidersCount.cs: routeId; nobody rides on the stand-in.
-            endpoints.MapGet("/multiplayer/riders/count", (HttpContext context) =>
-            {
-                if (tokens.UserOf(context.Request) == null)
-                {
-                    return TokenIssuer.Unauthorized();
-                }
-                return WireFormat.Json(new JsonObject { ["count"] = 0 });
-            });
-
             // GetStravaLiveSegmentsApiOperation.cs: {"premiumUser", "segments"} of the route's
             // "liveSegments"; a route without any answers 400.
             endpoints.MapGet("/providers/strava/live-segments/routes/{routeId:int}", (HttpContext context, int routeId) =>
@@ -242,6 +233,43 @@ namespace Sydenor.Server
                     await Task.Delay(VideoChunkDelayMs, context.RequestAborted);
                 }
             });
+        }
+
+        /// <summary>
+        /// The ride of a route's record ("workoutid") in the wire form of ActivityEndpoints'
+        /// /workout/detail, or null: the route's length ridden evenly in "duration" at "speedavg"
+        /// and "poweravg", a sample a second. Call under the data's lock.
+        /// </summary>
+        public static JsonObject RecordRide(DataStore data, int workoutId)
+        {
+            foreach (JsonObject route in data.Routes.OfType<JsonObject>())
+            {
+                JsonObject record = (route["records"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(r => (int)r["workoutid"] == workoutId);
+                if (record == null)
+                {
+                    continue;
+                }
+                int seconds = (int)((double)record["duration"] / 1000);
+                double length = (double)route["length"];
+                var series = new Dictionary<string, Func<int, double>>
+                {
+                    ["2"] = t => 85,
+                    ["3"] = t => (double)record["speedavg"],
+                    ["4"] = t => (double)record["poweravg"],
+                    ["12"] = t => length * t / seconds
+                };
+                return new JsonObject
+                {
+                    ["id"] = workoutId,
+                    ["userId"] = (int?)data.FindUserByUsername((string)record["username"])?["id"] ?? 0,
+                    ["routeId"] = (int)route["id"],
+                    ["race"] = false,
+                    ["userWeight"] = (double)record["userweight"],
+                    ["timeseries"] = new JsonObject(series.Select(s => KeyValuePair.Create(s.Key,
+                        (JsonNode)new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)s.Value(t)).ToArray()))))
+                };
+            }
+            return null;
         }
 
         private static double WattKg(JsonObject record)

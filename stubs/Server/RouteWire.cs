@@ -9,7 +9,7 @@ namespace Sydenor.Server
     /// A seed route is {"id", "name", "length", "points": [{"lat", "lon", "elevation", "distance"}],
     /// "cycling", "running", "categories", "countrycode", "rating", "ratings" (user id to stars),
     /// "favouriteOf" (user ids), "multilap", "laplength", "lapupclimb", "splits", "record" (ms),
-    /// "video", "trial"}; the wire form is that of RouteDataFactory. The video moves at 8 m/s.
+    /// "video", "trial", "ar" (see ArEndpoints)}; the wire form is that of RouteDataFactory. The video moves at 8 m/s.
     /// </summary>
     public static class RouteWire
     {
@@ -67,6 +67,7 @@ namespace Sydenor.Server
                 ["maxslope"] = Math.Round(maxSlope, 2),
                 ["avgslope"] = Math.Round(avgSlope, 2),
                 ["isfavourite"] = IsFavourite(route, userId),
+                ["arfileurl"] = route["ar"] == null ? null : origin + "/cdn/ar/route-" + id + ".json.gz",
                 ["videos"] = videos,
                 ["suitableforcycling"] = (bool?)route["cycling"] ?? false,
                 ["suitableforrunning"] = (bool?)route["running"] ?? false,

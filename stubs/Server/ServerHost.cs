@@ -34,6 +34,7 @@ namespace Sydenor.Server
             var addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>();
             Port = new Uri(addresses.Addresses.First()).Port;
             sntp = new SntpServer(Port);
+            CompApp = app.Services.GetRequiredService<CompAppHubPhone>();
         }
 
         public int Port { get; }
@@ -47,6 +48,11 @@ namespace Sydenor.Server
         }
 
         public DataStore Data { get; }
+
+        /// <summary>
+        /// The companion app's side of the hub at /hub.
+        /// </summary>
+        public CompAppHubPhone CompApp { get; }
 
         /// <summary>
         /// The ini lines that point every server URL of AppConfig at this server.
@@ -69,6 +75,7 @@ namespace Sydenor.Server
             builder.WebHost.UseKestrelCore();
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
             builder.Services.AddRouting();
+            CompAppHubEndpoints.AddServices(builder.Services);
 
             WebApplication app = builder.Build();
             CommonEndpoints.UseSingleSlashes(app);
@@ -86,8 +93,13 @@ namespace Sydenor.Server
             AvatarEndpoints.Map(app, data, tokens);
             RouteEndpoints.Map(app, data, tokens);
             EventEndpoints.Map(app, data, tokens);
+            ArEndpoints.Map(app, data, tokens);
             ChallengeEndpoints.Map(app, data, tokens);
             RecombeeEndpoints.Map(app, data);
+            MultiplayerEndpoints.Map(app, data, tokens);
+            ActivityEndpoints.Map(app, data, tokens);
+            AnalyticsEndpoints.Map(app, data);
+            CompAppHubEndpoints.Map(app, tokens);
             CommonEndpoints.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();

@@ -140,7 +140,10 @@ namespace Sydenor.Server
                     case "password":
                         string username = Get(form, "username");
                         user = data.FindUserByEmail(username) ?? data.FindUserByUsername(username);
-                        string reason = CheckCredentials(data, user, Get(form, "password"));
+                        // A user whose "passwordResetRequired" is true must reset the password
+                        // before the legacy API gives tokens again.
+                        string reason = CheckCredentials(data, user, Get(form, "password"))
+                            ?? (IsFlagged(data, user, "passwordResetRequired") ? "PASSWORD_RESET_REQUIRED" : null);
                         if (reason != null)
                         {
                             return OAuth2Error(StatusCodes.Status400BadRequest, "invalid_grant", reason);
@@ -214,9 +217,14 @@ namespace Sydenor.Server
 
         private static bool IsDisabled(DataStore data, JsonObject user)
         {
+            return IsFlagged(data, user, "disabled");
+        }
+
+        private static bool IsFlagged(DataStore data, JsonObject user, string flag)
+        {
             lock (data.Sync)
             {
-                return (bool?)user["disabled"] == true;
+                return (bool?)user[flag] == true;
             }
         }
 

@@ -100,6 +100,7 @@ namespace UnityEngine
             }
             ExitCode = exitCode;
             IsQuitting = true;
+            FrameRunner.SendToAll("OnApplicationQuit");
             quitting?.Invoke();
         }
 
@@ -108,6 +109,12 @@ namespace UnityEngine
         {
             absoluteURL = url;
             deepLinkActivated?.Invoke(url);
+        }
+
+        // Host side: the player goes to the background (true) or comes back (false), as the operating system would tell it.
+        public static void SetPaused(bool paused)
+        {
+            FrameRunner.SendToAll("OnApplicationPause", paused);
         }
 
         // Host side: reports low memory as the operating system would.

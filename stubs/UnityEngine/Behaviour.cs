@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Behaviour: a component that can be switched on and off.
+// Stand-in for the Unity engine's Behaviour: a component that can be switched on and off (a script hears of it: OnEnable, OnDisable).
 namespace UnityEngine
 {
     public class Behaviour : Component
@@ -8,9 +8,20 @@ namespace UnityEngine
         public bool enabled
         {
             get => isEnabled;
-            set => isEnabled = value;
+            set
+            {
+                if (isEnabled != value)
+                {
+                    isEnabled = value;
+                    EnabledChanged();
+                }
+            }
         }
 
         public bool isActiveAndEnabled => isEnabled && gameObject != null && gameObject.activeInHierarchy;
+
+        internal virtual void EnabledChanged()
+        {
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's GameObject: a named node of the scene tree holding components, active or not.
+// Stand-in for the Unity engine's GameObject: a named node of the scene tree holding components, active or not (its scripts hear of it: Awake, OnEnable, OnDisable).
 using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
@@ -66,7 +66,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            if (active == value)
+            {
+                return;
+            }
+            bool wasActive = activeInHierarchy;
             active = value;
+            if (wasActive != activeInHierarchy)
+            {
+                RefreshBehaviours();
+            }
         }
 
         public static GameObject Find(string name)
@@ -123,6 +132,7 @@ namespace UnityEngine
             if (component is MonoBehaviour behaviour)
             {
                 MonoBehaviour.Live.Add(behaviour);
+                behaviour.Refresh();
             }
             return component;
         }
@@ -216,6 +226,19 @@ namespace UnityEngine
             components.Remove(component);
         }
 
+        // The object's place in the active hierarchy changed: its scripts and those below it wake, are enabled or are disabled.
+        internal void RefreshBehaviours()
+        {
+            foreach (Component c in components.ToArray())
+            {
+                (c as MonoBehaviour)?.Refresh();
+            }
+            foreach (Transform child in transform)
+            {
+                child.gameObject.RefreshBehaviours();
+            }
+        }
+
         internal override void DestroyObject()
         {
             foreach (Transform child in transform.Children())
@@ -224,6 +247,10 @@ namespace UnityEngine
                 {
                     child.gameObject.DestroyObject();
                 }
+            }
+            foreach (Component c in components.ToArray())
+            {
+                (c as MonoBehaviour)?.SendDestroyMessages();
             }
             // Flag the object first so that its components see they go with it.
             base.DestroyObject();

@@ -89,14 +89,12 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original);
+            return (T)Clone(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            T copy = (T)Clone(original);
-            TransformOf(copy)?.SetParent(parent, false);
-            return copy;
+            return (T)Clone(original, t => t.SetParent(parent, false));
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -106,9 +104,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            T copy = (T)Clone(original);
-            Transform t = TransformOf(copy);
-            if (t != null)
+            return (T)Clone(original, t =>
             {
                 if (parent != null)
                 {
@@ -116,8 +112,7 @@ namespace UnityEngine
                 }
                 t.position = position;
                 t.rotation = rotation;
-            }
-            return copy;
+            });
         }
 
         // Destroys this object now; GameObject and Component take their part of the tree with them.
@@ -166,16 +161,8 @@ namespace UnityEngine
             return isDestroyed ? "null" : name + " (" + GetType().FullName + ")";
         }
 
-        private static Transform TransformOf(Object obj)
-        {
-            if (obj is GameObject go)
-            {
-                return go.transform;
-            }
-            return (obj as Component)?.transform;
-        }
-
-        private static Object Clone(Object original)
+        // The copy of a GameObject tree is filled in and placed by place before its scripts wake, as Unity's copies are.
+        private static Object Clone(Object original, Action<Transform> place)
         {
             if (original is null || original.isDestroyed)
             {
@@ -199,12 +186,19 @@ namespace UnityEngine
                     CopyFields((Component)pair.Key, c, map);
                 }
             }
+            place?.Invoke(root.transform);
+            root.SetActive(sourceObject.activeSelf);
             return map[original];
         }
 
         private static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
         {
             GameObject copy = new GameObject(source.name);
+            if (parent == null)
+            {
+                // Inactive until filled in, so that no script of the copy wakes before Clone is done.
+                copy.SetActive(false);
+            }
             map[source] = copy;
             if (source.transform.GetType() != typeof(Transform))
             {
@@ -230,7 +224,10 @@ namespace UnityEngine
             {
                 CloneTree(child.gameObject, copy.transform, map);
             }
-            copy.SetActive(source.activeSelf);
+            if (parent != null)
+            {
+                copy.SetActive(source.activeSelf);
+            }
             return copy;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; art (sprites) is a blank placeholder.
+// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; art (sprites, textures, fonts) is a blank placeholder.
 using System;
 using System.IO;
 
@@ -19,6 +19,14 @@ namespace UnityEngine
             if (typeof(T) == typeof(Sprite))
             {
                 return new Sprite { name = path } as T;
+            }
+            if (typeof(T) == typeof(Texture2D) || typeof(T) == typeof(Texture))
+            {
+                return new Texture2D(1, 1) { name = path } as T;
+            }
+            if (typeof(T) == typeof(TMPro.TMP_FontAsset))
+            {
+                return new TMPro.TMP_FontAsset { name = path } as T;
             }
             return null;
         }

@@ -95,6 +95,7 @@ namespace UnityEngine
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
             newParent?.children.Add(this);
@@ -103,6 +104,10 @@ namespace UnityEngine
                 position = worldPosition;
                 rotation = worldRotation;
                 localScaleValue = newParent == null ? worldScale : Divide(worldScale, newParent.lossyScale);
+            }
+            if (wasActive != gameObject.activeInHierarchy)
+            {
+                gameObject.RefreshBehaviours();
             }
         }
 

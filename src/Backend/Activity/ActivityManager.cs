@@ -55,6 +55,7 @@ namespace Sydenor.Backend.Activity
 
         public void StartImport(ActivityData activity)
         {
+            importQueue.Remove(activity.LocalId);
             ImportAsync(activity);
         }
 

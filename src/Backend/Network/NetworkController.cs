@@ -54,7 +54,7 @@ namespace Sydenor.Backend.Network
      *       of each (userId, splitIndex).
      *   3 RequestSplitResults (ReliableOrdered): short splitIndex.
      * server -> client
-     *  10 Welcome: ushort netId of this client (0 for a watcher).
+     *  10 Welcome: ushort netId of this client (0 for a watcher), byte connectionLimitation (0 None).
      *  11 RiderConnected: ushort netId, RiderInfo.
      *  12 RiderDisconnected: ushort netId.
      *  13 RidersRuntimeData (Unreliable): byte count, then count records of 18 bytes:

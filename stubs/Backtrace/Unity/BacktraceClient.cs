@@ -22,6 +22,11 @@ namespace Backtrace.Unity
 
         public List<BacktraceReport> Reports { get; } = new List<BacktraceReport>();
 
+        /// <summary>
+        /// Every report that any client kept, oldest first, for a test to read.
+        /// </summary>
+        public static List<BacktraceReport> AllReports { get; } = new List<BacktraceReport>();
+
         public void SetAttributes(Dictionary<string, string> values)
         {
             foreach (var pair in values)
@@ -58,6 +63,10 @@ namespace Backtrace.Unity
             lock (Reports)
             {
                 Reports.Add(report);
+            }
+            lock (AllReports)
+            {
+                AllReports.Add(report);
             }
         }
     }

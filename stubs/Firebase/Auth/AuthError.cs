@@ -8,6 +8,7 @@ namespace Firebase.Auth
         InvalidCredential,
         InvalidEmail,
         MissingEmail,
+        MissingPassword,
         TooManyRequests,
         UserDisabled,
         UserNotFound,

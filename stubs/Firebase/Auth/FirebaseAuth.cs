@@ -48,12 +48,12 @@ namespace Firebase.Auth
 
         public Task<FirebaseUser> SignInWithEmailAndPasswordAsync(string email, string password)
         {
-            return SignInAsync("signin", new JsonObject { ["email"] = email, ["password"] = password });
+            return RefuseEmpty(email, password) ?? SignInAsync("signin", new JsonObject { ["email"] = email, ["password"] = password });
         }
 
         public Task<FirebaseUser> CreateUserWithEmailAndPasswordAsync(string email, string password)
         {
-            return SignInAsync("signup", new JsonObject { ["email"] = email, ["password"] = password });
+            return RefuseEmpty(email, password) ?? SignInAsync("signup", new JsonObject { ["email"] = email, ["password"] = password });
         }
 
         public Task<FirebaseUser> SignInWithCustomTokenAsync(string token)
@@ -84,6 +84,23 @@ namespace Firebase.Auth
             }
             CurrentUser = null;
             StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The service is not asked when the email or the password is empty: the sign-in fails at
+        /// once with MissingEmail or MissingPassword. Null when both are given.
+        /// </summary>
+        private static Task<FirebaseUser> RefuseEmpty(string email, string password)
+        {
+            if (string.IsNullOrEmpty(email))
+            {
+                return Task.FromException<FirebaseUser>(new FirebaseException((int)AuthError.MissingEmail, "Empty email is not allowed."));
+            }
+            if (string.IsNullOrEmpty(password))
+            {
+                return Task.FromException<FirebaseUser>(new FirebaseException((int)AuthError.MissingPassword, "Empty password is not allowed."));
+            }
+            return null;
         }
 
         private async Task<FirebaseUser> SignInAsync(string path, JsonObject body)

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Sydenor.Backend;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.User.Settings;
@@ -35,6 +36,8 @@ namespace Sydenor.Tests.Backend.Event
             GroupRideData ride = await events.GetGroupRideDetailFromApi(102, none);
             Assert.Equal(GroupRideMode.Magnet, ride.Mode);
             Assert.Equal(2, ride.MagnetModeSpline.Count);
+            Assert.Equal(12, ride.VirtualLeaderData.RouteId);
+            Assert.Equal(3000, ride.VirtualLeaderData.TimeSeries[SydenorAttribute.Distance].Last());
 
             await Assert.ThrowsAnyAsync<ApiErrorException>(() => events.Register(race, "sprint", none));
             Assert.Empty(race.RacerIds);

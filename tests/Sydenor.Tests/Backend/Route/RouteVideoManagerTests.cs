@@ -5,7 +5,9 @@ using Caliburn.Micro;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Video;
+using Sydenor.Backend.Settings;
 using Sydenor.Backend.User.Settings;
+using Sydenor.Backend.Utils.IO;
 using Xunit;
 
 namespace Sydenor.Tests.Backend.Route
@@ -45,6 +47,30 @@ namespace Sydenor.Tests.Backend.Route
             videos.CancelVideoDownload(11);
             await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Cancelled);
             Assert.Equal(0, videos.GetVideoDownloadProgress(11).DownloadedBytes);
+            Assert.True(videos.DeleteVideo(11));
+        }
+
+        /// <summary>
+        /// The route screen refuses a download larger than this free space (its dialog waits for
+        /// the UI step): the drive's free space less what started downloads still need.
+        /// </summary>
+        [Fact]
+        public async Task TheFreeSpaceForAVideoKeepsWhatAPausedDownloadStillNeeds()
+        {
+            SimpleContainer container = TestBackend.Start();
+            await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
+            RouteInfoData river = (await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(11)).RouteInfo;
+            var videos = container.GetInstance<RouteVideoManager>();
+            Func<long> drive = () => FilesystemUtils.GetFreeSpace(AppConfig.LargeDataDir, AppConfig.KeepDriveSpaceBytes);
+
+            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
+            await Until(() => videos.GetVideoDownloadProgress(11).DownloadedBytes > 0);
+            videos.PauseVideoDownload(11);
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
+            long needed = river.Videos[0].Size - videos.GetVideoDownloadProgress(11).DownloadedBytes;
+            Assert.InRange(needed, 1, river.Videos[0].Size - 1);
+            // Other programs write to the drive too: compare while its free space stands still.
+            await Until(() => drive() is long before && before - videos.GetFreeSpaceForVideoDownload() == needed && drive() == before);
             Assert.True(videos.DeleteVideo(11));
         }
 

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Sydenor.Backend;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User;
@@ -18,7 +19,7 @@ namespace Sydenor.Tests.Backend.Route
         }
 
         [Fact]
-        public async Task PartnersAreFoundByFilterTheOwnBestRideIsThePersonalBestAndTheChosenOnesAreKept()
+        public async Task PartnersAreFoundByFilterTheOwnBestRideIsThePersonalBestAndTheChosenOnesAreKeptAndRidden()
         {
             SimpleContainer container = TestBackend.Start();
             await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
@@ -39,6 +40,14 @@ namespace Sydenor.Tests.Backend.Route
 
             partners.SaveChosenVirtualPartners(11, strong.Concat(slow).ToList());
             Assert.Equal(new[] { 7003, 7002, 7004 }, new VirtualPartnerManager(userManager).LoadChosenVirtualPartners(11).Select(p => p.ActivityId));
+            VirtualPartnerResult rides = await partners.LoadVirtualPartnersAndActivities(11, CancellationToken.None);
+            Assert.True(rides.IsValid);
+            Assert.Equal(new[] { 7002, 7003, 7004 }, rides.Data.Select(r => r.Value.Id).OrderBy(id => id));
+            foreach (var ride in rides.Data)
+            {
+                var distance = ride.Value.Timeseries[SydenorAttribute.Distance];
+                Assert.Equal((ride.Key.Duration.TotalSeconds, 4000.0), (distance.Count - 1.0, distance.Last()));
+            }
         }
     }
 }

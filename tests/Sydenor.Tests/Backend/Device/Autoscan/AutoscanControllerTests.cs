@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Caliburn.Micro;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.User;
@@ -13,12 +14,15 @@ namespace Sydenor.Tests.Backend.Device.Autoscan
     [Collection(ServerCollection.Name)]
     public class AutoscanControllerTests : DeviceJobTest
     {
+        private readonly ServerFixture server;
+
         public AutoscanControllerTests(ServerFixture server) : base(server)
         {
+            this.server = server;
         }
 
         /// <summary>
-        /// The autoscan analytics (AutoscanAnalytics) does not compile yet, so none is passed.
+        /// The autoscan analytics is the container's, as the parameterless start takes it.
         /// </summary>
         [Fact]
         public void AutoscanSetsTheTrainerAndTheStrapAndReportsItsPhases()
@@ -31,7 +35,7 @@ namespace Sydenor.Tests.Backend.Device.Autoscan
                 var done = new ManualResetEventSlim();
                 var phases = new List<AutoscanProgress>();
 
-                var autoscan = new AutoscanController(done.Set, AutoscanStartFromType.ConnectSensor, manager, null);
+                var autoscan = new AutoscanController(done.Set, AutoscanStartFromType.ConnectSensor, manager, IoC.Get<IAutoscanAnalytics>());
                 WaitUntil(() =>
                 {
                     if (phases.LastOrDefault() != autoscan.Progress)
@@ -48,6 +52,13 @@ namespace Sydenor.Tests.Backend.Device.Autoscan
                 Assert.Same(set.PowerSource, set.CadenceSource);
                 Assert.Same(set.PowerSource, set.ResistanceController.Device);
                 Assert.Equal(StrapMaker, set.HeartRateSource.SourceDevices.Single().DeviceHwData.Manufacturer);
+                WaitUntil(() =>
+                {
+                    lock (server.Host.Data.Sync)
+                    {
+                        return server.Host.Data.AnalyticsCollected.Any(b => b["events"][0]["name"].ToString() == AutoscanAnalytics.EventName);
+                    }
+                }, "the autoscan event at the collect endpoint");
             }
             finally
             {

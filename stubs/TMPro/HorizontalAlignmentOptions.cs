@@ -1,0 +1,13 @@
+// Stand-in for TextMesh Pro's HorizontalAlignmentOptions: the horizontal part of a text's alignment (the low byte of TextAlignmentOptions).
+namespace TMPro
+{
+    public enum HorizontalAlignmentOptions
+    {
+        Left = 0x1,
+        Center = 0x2,
+        Right = 0x4,
+        Justified = 0x8,
+        Flush = 0x10,
+        Geometry = 0x20
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for TextMesh Pro's VerticalAlignmentOptions: the vertical part of a text's alignment (the high byte of TextAlignmentOptions).
+namespace TMPro
+{
+    public enum VerticalAlignmentOptions
+    {
+        Top = 0x100,
+        Middle = 0x200,
+        Bottom = 0x400,
+        Baseline = 0x800,
+        Geometry = 0x1000,
+        Capline = 0x2000
+    }
+}

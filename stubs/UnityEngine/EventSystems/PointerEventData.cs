@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's PointerEventData: what a pointer (mouse or touch) event carries.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem)
+            : base(eventSystem)
+        {
+        }
+
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public InputButton button { get; set; } = InputButton.Left;
+    }
+}
