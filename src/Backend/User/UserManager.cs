@@ -202,6 +202,7 @@ namespace Sydenor.Backend.User
             }
 
             var hasNewerLocalData = false;
+            UserData merged;
             lock (userLock)
             {
                 // Local edits are newer, so only the locally editable fields are copied onto the
@@ -215,12 +216,14 @@ namespace Sydenor.Backend.User
                 user = response;
                 UpdateUserSubscriptionTimestamp();
                 userDao.Save(user);
+                merged = user;
             }
 
             if (hasNewerLocalData)
             {
-                // Sends the merged user back to the server in the background, outside the lock.
-                _ = Task.Run(() => SendUserUpdate(user));
+                // Sends the merged user back to the server in the background, outside the lock;
+                // a later refresh may replace the user field before the task runs.
+                _ = Task.Run(() => SendUserUpdate(merged));
             }
             
             if (log.IsDebugEnabled)
