@@ -16,5 +16,11 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
 
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
+
+        public Color backgroundColor { get; set; }
+
+        public bool orthographic { get; set; }
+
+        public RenderTexture targetTexture { get; set; }
     }
 }

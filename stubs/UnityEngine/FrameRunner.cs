@@ -30,7 +30,7 @@ namespace UnityEngine
         internal static SynchronizationContext MainThread => installed ? context : null;
 
         // Runs one frame on the calling thread: Time moves on, the posted work runs, then Start, FixedUpdate, Update, Invoke calls,
-        // coroutines, LateUpdate, coroutines waiting for the end of the frame, and what Destroy was given is destroyed.
+        // coroutines, LateUpdate, coroutines waiting for the end of the frame, what Destroy was given is destroyed, and the keys pressed or released in the frame go back to plain held or not.
         public static void RunFrame()
         {
             SynchronizationContext outer = SynchronizationContext.Current;
@@ -55,6 +55,7 @@ namespace UnityEngine
                 ForEachLive(b => b.RunMessage("LateUpdate"));
                 ForEachLive(b => b.RunCoroutines(true));
                 Object.ProcessDestroyQueue();
+                Input.EndFrame();
             }
             finally
             {

@@ -40,6 +40,8 @@ namespace UnityEngine
 
         public Vector2 size => new Vector2(width, height);
 
+        public Vector2 position => new Vector2(x, y);
+
         public bool Contains(Vector2 point)
         {
             return point.x >= Math.Min(xMin, xMax) && point.x < Math.Max(xMin, xMax)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; art (sprites, textures, fonts) is a blank placeholder.
+// Stand-in for the Unity engine's Resources: text assets read from the Resources folder beside the program; art (sprites, textures, fonts) and sounds are a blank placeholder.
 using System;
 using System.IO;
 
@@ -27,6 +27,10 @@ namespace UnityEngine
             if (typeof(T) == typeof(TMPro.TMP_FontAsset))
             {
                 return new TMPro.TMP_FontAsset { name = path } as T;
+            }
+            if (typeof(T) == typeof(AudioClip))
+            {
+                return new AudioClip { name = path } as T;
             }
             return null;
         }

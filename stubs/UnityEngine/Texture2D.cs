@@ -8,5 +8,31 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+            : this(width, height)
+        {
+        }
+
+        public TextureWrapMode wrapMode { get; set; }
+
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+        // Pixels written by the code are not kept either: nothing is drawn.
+        public void SetPixel(int x, int y, Color color)
+        {
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+        }
+
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+        {
+        }
+
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        {
+        }
     }
 }

@@ -5,18 +5,28 @@ using System.Threading;
 using System.Threading.Tasks;
 using ANT_Managed_Library;
 using Sydenor.Backend;
+using PeldaRia.AR;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Device;
+using Sydenor.Backend.Event;
+using Sydenor.Backend.LiveSegment;
+using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Training;
+using Sydenor.Backend.Training.GroupRide;
+using Sydenor.Backend.Training.LiveSegment;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.Training.Riders.Checkers;
 using Sydenor.Backend.Training.Route;
+using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Workout;
+using Sydenor.UI.Training.GhostRiders;
+using Sydenor.UI.Training.LiveSegment;
+using UnityEngine;
 using Xunit;
 
 namespace Sydenor.Tests.Backend.Training
@@ -67,26 +77,133 @@ namespace Sydenor.Tests.Backend.Training
         }
 
         [Fact]
-        public async Task AVirtualPartnerReplaysItsRecordedRideBesideTheRider()
+        public async Task AChosenVirtualPartnerReplaysItsRecordedRideBesideTheRider()
         {
             TrainingManager trainings = await SignInWithTrainerAsync(300);
             var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(11);
-            VirtualPartnerData partner = (await VirtualPartnerManager.GetVirtualPartners(11, VirtualPartnerFilterHelper.Create("tomas"), 1, 0)).Single();
+            var partners = new VirtualPartnerManager(container.GetInstance<IUserManager>());
+            partners.SaveChosenVirtualPartners(11, (await VirtualPartnerManager.GetVirtualPartners(11, VirtualPartnerFilterHelper.Create("tomas"), 1, 0)).ToList());
+            var (partner, ride) = (await partners.LoadVirtualPartnersAndActivities(11, CancellationToken.None)).Data.Single();
             var training = trainings.CreateRouteTraining(route, SportProfile.Cycling, BikeType.Road, false, Guid.NewGuid());
-            var recorded = Enumerable.Range(1, 400).Select(s => s * 10.0).ToList();
-            var ride = new ActivityApiData { UserWeight = 80, Timeseries = new Dictionary<SydenorAttribute, List<double>> { { SydenorAttribute.Distance, recorded } } };
             training.AddVirtualRider(new VirtualRider(new VirtualRiderSettings
             {
-                Sport = SportProfile.Cycling, BikeType = BikeType.Road, Weight = 80, Route = training.Route, PartnerData = partner, ActivityData = ride
+                Sport = SportProfile.Cycling, BikeType = BikeType.Road, Weight = ride.UserWeight, Route = training.Route, PartnerData = partner, ActivityData = ride
             }));
             var replay = training.VirtualRiders.Values.Single();
             training.Start();
 
             Ride(training.Update, () => training.Time >= 30.5);
             Assert.Equal("tomas.berg", replay.NameShort);
-            Assert.Equal(305, replay.RouteDistance, 6);
-            Assert.Equal(10, replay.Speed);
+            // Tomas rode the 4000 m evenly in 420 s; the replay starts with a sample at 0 m.
+            Assert.Equal(4000 * 29.5 / 420, replay.RouteDistance, 6);
             Assert.NotEqual(replay.Id, training.MainRider.Id);
+        }
+
+        [Fact]
+        public async Task GhostRidersKeepBesideTheRiderAndTheLastGoWhenFewerAreWanted()
+        {
+            TrainingManager trainings = await SignInWithTrainerAsync(200);
+            var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(11);
+            var training = trainings.CreateRouteTraining(route, SportProfile.Cycling, BikeType.Road, false, Guid.NewGuid());
+            var ghosts = new GhostRiders(training) { GhostRidersCount = 3 };
+            training.Start();
+
+            Ride(() => { training.Update(); ghosts.Update(); }, () => training.Time >= 120);
+            Assert.Equal(3, training.GhostRiders.Count);
+            Assert.All(training.GhostRiders.Values, ghost =>
+            {
+                Assert.InRange(ghost.RouteDistance - training.MainRider.RouteDistance, -30, 30);
+                Assert.InRange(ghost.Power, 160, 240);
+            });
+            var first = training.GhostRiders.Keys.Min();
+            ghosts.GhostRidersCount = 1;
+            ghosts.Update();
+            Assert.Equal(new[] { first }, training.GhostRiders.Keys);
+        }
+
+        [Fact]
+        public async Task AStravaSegmentRiderReplaysTheQueensEffortFromTheSegmentStart()
+        {
+            TrainingManager trainings = await SignInWithTrainerAsync(300);
+            var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(12);
+            LiveSegmentItem climb = (await container.GetInstance<ILiveSegmentManager>().GetLiveSegmentsAsync(12)).Segments.Single();
+            var training = trainings.CreateRouteTraining(route, SportProfile.Cycling, BikeType.Road, false, Guid.NewGuid());
+            var segment = new TrainingLiveSegment { Data = climb, StartDistance = training.Route.FindClosestPoint(climb.Start.Latitude, climb.Start.Longitude, out _) };
+            training.Start();
+
+            // As the screen's live segments controller does when the rider enters the segment.
+            Ride(training.Update, () => training.MainRider.RouteDistance > segment.StartDistance);
+            StravaRider queen = StravaRidersFactory.CreateQom(training.MainRider, segment, 30);
+            training.AddStravaRider(queen);
+            queen.TrainingTimeAtSegmentStart = training.Time;
+            queen.ControlledBySegment = true;
+            var start = training.Time;
+            Ride(training.Update, () => training.Time >= start + 70);
+            Assert.Equal(("QOM", "Eva"), (queen.NameShort, queen.NameLong));
+            Assert.Equal(segment.StartDistance + 500, queen.RouteDistance, 6);
+            Ride(training.Update, () => queen.IsAtSegmentFinish);
+            Assert.Equal(start + 140, training.Time, 6);
+        }
+
+        [Fact]
+        public async Task DraftingBehindARiderLowersTheAirResistanceTheTrainerSets()
+        {
+            TrainingManager trainings = await SignInWithTrainerAsync(300);
+            var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(11);
+            var training = trainings.CreateRouteTraining(route, SportProfile.Cycling, BikeType.Road, false, Guid.NewGuid());
+            RouteRider rider = training.MainRider;
+            GhostRider ahead = GhostRidersFactory.CreateRiders(rider.Ftp, rider.Weight, training.Route, 0, 1).Single();
+            ahead.RouteDistance = 3;
+            ahead.Power = 300;
+            training.AddGhostRider(ahead);
+            var lanes = new GameObject().AddComponent<Lanes>();
+            var drafting = rider.DraftingController;
+            // As the training screen does each frame once the riders stand on the AR lanes.
+            Action update = () =>
+            {
+                training.Update();
+                lanes.Place(training.AllRiders);
+                drafting.Update(training.Route.GetSlope(rider.RouteDistance), rider.Speed, lanes);
+            };
+            training.Start();
+
+            Ride(update, () => training.Time >= 5);
+            Assert.InRange(drafting.Distance, 1.5, 3.5);
+            Assert.True(drafting.Factor > 0.2 && drafting.PowerSaving > 0);
+            var slope = training.Route.GetSlope(rider.RouteDistance);
+            // Drafting takes up to 35 % off the air resistance.
+            // A frame retries a command that the trainer has not taken yet.
+            WaitUntil(() => { update(); return AntStandIn.Trainer.WindResistanceCoefficient < rider.PhysicalModel.GetCw(slope) - 0.05; }, "the drafted air resistance");
+
+            training.RemoveGhostRider(ahead.Id);
+            Ride(update, () => training.Time >= 8);
+            Assert.False(drafting.IsDraftingActive);
+            WaitUntil(() => { update(); return Math.Abs(AntStandIn.Trainer.WindResistanceCoefficient - rider.PhysicalModel.GetCw(slope)) < 0.01; }, "the full air resistance");
+        }
+
+        [Fact]
+        public async Task AMagnetGroupRideEasesTheRiderAndTheTrainerByTheTimeGapToTheVirtualLeader()
+        {
+            TrainingManager trainings = await SignInWithTrainerAsync(150);
+            var events = container.GetInstance<EventManager>();
+            await events.SynchronizeServerTimeAsync();
+            GroupRideData groupRide = await events.GetGroupRideDetailFromApi(102, CancellationToken.None);
+            var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(groupRide.RouteId);
+            var training = trainings.CreateGroupRiderTraining(route, groupRide, BikeType.Road, Guid.NewGuid());
+            training.AddVirtualRider(new VirtualGroupRider(new VirtualGroupRiderSettings(groupRide, training.Route)));
+            groupRide.StartTimeUtc = events.ServerTimeUtc;
+            Assert.True(training.Start());
+
+            Ride(training.Update, () => training.Time >= 60);
+            GroupRideReality reality = training.RideReality;
+            // The leader rides 3000 m evenly in 360 s, its replay a second behind from the start.
+            Assert.InRange(training.LeaderRouteDistance(), 59 * 3000 / 360.0, 59.5 * 3000 / 360);
+            Assert.InRange(reality.TimeGap, 3, 19);
+            // The ride's spline: full force up to 2 s behind, a tenth at 20 s.
+            Assert.Equal(1 - 0.9 * (reality.TimeGap - 2) / 18, reality.ForceReductionCoefficient, 6);
+            var slope = training.Route.GetSlope(training.MainRider.RouteDistance);
+            var crr = training.MainRider.PhysicalModel.RollingResistanceCoefficient;
+            WaitUntil(() => { training.Update(); return Math.Abs(AntStandIn.Trainer.Grade / 100 - ((slope + crr) * reality.ForceReductionCoefficient - crr)) < 0.002; }, "the eased slope");
         }
 
         [Fact]
@@ -165,6 +282,47 @@ namespace Sydenor.Tests.Backend.Training
             Ride(ride.Update, () => ride.Time >= 61);
             // Anna's 1-minute peak of 300 W lies between 296 W (189) and 323 W (198), less 12 %.
             Assert.Equal((189 + 9 * 4 / 27.0) * 0.88, ride.MainRider.EstimatedFtp, 6);
+        }
+
+        /// <summary>
+        /// The training screen's ghost riders controller: the riders join and leave the training.
+        /// </summary>
+        private sealed class GhostRiders : BaseGhostRidersController
+        {
+            public GhostRiders(RouteTraining training) : base(training, true)
+            {
+            }
+
+            protected override BaseRouteRider MainRider => ((RouteTraining)training).MainRider;
+
+            protected override void AddGhostRider(GhostRider rider) => ((RouteTraining)training).AddGhostRider(rider);
+
+            protected override void RemoveGhostRider(int riderId) => ((RouteTraining)training).RemoveGhostRider(riderId);
+        }
+
+        /// <summary>
+        /// What the training screen's AR controller keeps for drafting: each rider's lane object,
+        /// all on one lane.
+        /// </summary>
+        private sealed class Lanes : ARLaneObjectsController
+        {
+            private readonly Dictionary<int, ARLaneObject> objects = new Dictionary<int, ARLaneObject>();
+
+            public void Place(IEnumerable<IRouteRider> riders)
+            {
+                riderObjects.Clear();
+                foreach (var rider in riders)
+                {
+                    if (!objects.TryGetValue(rider.Id, out var lane))
+                    {
+                        objects[rider.Id] = lane = new GameObject().AddComponent<ARLaneObject>();
+                    }
+
+                    lane.Distance = (float)rider.LapDistance;
+                    lane.Speed = (float)rider.GetCurrentValue(SydenorAttribute.Speed);
+                    riderObjects[rider.Id] = lane;
+                }
+            }
         }
     }
 }

@@ -1,0 +1,61 @@
+using UnityEngine;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A view with a raw image inside it, kept at the view's size.
+    /// </summary>
+    public class UIRawImageView : UIView
+    {
+        public UIRawImage RawImage { get; private set; }
+
+        public Texture Texture
+        {
+            get => RawImage.Texture;
+            set => RawImage.Texture = value;
+        }
+
+        private Color color = Color.white;
+
+        private bool tinted = true;
+
+        /// <summary>
+        /// The colour the image is tinted with while Tinted.
+        /// </summary>
+        public virtual Color Color
+        {
+            get => color;
+            set
+            {
+                color = value;
+                RawImage.Color = tinted ? value : Color.white;
+            }
+        }
+
+        /// <summary>
+        /// Whether Color tints the image; untinted, it shows in its own colours.
+        /// </summary>
+        public virtual bool Tinted
+        {
+            get => tinted;
+            set
+            {
+                tinted = value;
+                RawImage.Color = value ? color : Color.white;
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            RawImage = Create<UIRawImage>(transform, "rawImage");
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            RawImage.Size = Size;
+            RawImage.Position = Vector2.zero;
+        }
+    }
+}

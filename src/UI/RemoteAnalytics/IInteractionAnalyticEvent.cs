@@ -1,0 +1,37 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Sydenor.UI.RemoteAnalytics
+{
+    /// <summary>
+    /// Builder of the interaction event that a button or list of the UI sends.
+    /// </summary>
+    public interface IInteractionAnalyticEvent
+    {
+        IInteractionAnalyticEvent WithUid(string uid);
+
+        IInteractionAnalyticEvent WithCallerClass(string callerClass);
+
+        IInteractionAnalyticEvent WithCallerBaseClass(string callerBaseClass);
+
+        IInteractionAnalyticEvent WithCaller(string caller);
+
+        IInteractionAnalyticEvent WithElementName(string name);
+
+        IInteractionAnalyticEvent WithInteractionId(string interactionId);
+
+        IInteractionAnalyticEvent WithButton(string interactiveId, string buttonName);
+
+        IInteractionAnalyticEvent WithButton(string interactiveId);
+
+        IInteractionAnalyticEvent WithDisplayViewName(string displayViewName);
+
+        IInteractionAnalyticEvent WithCurrentPageFnc(Func<object> currentPageFnc);
+
+        IInteractionAnalyticEvent WithContent(Func<object> currentContentFnc);
+
+        IInteractionAnalyticEvent WithContent(string contentId);
+
+        Task SendAsync();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine's ShadowQuality: which shadows are rendered.
+namespace UnityEngine
+{
+    public enum ShadowQuality
+    {
+        Disable = 0,
+        HardOnly = 1,
+        All = 2
+    }
+}

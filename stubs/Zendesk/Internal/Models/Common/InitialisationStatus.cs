@@ -1,0 +1,11 @@
+// Stand-in for the Zendesk SDK's InitialisationStatus: how far the help-desk SDK has got in starting.
+namespace Zendesk.Internal.Models.Common
+{
+    public enum InitialisationStatus
+    {
+        NotStarted = 0,
+        InProgress = 1,
+        Initialised = 2,
+        Failed = 3
+    }
+}
