@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace PeldaRia.UI
 {
     /// <summary>
-    /// A UIRect that can show a background: colour, rounded corners and a border (kept, nothing is
+    /// A UIRect that can show a background: colour or sprite, rounded corners and a border (kept, nothing is
     /// drawn here), and can clip its children. The background is an Image on the view's own object,
     /// added the first time one of these is set.
     /// </summary>
@@ -27,6 +27,12 @@ namespace PeldaRia.UI
         {
             get => background != null ? background.color : Color.clear;
             set => Background().color = value;
+        }
+
+        public Sprite BackgroundSprite
+        {
+            get => background != null ? background.sprite : null;
+            set => Background().sprite = value;
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Sydenor.UI.Common
             base.Initialize();
 
             border = Create<UIImage>(transform);
-            border.ImageComponent.type = Image.Type.Sliced;
+            border.ImageComponent.type = UnityEngine.UI.Image.Type.Sliced;
         }
 
         private void CreateBorder()

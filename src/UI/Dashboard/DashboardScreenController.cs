@@ -29,7 +29,7 @@ using PeldaRia.UI.Navigation;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api.Extensions;
 using Sydenor.Backend.Event;
-using PeldaRia.UI.Dialog;
+using PeldaRia.UI.Dialogs;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.UI.Device.Widgets;
 using Sydenor.Backend.Device.Autoscan.Model;

@@ -85,7 +85,7 @@ namespace Sydenor.UI.Device
         {
             base.LayoutChildren();
 
-            backgroundImage.SetImageSizeToFill(Width, Height);
+            UIUtils.SetImageSizeToFill(backgroundImage, Width, Height);
             backgroundImage.Center = Size / 2f;
 
             // The overlay follows the background image's fill size rather than the screen size, so

@@ -26,7 +26,7 @@ using Sydenor.UI.Update;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;
-using PeldaRia.UI.Dialog;
+using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.Utils.Clocks;
 using UnityEngine;

@@ -120,7 +120,7 @@ namespace Sydenor.UI.Dashboard.RecommendedRoutes
             pageControl.Height = Height - PageView.Height;
             pageControl.Layout( 0.5f, 0.5f, 0.5f, 0.5f, 0, PageView.Bottom );
             
-            PreviousButton.Layout( 0, 0.5f, 0, 0.5f, left: 10 );
+            PreviousButton.Layout( 0, 0.5f, 0, 0.5f, marginX: 10 );
             NextButton.Layout( 1, 0.5f, 1, 0.5f, right: 10 );
         }
     }

@@ -8,6 +8,7 @@ using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Activity;
 using Sydenor.UI.Factories;
+using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.ListView;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using Sydenor.Backend.Activity;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
+using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;
 

@@ -42,9 +42,9 @@ namespace Sydenor.UI.Training.Dialog
             countdownBackground = UIRect.Create<UIImage>(transform, "countdownBackground");
             countdownBackground.Sprite = Resources.Load<Sprite>(CountdownBackground);
             countdownBackground.Size = countdownBackground.NativeSize / 2;
-            countdownBackground.ImageType = Image.Type.Filled;
-            countdownBackground.FillMethod = Image.FillMethod.Radial360;
-            countdownBackground.ImageComponent.fillOrigin = (int)Image.Origin360.Top;
+            countdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
+            countdownBackground.FillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
+            countdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             countdownBackground.ImageComponent.fillClockwise = false;
 
             countdownLabel = LabelFactory.Create(countdownBackground.transform, 16, Fonts.DriveMonoExtraBold);

@@ -138,9 +138,8 @@ namespace Sydenor.UI.Workout.WorkoutDetail
 
             // Duration is anchored to the right edge with a 24 offset, so it stays aligned
             // whatever the view width.
-            durationLabel.Layout(width: 1, height: 0, right: 1, top: 0, left: 0, bottom: 16, offsetX: 24, offsetY: 0);
-            durationValueLabel.Layout(width: 1, height: 0, right: 1, top: 0, left: 0, bottom: 32, offsetX: 24,
-                offsetY: 0);
+            durationLabel.Layout(1, 0, 1, 0, 0, 16, 24, 0);
+            durationValueLabel.Layout(1, 0, 1, 0, 0, 32, 24, 0);
         }
     }
 }

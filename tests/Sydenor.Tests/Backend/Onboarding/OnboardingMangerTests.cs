@@ -43,15 +43,23 @@ namespace Sydenor.Tests.Backend.Onboarding
 
             Assert.False(users.GetUser().DashboardTutorialCompleted);
             await onboarding.SaveDashboardTutorialCompleted();
-            await onboarding.SaveRideTutorialCompleted();
             Assert.True(users.GetSettings().DashboardTutorialCompleted);
+            // The ride tutorial comes with the first ride, after the dashboard's has been sent
+            // and the server's answer taken.
+            await Until(() => Stored(id, "tutorialCompleted") == "true" && Stored(id, "lastUpdate") == users.GetUser().LastUpdate.ToString());
+            await onboarding.SaveRideTutorialCompleted();
+            await Until(() => Stored(id, "rideTutorialCompleted") == "true");
+            Assert.Equal("true", Stored(id, "tutorialCompleted"));
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
             var clock = Stopwatch.StartNew();
-            while ((Stored(id, "tutorialCompleted") != "true" || Stored(id, "rideTutorialCompleted") != "true") && clock.Elapsed < TimeSpan.FromSeconds(10))
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
             {
                 await Task.Delay(20);
             }
-            Assert.Equal("true", Stored(id, "tutorialCompleted"));
-            Assert.Equal("true", Stored(id, "rideTutorialCompleted"));
+            Assert.True(condition());
         }
 
         private string Stored(int id, string field)

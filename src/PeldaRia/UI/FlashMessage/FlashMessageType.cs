@@ -1,0 +1,9 @@
+namespace PeldaRia.UI.FlashMessage
+{
+    public enum FlashMessageType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

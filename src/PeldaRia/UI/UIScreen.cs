@@ -1,0 +1,96 @@
+using PeldaRia.UI.Controller;
+using PeldaRia.UI.Util;
+using UnityEngine;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A whole screen of the UI: a view that ScreensController stretches over its own rectangle when
+    /// the screen is pushed. Its ScreenController (if any) is a component on the same object.
+    /// Escape goes to <see cref="OnEscape"/>, which closes the screen when CloseOnEscape is set.
+    /// </summary>
+    public class UIScreen : UIView
+    {
+        /// <summary>
+        /// The platform whose screen types CreateScreen picks when running in the editor.
+        /// </summary>
+        public static PlatformType EditorPlatformType { get; set; } = PlatformType.Desktop;
+
+        public ScreenStyle Style { get; set; }
+
+        public bool CloseOnEscape { get; set; }
+
+        /// <summary>
+        /// The stack this screen is on, null before it is pushed and after it is closed.
+        /// </summary>
+        public ScreensController ScreensController { get; internal set; }
+
+        public bool IsOnTop => ScreensController != null && ScreensController.Top == this;
+
+        /// <summary>
+        /// Makes a screen of type T (see UIRect.Create).
+        /// </summary>
+        public static T CreateScreen<T>() where T : UIScreen
+        {
+            return Create<T>(null, typeof(T).Name);
+        }
+
+        /// <summary>
+        /// Makes the screen type of the platform the app runs on: TDesktop, TMobile or TAppleTv.
+        /// </summary>
+        public static TBase CreateScreen<TBase, TDesktop, TMobile, TAppleTv>()
+            where TBase : UIScreen
+            where TDesktop : TBase
+            where TMobile : TBase
+            where TAppleTv : TBase
+        {
+            PlatformType platform = Application.isEditor ? EditorPlatformType : UIScreenUtil.Platform();
+            switch (platform)
+            {
+                case PlatformType.Mobile:
+                    return CreateScreen<TMobile>();
+                case PlatformType.TvOS:
+                    return CreateScreen<TAppleTv>();
+                default:
+                    return CreateScreen<TDesktop>();
+            }
+        }
+
+        public ScreenController GetController()
+        {
+            return GetComponent<ScreenController>();
+        }
+
+        public T GetController<T>() where T : ScreenController
+        {
+            return GetComponent<T>();
+        }
+
+        /// <summary>
+        /// Takes the screen off its stack (the screen below gets the focus when this one was on top)
+        /// and destroys it; a screen on no stack is just destroyed.
+        /// </summary>
+        public void Close()
+        {
+            if (ScreensController != null)
+            {
+                ScreensController.Remove(this);
+            }
+            else if (!IsDestroyed())
+            {
+                Destroy(gameObject);
+            }
+        }
+
+        /// <summary>
+        /// The Escape (back) key while this screen is on top.
+        /// </summary>
+        public virtual void OnEscape()
+        {
+            if (CloseOnEscape)
+            {
+                Close();
+            }
+        }
+    }
+}
