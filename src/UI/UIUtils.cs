@@ -26,7 +26,7 @@ namespace Sydenor.UI {
         public static float ScreenHeight(ScreenOrientation orientation) {
 	        // Reference heights in virtual units: desktop 576 landscape and 667 portrait, other
 	        // platforms 768 and 1024.
-	        return UIScreenUtil.Platform() == Platform.Desktop
+	        return UIScreenUtil.Platform() == PlatformType.Desktop
 		        ? orientation == ScreenOrientation.Landscape ? 576 : 667
 		        : orientation == ScreenOrientation.Landscape ? 768 : 1024;
         }
@@ -60,7 +60,7 @@ namespace Sydenor.UI {
         {
 	        // Only the desktop layout on an iOS build uses the safe-area x offset; every other
 	        // case returns 0.
-	        return UIScreenUtil.Platform() == Platform.Desktop && BuildConfig.GetInstance().IsIOs 
+	        return UIScreenUtil.Platform() == PlatformType.Desktop && BuildConfig.GetInstance().IsIOs 
 		        ? Screen.safeArea.position.x 
 		        : 0;
         }

@@ -23,8 +23,21 @@ namespace UnityEngine
         {
         }
 
+        // A blank image: every pixel reads as clear.
+        public Color[] GetPixels()
+        {
+            return new Color[width * height];
+        }
+
         public void SetPixels(Color[] colors)
         {
+        }
+
+        public bool Reinitialize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            return true;
         }
 
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)

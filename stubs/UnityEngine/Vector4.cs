@@ -41,6 +41,11 @@ namespace UnityEngine
             return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
         }
 
+        public static Vector4 operator *(float d, Vector4 a)
+        {
+            return a * d;
+        }
+
         public static bool operator ==(Vector4 a, Vector4 b)
         {
             float dx = a.x - b.x;

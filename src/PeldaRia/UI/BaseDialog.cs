@@ -68,11 +68,6 @@ namespace PeldaRia.UI
             Hide();
         }
 
-        public override void SetPreferredSize()
-        {
-            Size = GetDialogSize();
-        }
-
         protected override void Initialize()
         {
             base.Initialize();

@@ -45,6 +45,22 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Sizes the view to the texture's aspect ratio, as large as fits in maxWidth x maxHeight;
+        /// with fill, or without a texture, the view takes the whole box.
+        /// </summary>
+        public void TrimSize(float maxWidth, float maxHeight, bool fill = false)
+        {
+            Texture texture = Texture;
+            if (fill || texture == null || texture.width <= 0 || texture.height <= 0)
+            {
+                Size = new Vector2(maxWidth, maxHeight);
+                return;
+            }
+            float scale = Mathf.Min(maxWidth / texture.width, maxHeight / texture.height);
+            Size = new Vector2(texture.width * scale, texture.height * scale);
+        }
+
         protected override void Initialize()
         {
             base.Initialize();

@@ -70,7 +70,7 @@ namespace PeldaRia.UI
         /// Takes the screen off its stack (the screen below gets the focus when this one was on top)
         /// and destroys it; a screen on no stack is just destroyed.
         /// </summary>
-        public void Close()
+        public virtual void Close()
         {
             if (ScreensController != null)
             {

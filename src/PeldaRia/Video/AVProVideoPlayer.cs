@@ -1,18 +1,9 @@
-using UnityEngine;
-
 namespace PeldaRia.Video
 {
     /// <summary>
     /// A route video player component; VideoPlayerFactory adds it to the video's object.
     /// </summary>
-    public class AVProVideoPlayer : MonoBehaviour, IVideoPlayer
+    public class AVProVideoPlayer : VideoPlayerBase
     {
-        public Renderer VideoRenderer => GetComponent<Renderer>();
-
-        public float CurrentFrame { get; private set; }
-
-        public float FrameRate { get; private set; }
-
-        public bool IsRear { get; private set; }
     }
 }

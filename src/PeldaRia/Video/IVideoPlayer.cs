@@ -27,5 +27,35 @@ namespace PeldaRia.Video
         /// True while the rear-facing video plays.
         /// </summary>
         bool IsRear { get; }
+
+        /// <summary>
+        /// The camera direction asked for; IsRear follows it once the player has switched.
+        /// </summary>
+        bool IntendedRear { get; set; }
+
+        /// <summary>
+        /// True once a video has been opened.
+        /// </summary>
+        bool Initialized { get; }
+
+        bool IsPaused { get; }
+
+        /// <summary>
+        /// Number of frames of a streamed video; 0 when unknown.
+        /// </summary>
+        int StreamFrameCount { get; set; }
+
+        /// <summary>
+        /// Playback speed, 1 for the video's own pace.
+        /// </summary>
+        float PlaybackSpeed { get; set; }
+
+        void Open(string url);
+
+        void Play();
+
+        void Pause();
+
+        void Seek(float frame);
     }
 }

@@ -54,7 +54,7 @@ namespace Sydenor.UI.Common
             // 17.
             Vector4 borderRadius = CornerRadius + b * BorderSize / 2;
 
-            border.Sprite = UIUtils.CreateSprite(borderRadius, BorderSize);
+            border.Sprite = PeldaRia.Utils.UIUtils.CreateSprite(borderRadius, BorderSize);
         }
 
         protected override void LayoutChildren()

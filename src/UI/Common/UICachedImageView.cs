@@ -60,7 +60,7 @@ namespace Sydenor.UI.Common
                 Destroy(this.Sprite.texture);
             }
 
-            var sprite = UIUtils.CreateSprite(data);
+            var sprite = PeldaRia.Utils.UIUtils.CreateSprite(data);
             // Data that makes no sprite keeps the current sprite, and IsLoaded stays false.
             if (sprite == null)
                 return;

@@ -56,7 +56,7 @@ namespace Sydenor.UI.Common
                 Destroy(Texture);
             }
 
-            var texture = UIUtils.CreateTexture(data);
+            var texture = PeldaRia.Utils.UIUtils.CreateTexture(data);
             // Data that makes no texture keeps the current one, and IsLoaded stays false.
             if (texture == null)
                 return;

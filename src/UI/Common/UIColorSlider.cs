@@ -37,7 +37,7 @@ namespace Sydenor.UI.Common
             {
                 // Picks the nearest gradient entry, so setting a color not in the gradient snaps
                 // to the closest one; -1 leaves Value unchanged.
-                var i = Utils.ColorUtils.IndexOfClosest(gradient, value);
+                var i = Sydenor.Utils.ColorUtils.IndexOfClosest(gradient, value);
                 if (i > -1)
                 {
                     Value = (float) i / (gradient.Length - 1);

@@ -1,6 +1,5 @@
 using PeldaRia;
 using PeldaRia.UI;
-using PeldaRia.UI.Events;
 using Sydenor.UI.Common.Navigation;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Appboy.Events;
 using fastJSON;
 using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Network;

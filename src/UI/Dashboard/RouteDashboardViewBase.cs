@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;
-using Sydenor.Backend.User.MessageBus;
 using Sydenor.UI.Common.Route;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.Enums;

@@ -13,10 +13,8 @@ using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription;
-using Sydenor.UI.Common.Logging;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Tutorial;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
@@ -153,7 +151,7 @@ namespace Sydenor.UI.Dashboard
         
         void IHandle<RouteSelectedMessage>.Handle (RouteSelectedMessage message)
         {
-            if (IsDestroyed || message.Context != WorkoutContext.Dashboard) 
+            if (IsDestroyed || message.Context != RouteSelectionContext.DashboardRoute) 
                 return;
             
             // Runs immediately when no handler is pending, otherwise cancels the running one and

@@ -1,6 +1,5 @@
 using PeldaRia.UI;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Tools.AccessibilityTools.AccessibilityLabel.Model;
 using UnityEngine;
 using UnityEngine.Events;
 

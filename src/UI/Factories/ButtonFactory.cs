@@ -1,4 +1,5 @@
 using PeldaRia.UI;
+using Sydenor.UI.Common;
 using UnityEngine;
 
 namespace Sydenor.UI.Factories
@@ -170,6 +171,24 @@ namespace Sydenor.UI.Factories
             button.Image.Color = iconColor;
             button.Image.Size = iconSize;
             button.SetPreferredWidth();
+            return button;
+        }
+
+        /// <summary>
+        /// A button drawn with a border of borderWidth; with no colours given, white text and border
+        /// on no background.
+        /// </summary>
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text)
+        {
+            return CreateWithBorder(parent, text, Colors.Clear, Colors.White, Colors.White);
+        }
+
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text, Color backgroundColor, Color textColor, Color borderColor, int borderWidth = 2, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Round)
+        {
+            UIButtonWithBorder button = UIRect.Create<UIButtonWithBorder>(parent);
+            Style(button, text, null, backgroundColor, textColor, size, style);
+            button.BorderColor = borderColor;
+            button.BorderSize = borderWidth;
             return button;
         }
 

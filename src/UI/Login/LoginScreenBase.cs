@@ -102,7 +102,7 @@ namespace Sydenor.UI.Login
             LanguageDropdown.SetItems(I18n.Instance.SupportedLangLongs);
             // If the current language is not in the list, IndexOf returns -1.
             LanguageDropdown.SelectedIndex =
-                I18n.Instance.SupportedLangLongs.IndexOf(I18n.Instance.LangLong);
+                Array.IndexOf(I18n.Instance.SupportedLangLongs, I18n.Instance.LangLong);
             LanguageDropdown.SetScale(0.73f);
             LanguageDropdown.BorderColor = Colors.White;
             LanguageDropdown.BorderWidth = 1f;

@@ -17,7 +17,6 @@ using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.Utils;
-using Sydenor.MPCommon.ServerCommand;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Game.Dialogs;
 using Sydenor.UI.Map;
@@ -221,7 +220,7 @@ namespace Sydenor.UI.Training
 
         protected void NetworkController_ConnectionStateChanged(ClientState state)
         {
-            if (state.ShouldLogStateChange()) log.Warn($"Network connection refused reason:{state}");
+            if (UIMpClientStateHelper.ShouldLogStateChange(state)) log.Warn($"Network connection refused reason:{state}");
 
             switch (state)
             {
@@ -243,13 +242,13 @@ namespace Sydenor.UI.Training
             }
 
             // States not handled above show a message only when the state itself asks for one.
-            if (state.ShouldShowFlashMessage()) ShowMpClientStateMessage(state);
+            if (UIMpClientStateHelper.ShouldShowFlashMessage(state)) ShowMpClientStateMessage(state);
         }
 
         private static void ShowMpClientStateMessage(ClientState state)
         {
             FlashMessageFactory.Create(
-                    state.UIMessageString(),
+                    UIMpClientStateHelper.UIMessageString(state),
                     FlashMessageType.Error,
                     FlashMessageLocation.Bottom,
                     6f)

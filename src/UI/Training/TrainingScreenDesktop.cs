@@ -37,7 +37,6 @@ using Sydenor.UI.Training.Messages;
 using Sydenor.UI.Training.MultiLap;
 using PeldaRia.AR;
 using PeldaRia.Utils.UIColor;
-using Zorro.Data;
 
 namespace Sydenor.UI.Training
 {

@@ -1,11 +1,9 @@
 using JetBrains.Annotations;
 using PeldaRia.AR;
-using PeldaRia.Authentication;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.AR;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.LiveSegment.Model;
-using Sydenor.Backend.PowerMeter;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Workout;

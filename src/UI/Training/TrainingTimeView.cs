@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sydenor.UI.CommonComponents;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Training.MultiLap;
 using PeldaRia.UI;

@@ -7,7 +7,7 @@ namespace Sydenor.UI.Utils
 		/// <summary>
 		/// A null reason or an unlisted value falls back to the general error text.
 		/// </summary>
-		public static string ToLocalizationString(ExtendTrialFailureReason? reason)
+		public static string ToLocalizationString(this ExtendTrialFailureReason? reason)
 		{
 			if (reason.HasValue)
 			{

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.AR;
-using Sydenor.Backend.Configurations;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.User;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.AR;
-using Sydenor.Backend.Configurations;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.LiveSegment;
 using Sydenor.Backend.LiveSegment.Model;

@@ -22,10 +22,10 @@ namespace Sydenor.Backend.Utils.Training
 		{
 			// Only the event start is checked; attendance and result are not required to watch.
 			settings.EventData = await CheckEventWithExit(settings, progress,
-				checkAttendance: false,
-				checkResult: false,
-				checkStart: true,
-				verboseFail: false,
+				checkRegisteredUser: false,
+				checkLateStart: false,
+				checkStatus: true,
+				checkTrainer: false,
 				token);
 			if (settings.EventData != null)
 			{

@@ -1,6 +1,5 @@
 using PeldaRia.AR.Characters;
 using PeldaRia.Maths.Spline;
-using PeldaRia.Models.Profile;
 using UnityEngine;
 
 namespace PeldaRia.AR.Objects

@@ -1,7 +1,5 @@
 using Caliburn.Micro;
 using JetBrains.Annotations;
-using Sydenor.Backend.CouchbaseDB.SubscriberFeatures.SportsmanSubscription;
-using Sydenor.Backend.CouchbaseDB.UserWorkout;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;

@@ -2,7 +2,6 @@ using System;
 using Sydenor.Backend.Career;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Util;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;

@@ -1,5 +1,4 @@
 using System;
-using PeldaRia.Localization;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Event;
-using PeldaRia.Localization;
 using PeldaRia.UI;
 using System;
 using UnityEngine;

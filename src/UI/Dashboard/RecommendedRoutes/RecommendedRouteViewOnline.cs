@@ -1,5 +1,4 @@
 using Sydenor.UI.Factories;
-using PeldaRia.Localization;
 using PeldaRia.UI;
 using UnityEngine;
 

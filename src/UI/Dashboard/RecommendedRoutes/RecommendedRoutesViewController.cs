@@ -44,7 +44,7 @@ namespace Sydenor.UI.Dashboard.RecommendedRoutes
             SetRecommendedRoutes();
         }
 
-        public void RouteSelected(int routeId) => messenger.PublishOnUIThread( new RouteSelectedMessage( routeId, routeManager.ActiveSportProfile, selectionContext: RouteSelectionContext.DashboardRoute ) );
+        public void RouteSelected(int routeId) => messenger.PublishOnUIThread( new RouteSelectedMessage( routeId, routeManager.ActiveSportProfile, null, RouteSelectionContext.DashboardRoute ) );
 
         private void SetRecommendedRoutes()
         {

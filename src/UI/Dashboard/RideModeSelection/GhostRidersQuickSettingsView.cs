@@ -2,7 +2,6 @@ using System;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Factories;
-using PeldaRia.Bootstrapper;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using UnityEngine;

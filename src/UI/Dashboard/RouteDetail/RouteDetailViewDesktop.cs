@@ -14,7 +14,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
 
             // The watch button is never created on iOS or for the Lorvavo build, so layout code
             // must allow it to be null.
-            if (UIScreenUtil.Platform() != Platform.iOS && !BuildConfig.GetInstance().IsLorvavoApp)
+            if (!BuildConfig.GetInstance().IsIOs && !BuildConfig.GetInstance().IsLorvavoApp)
             {
                 WatchButton = CreateWatchButton("WatchButton", routeVideo.transform);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Route.Info;
-using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;

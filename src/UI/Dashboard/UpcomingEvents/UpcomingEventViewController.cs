@@ -75,7 +75,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       }
       catch (Exception ex)
       {
-        log.Warn("Error when getting race list", ex);
+        log.Warn(ex, "Error when getting race list");
         return new List<EventData>();
       }
     }

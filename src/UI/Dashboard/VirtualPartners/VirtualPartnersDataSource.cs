@@ -73,7 +73,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 			virtualPartnerView.SetTime(virtualPartnerData.Duration.TotalSeconds);
 			// The power column follows the user's unit setting: power per kilogram for watts per
 			// kilogram, FTP for any other unit.
-			if (powerUnit == PowerUnit.WattsPerKG)
+			if (powerUnit == PowerUnit.WattPerKg)
 			{
 				virtualPartnerView.SetPower(virtualPartnerData.AveragePowerPerKg);
 			}

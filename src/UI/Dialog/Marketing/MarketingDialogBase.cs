@@ -6,7 +6,6 @@ using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.RemoteAnalytics.Model;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
-using PeldaRia.UI.Events;
 using UnityEngine;
 using IconPosition = PeldaRia.UI.IconPosition;
 using UnityEngine.Events;

@@ -5,12 +5,6 @@ using Caliburn.Micro;
 using Firebase.Auth;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Login;
-using Sydenor.Backend.Login.Apple;
-using Sydenor.Backend.Login.Facebook;
-using Sydenor.Backend.Login.FireBase;
-using Sydenor.Backend.Providers;
-using Sydenor.Backend.Providers.Http;
-using Sydenor.Backend.VerifyToken;
 
 
 namespace Sydenor.UI.Login.SignUp

@@ -378,8 +378,8 @@ namespace Sydenor.UI.Menu.Settings
 
         public void UpdateShowRiderLabels(bool enable)
         {
-            // The toggle can only set All or Hidden, even if other visibility values exist.
-            userManager.Save(s => s.RiderLabelsVisibility = enable ? RiderLabelsVisibility.All : RiderLabelsVisibility.Hidden);
+            // The toggle can only set Show or Hide, even if other visibility values exist.
+            userManager.Save(s => s.RiderLabelsVisibility = enable ? RiderLabelsVisibility.Show : RiderLabelsVisibility.Hide);
         }
 
         public void UpdateGraphicsQuality(int quality)

@@ -2,7 +2,6 @@ using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Sydenor.Backend.Logger;
 using System;
 using PeldaRia.Utils.Clocks;
 

@@ -1,8 +1,5 @@
-using Sydenor.Backend.Player;
-using Sydenor.UI.Common.Stats;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Training.Formatters;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

@@ -527,7 +527,7 @@ namespace Sydenor.UI.Training.LiveSegment
             };
 
             // The best-time comparison uses the KOM for male riders and the QOM for everyone else.
-            var bestEffortType = gender == UserGender.male ? EffortType.Kom : EffortType.Qom;
+            var bestEffortType = gender == UserGender.Male ? EffortType.Kom : EffortType.Qom;
             var effort = segment.Data.Efforts.Find(e => e.Type == bestEffortType);
             // A zero time is treated as missing, leaving the best time as NaN.
             if (effort != null && effort.Time != TimeSpan.Zero)
@@ -575,7 +575,7 @@ namespace Sydenor.UI.Training.LiveSegment
         {
             var pr = StravaRidersFactory.CreatePr(training.MainRider, segment, SpawnDistanceBehindRiderPr);
             // Gender influences PRs and QoMs
-            var komOrQom = this.training.MainRider.Gender == UserGender.male
+            var komOrQom = this.training.MainRider.Gender == UserGender.Male
                 ? StravaRidersFactory.CreateKom(training.MainRider, segment, SpawnDistanceBehindRiderKom)
                 : StravaRidersFactory.CreateQom(training.MainRider, segment, SpawnDistanceBehindRiderKom);
 

@@ -100,7 +100,7 @@ namespace Sydenor.UI.Training.Statistics
         {
             // Formatting runs even for NaN; only the displayed value is replaced with N/A, the
             // unit text still comes from the parts.
-            var distanceParts = distance.FormatDistanceParts(unitSystem);
+            var distanceParts = Units.FormatDistanceParts(distance, unitSystem);
             
             distanceStatistic.Set(
                 distanceBackgroundImage, I18n.Training.Get("statisticsDistanceTitle"),
@@ -110,7 +110,7 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetDistanceToFinishStatistic(double distanceToFinish, PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
-            var distanceParts = distanceToFinish.FormatDistanceParts(unitSystem);
+            var distanceParts = Units.FormatDistanceParts(distanceToFinish, unitSystem);
 
             distanceToFinishStatistic.Set(
                 distanceToFinishBackgroundImage, I18n.Training.Get("statisticsToFinishTitle"),
@@ -120,7 +120,7 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetElevationStatistic(double elevation, PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
-            var elevationParts = elevation.FormatClimbParts(unitSystem);
+            var elevationParts = Units.FormatClimbParts(elevation, unitSystem);
             
             elevationStatistic.Set(
                 elevationBackgroundImage, I18n.Training.Get("statisticsElevationTitle"),
@@ -130,8 +130,8 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetSlopeStatistic(double averageSlope, double maxSlope)
         {
-            var averageSlopeParts = averageSlope.FormatSlopeParts();
-            var maxSlopeParts = maxSlope.FormatSlopeParts();
+            var averageSlopeParts = Units.FormatSlopeParts(averageSlope);
+            var maxSlopeParts = Units.FormatSlopeParts(maxSlope);
             
             slopeStatistic.Set(
                 slopeBackgroundImage, I18n.Training.Get("statisticsSlopeTitle"),
@@ -144,8 +144,8 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetPowerStatistics(double averagePower, double maxPower)
         {
-            var avgPowerParts = averagePower.FormatPowerParts();
-            var maxPowerParts = maxPower.FormatPowerParts();
+            var avgPowerParts = Units.FormatPowerParts(averagePower);
+            var maxPowerParts = Units.FormatPowerParts(maxPower);
             
             powerStatistic.Set(
                 powerBackgroundImage, I18n.Training.Get("statisticsPowerTitle"),
@@ -169,8 +169,8 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetSpeedStatistic(double averageSpeed, double maxSpeed, PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
-            var avgSpeedParts = averageSpeed.FormatSpeedParts(unitSystem);
-            var maxSpeedParts = maxSpeed.FormatSpeedParts(unitSystem);
+            var avgSpeedParts = Units.FormatSpeedParts(averageSpeed, unitSystem);
+            var maxSpeedParts = Units.FormatSpeedParts(maxSpeed, unitSystem);
             
             speedStatistic.Set(
                 speedBackgroundImage, I18n.Training.Get("statisticsSpeedTitle"),
@@ -184,7 +184,7 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetEnergyStatistic(double joules)
         {
-            var energyParts = joules.FormatEnergyParts();
+            var energyParts = Units.FormatEnergyParts(joules);
             
             energyStatistic.Set(
                 energyBackgroundImage, I18n.Training.Get("statisticsEnergyTitle"),
@@ -195,8 +195,8 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetHeartRateStatistic(double averageHeartRate, double maxHeartRate)
         {
-            var averageHeartRateParts = averageHeartRate.FormatHeartRateParts();
-            var maxHeartRateParts = maxHeartRate.FormatHeartRateParts();
+            var averageHeartRateParts = Units.FormatHeartRateParts(averageHeartRate);
+            var maxHeartRateParts = Units.FormatHeartRateParts(maxHeartRate);
             
             heartRateStatistic.Set(
                 heartRateBackgroundImage, I18n.Training.Get("statisticsHeartRateTitle"),

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using PeldaRia.UI;
-using Zorro.Settings;
 using Sydenor.UI.Factories;
 
 namespace Sydenor.UI.Training.Tutorial

@@ -152,7 +152,7 @@ namespace Sydenor.UI.UserProfile.Settings
         
         public void SetWeight(double kilograms, UnitSystem unitSystem)
         {
-            string weight = Utils.Units.FormatWeight(kilograms, unitSystem);
+            string weight = Sydenor.Utils.Units.FormatWeight(kilograms, unitSystem);
             WeightItem.SetValue(weight);
         }
         
@@ -161,7 +161,7 @@ namespace Sydenor.UI.UserProfile.Settings
             // Height is stored in centimetres but formatted from metres; for example, 180 becomes
             // 1.8.
             double meters = UnitConverter.ConvertLength(centimeters, Unit.Centimeter, Unit.Meter);
-            string height = Utils.Units.FormatHeight(meters, unitSystem);
+            string height = Sydenor.Utils.Units.FormatHeight(meters, unitSystem);
             HeightItem.SetValue(height);
         }
         

@@ -87,7 +87,7 @@ namespace Sydenor.UI.Workout.Career
 			progressBarImage.Size = diameterVector;
 			// The sprite is a ring with corner radius diameter/2 and the given thickness. The
 			// image colour starts clear until SetProgress sets the level colour.
-			progressBarImage.Sprite = UIUtils.CreateSprite(diameter, diameter, Vector4.one * (diameter / 2.0f), thickness);
+			progressBarImage.Sprite = PeldaRia.Utils.UIUtils.CreateSprite(diameter, diameter, Vector4.one * (diameter / 2.0f), thickness);
 			progressBarImage.ImageType = Image.Type.Filled;
 			progressBarImage.FillMethod = Image.FillMethod.Radial360;
 			// The fill starts at the right and runs clockwise.

@@ -433,7 +433,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
         private Sprite CreateDownloadingFillIconSprite()
     	{
             // Its size matches DownloadIconSize, so the ring lines up with the 16 by 16 icon.
-            return UIUtils.CreateSprite(DownloadIconSize, DownloadIconSize, Vector4.one * 8);
+            return PeldaRia.Utils.UIUtils.CreateSprite(DownloadIconSize, DownloadIconSize, Vector4.one * 8);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace Sydenor.UI.Training.Notifications.LiveSegment
             }
 
             // The gender picks which record abbreviation is used in the messages.
-            var mainText = typedData.Gender == Backend.User.UserGender.MALE ? TextKom : TextQom;
+            var mainText = typedData.Gender == Backend.User.UserGender.Male ? TextKom : TextQom;
 
             // Record messages use a smaller font and leave the name and side labels hidden.
             if (typedData.OvercomeBest)

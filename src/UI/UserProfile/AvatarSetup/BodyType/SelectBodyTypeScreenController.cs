@@ -61,7 +61,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.BodyType {
             selectedSkinColor = skinColor;
             // The hex form is cached here so that saving compares strings and does not convert
             // colours again.
-            selectedSkinColorHex = skinColor.ToHexRGB();
+            selectedSkinColorHex = ColorUtils.ToHexRGB(skinColor);
 
             screen.SetSkinColor( skinColor );
 

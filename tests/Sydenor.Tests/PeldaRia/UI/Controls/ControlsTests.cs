@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
@@ -14,27 +13,8 @@ namespace Sydenor.Tests.PeldaRia.UI.Controls
 {
     // In the servers' collection: the engine's frames and keys are shared by every test that runs them.
     [Collection(ServerCollection.Name)]
-    public class ControlsTests : IDisposable
+    public class ControlsTests : UITest
     {
-        private readonly EventSystem eventSystem;
-
-        private readonly UIView screen;
-
-        public ControlsTests()
-        {
-            eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
-            EventSystem.current = eventSystem;
-            screen = UIRect.Create<UIView>(null, "screen");
-            screen.Size = new Vector2(800f, 600f);
-        }
-
-        public void Dispose()
-        {
-            UnityEngine.Object.Destroy(screen.gameObject);
-            UnityEngine.Object.Destroy(eventSystem.gameObject);
-            FrameRunner.RunFrame();
-        }
-
         [Fact]
         public void TypingRaisesValueChangedEnterRaisesEnterPressedAndPasswordKeepsItsText()
         {
@@ -134,18 +114,6 @@ namespace Sydenor.Tests.PeldaRia.UI.Controls
             Image fill = ring.transform.Find("fill").GetComponent<Image>();
             Assert.Equal(0.4f, fill.fillAmount);
             Assert.Equal(Image.Type.Filled, fill.type);
-        }
-
-        private void Click(GameObject target)
-        {
-            ExecuteEvents.Execute(target, new PointerEventData(eventSystem), ExecuteEvents.pointerClickHandler);
-        }
-
-        private static void Press(KeyCode key)
-        {
-            Input.PressKey(key);
-            FrameRunner.RunFrame();
-            Input.ReleaseKey(key);
         }
     }
 }

@@ -1,36 +1,21 @@
 using System;
 using PeldaRia.UI;
+using Sydenor.Tests.PeldaRia.UI;
 using Sydenor.UI.Common.Navigation;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Common.Navigation
 {
     // In the servers' collection: the engine's frames and keys are shared by every test that runs them.
     [Collection(ServerCollection.Name)]
-    public class UINavigationTests : IDisposable
+    public class UINavigationTests : UITest
     {
-        private readonly EventSystem eventSystem;
-
-        private readonly UIView screen;
-
         private readonly UINavigation navigation;
 
         public UINavigationTests()
         {
-            eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
-            EventSystem.current = eventSystem;
-            screen = UIRect.Create<UIView>(null, "screen");
             navigation = screen.AddComponent<UINavigation>();
-        }
-
-        public void Dispose()
-        {
-            UnityEngine.Object.Destroy(screen.gameObject);
-            UnityEngine.Object.Destroy(eventSystem.gameObject);
-            FrameRunner.RunFrame();
-            FrameRunner.Stop();
         }
 
         [Fact]
@@ -90,13 +75,6 @@ namespace Sydenor.Tests.UI.Common.Navigation
             Assert.Null(navigation.Selected);
             Press(KeyCode.UpArrow);
             Assert.Same(top.gameObject, eventSystem.currentSelectedGameObject);
-        }
-
-        private static void Press(KeyCode key)
-        {
-            Input.PressKey(key);
-            FrameRunner.RunFrame();
-            Input.ReleaseKey(key);
         }
     }
 }
