@@ -76,6 +76,11 @@ namespace UnityEngine
             Play(stateName);
         }
 
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
+        {
+            CrossFade(stateHashName, normalizedTransitionDuration, 0, 0f);
+        }
+
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
         {
             layerStates[layer] = new AnimatorStateInfo { fullPathHash = stateHashName, normalizedTime = normalizedTimeOffset };

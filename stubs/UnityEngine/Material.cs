@@ -11,6 +11,7 @@ namespace UnityEngine
         private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, Matrix4x4> matrices = new Dictionary<int, Matrix4x4>();
+        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 
         public Material(Shader shader)
         {
@@ -57,6 +58,11 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value)
         {
             colors[nameID] = value;
+        }
+
+        public void SetFloat(int nameID, float value)
+        {
+            floats[nameID] = value;
         }
 
         public void SetTexture(string name, Texture value)

@@ -1,7 +1,5 @@
 using PeldaRia.AR.Characters;
-using PeldaRia.Interop;
 using PeldaRia.Maths;
-using PeldaRia.UI.Game;
 using UnityEngine;
 
 namespace PeldaRia.AR.Objects
