@@ -15,7 +15,6 @@ using Sydenor.Backend.Training.LiveSegment;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.AR.Messages;
 using Sydenor.UI.AR.RiderTitle;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Training;
@@ -1012,7 +1011,7 @@ namespace Sydenor.UI.AR {
 
             if (sportProfile == SportProfile.Cycling) {
                 bool isTimeTrial = rider.BikeType == BikeType.TimeTrial;
-                if (rider.Gender == Gender.Male) {
+                if (rider.Gender == UserGender.Male) {
                     riderGameObject = Instantiate(BikerMalePrefab);
                     riderGameObject.name = "RiderMale " + rider.Id;
                     var riderRenderer = riderGameObject.AddComponent<RiderRenderer>();
@@ -1057,7 +1056,7 @@ namespace Sydenor.UI.AR {
 
                 return renderer;
             } else if (sportProfile == SportProfile.Running) {
-                if (rider.Gender == Gender.Male) {
+                if (rider.Gender == UserGender.Male) {
                     riderGameObject = Instantiate(RunnerMalePrefab);
                     riderGameObject.name = "RunnerMale " + rider.Id;
                     var runnerRenderer = riderGameObject.AddComponent<RunnerRenderer>();
@@ -1280,7 +1279,7 @@ namespace Sydenor.UI.AR {
 
         private void UpdateVisibleRiders() {
             float MaxDistanceVisibility = ARObject.MaxDistanceVisibilityModels;
-            float MaxDistanceVisibilityTitles = TrainingARController.MaximumVisibilityDistance;
+            float MaxDistanceVisibilityTitles = MaximumVisibilityDistance;
             float cameraDistance = CameraDistance;
             bool isRider1stPerson = AllowStartOrder && cameraDistance < 200f;
             float riderDistanceModels = isRider1stPerson ? MaxDistanceVisibility : MaxDistanceVisibilityTitles;
@@ -1760,7 +1759,7 @@ namespace Sydenor.UI.AR {
                         }
                         string valueString = PercentFormatter.FormatValue(percentFtp);
                         valueView.SetValue(valueString);
-                    } else if (PowerUnit == PowerUnit.WattsKg) {
+                    } else if (PowerUnit == PowerUnit.WattPerKg) {
                         double wattsKg = 0;
                         // Weight zero or less shows 0 W/kg instead of dividing.
                         if (rider.Weight > 0) {
@@ -1883,8 +1882,8 @@ namespace Sydenor.UI.AR {
                 return 0.1f * riderDistance;
             } else if (riderDistance < ARObject.MaxDistanceVisibilityModels) {
                 return 0.1f * riderDistance * VTMath.Lerp(10, 1f, ARObject.MaxDistanceVisibilityModels, 0.5f, riderDistance);
-            } else if (riderDistance < TrainingARController.MaximumVisibilityDistance) {
-                return 0.1f * riderDistance * VTMath.Lerp(ARObject.MaxDistanceVisibilityModels, 0.5f, TrainingARController.MaximumVisibilityDistance, 0.1f, riderDistance);
+            } else if (riderDistance < MaximumVisibilityDistance) {
+                return 0.1f * riderDistance * VTMath.Lerp(ARObject.MaxDistanceVisibilityModels, 0.5f, MaximumVisibilityDistance, 0.1f, riderDistance);
             } else {
                 return 0f;
             }

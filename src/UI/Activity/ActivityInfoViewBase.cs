@@ -278,7 +278,7 @@ namespace Sydenor.UI.Activity
 
 			// The parts are formatted even when the value is NaN, because the units text in
 			// part[1] is still shown next to the "-" placeholder.
-			string[] part = Utils.Units.FormatHeartRateParts(avgHeartRate);
+			string[] part = Units.FormatHeartRateParts(avgHeartRate);
 			heartRateLabel.Text = IsValid(avgHeartRate) ? part[0] : "-";
 			heartRateUnitsLabel.Text = part[1].ToUpper();
 
@@ -287,11 +287,11 @@ namespace Sydenor.UI.Activity
 
 			// Distance and climb have no NaN check and are always formatted, unlike max altitude
 			// and work.
-			distanceLabel.Text = Utils.Units.FormatDistance(distance, unitSystem);
-			maxAltitudeLabel.Text = IsValid(maxAltitude) ? Utils.Units.FormatClimb(maxAltitude, unitSystem) : "-";
-			climbLabel.Text = Utils.Units.FormatClimb(climb, unitSystem);
+			distanceLabel.Text = Units.FormatDistance(distance, unitSystem);
+			maxAltitudeLabel.Text = IsValid(maxAltitude) ? Units.FormatClimb(maxAltitude, unitSystem) : "-";
+			climbLabel.Text = Units.FormatClimb(climb, unitSystem);
 
-			workLabel.Text = IsValid(work) ? Utils.Units.FormatEnergy(work) : "-";
+			workLabel.Text = IsValid(work) ? Units.FormatEnergy(work) : "-";
         }
         /// <summary>
         /// Cycling overload: shows TSS, IF, cadence, speed and power. It never sets Active back to
@@ -309,15 +309,15 @@ namespace Sydenor.UI.Activity
             tssValueLabel.Text = IsValid(tss) ? tss.ToString("0.0") : "-";
             ifValueLabel.Text = IsValid(intensity) ? intensity.ToString("0.00") : "-";
 
-			string[] cadenceFormat = Utils.Units.FormatCadenceParts(avgCadence);
+			string[] cadenceFormat = Units.FormatCadenceParts(avgCadence);
 			cadenceLabel.Text = IsValid(avgCadence) ? cadenceFormat[0] : "-";
 			cadenceUnitsLabel.Text = cadenceFormat[1].ToUpper();
 
-			string[] speedFormat = Utils.Units.FormatSpeedParts(avgSpeed, unitSystem);
+			string[] speedFormat = Units.FormatSpeedParts(avgSpeed, unitSystem);
 			speedLabel.Text = IsValid(avgSpeed) ? speedFormat[0] : "-";
 			speedUnitsLabel.Text = speedFormat[1].ToUpper();
 
-            string[] powerFormat = Utils.Units.FormatPowerParts(avgPower);
+            string[] powerFormat = Units.FormatPowerParts(avgPower);
             powerLabel.Text = IsValid(avgPower) ? powerFormat[0] : "-";
             powerUnitsLabel.Text = powerFormat[1].ToUpper();
 		
@@ -347,13 +347,13 @@ namespace Sydenor.UI.Activity
             powerLabel.Active = false;
             powerUnitsLabel.Active = false;
 
-			string[] cadenceFormat = Utils.Units.FormatStepsPerMinuteParts(stepsPerMinute);
+			string[] cadenceFormat = Units.FormatStepsPerMinuteParts(stepsPerMinute);
 			cadenceLabel.Text = IsValid(stepsPerMinute) ? cadenceFormat[0] : "-";
 			cadenceUnitsLabel.Text = cadenceFormat[1].ToUpper();
 
 			// NaN pace is replaced with 0 before formatting, so the units part still gets
 			// formatted; the value itself is then shown as "-".
-			string[] speedCadence = Utils.Units.FormatPaceParts(IsValid(pace) ? pace : 0, unitSystem);
+			string[] speedCadence = Units.FormatPaceParts(IsValid(pace) ? pace : 0, unitSystem);
 
 			speedLabel.Text = IsValid(pace) ? speedCadence[0] : "-";
 			// Pace text is wider than speed, so both labels are widened to 114 from 90 and 50.

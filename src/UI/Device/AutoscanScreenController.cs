@@ -1,17 +1,13 @@
 using System;
 using Sydenor.UI.Common.Screens;
 using Caliburn.Micro;
-using Sydenor.Backend.Analytics.Device;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
-using Sydenor.Backend.Device.Backend;
-using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
 using Sydenor.Utils;
-using Sydenor.Utils.Extensions;
 using System.Linq;
 using Sydenor.Backend.Analytics;
 

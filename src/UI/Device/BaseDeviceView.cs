@@ -1,8 +1,5 @@
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Device.Bluetooth;
-using Sydenor.Backend.Device.PowerMeter;
 using Sydenor.Backend.Device.Trainers;
-using Sydenor.Backend.Devices;
 using Sydenor.UI.Device.TireSize;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;

@@ -1,7 +1,6 @@
 using PeldaRia.UI;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
-using Sydenor.UI.Resource;
 using Sydenor.UI.Workout.Common.LoadingIndicator;
 using I18n = Sydenor.I18n;
 

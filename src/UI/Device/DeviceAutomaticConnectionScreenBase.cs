@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.RemoteAnalytics.Model;
-using Sydenor.UI.Resource;
 using UnityEngine;
 using Sydenor.UI.Common.Screens;
 

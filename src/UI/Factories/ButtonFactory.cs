@@ -1,5 +1,6 @@
 using PeldaRia.UI;
 using Sydenor.UI.Common;
+using Sydenor.UI.Training.Dialog;
 using UnityEngine;
 
 namespace Sydenor.UI.Factories
@@ -108,6 +109,11 @@ namespace Sydenor.UI.Factories
             return Create(parent, text, icon, Colors.Black, Colors.White, size, style);
         }
 
+        public static UIButton CreateWhite25(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        {
+            return Create(parent, text, icon, Colors.White25, Colors.White, size, style);
+        }
+
         public static UIButton CreateBlue(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             return Create(parent, text, icon, Colors.Blue, Colors.White, size, style);
@@ -189,6 +195,18 @@ namespace Sydenor.UI.Factories
             Style(button, text, null, backgroundColor, textColor, size, style);
             button.BorderColor = borderColor;
             button.BorderSize = borderWidth;
+            return button;
+        }
+
+        /// <summary>
+        /// A round button with white text and a countdown of countdownDuration seconds, after which
+        /// it calls its TimedAction once.
+        /// </summary>
+        public static TimeoutButton CreateTimeoutButton(Transform parent, string text, int countdownDuration, Color backgroundColor)
+        {
+            TimeoutButton button = UIRect.Create<TimeoutButton>(parent);
+            Style(button, text, null, backgroundColor, Colors.White, ButtonSize.Plain, ButtonStyle.Round);
+            button.CountdownDuration = countdownDuration;
             return button;
         }
 

@@ -1,6 +1,5 @@
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
-using Sydenor.UI.Transitions;
 
 namespace Sydenor.UI.Spectator
 {

@@ -24,7 +24,7 @@ namespace Sydenor.UI.Spectator
 
         protected override string GetDialogTitle()
         {
-            switch (EnvironmentSettings.SportProfile)
+            switch (Caliburn.Micro.IoC.Get<Sydenor.Backend.Device.IDeviceEnvironment>().SportProfile)
             {
                 case SportProfile.Cycling:
                     return I18n.Training.Get("spectatorNoRiderDialogTitle");

@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Dashboard;
-using Sydenor.UI.Workout.Dialogs;
 using PeldaRia.Configurations;
 using PeldaRia.UI.Controller;
 using Sydenor.Backend.Settings;

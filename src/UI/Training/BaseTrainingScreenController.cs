@@ -7,7 +7,6 @@ using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
-using Sydenor.Backend.Activity.ActivityPlayback;
 using Sydenor.Backend.Activity.NewActivityDataUpload;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Analytics;
@@ -31,7 +30,6 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.Monitoring;
-using Sydenor.Backend.Training.Quality;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.UI.AR;
 using Sydenor.UI.Common.Screens;
@@ -54,7 +52,6 @@ using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using UnityEngine;
-using Utils;
 
 namespace Sydenor.UI.Training
 {

@@ -53,9 +53,9 @@ namespace PeldaRia.AR.Objects
             materialPropertyBlock = new MaterialPropertyBlock();
         }
 
-        public void Initialize(bool male)
+        public void Initialize(bool isMale)
         {
-            Male = male;
+            Male = isMale;
         }
 
         /// <summary>

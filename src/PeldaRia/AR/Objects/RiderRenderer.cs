@@ -109,10 +109,10 @@ namespace PeldaRia.AR.Objects
             avatarSetup.GetWheels(ref wheelFront, ref wheelRear);
         }
 
-        public void Initialize(bool male, bool timeTrialBike)
+        public void Initialize(bool isMale, bool isTimeTrial)
         {
-            Initialize(male);
-            TimeTrialBike = timeTrialBike;
+            Initialize(isMale);
+            TimeTrialBike = isTimeTrial;
         }
 
         /// <summary>

@@ -35,6 +35,11 @@ namespace PeldaRia.UI.FlashMessage
 
         public FlashMessageType Type { get; set; }
 
+        /// <summary>
+        /// The controller that shows and hides it; null means FlashMessagesController.Instance.
+        /// </summary>
+        public FlashMessagesController Controller { get; set; }
+
         public FlashMessageLocation Location { get; set; }
 
         /// <summary>
@@ -49,7 +54,7 @@ namespace PeldaRia.UI.FlashMessage
 
         public void Show()
         {
-            FlashMessagesController controller = FlashMessagesController.Instance;
+            FlashMessagesController controller = Controller != null ? Controller : FlashMessagesController.Instance;
             if (controller == null)
             {
                 log.Warn("No flash messages controller to show the message: " + Text);
@@ -63,7 +68,7 @@ namespace PeldaRia.UI.FlashMessage
         public void Hide()
         {
             Shown = false;
-            FlashMessagesController controller = FlashMessagesController.Instance;
+            FlashMessagesController controller = Controller != null ? Controller : FlashMessagesController.Instance;
             if (controller != null)
             {
                 controller.Hide(this);

@@ -158,8 +158,8 @@ namespace Sydenor.UI.Activity.LiveSegments
             // A NaN time shows the placeholder instead of a formatted value.
             TimeLabel.Text = !double.IsNaN(segment.Time) ? TimeFormatter.Format(segment.Time, TimeFormat.Style3) : InvalidTime;
 
-            LengthLabel.Text = Utils.Units.FormatDistance(segment.LengthMeters, unitSystem);
-            AscentLabel.Text = Utils.Units.FormatClimb(segment.AscentMeters, unitSystem);
+            LengthLabel.Text = Sydenor.Utils.Units.FormatDistance(segment.LengthMeters, unitSystem);
+            AscentLabel.Text = Sydenor.Utils.Units.FormatClimb(segment.AscentMeters, unitSystem);
             // The grade is printed as the raw number with a percent sign, without unit conversion
             // or rounding.
             AverageGradeLabel.Text = $"{segment.AverageGrade} %";

@@ -148,7 +148,7 @@ namespace Sydenor.UI.Common.CurrentValues
                 ? userManager.GetSettings().UIScale
                 : 1;
             
-            view.SetScaleXY(scale);
+            view.SetScale(scale);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils.Units;

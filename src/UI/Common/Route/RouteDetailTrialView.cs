@@ -6,7 +6,6 @@ using PeldaRia.Utils.Units;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
 using PeldaRia.UI.PageView;
-using Sydenor.UI.Common.Map;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Detail;
@@ -144,7 +143,7 @@ namespace Sydenor.UI.Common.Route
             noVideoLabel.Text = I18n.Dashboard.Get("routeDetailNoVideoLabel");
             // No watch button on WebGL or in the Lorvavo build, so WatchButton can stay null and
             // must be null-checked.
-            if (UIScreenUtil.Platform() != RuntimePlatform.WebGLPlayer && !BuildConfig.GetInstance().IsLorvavoApp)
+            if (BuildConfig.GetInstance().Platform != RuntimePlatform.WebGLPlayer && !BuildConfig.GetInstance().IsLorvavoApp)
             {
                 WatchButton = CreateWatchButton(nameof(WatchButton), routeVideo.transform);
             }

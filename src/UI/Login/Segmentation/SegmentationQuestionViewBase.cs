@@ -4,8 +4,6 @@ using AiUnity.Common.Extensions;
 using Sydenor.Backend.Onboarding.Model;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Color;
-using PeldaRia.UI.Font;
 using UnityEngine;
 
 namespace Sydenor.UI.Login.Segmentation

@@ -4,8 +4,6 @@ using Sydenor.Backend.Onboarding.Model;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Color;
-using PeldaRia.UI.Font;
 using PeldaRia.UI.PageView;
 using UnityEngine;
 

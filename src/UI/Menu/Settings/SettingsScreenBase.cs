@@ -1,6 +1,5 @@
 using System.Collections;
 using static Sydenor.I18n;
-using Common;
 using PeldaRia.UI;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Dialog;

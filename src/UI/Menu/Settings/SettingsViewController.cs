@@ -281,8 +281,8 @@ namespace Sydenor.UI.Menu.Settings
 
         public void UpdateVideoPlayer(int index)
         {
-            // 0 maps to Streaming, anything else to Native.
-            var player = index == 0 ? VideoPlayerPreference.Streaming : VideoPlayerPreference.Native;
+            // 0 maps to HighQuality (the native player), anything else to Compatibility.
+            var player = index == 0 ? VideoPlayerPreference.HighQuality : VideoPlayerPreference.Compatibility;
 
             var current = userManager.GetSettings().VideoPlayerPreference;
             if (current == player)

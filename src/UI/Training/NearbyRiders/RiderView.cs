@@ -7,6 +7,7 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using Sydenor.UI.UserProfile.Career;
+using AvatarView = Sydenor.UI.Common.Avatar.AvatarView;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils;
@@ -371,7 +372,7 @@ public class RiderView : UIView
                         }
 
                         break;
-                    case PowerUnit.Watts:
+                    case PowerUnit.WattPerKg:
                         if (riderValueUnitsLabel.Text != UnitFormatter.FormatUnit(Unit.WattPerKg))
                         {
                             riderValueUnitsLabel.Text = UnitFormatter.FormatUnit(Unit.WattPerKg);

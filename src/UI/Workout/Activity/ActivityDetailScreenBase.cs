@@ -2,7 +2,6 @@ using System;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.Dialogs;
 using Sydenor.UI.Workout.SelectWorkout;
 using Sydenor.Utils;
 using PeldaRia.UI;
@@ -32,8 +31,8 @@ namespace Sydenor.UI.Workout.Activity
         protected UIButton discardButton;
         protected UIButton saveButton;
 
-        protected Dialogs.BaseDialog discardWorkoutDialog;
-        protected Dialogs.BaseDialog updateFtpDialog;
+        protected BaseDialog discardWorkoutDialog;
+        protected BaseDialog updateFtpDialog;
 
         private UILabel titleLabel;
         private UILabel descriptionLabel;
@@ -324,7 +323,7 @@ namespace Sydenor.UI.Workout.Activity
             if (discardWorkoutDialog != null)
                 return;
 
-            discardWorkoutDialog = UIRect.Create<Dialogs.BaseDialog>(null);
+            discardWorkoutDialog = UIRect.Create<BaseDialog>(null);
             discardWorkoutDialog.SetTitle(I18n.Workout.Get("discardWorkoutDialogTitle").ToUpper());
             discardWorkoutDialog.SetMessage(I18n.Workout.Get("discardWorkoutDialogDescription"));
             var action = new PeldaRia.UI.Dialogs.DialogAction(I18n.Workout.Get("cancel"), PeldaRia.UI.Dialogs.DialogActionStyle.Cancel, HideDiscardWorkoutDialog);
@@ -360,7 +359,7 @@ namespace Sydenor.UI.Workout.Activity
             if (updateFtpDialog != null)
                 return;
 
-            updateFtpDialog = UIRect.Create<Dialogs.BaseDialog>(null);
+            updateFtpDialog = UIRect.Create<BaseDialog>(null);
             updateFtpDialog.SetTitle(I18n.Workout.Get("updateFtpDialogTitle").ToUpper());
             updateFtpDialog.SetMessage(string.Format(I18n.Workout.Get("updateFtpDialogMessage"), Units.FormatPower(newValue)));
             var updateAction = new PeldaRia.UI.Dialogs.DialogAction(I18n.Workout.Get("updateFtpDialogUpdateButton"), PeldaRia.UI.Dialogs.DialogActionStyle.Default, () =>

@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Career;
-using Sydenor.Backend.Foundation.Messaging;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;

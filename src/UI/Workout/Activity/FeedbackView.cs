@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using System;

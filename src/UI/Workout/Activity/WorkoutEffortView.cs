@@ -2,7 +2,6 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Chart;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.Dialogs;
 using PeldaRia.UI;
 using TMPro;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Workout.Common;
+using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Common;
+using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

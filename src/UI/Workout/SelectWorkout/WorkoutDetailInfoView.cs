@@ -1,3 +1,4 @@
+using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;
 

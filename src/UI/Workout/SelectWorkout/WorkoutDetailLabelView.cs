@@ -1,4 +1,5 @@
 using Sydenor.UI.Workout.Common;
+using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Workout;
-using Sydenor.UI.Common.ListView;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;

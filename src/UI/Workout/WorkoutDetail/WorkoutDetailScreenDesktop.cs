@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sydenor.UI.Choose.FTP;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Dialog.Marketing;
-using Sydenor.UI.Dialog.NotEnoughSpace;
 using PeldaRia.UI;
 using UnityEngine;
 using AiUnity.Common.Extensions;

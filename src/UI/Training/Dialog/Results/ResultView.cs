@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;
-using Logger = Sydenor.Backend.Logger;
 using PeldaRia.Utils.Formatters;
 
 namespace Sydenor.UI.Training.Dialog.Results

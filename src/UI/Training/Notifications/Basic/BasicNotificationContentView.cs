@@ -15,6 +15,8 @@ namespace Sydenor.UI.Training.Notifications.Basic
     {
         private const string DefaultImageUrl = "Images/Workouts/Icons/sydenor-placeholder";
 
+        private static readonly Color DefaultTitleColor = Colors.White;
+
         public UILabel TextLabel { get; private set; }
         public UILabel TitleLabel { get; private set; }
 

@@ -1,10 +1,8 @@
 using Sydenor.Backend.Analytics;
-using Sydenor.Backend.ShopWorkouts;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.RemoteAnalytics.Model;
-using Sydenor.UI.Shop.Common;
 using Sydenor.UI.UserProfile.AvatarSetup.Common;
 using UnityEngine;
 

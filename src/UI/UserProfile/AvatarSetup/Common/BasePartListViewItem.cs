@@ -1,6 +1,5 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.ShopWorkouts;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;

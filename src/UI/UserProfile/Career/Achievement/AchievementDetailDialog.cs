@@ -9,7 +9,6 @@ using Sydenor.UI;
 using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Common;
-using Sydenor.UI.Workout.Dialogs;
 using UnityEngine;
 
 namespace Sydenor.UI.UserProfile.Career.Achievement

@@ -7,7 +7,7 @@ using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;
-using AchievementData = Sydenor.UI.ProfileScreenController.AchievementBadgeData;
+using AchievementData = Sydenor.UI.UserProfile.ProfileScreenController.AchievementBadgeData;
 
 namespace Sydenor.UI.UserProfile.Career.Achievement
 {

@@ -1,0 +1,7 @@
+namespace Sydenor.UI.Training.RidersList
+{
+    public class RidersViewMobile : RidersViewBase
+    {
+        protected override int VisibleRows => 6;
+    }
+}
