@@ -444,11 +444,11 @@ namespace Sydenor.UI
 			{
 				// Free-space and hardware logging is for diagnostics only; any exception is
 				// swallowed so startup goes on.
-				var format = FilesystemUtils.GetFreeSpace(AppConfig.DataDir, 0).FormatMemory();
+				var format = Units.FormatMemory(FilesystemUtils.GetFreeSpace(AppConfig.DataDir, 0));
 
 				log.Info($"Available disk space data dir ({AppConfig.DataDir}): {format}");
 
-				format = FilesystemUtils.GetFreeSpace(AppConfig.LargeDataDir, 0).FormatMemory();
+				format = Units.FormatMemory(FilesystemUtils.GetFreeSpace(AppConfig.LargeDataDir, 0));
 
 				log.Info($"Available disk space large data dir ({AppConfig.LargeDataDir}): {format}");
 

@@ -133,7 +133,7 @@ namespace Sydenor.UI {
 
 		private async Task TryLoadMandatoryData() {
 			try {
-				await IoC.Get<UserContainer>().MandatoryDataInit();
+				await IoC.Get<UserContainer>().MandatoryDataInit(default);
 			}
 			catch (Exception e) {
 				log.Warn(e, $"TryLoadMandatoryData failed: {e.Message}");
@@ -154,7 +154,7 @@ namespace Sydenor.UI {
 				if (appVersionManager.IsUpdateInfoFreshForStartup())
 					return appVersionManager.IsRequiredUpdate;
 
-				var checkResult = await appVersionManager.CheckForUpdateAsync();
+				var checkResult = await appVersionManager.CheckForUpdateAsync(default);
 				if (checkResult.Succeeded) {
 					return appVersionManager.IsRequiredUpdate;
 				}

@@ -17,7 +17,7 @@ namespace Sydenor.Utils
         /// Reads RRGGBB or RRGGBBAA, with or without a leading #; text that is no such colour is
         /// logged and gives white.
         /// </summary>
-        public static Color FromHex(string hex)
+        public static Color FromHex(this string hex)
         {
             string digits = hex?.Trim().TrimStart('#');
             if (digits == null || (digits.Length != 6 && digits.Length != 8)
@@ -42,7 +42,7 @@ namespace Sydenor.Utils
         /// <summary>
         /// RRGGBB in upper case without #, alpha left out.
         /// </summary>
-        public static string ToHexRGB(Color color)
+        public static string ToHexRGB(this Color color)
         {
             return ToByte(color.r).ToString("X2") + ToByte(color.g).ToString("X2") + ToByte(color.b).ToString("X2");
         }

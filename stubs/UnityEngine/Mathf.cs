@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Mathf: float maths helpers over System.Math.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -67,6 +68,17 @@ namespace UnityEngine
         public static int Max(int a, int b)
         {
             return a > b ? a : b;
+        }
+
+        // The largest of the values, 0 when there are none.
+        public static float Max(params float[] values)
+        {
+            return values.Length == 0 ? 0f : values.Max();
+        }
+
+        public static int Max(params int[] values)
+        {
+            return values.Length == 0 ? 0 : values.Max();
         }
 
         public static float Clamp(float value, float min, float max)

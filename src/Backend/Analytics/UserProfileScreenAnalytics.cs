@@ -22,5 +22,9 @@ namespace Sydenor.Backend.Analytics
         public void SkinColorEdits() => Count("skin_color_edits");
 
         public void SkinColor(Color color) => Value("skin_color", ColorUtils.ToHexRGB(color));
+
+        public void JerseyEdits() => Count("jersey_edits");
+
+        public void Jersey(string name) => Value("jersey", name);
     }
 }

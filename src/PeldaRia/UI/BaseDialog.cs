@@ -1,5 +1,6 @@
 using System;
 using PeldaRia.UI.Dialogs;
+using Sydenor.UI.Common.Navigation;
 using UnityEngine;
 
 namespace PeldaRia.UI
@@ -66,6 +67,32 @@ namespace PeldaRia.UI
         public override void OnEscape()
         {
             Hide();
+        }
+
+        /// <summary>
+        /// Makes the dialog's buttons the whole focus graph: one row, left to right, focus starting
+        /// on the first.
+        /// </summary>
+        public void UpdateNavigation(UINavigation navigation)
+        {
+            navigation.Deselect();
+            navigation.Clear();
+            Node previous = null;
+            foreach (UIButton button in buttons)
+            {
+                Node node = navigation.Add(button.ButtonComponent);
+                if (previous == null)
+                {
+                    navigation.Default = node;
+                }
+                else
+                {
+                    previous.Right(node);
+                    node.Left(previous);
+                }
+                previous = node;
+            }
+            navigation.UpdateTopology();
         }
 
         protected override void Initialize()

@@ -12,6 +12,7 @@ using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
 using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Training.Riders;
@@ -365,7 +366,7 @@ namespace Sydenor.UI.Activity
             }
             else if (activityManagerNew != null && activityDataViewModel.ActivityData is ActivityDataNew)
             {
-                activityManagerNew.UploadActivity(activityDataViewModel.ActivityData as ActivityDataNew);
+                activityManagerNew.UploadActivity(activityDataViewModel.ActivityData as ActivityDataNew, System.Threading.CancellationToken.None);
             }
             else
             {
@@ -383,7 +384,7 @@ namespace Sydenor.UI.Activity
 
         void IHandle<ActivityImportRefreshedMessage>.Handle(ActivityImportRefreshedMessage message)
         {
-            if (activityDataViewModel.LocalId == message.LocalId.FromLong())
+            if (activityDataViewModel.LocalId == GuidExtension.FromLong(message.LocalId))
             {
                 // Import refreshes are matched by local id, converted from long before comparing.
                 screen.SetImportState(message.Import.State, message.ActivityId.ToString(), ShowActivityDetail, Reupload);

@@ -18,8 +18,16 @@ namespace Sydenor.UI.Common
             set
             {
                 countryCode = value;
-                Sprite = string.IsNullOrEmpty(value) ? null : Resources.Load<Sprite>(FlagsPath + value.ToLowerInvariant());
+                Sprite = CreateSprite(value);
             }
+        }
+
+        /// <summary>
+        /// The flag sprite of a country code; null for no code.
+        /// </summary>
+        public static Sprite CreateSprite(string countryCode)
+        {
+            return string.IsNullOrEmpty(countryCode) ? null : Resources.Load<Sprite>(FlagsPath + countryCode.ToLowerInvariant());
         }
     }
 }

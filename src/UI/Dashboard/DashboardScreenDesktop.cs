@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Event;
-using Sydenor.Backend.Logging.Model;
-using Sydenor.Backend.Logging.Model.Params.DesktopApp;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.User.Subscription.TrialExtension;
-using Sydenor.Controller;
-using Sydenor.Game.Common.Scripts.Simulation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Route;

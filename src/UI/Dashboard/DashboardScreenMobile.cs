@@ -1,16 +1,10 @@
 using System.Collections;
-using Sydenor.Backend.Common.Events;
-using Sydenor.Backend.Event.Messages;
 using Sydenor.Backend.Route.Messages;
-using Sydenor.Backend.Training.Plans.Interfaces;
-using Sydenor.Backend.User.Messages;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.Tutorial;
 using Sydenor.UI.Dialog.Marketing;
 using PeldaRia.UI;
-using PeldaRia.UI.Animation;
-using PeldaRia.UI.Tabs;
 using PeldaRia.Utils;
 using UnityEngine;
 

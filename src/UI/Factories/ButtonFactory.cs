@@ -1,6 +1,7 @@
 using PeldaRia.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Training.Dialog;
+using Sydenor.UI.Workout.Common;
 using UnityEngine;
 
 namespace Sydenor.UI.Factories
@@ -147,9 +148,10 @@ namespace Sydenor.UI.Factories
         /// <summary>
         /// A round button showing only an icon, 48 units across, on a faint white background.
         /// </summary>
-        public static UIButton CreateIconButton(Transform parent, Sprite icon)
+        public static UIIconButton CreateIconButton(Transform parent, Sprite icon)
         {
-            UIButton button = Create(parent, null, icon, Colors.Workouts.White8, Colors.White, ButtonSize.Large, ButtonStyle.Round);
+            UIIconButton button = UIRect.Create<UIIconButton>(parent);
+            Style(button, null, icon, Colors.Workouts.White8, Colors.White, ButtonSize.Large, ButtonStyle.Round);
             button.Size = new Vector2(48f, 48f);
             return button;
         }

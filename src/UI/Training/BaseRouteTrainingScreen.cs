@@ -1,17 +1,10 @@
-using Sydenor.Backend.Graphics;
-using Sydenor.Input.Controllers;
-using Sydenor.Input.Embedded;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Input;
-using Sydenor.UI.Common.Logger;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Dashboard.Event;
-using Sydenor.UI.Dashboard.TrainingMenu;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
-using PeldaRia.Services.EventBus;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;
 using PeldaRia.UI.FlashMessage;

@@ -4,10 +4,8 @@ using PeldaRia.UI;
 using System;
 using Sydenor.UI.Career;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Getters.Career;
 using Sydenor.UI.Training;
 using Sydenor.UI.Workout.Career;
-using Sydenor.UI.Workout.Screens;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

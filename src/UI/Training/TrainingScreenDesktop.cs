@@ -1,22 +1,15 @@
-using Common.Utils.List;
-using Sydenor.Backend.Authentication;
 using Sydenor.Backend.Training;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Settings.Panel.Pages.Profile;
 using Sydenor.UI.Training.AltitudeChart;
 using Sydenor.UI.Training.Dialog;
 using Sydenor.UI.Training.Dialog.Results;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.UI.Training.NearbyRiders;
-using Sydenor.UI.Training.PowerZones;
 using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Statistics;
-using Sydenor.UI.Training.TrainingLabels;
 using Sydenor.UI.Training.Tutorial;
 using PeldaRia;
-using PeldaRia.Analytics;
-using PeldaRia.Facility;
 using PeldaRia.UI;
 using System.Collections.Generic;
 using UnityEngine;
@@ -26,17 +19,13 @@ using JetBrains.Annotations;
 using Sydenor.Backend.AR;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.LiveSegment.Model;
-using Sydenor.Backend.PowerMeter;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Workout;
-using Sydenor.UI.Settings;
 using Sydenor.UI.Training.LiveSegment;
-using Sydenor.UI.Training.Messages;
 using Sydenor.UI.Training.MultiLap;
 using PeldaRia.AR;
-using PeldaRia.Utils.UIColor;
 
 namespace Sydenor.UI.Training
 {

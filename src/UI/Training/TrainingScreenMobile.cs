@@ -4,7 +4,6 @@ using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Statistics;
 using Sydenor.UI.Training.Tutorial;
-using PeldaRia.Facility;
 using PeldaRia.UI;
 using System.Collections;
 using UnityEngine;

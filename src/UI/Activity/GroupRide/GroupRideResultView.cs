@@ -85,7 +85,7 @@ namespace Sydenor.UI.Activity.GroupRide{
         /// </summary>
         public void Set(double averagePower, double totalPowerSavings, double[] powerData = null, double[] savingsData = null)
         {
-            averagePowerValueLabel.Text = averagePower.FormatPower();
+            averagePowerValueLabel.Text = Units.FormatPower(averagePower);
             powerSavingsValueLabel.Text = $"{totalPowerSavings} %";
             
             NeedsLayoutChildren = true;

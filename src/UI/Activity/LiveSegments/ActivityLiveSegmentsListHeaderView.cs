@@ -89,7 +89,7 @@ namespace Sydenor.UI.Activity.LiveSegments
         public void Set(Backend.User.UserGender gender, bool limited)
         {
             limitedInfo = limited;
-            BestLabel.Text = gender == Backend.User.UserGender.MALE ? TextKom : TextQom;
+            BestLabel.Text = gender == Backend.User.UserGender.Male ? TextKom : TextQom;
             // Labels are only hidden here, never shown again, so switching back from limited on
             // the same header keeps them hidden.
             if (limitedInfo)

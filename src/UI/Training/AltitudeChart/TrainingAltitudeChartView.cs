@@ -6,7 +6,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Common.AltitudeChart;
-using Sydenor.UI.Extensions;
 using Sydenor.UI.Factories;
 using Sydenor.Utils;
 using PeldaRia.UI;

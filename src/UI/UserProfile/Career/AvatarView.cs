@@ -2,6 +2,7 @@ using System;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Models;
+using Sydenor.UI.Common.Models.AvatarModel;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;

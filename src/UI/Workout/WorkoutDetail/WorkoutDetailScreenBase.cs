@@ -17,7 +17,6 @@ using Sydenor.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Screen = PeldaRia.UI.Screen;
 
 namespace Sydenor.UI.Workout.WorkoutDetail
 {
