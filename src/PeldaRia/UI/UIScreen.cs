@@ -20,6 +20,9 @@ namespace PeldaRia.UI
 
         public bool CloseOnEscape { get; set; }
 
+        // A screen that stays active while other screens cover it (e.g. a running training).
+        public bool KeepActive { get; set; }
+
         /// <summary>
         /// The stack this screen is on, null before it is pushed and after it is closed.
         /// </summary>

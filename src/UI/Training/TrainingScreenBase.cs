@@ -279,10 +279,10 @@ namespace Sydenor.UI.Training
         {
             countDownLabel.gameObject.transform.localScale = Vector3.one * (1 + ratio);
             countDownLabel.Layout(
-                horizontalPivot: 0.5f,
-                verticalPivot: 0.5f,
-                horizontalAnchor: 0.5f,
-                verticalAnchor: 0.5f);
+                x: 0.5f,
+                y: 0.5f,
+                anchX: 0.5f,
+                anchY: 0.5f);
         }
 
         public void ShowCountDown(float timeToStart)
@@ -1108,7 +1108,7 @@ namespace Sydenor.UI.Training
 
             LiveSegmentProgressView.SetProgress(progress);
 
-            string formattedDistance = Utils.Units.FormatDistance(remainingDistance, unitSystem);
+            string formattedDistance = Sydenor.Utils.Units.FormatDistance(remainingDistance, unitSystem);
             LiveSegmentProgressView.SetDistance(formattedDistance);
 
             string formattedTime = TimeFormatter.Format(time, TimeFormat.Style16);
@@ -1128,8 +1128,8 @@ namespace Sydenor.UI.Training
         {
             // Missing sensor values arrive as NaN and are shown as "N/A". Time is always
             // formatted.
-            string powerString = !double.IsNaN(resistance) ? Utils.Units.FormatPowerValue(resistance) : "N/A";
-            string heartRateString = !double.IsNaN(heartRate) ? Utils.Units.FormatHeartRateValue(heartRate) : "N/A";
+            string powerString = !double.IsNaN(resistance) ? Sydenor.Utils.Units.FormatPowerValue(resistance) : "N/A";
+            string heartRateString = !double.IsNaN(heartRate) ? Sydenor.Utils.Units.FormatHeartRateValue(heartRate) : "N/A";
             string timeString = TimeFormatter.Format(time, TimeFormat.Style1);
 
             return (powerString, heartRateString, timeString);

@@ -1237,7 +1237,7 @@ namespace Sydenor.UI.Training
                     // For magnet followers, the stored result is the average power and 100 minus
                     // the average reality level. Intensity defaults to 100 when no reality samples
                     // exist, which gives a reported value of 0.
-                    groupRideResultData = new GroupRideResultData(power: power,100 - intensity);
+                    groupRideResultData = new GroupRideResultData(averagePower: power,100 - intensity);
                 }
                 else if (IsMultiLap && multiLapBestLap != null && Training.MainRider.IsAtFinish)
                     multilapResult = new MultiLapResultData(multiLapBestLap.MovingTime, training.Time / OnlineRace.Laps);
@@ -1854,13 +1854,13 @@ namespace Sydenor.UI.Training
             if (liveSegmentsController.CurrentSegment == null || 
                 !liveSegmentsController.LiveSegmentsEnabled)
             {
-                Screen.HideLiveSegmentProgressView(animate: true);
+                Screen.HideLiveSegmentProgressView(animated: true);
                 return;
             }
 
             if ((Screen.LiveSegmentProgressView == null || !Screen.LiveSegmentProgressView.Active) && !Screen.IsNotificationVisible)
             {
-                Screen.ShowLiveSegmentProgressView(liveSegmentsController.CurrentSegment.Data.Name, animate: true);
+                Screen.ShowLiveSegmentProgressView(liveSegmentsController.CurrentSegment.Data.Name, animated: true);
             }
 
             var completion = liveSegmentsController.ElapsedDistance / liveSegmentsController.CurrentSegment.Length; 

@@ -28,6 +28,12 @@ namespace Sydenor.UI.Video
         private DialogsView dialogsView;
         private float nextRefreshTime;
 
+        /// <summary>
+        /// Whether a route may be picked from this screen; opened from a route's detail it is
+        /// false, since that route is already chosen.
+        /// </summary>
+        public bool AllowsRouteSelection { get; set; } = true;
+
         public static VideoManagerScreenBase CreateScreen()
         {
             return UIScreen.CreateScreen<VideoManagerScreenBase>();

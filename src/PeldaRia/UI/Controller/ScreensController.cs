@@ -172,13 +172,13 @@ namespace PeldaRia.UI.Controller
         }
 
         // The top screen and the screens seen through Overlay screens above them are active, the
-        // rest are deactivated.
+        // rest are deactivated, except those that keep active.
         private void UpdateActiveScreens()
         {
             bool shown = true;
             for (int i = screens.Count - 1; i >= 0; i--)
             {
-                screens[i].Active = shown;
+                screens[i].Active = shown || screens[i].KeepActive;
                 shown = shown && screens[i].Style == ScreenStyle.Overlay;
             }
         }

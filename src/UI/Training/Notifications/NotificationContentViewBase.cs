@@ -18,7 +18,7 @@ namespace Sydenor.UI.Training.Notifications
         /// </summary>
         protected float MinHeight { get; set; } = 72f;
 
-        public virtual float MaxWidth => 400f;
+        public virtual float MaxWidth { get; set; } = 400f;
 
         /// <summary>
         /// Widest a text may be: the width left beside the image.

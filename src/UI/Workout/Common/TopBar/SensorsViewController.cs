@@ -5,6 +5,7 @@ using Sydenor.Backend.NetworkChecking;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Device;
+using Sydenor.UI.Device.Extensions;
 using PeldaRia.UI.Controller;
 using UnityEngine;
 
