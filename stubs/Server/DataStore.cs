@@ -39,6 +39,12 @@ namespace Sydenor.Server
         /// </summary>
         private readonly Dictionary<string, int> persistenceTokens = new Dictionary<string, int>();
 
+        /// <summary>
+        /// How many times each user's tokens were revoked: an ID token carries the count of its
+        /// issue and is refused once it is behind.
+        /// </summary>
+        private readonly Dictionary<int, int> revocations = new Dictionary<int, int>();
+
         private DataStore(JsonObject root)
         {
             this.root = root;
@@ -328,6 +334,33 @@ namespace Sydenor.Server
         public void SetTrial(int userId, string type, TimeSpan remaining)
         {
             SetTimed(userId, "trial", type, remaining);
+        }
+
+        /// <summary>
+        /// Test-only: revokes the user's sessions, as the servers do when an account must sign in
+        /// again: its ID, refresh and persistence tokens issued so far are refused.
+        /// </summary>
+        public void RevokeTokens(int userId)
+        {
+            lock (Sync)
+            {
+                revocations[userId] = Revocations(userId) + 1;
+                foreach (Dictionary<string, int> tokens in new[] { refreshTokens, persistenceTokens })
+                {
+                    foreach (string token in tokens.Where(t => t.Value == userId).Select(t => t.Key).ToList())
+                    {
+                        tokens.Remove(token);
+                    }
+                }
+            }
+        }
+
+        public int Revocations(int userId)
+        {
+            lock (Sync)
+            {
+                return revocations.TryGetValue(userId, out int count) ? count : 0;
+            }
         }
 
         public string NewRefreshToken(int userId)

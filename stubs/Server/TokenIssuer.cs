@@ -12,7 +12,8 @@ namespace Sydenor.Server
     /// <summary>
     /// A token is header.payload.signature, each part base64url; the signature is HMAC-SHA256 with a
     /// key made when the server starts, so tokens of an earlier run are refused. An ID token's
-    /// payload holds user_id (the account's firebaseUid), email, kind "id", iat and exp; a custom
+    /// payload holds user_id (the account's firebaseUid), email, kind "id", rev (the user's
+    /// revocations when issued), iat and exp; a custom
     /// token's holds uid, kind "custom" and exp. Both last an hour.
     /// </summary>
     public class TokenIssuer
@@ -43,6 +44,7 @@ namespace Sydenor.Server
                     ["sub"] = (string)user["firebaseUid"],
                     ["email"] = (string)user["email"],
                     ["kind"] = IdKind,
+                    ["rev"] = data.Revocations((int)user["id"]),
                     ["iat"] = now,
                     ["exp"] = now + LifetimeSeconds
                 });
@@ -75,7 +77,8 @@ namespace Sydenor.Server
                 return null;
             }
             JsonObject payload = Verify(authorization.Substring(prefix.Length).Trim(), IdKind);
-            return payload == null ? null : data.FindUserByFirebaseUid((string)payload["user_id"]);
+            JsonObject user = payload == null ? null : data.FindUserByFirebaseUid((string)payload["user_id"]);
+            return user == null || (int?)payload["rev"] != data.Revocations((int)user["id"]) ? null : user;
         }
 
         /// <summary>

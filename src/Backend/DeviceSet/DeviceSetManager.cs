@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AiUnity.NLog.Core;
+using Caliburn.Micro;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.LorvaVo;
 using Sydenor.Backend.Device.Simulator;
+using Sydenor.Backend.Logging;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Device;
@@ -172,6 +174,15 @@ namespace Sydenor.Backend.DeviceSet
 
             dao = deviceSetsDao;
             Load();
+        }
+
+        /// <summary>
+        /// Puts the names of the active set's sources into the crash reports' metadata.
+        /// </summary>
+        public void UpdateCrashReports()
+        {
+            var names = DeviceSet.GetSources().Where(device => device != null).Select(device => device.Name).Distinct();
+            IoC.Get<ILoggingManager>().SetUserMetadata("devices", string.Join(", ", names));
         }
 
         public void StartTraining()

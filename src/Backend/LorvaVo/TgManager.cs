@@ -3,6 +3,7 @@ using AiUnity.NLog.Core;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.Activity;
+using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.User;
 
 namespace Sydenor.Backend.LorvaVo
@@ -125,6 +126,25 @@ namespace Sydenor.Backend.LorvaVo
         public static void Volume()
         {
             log.Info("No partner software to open the volume settings");
+        }
+
+        /// <summary>
+        /// Asks the partner software for the API tokens of its signed-in user; null when there is
+        /// none to ask.
+        /// </summary>
+        public Task<OAuth2Token> RequestOAuth()
+        {
+            log.Info("No partner software to request the partner user's tokens");
+            return Task.FromResult<OAuth2Token>(null);
+        }
+
+        /// <summary>
+        /// As RequestOAuth, for a user already stored on this device.
+        /// </summary>
+        public Task<OAuth2Token> RequestSavedUserOAuth(UserData user)
+        {
+            log.Info($"No partner software to request the tokens of user {user?.Id}");
+            return Task.FromResult<OAuth2Token>(null);
         }
 
         /// <summary>

@@ -35,6 +35,8 @@ namespace Sydenor.Backend.Training
         {
             routeData = route;
             this.targetSelector = targetSelector ?? throw new ArgumentNullException(nameof(targetSelector));
+            // The post-workout summary imports or discards the activity and its career session.
+            AllowActivityImport = false;
             UpdateTarget();
         }
 

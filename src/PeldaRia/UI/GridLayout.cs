@@ -10,7 +10,7 @@ namespace PeldaRia.UI
     /// </summary>
     public static class GridLayout
     {
-        public static void LayoutGroup(IEnumerable<UIRect> items, Vector2 position, float horizontalSpacing, float verticalSpacing, int columns)
+        public static void LayoutGroup(this IEnumerable<UIRect> items, Vector2 position, float horizontalSpacing, float verticalSpacing, int columns)
         {
             float left = position.x;
             float top = position.y;

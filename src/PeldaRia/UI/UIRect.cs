@@ -195,6 +195,11 @@ namespace PeldaRia.UI
         public bool ActiveInHierarchy => gameObject.activeInHierarchy;
 
         /// <summary>
+        /// True when this view or one of its ancestors is Hidden.
+        /// </summary>
+        public bool HiddenInHierarchy => IsHiddenInHierarchy();
+
+        /// <summary>
         /// Hidden views stay active (their scripts run and their layout is kept), but their
         /// graphics and controls, and those of their subtree, are switched off.
         /// </summary>
@@ -224,13 +229,34 @@ namespace PeldaRia.UI
         public static T Create<T>(Transform parent = null, string name = null) where T : UIRect
         {
             GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            T rect = go.AddComponent<T>();
+            Place(go, parent);
+            rect.InitializeIfNeeded();
+            return rect;
+        }
+
+        /// <summary>
+        /// Makes a view of type T as Create does, with a TController added to its object before
+        /// its Initialize runs (so that Initialize finds the controller).
+        /// </summary>
+        public static T Create<T, TController>(Transform parent = null, string name = null) where T : UIRect where TController : Component
+        {
+            GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            T rect = go.AddComponent<T>();
+            go.AddComponent<TController>();
+            Place(go, parent);
+            rect.InitializeIfNeeded();
+            return rect;
+        }
+
+        // The new object is placed under its parent after its scripts woke (as a root it is active),
+        // so that a view made under an inactive parent is awake when its Initialize runs.
+        private static void Place(GameObject go, Transform parent)
+        {
             if (parent != null)
             {
                 go.transform.SetParent(parent, false);
             }
-            T rect = go.AddComponent<T>();
-            rect.InitializeIfNeeded();
-            return rect;
         }
 
         public T AddComponent<T>() where T : Component

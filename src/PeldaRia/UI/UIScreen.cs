@@ -1,4 +1,5 @@
 using PeldaRia.UI.Controller;
+using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Util;
 using UnityEngine;
 
@@ -28,6 +29,8 @@ namespace PeldaRia.UI
         /// </summary>
         public ScreensController ScreensController { get; internal set; }
 
+        private UIDialogsView dialogsView;
+
         public bool IsOnTop => ScreensController != null && ScreensController.Top == this;
 
         /// <summary>
@@ -56,6 +59,28 @@ namespace PeldaRia.UI
                     return CreateScreen<TAppleTv>();
                 default:
                     return CreateScreen<TDesktop>();
+            }
+        }
+
+        /// <summary>
+        /// Shows dialog above everything else of the screen, in a dialogs view made on first use.
+        /// </summary>
+        protected void ShowDialog(UIDialog dialog)
+        {
+            if (dialogsView == null)
+            {
+                dialogsView = Create<UIDialogsView>(transform, "dialogsView");
+                dialogsView.Size = Size;
+            }
+            dialogsView.SetAsLastSibling();
+            dialogsView.ShowDialog(dialog);
+        }
+
+        protected void HideDialog(UIDialog dialog)
+        {
+            if (dialogsView != null)
+            {
+                dialogsView.HideDialog(dialog);
             }
         }
 

@@ -729,7 +729,7 @@ namespace Sydenor.UI.Dashboard
 			// is limited; the flash message is built once and reused on later calls.
 			if ( !tgSubscription.SubscriptionActive )
 			{
-				if ( limitedAccessType != LimitedAccessType.NONE )
+				if ( limitedAccessType != LimitedAccessType.None )
 				{
 					if ( tgSubscriptionFlashMessage == null )
 						tgSubscriptionFlashMessage = FlashMessageFactory.CreateError( tgSubscription.TgLoginStatus.GetLimitedAccessMessage() );

@@ -36,6 +36,7 @@ using Sydenor.UI.Braze.Data;
 using Sydenor.UI.Common;
 using Sydenor.UI.Device.TireSize;
 using Sydenor.UI.Workout.SelectWorkout;
+using Sydenor.UI.Workout.Training;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Http.UrlProvider;
@@ -484,7 +485,7 @@ public class DashboardScreenController : BaseScreenController
 
         public void ShowMenu()
         {
-            var screen = UIRect.Create<MenuScreen>();
+            var screen = UIRect.Create<Menu.MenuScreen>();
             ScreensController.Push(screen);
         }
 

@@ -40,7 +40,7 @@ namespace Sydenor.UI.Dashboard
 
             // Stamps the refresh time so the controller can tell when online races were last
             // requested.
-            Controller.LastRefreshOnlineRacesAttempt = Clocks.Clock.Now;
+            Controller.LastRefreshOnlineRacesAttempt = PeldaRia.Utils.Clocks.Clock.Now;
         }
 
         /// <summary>

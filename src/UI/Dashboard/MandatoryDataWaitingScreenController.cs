@@ -43,7 +43,7 @@ namespace Sydenor.UI.Dashboard
 		{
 			screen.ShowLoading();
 
-			var ready = userContainer.MandatoryDataInit();
+			var ready = userContainer.MandatoryDataInit(default);
 			// Both tasks must finish, so the screen shows for at least ScreenMinDuration, e.g. a
 			// 0.5 s load still waits 2 s.
 			await Task.WhenAll(ready, Task.Delay(ScreenMinDuration));

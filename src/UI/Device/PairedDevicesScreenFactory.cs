@@ -1,5 +1,6 @@
 using PeldaRia.UI;
 using Sydenor.Backend.User.Settings;
+using Sydenor.UI.Device.Cycling;
 using Sydenor.UI.Device.Lorvavo;
 using Sydenor.UI.Device.Running;
 
@@ -25,7 +26,6 @@ namespace Sydenor.UI.Device
                 return RunningPairedDevicesScreenBase.CreateScreen();
             }
 
-            // needs the cycling paired devices screen (CyclingPairedDevicesScreenDesktop/Mobile), absent from the first commit
             return CyclingPairedDevicesScreenBase.CreateScreen(fromSetup);
         }
     }

@@ -110,6 +110,11 @@ namespace Sydenor.UI.Factories
             return Create(parent, text, icon, Colors.Black, Colors.White, size, style);
         }
 
+        public static UIButton CreateBlack25(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        {
+            return Create(parent, text, icon, Colors.Black25, Colors.White, size, style);
+        }
+
         public static UIButton CreateWhite25(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             return Create(parent, text, icon, Colors.White25, Colors.White, size, style);

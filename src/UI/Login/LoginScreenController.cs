@@ -274,7 +274,7 @@ namespace Sydenor.UI.Login
         private void ReloadLogin()
         {
             var uiController = GetComponentInParent<UIController>();
-            uiController.NavigateToStartupScreen();
+            uiController.NavigateToStartupScreen(null);
         }
     }
 }

@@ -41,5 +41,7 @@ namespace UnityEngine.UI
         public bool fillClockwise { get; set; } = true;
 
         public int fillOrigin { get; set; }
+
+        public bool useSpriteMesh { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace Sydenor.Backend.User.Subscription
 		/// A null subscription counts as an expired trial. The checks run in order: a snapshot
 		/// older than 14 days locks access as Offline even with trial or paid time left.
 		/// </summary>
-		public static LimitedAccessType GetLimitedAccessType(UserSubscriptionData subscription)
+		public static LimitedAccessType GetLimitedAccessType(this UserSubscriptionData subscription)
 		{
 			if (subscription == null)
 			{
@@ -69,7 +69,7 @@ namespace Sydenor.Backend.User.Subscription
 			}
 		}
 
-		public static bool HasTrial(UserSubscriptionData subscription)
+		public static bool HasTrial(this UserSubscriptionData subscription)
 		{
 			return HasTrial(subscription, out _);
 		}

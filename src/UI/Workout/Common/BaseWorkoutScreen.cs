@@ -62,6 +62,19 @@ namespace Sydenor.UI.Workout.Common
             }
         }
 
+        /// <summary>
+        /// The small activity indicator of the top bar, for work that goes on behind the content.
+        /// </summary>
+        public void ShowActivityIndicator()
+        {
+            topBar.ShowActivityIndicator();
+        }
+
+        public void HideActivityIndicator()
+        {
+            topBar.HideActivityIndicator();
+        }
+
         protected void ShowDialog(UIDialog dialog)
         {
             dialogsView.SetAsLastSibling();

@@ -28,6 +28,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Training;
 using Sydenor.UI.Workout.SelectRoute;
 using Sydenor.UI.Workout.SelectWorkout;
+using Sydenor.UI.Workout.Training;
 using PeldaRia.Utils.Formatters;
 
 namespace Sydenor.UI.Workout.WorkoutDetail

@@ -1,0 +1,339 @@
+// The start: plays the Unity player's part for the program. It sets the engine's paths, runs the
+// program's [RuntimeInitializeOnLoadMethod] methods, builds what the first scene holds and runs
+// frames; typed commands stand in for mouse and keyboard (see Execute).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using ANT_Managed_Library;
+using Recombee.ApiClient;
+using Sydenor.Backend;
+using Sydenor.Backend.Settings;
+using Sydenor.UI;
+using Sydenor.UI.Common;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Sydenor.Host
+{
+    public class Player
+    {
+        // About 30 frames a second.
+        public const float FrameSeconds = 1f / 30f;
+
+        public Player(string dataDir)
+        {
+            if (dataDir != null)
+            {
+                Application.persistentDataPath = dataDir;
+            }
+            RunInitializeOnLoadMethods(false);
+            PointSignInAtServers();
+            LoadFirstScene();
+            RunInitializeOnLoadMethods(true);
+        }
+
+        public GameObject Canvas { get; private set; }
+
+        /// <summary>
+        /// Runs one frame; with FrameRunner.FixedStep set, the engine's time moves by that step.
+        /// </summary>
+        public void Frame()
+        {
+            FrameRunner.RunFrame();
+        }
+
+        /// <summary>
+        /// Runs frames for the given seconds of the engine's time.
+        /// </summary>
+        public void Wait(float seconds)
+        {
+            float end = Time.realtimeSinceStartup + seconds;
+            do
+            {
+                Frame();
+                if (FrameRunner.FixedStep <= 0f)
+                {
+                    Thread.Sleep((int)(FrameSeconds * 1000));
+                }
+            }
+            while (Time.realtimeSinceStartup < end && !Application.IsQuitting);
+        }
+
+        /// <summary>
+        /// Runs one typed command and returns what it prints. It runs on the main thread between
+        /// two frames, as the engine's input handling does, so what it starts comes back there.
+        /// </summary>
+        public string Execute(string line)
+        {
+            SynchronizationContext outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(FrameRunner.Context);
+            try
+            {
+                return Run(line);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outer);
+            }
+        }
+
+        private string Run(string line)
+        {
+            string[] parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return "";
+            }
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "screen":
+                    return DescribeScreen();
+                case "click":
+                    return Click(rest) ? "" : "no button or toggle '" + rest + "'";
+                case "type":
+                    string[] field = rest.Split(' ', 2);
+                    return Type(field[0], field.Length > 1 ? field[1] : "") ? "" : "no input '" + field[0] + "'";
+                case "key":
+                    KeyCode key;
+                    if (!Enum.TryParse(rest, true, out key))
+                    {
+                        return "no key '" + rest + "'";
+                    }
+                    Input.PressKey(key);
+                    Frame();
+                    Input.ReleaseKey(key);
+                    return "";
+                case "wait":
+                    Wait(float.Parse(rest, CultureInfo.InvariantCulture));
+                    return "";
+                case "trainer":
+                    return SetTrainer(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                case "quit":
+                    Application.Quit();
+                    return "";
+                default:
+                    return "commands: screen, click NAME|TEXT, type NAME TEXT, key KEYCODE, wait SECONDS, trainer WATTS [CADENCE [HEARTRATE]], quit";
+            }
+        }
+
+        /// <summary>
+        /// The visible UI, one active element a line: buttons, toggles and inputs with their texts,
+        /// then the other texts.
+        /// </summary>
+        public string DescribeScreen()
+        {
+            var text = new StringBuilder();
+            Describe(Canvas.transform, text);
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// Clicks the topmost active, interactable element that takes clicks, found by its object
+        /// name or its text.
+        /// </summary>
+        private bool Click(string nameOrText)
+        {
+            GameObject target = Find(nameOrText, go => go.GetComponents<Component>().Any(c => c is IPointerClickHandler)
+                && Shown(go) && go.GetComponents<Selectable>().All(s => s.IsInteractable()));
+            if (target == null)
+            {
+                return false;
+            }
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Frame();
+            return true;
+        }
+
+        /// <summary>
+        /// Types into the topmost active input found by its object name (or its holder's) or its
+        /// placeholder: it is selected, gets the text and is left, as a person does.
+        /// </summary>
+        private bool Type(string name, string value)
+        {
+            TMP_InputField input = Find(name, go => go.GetComponentInChildren<TMP_InputField>()?.enabled == true)?.GetComponentInChildren<TMP_InputField>();
+            if (input == null)
+            {
+                return false;
+            }
+            EventSystem.current.SetSelectedGameObject(input.gameObject);
+            input.text = value;
+            EventSystem.current.SetSelectedGameObject(null);
+            Frame();
+            return true;
+        }
+
+        private static string SetTrainer(string[] values)
+        {
+            int watts;
+            if (values.Length == 0 || !int.TryParse(values[0], out watts))
+            {
+                return "trainer WATTS [CADENCE [HEARTRATE]]";
+            }
+            AntStandIn.Trainer.Power = watts;
+            if (values.Length > 1)
+            {
+                AntStandIn.Trainer.Cadence = int.Parse(values[1]);
+            }
+            if (values.Length > 2)
+            {
+                AntStandIn.HeartRate = int.Parse(values[2]);
+            }
+            return "";
+        }
+
+        // The methods the engine runs before (AfterAssembliesLoaded, BeforeSplashScreen, BeforeSceneLoad) or after the first scene loads.
+        private static void RunInitializeOnLoadMethods(bool afterSceneLoad)
+        {
+            var methods = typeof(AppBootstrapper).Assembly.GetTypes()
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Select(m => new { Method = m, Attribute = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() })
+                .Where(m => m.Attribute != null && (m.Attribute.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad)
+                .OrderByDescending(m => (int)m.Attribute.loadType);
+            foreach (var m in methods)
+            {
+                m.Method.Invoke(null, null);
+            }
+        }
+
+        // The sign-in and recommendation services' stand-ins are found where the ini puts the API gateway.
+        private static void PointSignInAtServers()
+        {
+            Firebase.FirebaseApp.ServiceUrl = AppConfig.ApiGatewayUrl;
+            RecombeeClient.ServiceUrl = new Uri(AppConfig.ApiGatewayUrl, "recombee/").ToString();
+        }
+
+        // What the first scene file holds: the canvas with its scaler, the event system, and the splash with the preloader, whose serialized fields are set before it wakes.
+        private void LoadFirstScene()
+        {
+            Canvas = new GameObject("Canvas", typeof(RectTransform));
+            Canvas.AddComponent<Canvas>();
+            Canvas.AddComponent<MyCanvasScaler>();
+            ((RectTransform)Canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+
+            GameObject splash = new GameObject("Splash", typeof(RectTransform));
+            splash.transform.SetParent(Canvas.transform, false);
+            splash.SetActive(false);
+            UIControllerPreloader preloader = splash.AddComponent<UIControllerPreloader>();
+            SetField(preloader, "gameObjectToPlaceUIController", Canvas);
+            SetField(preloader, "background", AddChild<Image>(splash, "Background"));
+            SetField(preloader, "logo", AddChild<Image>(splash, "Logo"));
+            SetField(preloader, "text", AddChild<Text>(splash, "Text"));
+            SetField(preloader, "fadeDuration", 0.3f);
+            SetField(preloader, "delay", 0.3f);
+            SetField(preloader, "minimumLogoDelay", 1f);
+            splash.SetActive(true);
+        }
+
+        private static T AddChild<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        // The last match in drawing order is the topmost one.
+        private GameObject Find(string nameOrText, Func<GameObject, bool> accepts)
+        {
+            GameObject found = null;
+            foreach (GameObject go in ActiveObjects(Canvas.transform))
+            {
+                if (accepts(go) && (string.Equals(go.name, nameOrText, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Label(go), nameOrText, StringComparison.OrdinalIgnoreCase)))
+                {
+                    found = go;
+                }
+            }
+            return found;
+        }
+
+        private static IEnumerable<GameObject> ActiveObjects(Transform parent)
+        {
+            foreach (Transform child in parent)
+            {
+                if (!child.gameObject.activeSelf)
+                {
+                    continue;
+                }
+                yield return child.gameObject;
+                foreach (GameObject go in ActiveObjects(child))
+                {
+                    yield return go;
+                }
+            }
+        }
+
+        // A hidden view keeps its object active and switches its graphics and controls off.
+        private static bool Shown(GameObject go)
+        {
+            return go.GetComponents<Behaviour>().Where(b => b is Graphic || b is Selectable).All(b => b.enabled);
+        }
+
+        // An element's text: its own, else the first text below it (a button's label, an input's placeholder).
+        private static string Label(GameObject go)
+        {
+            TMP_InputField input = go.GetComponent<TMP_InputField>();
+            if (input != null)
+            {
+                return (input.placeholder as TMP_Text)?.text;
+            }
+            TMP_Text tmp = go.GetComponentInChildren<TMP_Text>();
+            if (tmp != null)
+            {
+                return tmp.text;
+            }
+            return go.GetComponentInChildren<Text>()?.text;
+        }
+
+        private static void Describe(Transform parent, StringBuilder text)
+        {
+            foreach (Transform child in parent)
+            {
+                GameObject go = child.gameObject;
+                if (!go.activeSelf || !Shown(go))
+                {
+                    continue;
+                }
+                TMP_InputField input = go.GetComponent<TMP_InputField>();
+                Toggle toggle = go.GetComponent<Toggle>();
+                bool clickable = go.GetComponents<Component>().Any(c => c is IPointerClickHandler);
+                if (input != null)
+                {
+                    text.AppendLine("input  " + go.name + " = \"" + input.text + "\" (" + Label(go) + ")");
+                    continue;
+                }
+                if (toggle != null)
+                {
+                    text.AppendLine("toggle " + go.name + (toggle.isOn ? " [on] " : " [off] ") + Label(go));
+                    continue;
+                }
+                if (clickable && go.GetComponent<Selectable>() != null)
+                {
+                    string disabled = go.GetComponent<Selectable>().IsInteractable() ? "" : " (disabled)";
+                    text.AppendLine("button " + go.name + " \"" + Label(go) + "\"" + disabled);
+                    continue;
+                }
+                string own = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
+                if (!string.IsNullOrEmpty(own))
+                {
+                    text.AppendLine("text   " + go.name + " \"" + own + "\"");
+                }
+                Describe(child, text);
+            }
+        }
+    }
+}

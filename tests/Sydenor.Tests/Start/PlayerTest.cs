@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Settings;
+using Sydenor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Sydenor.Tests.Start
+{
+    /// <summary>
+    /// A test of the program from its start: the Player's scene against the servers' stand-in,
+    /// driven by the Player's commands. Dispose destroys the scene, runs the frame that destroys it
+    /// and ends the frame loop. Subclasses go in the servers' collection.
+    /// </summary>
+    public abstract class PlayerTest : IDisposable
+    {
+        protected readonly ServerFixture server;
+
+        protected Player player;
+
+        protected PlayerTest(ServerFixture server)
+        {
+            this.server = server;
+            server.UseServerIni();
+            FrameRunner.FixedStep = 0.1f;
+            player = new Player(null);
+        }
+
+        /// <summary>
+        /// A service of the app's backend, set up first if no start did it yet.
+        /// </summary>
+        protected static T Service<T>()
+        {
+            AppBootstrapper.Init();
+            return IoC.Get<T>();
+        }
+
+        /// <summary>
+        /// Forgets the user that an earlier start remembered, as a fresh install has none.
+        /// </summary>
+        protected static void ForgetRememberedUser()
+        {
+            Service<AppSettingsManager>().Save(settings => settings.LoggedUser = 0);
+        }
+
+        protected void LogIn(string email, string password)
+        {
+            WaitForScreen("LoginButton");
+            player.Execute("type NameInput " + email);
+            player.Execute("type PasswordInput " + password);
+            player.Execute("click LoginButton");
+            WaitForScreen("StartButton");
+        }
+
+        public void Dispose()
+        {
+            CloseScene();
+            FrameRunner.FixedStep = 0f;
+            FrameRunner.RunFrame();
+            FrameRunner.Stop();
+        }
+
+        /// <summary>
+        /// Closes the scene and starts the Player again, as a new run does on the same data.
+        /// </summary>
+        protected void Restart()
+        {
+            CloseScene();
+            FrameRunner.RunFrame();
+            player = new Player(null);
+        }
+
+        private void CloseScene()
+        {
+            UnityEngine.Object.Destroy(player.Canvas);
+            UnityEngine.Object.Destroy(UnityEngine.EventSystems.EventSystem.current.gameObject);
+            UnityEngine.Object.Destroy(GameObject.Find("Map"));
+        }
+
+        /// <summary>
+        /// Runs frames until the screen shows the text, for at most a minute of real time; returns
+        /// the screen.
+        /// </summary>
+        protected string WaitForScreen(string text)
+        {
+            var clock = Stopwatch.StartNew();
+            string screen = player.DescribeScreen();
+            while (!screen.Contains(text) && clock.Elapsed < TimeSpan.FromMinutes(1))
+            {
+                player.Frame();
+                System.Threading.Thread.Sleep(5);
+                screen = player.DescribeScreen();
+            }
+            Assert.True(screen.Contains(text), "'" + text + "' not on the screen:\n" + screen);
+            return screen;
+        }
+    }
+}

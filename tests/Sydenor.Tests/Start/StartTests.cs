@@ -1,0 +1,67 @@
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Sydenor.Backend.Updater;
+using Xunit;
+
+namespace Sydenor.Tests.Start
+{
+    [Collection(ServerCollection.Name)]
+    public class StartTests : PlayerTest
+    {
+        public StartTests(ServerFixture server)
+            : base(server)
+        {
+        }
+
+        [Fact]
+        public void NewUserGetsTheLoginScreenAndARememberedOneTheDashboard()
+        {
+            ForgetRememberedUser();
+            string login = WaitForScreen("LoginButton");
+            Assert.Contains("input  NameInput", login);
+            Assert.Contains("input  PasswordInput", login);
+            LogIn("anna.novak@example.com", "Anna-rides-1");
+
+            Restart();
+
+            Assert.DoesNotContain("LoginButton", WaitForScreen("StartButton"));
+        }
+
+        [Fact]
+        public async Task RequiredUpdateFoundByTheLastCheckShowsItsDialogAtTheStart()
+        {
+            var windows = server.Host.Data.AppVersions["windows"].AsObject();
+            SetVersions(windows, "2.0.0");
+            try
+            {
+                await Service<AppVersionManager>().CheckForUpdateAsync(default);
+                Restart();
+                WaitForScreen("Update required");
+            }
+            finally
+            {
+                SetVersions(windows, "1.0.0");
+                await Service<AppVersionManager>().CheckForUpdateAsync(default);
+            }
+        }
+
+        [Fact]
+        public void RevokedTokenGoesBackToTheLoginScreenWithItsMessage()
+        {
+            ForgetRememberedUser();
+            LogIn("tomas.berg@example.com", "Tomas-rides-2");
+            server.Host.Data.RevokeTokens(2);
+
+            player.Execute("click Events");
+
+            string screen = WaitForScreen("You have been logged out. Please log in again.");
+            Assert.Contains("button LoginButton", screen);
+        }
+
+        private static void SetVersions(JsonObject versions, string version)
+        {
+            versions["minimal_version"] = version;
+            versions["latest_version"] = version;
+        }
+    }
+}
