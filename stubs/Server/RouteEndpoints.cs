@@ -89,7 +89,8 @@ namespace Sydenor.Server
                 (route, userId, p) => WireFormat.Json(route["splitresults"]?.DeepClone() as JsonArray ?? new JsonArray((route["splits"] as JsonArray ?? new JsonArray())
                     .Select(s => (JsonNode)new JsonObject { ["distance"] = (double)s["distance"], ["results"] = new JsonArray() }).ToArray())))));
 
-            // ApiOperationGetRecommendedList.cs: the routes with a recorded best time, featured.
+            // ApiOperationGetRecommendedList.cs: the routes with a recorded best time, for the route's
+            // "recommendedReason" (default "featured").
             endpoints.MapGet("/route/recommended", (HttpContext context) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -104,8 +105,8 @@ namespace Sydenor.Server
                     return WireFormat.Json(new JsonArray(data.Routes.OfType<JsonObject>().Where(r => r["record"] != null).Select(r => (JsonNode)new JsonObject
                     {
                         ["route"] = RouteWire.Info(r, userId, origin),
-                        ["reason"] = "featured",
-                        ["attributes"] = new JsonObject { ["userscount"] = 0 }
+                        ["reason"] = (string)r["recommendedReason"] ?? "featured",
+                        ["attributes"] = new JsonObject { ["userscount"] = 2 }
                     }).ToArray()));
                 }
             });

@@ -48,7 +48,7 @@ namespace Sydenor.Server
                     ["isoflow"] = false,
                     ["quality"] = 720,
                     ["url"] = origin + "/video/route-" + id + ".mp4",
-                    ["size"] = RouteEndpoints.VideoSize
+                    ["size"] = (long?)route["videoSize"] ?? RouteEndpoints.VideoSize
                 });
             }
             JsonObject ratings = route["ratings"] as JsonObject;

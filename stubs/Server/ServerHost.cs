@@ -101,6 +101,7 @@ namespace Sydenor.Server
             AnalyticsEndpoints.Map(app, data);
             CompAppHubEndpoints.Map(app, tokens);
             CommonEndpoints.Map(app);
+            UpdateEndpoints.Map(app, data);
 
             app.StartAsync().GetAwaiter().GetResult();
             return new ServerHost(app, data);

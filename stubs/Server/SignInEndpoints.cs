@@ -3,6 +3,7 @@
 // email check.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -104,8 +105,20 @@ namespace Sydenor.Server
             });
 
             // {"providerId", "idToken", "accessToken", "rawNonce"}: sign-in with an outside provider
-            // (Apple, Facebook). The stand-in knows no outside provider, so it refuses them all.
-            endpoints.MapPost("/firebase/signin-idp", () => Refused("INVALID_IDP_RESPONSE"));
+            // (Apple, Facebook). The stand-in knows only Facebook access tokens that a user holds as
+            // "facebookAccessToken"; it refuses every other.
+            endpoints.MapPost("/firebase/signin-idp", async (HttpContext context) =>
+            {
+                JsonObject body = await WireFormat.ReadJsonAsync(context.Request);
+                string token = Text(body, "accessToken");
+                JsonObject user;
+                lock (data.Sync)
+                {
+                    user = Text(body, "providerId") != "facebook.com" || string.IsNullOrEmpty(token) ? null
+                        : data.Users.OfType<JsonObject>().FirstOrDefault(u => (string)u["facebookAccessToken"] == token);
+                }
+                return user == null ? Refused("INVALID_IDP_RESPONSE") : Session(data, tokens, user);
+            });
 
             // {"refreshToken"}: a new ID token for the same user.
             endpoints.MapPost("/firebase/token", async (HttpContext context) =>

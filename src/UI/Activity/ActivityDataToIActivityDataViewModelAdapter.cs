@@ -22,7 +22,7 @@ namespace Sydenor.UI.Activity {
         public ActivitySendState SendState {
             get {
                 ActivitySendState state ;
-                switch (activity.Import.State) {
+                switch (activity.Import?.State) {
                     
                     case ActivityImportState.Error:
                         state = ActivitySendState.Error;

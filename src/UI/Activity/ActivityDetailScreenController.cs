@@ -328,7 +328,7 @@ namespace Sydenor.UI.Activity
         private async void ShowConnectedApps()
         {
             // When the provider returns no URL, nothing is opened.
-            var url = await urlProvider?.GetAuthenticatedUrl(SydenorComAuthenticatedUrl.ConnectedApps);
+            var url = urlProvider == null ? null : await urlProvider.GetAuthenticatedUrl(SydenorComAuthenticatedUrl.ConnectedApps);
             if (url == null)
             {
                 return;
@@ -433,7 +433,7 @@ namespace Sydenor.UI.Activity
                 1818.181818181818,
                 2272.7272727272725,
                 2727.272727272727,
-                112232.72727272726
+                3181.818181818181
             };
 
             for (int i = 0; i < thresholdValues.Length; i++)

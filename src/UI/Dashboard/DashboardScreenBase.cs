@@ -259,7 +259,7 @@ namespace Sydenor.UI.Dashboard
 		public virtual void InitTutorial()
 		{
 			TrainingTypeToggleBar.SelectedIndex = 0;
-			var routeDashboard = Content.GetComponentInChildren<RouteDashboardViewBase>();
+			var routeDashboard = Content.GetComponentInChildren<RouteDashboardViewBase>(true);
 			if ( routeDashboard == null )
 				return;
 
@@ -640,7 +640,7 @@ namespace Sydenor.UI.Dashboard
 					}
 					else
 					{
-						SubscriptionButton.Active = true;
+						SubscriptionButton.Hidden = false;
 						SubscriptionButton.OnClick.AddListener( Controller.ShowSubscriptionByPlatform );
 
 						if ( subscription.HasTrial() )
@@ -654,7 +654,7 @@ namespace Sydenor.UI.Dashboard
 				}
 				case SportProfile.Running:
 				{
-					SubscriptionButton.Active = true;
+					SubscriptionButton.Hidden = false;
 					SubscriptionButton.Text = I18n.Dashboard.Get( "subscriptionButtonFreeRunningBetaText" );
 					SubscriptionButton.OnClick.AddListener( Controller.ShowRunningKbPage );
 					SubscriptionButton.SetPreferredWidth();
@@ -692,7 +692,7 @@ namespace Sydenor.UI.Dashboard
 					}
 					else
 					{
-						SubscriptionButton.Active = true;
+						SubscriptionButton.Hidden = false;
 						SubscriptionButton.OnClick.AddListener( Controller.ShowSubscriptionByPlatform );
 
 						if ( subscription.HasTrial() )
@@ -707,7 +707,7 @@ namespace Sydenor.UI.Dashboard
 				}
 				case SportProfile.Running:
 				{
-					SubscriptionButton.Active = true;
+					SubscriptionButton.Hidden = false;
 					SubscriptionButton.Text = I18n.Dashboard.Get( "subscriptionButtonFreeRunningBetaText" );
 					SubscriptionButton.OnClick.AddListener( Controller.ShowRunningKbPage );
 					SubscriptionButton.SetPreferredWidth();

@@ -1458,11 +1458,10 @@ public class DashboardScreenController : BaseScreenController
                 return;
             }
             
-            // Unlike the route path, this early return leaves the session state started above
-            // open.
             if (startCancellationTokenSource != null)
             {
                 log.Warn("Tries to run workout training again");
+                signalRAppStateProvider.EndTrainingSessionState();
                 return;
             }
             

@@ -94,11 +94,11 @@ namespace Sydenor.UI.Device
             {
                 shownDevice = current;
                 view.SetName(current?.Name);
-                view.InfoView.SetDevice(current);
                 view.DisconnectButton.Hidden = current == null;
                 view.DebugButton.Hidden = current == null || ShowDebugScreenAction == null;
             }
 
+            view.InfoView.SetDevice(current);
             view.SetConnectionStatus(current?.ConnectionStatus);
             view.SetSignalStrength(current == null ? null : deviceSetManager.DeviceAdapter.SignalStrength(current.Address));
             view.SetBattery(current == null ? null : new DeviceInfoFormatter(current).GetBatteryStatus());

@@ -59,6 +59,8 @@ namespace Sydenor.UI.Menu
             controller.StartDashboardTutorial();
             controller.StartTrainingTutorial();
             Analytics.StartTutorial();
+            // The training tutorial pops this menu, so its counts are sent now.
+            Analytics.Send();
         }
 
         public void ShowAbout()

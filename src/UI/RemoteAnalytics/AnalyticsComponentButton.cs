@@ -62,9 +62,9 @@ namespace Sydenor.UI.RemoteAnalytics
         
         private void Press()
         {
-            if ((!wasActive && !button.IsActive()) 
-                || (!wasInteractable && !button.IsInteractable())
-                || button == null)
+            if (button == null
+                || (!wasActive && !button.IsActive()) 
+                || (!wasInteractable && !button.IsInteractable()))
                 return;
 
             InteractionEventDataCollector?.SendAsync();

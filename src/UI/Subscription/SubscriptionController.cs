@@ -86,7 +86,7 @@ namespace Sydenor.UI.Subscription
                 return;
             }
 
-            this.SubscriptionButton.Active = IsSubscriptionAllowed;
+            this.SubscriptionButton.Hidden = !IsSubscriptionAllowed;
             if (!IsSubscriptionAllowed)
             {
                 return;

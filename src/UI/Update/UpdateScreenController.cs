@@ -69,7 +69,7 @@ namespace Sydenor.UI.Update
             // externally.
             if (updater.UpdateInfo.CdnInstallation)
             {
-                GetComponentInParent<UIController>().ShowUpdateScreen();
+                updater.UpdateApp();
             }
             else
             {

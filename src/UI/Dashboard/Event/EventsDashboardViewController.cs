@@ -65,6 +65,12 @@ namespace Sydenor.UI.Dashboard.Event
             view = GetComponent<EventsDashboardViewBase>();
         }
 
+        protected override void Start()
+        {
+            base.Start();
+            SynchronizeTimeOrLoad();
+        }
+
         public void SelectedEventChanged(EventData selectedEvent)
         {
             SelectedEvent = selectedEvent;

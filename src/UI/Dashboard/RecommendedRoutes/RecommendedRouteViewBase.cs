@@ -61,6 +61,8 @@ public abstract class RecommendedRouteViewBase : UIView
         routeView.MaskChildren = true;
         routeView.SetCornerRadius(16);
         RouteButton = routeView.AddComponent<Button>();
+        // Reads RouteId when clicked, so SetRoute can change the route.
+        RouteButton.onClick.AddListener(() => RouteClickedAction?.Invoke(RouteId));
         routeView.AddComponent<MouseOverPointer>();
         
         routeVideoImage = UIRect.Create<UICachedRawImageView>(routeView.transform, "routeVideoImage");
@@ -116,9 +118,6 @@ public abstract class RecommendedRouteViewBase : UIView
         string routeName, string countryCode, double length, double climb, UnitSystem unitSystem)
     {
         RouteId = routeId;
-        // Reads RouteId when clicked, not when this listener is added. Each SetRoute call adds
-        // another listener, so repeated calls invoke the action several times per click.
-        RouteButton.onClick.AddListener(() => RouteClickedAction?.Invoke(RouteId));
         routeVideoImage.Url = videoImageUrl;
         routeAltitudeProfileImage.Url = altitudeProfileUrl;
         routeAltitudeProfileImage.Progress = progress;

@@ -17,6 +17,7 @@ public class VirtualPartnersQuickSettingsView : UIView
 
     protected override void Awake()
     {
+        base.Awake();
         // Adds its own screen controller, separate from the overlay's. Set gives it the route.
         rideModeSelectionScreenController = AddComponent<RideModeSelectionScreenController>();
     }
@@ -48,6 +49,7 @@ public class VirtualPartnersQuickSettingsView : UIView
         EditButton.LeftInset = 20;
         EditButton.RightInset = 20;
         EditButton.SetCornerRadius(EditButton.Height / 2);
+        EditButton.OnClick.AddListener(rideModeSelectionScreenController.ShowVirtualPartners);
     }
 
     protected override void LayoutChildren()
@@ -83,10 +85,6 @@ public class VirtualPartnersQuickSettingsView : UIView
     {
         rideModeSelectionScreenController.RouteId = selectedRouteId;
         rideModeSelectionScreenController.UpdateVirtualPartnerCount();
-        
-        // Adds another listener on each call, so calling Set repeatedly opens the partner screen
-        // several times per click.
-        EditButton.OnClick.AddListener(rideModeSelectionScreenController.ShowVirtualPartners);
     }
 }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.Route;
@@ -71,7 +72,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             // Only category deep links are handled; other deep link messages are ignored.
             if (!(message is SetRouteCategoryDeepLinkMessage categoryMessage))
                 return;
-            RouteInfoData route = this.routeManager.GetRouteInfo(categoryMessage.CategoryId);
+            RouteInfoData route = this.routeManager.GetRoutesInfo(categoryMessage.CategoryId, out _).FirstOrDefault();
             this.SetInfoData(route, this.userManager.GetUser().UnitSystem);
         }
     }

@@ -12,6 +12,7 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Training;
+using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
@@ -79,7 +80,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       if (view.IsDestroyed())
         return;
       UnitSystem unitSystem = userManager.GetUser().UnitSystem;
-      view.SetRouteInfo(Units.FormatDistance(routeDetail.RouteInfo.Length, unitSystem), Units.FormatDistance(routeDetail.RouteInfo.Upclimb, unitSystem));
+      view.SetRouteInfo(Units.FormatDistance(routeDetail.RouteInfo.Length, unitSystem), Units.FormatClimb(routeDetail.RouteInfo.Upclimb, unitSystem));
     }
 
     private async Task<string> GetEventImageUrl(EventData data)
@@ -91,19 +92,21 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       return url;
     }
 
-    public async Task<bool> RegisterEvent(EventData data)
+    public async Task<bool> RegisterEvent(EventData data, string password = null)
     {
       if (data == null)
         return false;
-      // The password is always passed as "", which is not null, so the PasswordRequired check
-      // never throws on this path.
-      switch (await CheckAndPerformRegisterAction(data, ""))
+      switch (await CheckAndPerformRegisterAction(data, password))
       {
         case RegistrationResult.MayEnterEvent:
           await DashboardScreenController.CheckAndShowTrainingScreen(data);
           return true;
         case RegistrationResult.Successful:
           return true;
+        case RegistrationResult.PasswordRequired:
+          RacePasswordDialog dialog = DashboardScreenController.ShowEventPasswordDialog();
+          dialog.MainButtonClickAction = () => RegisterEvent(data, dialog.Password);
+          return false;
         default:
           return false;
       }

@@ -63,7 +63,7 @@ namespace Sydenor.UI.Menu.Settings
         /// e.g. 1.25 shows as "125%".
         /// </summary>
         public string[] UIScaleItems => UserSettingsData.UiScaleValues
-            .Select(f => (f * 100).ToString() + "%").ToArray();
+            .Select(f => (f * 100).ToString("0") + "%").ToArray();
 
         public int UiScaleIndex
         {
@@ -485,7 +485,7 @@ namespace Sydenor.UI.Menu.Settings
         private static string[] GetRealityLevelItems()
         {
             return UserSettingsData.RealityLevels
-                .Select(f => (f * 100).ToString() + "%").ToArray();
+                .Select(f => (f * 100).ToString("0") + "%").ToArray();
         }
 
         private static string[] GetDraftingItems()

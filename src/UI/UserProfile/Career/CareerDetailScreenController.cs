@@ -33,6 +33,7 @@ namespace Sydenor.UI.UserProfile.Career
             UpdateCareerData();
             UpdateLifetimeCoins();
             UpdateCareerTimeline();
+            careerManager.GetFreshCareerHistogramAsync();
         }
 
         public void RedirectToCareerInfo()

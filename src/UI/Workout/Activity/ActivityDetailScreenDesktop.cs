@@ -71,9 +71,12 @@ namespace Sydenor.UI.Workout.Activity
             {
                 var (_, _, _, powerBarNode, backButtonHidden) = topBar.UpdateNavigation(navigation);
                 // When the top bar reports its back button hidden, no page nodes are added, but
-                // the topology is still updated below.
+                // the topology is still updated.
                 if (backButtonHidden)
+                {
+                    navigation.UpdateTopology();
                     return;
+                }
 
                 // saveNode is null for guests, so every link to it uses null-propagation and falls
                 // back to discardNode.

@@ -67,7 +67,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
                 return;
             }
 
-            var screen = UIScreen.CreateScreen<Sydenor.UI.UserProfile.ProfileScreenBase, Sydenor.UI.UserProfile.ProfileScreenBase,
+            var screen = UIScreen.CreateScreen<Sydenor.UI.UserProfile.ProfileScreenBase, Sydenor.UI.UserProfile.ProfileScreenDesktop,
                 Sydenor.UI.UserProfile.ProfileScreenBase, Sydenor.UI.UserProfile.ProfileScreenDesktop>();
 
             // Profile opens right above the first screen, so back from it returns there.

@@ -30,18 +30,19 @@ namespace AiUnity.NLog.Core.Config
             manager.Apply(this);
         }
 
-        // A fresh NLog configuration: one NLog target per target, one NLog rule per rule that applies here.
+        // A fresh NLog configuration: one NLog target per target, one NLog rule per rule that applies here. It reads copies,
+        // because the program may add a rule on another thread meanwhile.
         internal NLogConfiguration ToNLog(global::NLog.LogFactory factory)
         {
             var config = new NLogConfiguration(factory);
             var nlogTargets = new Dictionary<Target, global::NLog.Targets.Target>();
-            foreach (var pair in targets)
+            foreach (var pair in new List<KeyValuePair<string, Target>>(targets))
             {
                 nlogTargets[pair.Value] = pair.Value.ToNLog();
                 config.AddTarget(pair.Key, nlogTargets[pair.Value]);
             }
 
-            foreach (var rule in LoggingRules)
+            foreach (var rule in new List<LoggingRule>(LoggingRules))
             {
                 if (!rule.AppliesHere)
                 {
