@@ -141,6 +141,7 @@ namespace Sydenor.Host
         /// </summary>
         private bool Click(string nameOrText)
         {
+            FrameRunner.RunPendingStarts();
             GameObject target = Find(nameOrText, go => go.GetComponents<Component>().Any(c => c is IPointerClickHandler)
                 && Shown(go) && go.GetComponents<Selectable>().All(s => s.IsInteractable()));
             if (target == null)
@@ -203,11 +204,12 @@ namespace Sydenor.Host
             }
         }
 
-        // The sign-in and recommendation services' stand-ins are found where the ini puts the API gateway.
+        // The sign-in, recommendation and Braze services' stand-ins are found where the ini puts the API gateway.
         private static void PointSignInAtServers()
         {
             Firebase.FirebaseApp.ServiceUrl = AppConfig.ApiGatewayUrl;
             RecombeeClient.ServiceUrl = new Uri(AppConfig.ApiGatewayUrl, "recombee/").ToString();
+            Appboy.BrazeWebSdkPage.ServiceUrl = new Uri(AppConfig.ApiGatewayUrl, "braze/").ToString();
         }
 
         // What the first scene file holds: the canvas with its scaler, the event system, and the splash with the preloader, whose serialized fields are set before it wakes.

@@ -1,17 +1,23 @@
 // Stands in for the ANT USB stick library (ANT_Managed_Library): the USB stick, here a simulated one with 8 channels.
 using System;
+using System.Collections.Generic;
 
 namespace ANT_Managed_Library
 {
     public delegate void dChannelResponseHandler(ANT_Response response);
 
+    public delegate void dSerialErrorHandler(ANT_Device sender, ANT_Device.serialErrorCode error, bool isCritical);
+
     /// <summary>
     /// Opening fails with ANT_Exception while AntStandIn.StickPresent is false, as it does when no
-    /// stick is plugged in.
+    /// stick is plugged in; pulling the stick out raises serialError (DeviceConnectionLost,
+    /// critical) on each open one, whose channels then stay closed.
     /// </summary>
     public class ANT_Device : IDisposable
     {
         private const int ChannelCount = 8;
+
+        private static readonly List<ANT_Device> opened = new List<ANT_Device>();
 
         private readonly ANT_Channel[] channels = new ANT_Channel[ChannelCount];
         private bool disposed;
@@ -27,7 +33,21 @@ namespace ANT_Managed_Library
             {
                 channels[i] = new ANT_Channel(this, (byte)i);
             }
+            lock (opened)
+            {
+                opened.Add(this);
+            }
         }
+
+        public enum serialErrorCode
+        {
+            SerialWriteError,
+            SerialReadError,
+            DeviceConnectionLost,
+            UnknownError
+        }
+
+        public event dSerialErrorHandler serialError;
 
         internal bool ExtendedMessages { get; private set; }
 
@@ -80,6 +100,26 @@ namespace ANT_Managed_Library
 
             ResetSystem();
             disposed = true;
+            lock (opened)
+            {
+                opened.Remove(this);
+            }
+        }
+
+        internal static void StickPulledOut()
+        {
+            ANT_Device[] lost;
+            lock (opened)
+            {
+                lost = opened.ToArray();
+                opened.Clear();
+            }
+            foreach (var device in lost)
+            {
+                device.ResetSystem();
+                device.disposed = true;
+                device.serialError?.Invoke(device, serialErrorCode.DeviceConnectionLost, true);
+            }
         }
     }
 }

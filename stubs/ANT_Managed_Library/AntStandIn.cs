@@ -7,12 +7,26 @@ namespace ANT_Managed_Library
     /// <summary>
     /// The simulated world of the stick: one smart trainer and one heart-rate strap in range.
     /// Setting Trainer.Power, Trainer.Cadence or HeartRate changes what they broadcast from the
-    /// next message on; InRange = false takes a device away, StickPresent = false makes opening
-    /// the stick fail.
+    /// next message on; InRange = false takes a device away, StickPresent = false pulls the stick
+    /// out (each open stick reports DeviceConnectionLost) and makes opening it fail until it is
+    /// set back.
     /// </summary>
     public static class AntStandIn
     {
-        public static bool StickPresent { get; set; } = true;
+        private static bool stickPresent = true;
+
+        public static bool StickPresent
+        {
+            get => stickPresent;
+            set
+            {
+                stickPresent = value;
+                if (!value)
+                {
+                    ANT_Device.StickPulledOut();
+                }
+            }
+        }
 
         /// <summary>
         /// How often each device sends a page: 250 ms, 4 Hz, as ANT+ sensors do.

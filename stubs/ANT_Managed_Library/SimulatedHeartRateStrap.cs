@@ -4,10 +4,10 @@ using System;
 namespace ANT_Managed_Library
 {
     /// <summary>
-    /// Sends the previous-heart-beat page (4) with the manufacturer (2) and product (3) pages every
-    /// eighth message; the page-change toggle (bit 7 of byte 0) flips every four messages. Bytes
-    /// 4-5 carry the last beat time in 1/1024 s, byte 6 the beat count and byte 7 HeartRate (0
-    /// means no reading). It answers requests for pages 1, 2, 3 and 7 (battery).
+    /// Sends the previous-heart-beat page (4) with the manufacturer (2), product (3) and battery (7)
+    /// pages in turn every eighth message; the page-change toggle (bit 7 of byte 0) flips every four
+    /// messages. Bytes 4-5 carry the last beat time in 1/1024 s, byte 6 the beat count and byte 7
+    /// HeartRate (0 means no reading). It answers requests for pages 1, 2, 3 and 7 (battery).
     /// </summary>
     public class SimulatedHeartRateStrap : SimulatedAntDevice
     {
@@ -66,7 +66,7 @@ namespace ANT_Managed_Library
             var index = messageIndex++;
             if (index % 8 == 7)
             {
-                return BuildPage((byte)(index % 16 == 7 ? 2 : 3));
+                return BuildPage(new byte[] { 2, 3, 7 }[index / 8 % 3]);
             }
 
             return BuildPage(4);

@@ -58,14 +58,14 @@ namespace Sydenor.Server
                 lock (data.Sync)
                 {
                     string id = Guid.NewGuid().ToString("N");
-                    processes[id] = new JsonObject { ["state"] = "Pending", ["userId"] = user["id"].DeepClone(), ["workoutid"] = Keep(data, user, activity) };
+                    processes[id] = new JsonObject { ["state"] = "Pending", ["userId"] = user["id"].DeepClone(), ["workoutid"] = data.ImportsFail ? null : Keep(data, user, activity) };
                     return WireFormat.Json(JsonValue.Create(id));
                 }
             });
 
             // AsyncState/ApiAsyncState.2.cs: processid; each question moves the process one step
-            // on (Pending, Running, Succeeded) and answers {"id", "state", "stateDetail",
-            // "completed", "result": {"workoutid"}}.
+            // on (Pending, Running, Succeeded, or Failed for a ride not kept) and answers {"id",
+            // "state", "stateDetail", "completed", "result": {"workoutid"}}.
             endpoints.MapGet("/async/state", async (HttpContext context) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -87,16 +87,16 @@ namespace Sydenor.Server
                     }
                     else if ((string)process["state"] == "Running")
                     {
-                        process["state"] = "Succeeded";
+                        process["state"] = process["workoutid"] == null ? "Failed" : "Succeeded";
                     }
-                    bool completed = (string)process["state"] == "Succeeded";
+                    bool completed = (string)process["state"] != "Running";
                     return WireFormat.Json(new JsonObject
                     {
                         ["id"] = id,
                         ["state"] = process["state"].DeepClone(),
                         ["stateDetail"] = null,
                         ["completed"] = completed,
-                        ["result"] = completed ? new JsonObject { ["workoutid"] = process["workoutid"].DeepClone() } : null
+                        ["result"] = completed && process["workoutid"] != null ? new JsonObject { ["workoutid"] = process["workoutid"].DeepClone() } : null
                     });
                 }
             });

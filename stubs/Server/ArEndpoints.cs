@@ -14,7 +14,7 @@ namespace Sydenor.Server
 {
     /// <summary>
     /// AR/ARManager.cs. A seed route with AR has "ar": {"objects": [{"model", "distance"}],
-    /// "panoramas": [{"name", "distance"}]}; its AR file (PeldaRia/AR/ARData.cs, gzipped JSON) has a
+    /// "panoramas": [{"name", "distance"}], "rear": true for a 360 route}; its AR file (PeldaRia/AR/ARData.cs, gzipped JSON) has a
     /// camera position per route point and the route's objects and panoramas, whose URLs the client
     /// suffixes with "_" and its platform. A seed jersey is {"id", "name", "careerLevel"}; it is
     /// locked while the user has reached fewer career levels. Art files are small placeholders.
@@ -93,12 +93,15 @@ namespace Sydenor.Server
                         (double)p["elevation"] - elevation0,
                         ((double)p["lat"] - lat0) * 110540)).ToArray()),
                     ["CameraRotations"] = new JsonArray(points.Select(p => (JsonNode)new JsonArray(0, 0, 0)).ToArray()),
+                    // A 360 route ("rear": true) is filmed to the rear too.
+                    ["CameraRotationsRear"] = (bool?)ar["rear"] == true ? new JsonArray(points.Select(p => (JsonNode)new JsonArray(0, 180, 0)).ToArray()) : null,
                     ["CameraHeight"] = 1.5,
                     ["RiderScale"] = 1
                 },
                 ["Objects"] = new JsonArray((ar["objects"] as JsonArray ?? new JsonArray()).Select(o => (JsonNode)new JsonObject
                 {
-                    ["ObjectTypeId"] = 0,
+                    // A model of its own is ARObjectType.Custom.
+                    ["ObjectTypeId"] = 6,
                     ["Distance"] = (double)o["distance"],
                     ["PositionOffset"] = new JsonArray(0, 0, 0),
                     ["RotationOffset"] = new JsonArray(0, 0, 0),

@@ -86,6 +86,12 @@ namespace Sydenor.Server
         /// </summary>
         public bool AnalyticsDown { get; set; }
 
+        /// <summary>
+        /// Set by a test: activity imports keep no ride and their processes end Failed
+        /// (ActivityEndpoints).
+        /// </summary>
+        public bool ImportsFail { get; set; }
+
         public JsonArray DefaultFeatures
         {
             get { return root["defaultFeatures"].AsArray(); }

@@ -14,7 +14,7 @@ namespace Sydenor.Server
     /// <summary>
     /// Event/ApiOperation*.cs: every call needs the user's token. A seed event is {"id", "type"
     /// ("Race" | "GroupRide"), "name", "routeId", "startInMinutes" (from the server's start),
-    /// "capacity", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
+    /// "capacity", "allowedLateStartSeconds", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
     /// "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap",
     /// "magnetmodespline", "virtualleader" (true: the leader is a recording, served under /cdn/events/)};
     /// the wire form is that of EventDataFactory. All are planned.
@@ -137,6 +137,7 @@ namespace Sydenor.Server
                 ["starttime"] = Started.AddMinutes((int?)e["startInMinutes"] ?? 60).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                 ["ownername"] = (string)e["ownername"],
                 ["capacity"] = (int?)e["capacity"] ?? 0,
+                ["allowedlatestartseconds"] = (int?)e["allowedLateStartSeconds"] ?? 0,
                 ["passwordrequired"] = !string.IsNullOrEmpty((string)e["password"]),
                 ["laps"] = 1,
                 ["suitableforcycling"] = (bool?)e["cycling"] ?? false,

@@ -11,8 +11,8 @@ namespace Sydenor.Server
 {
     /// <summary>
     /// Under /recombee/ (the client's ServiceUrl), as stubs/Recombee/ApiClient/RecombeeClient.cs
-    /// documents: items like a route are the other routes of its sports, in id order from the one
-    /// after it; a recommendation's next items continue that list.
+    /// documents: items like a route are the other catalogued routes (those in a category) of its
+    /// sports, in id order from the one after it; a recommendation's next items continue that list.
     /// </summary>
     public static class RecombeeEndpoints
     {
@@ -34,7 +34,7 @@ namespace Sydenor.Server
                         return ApiErrors.NotFound("Item not found: " + itemId);
                     }
                     List<int> similar = data.Routes.OfType<JsonObject>()
-                        .Where(r => (int)r["id"] != routeId && Shares(r, route, "cycling") | Shares(r, route, "running"))
+                        .Where(r => (int)r["id"] != routeId && (r["categories"] as JsonArray)?.Count > 0 && Shares(r, route, "cycling") | Shares(r, route, "running"))
                         .Select(r => (int)r["id"])
                         .OrderBy(i => i > routeId ? 0 : 1).ThenBy(i => i)
                         .ToList();

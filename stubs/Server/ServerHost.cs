@@ -102,6 +102,7 @@ namespace Sydenor.Server
             CompAppHubEndpoints.Map(app, tokens);
             CommonEndpoints.Map(app);
             UpdateEndpoints.Map(app, data);
+            BrazeEndpoints.Map(app, data);
 
             app.StartAsync().GetAwaiter().GetResult();
             return new ServerHost(app, data);

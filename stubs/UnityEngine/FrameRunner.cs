@@ -63,6 +63,12 @@ namespace UnityEngine
             }
         }
 
+        // Runs Start for the scripts that have not had it yet, as a frame does before it handles its input (the host's clicks).
+        public static void RunPendingStarts()
+        {
+            ForEachLive(b => b.RunStart());
+        }
+
         // The host's frame loop has ended: the work still posted runs now on the calling thread, and from here on
         // Caliburn's UI-thread calls run at once again, as before the first frame (a later RunFrame starts the loop anew).
         public static void Stop()

@@ -1,8 +1,10 @@
 // Stand-in for the ZenFulcrum embedded browser's Browser component (a web renderer): it keeps the URL and settings, becomes ready on its
 // first frame, and reports each URL set as loaded on the next frame (onNavStateChange, then onLoad with {url, status: 200}).
-// It fetches nothing and runs no JavaScript: calls into the page settle with an undefined value.
+// It fetches nothing and runs no JavaScript: calls into the page settle with an undefined value, except on the Braze SDK page (localGame://BrazeInit.html),
+// whose functions the Braze Web SDK stand-in (stubs/Appboy/BrazeWebSdkPage) plays.
 using System;
 using System.Collections.Generic;
+using Appboy;
 using UnityEngine;
 
 namespace ZenFulcrum.EmbeddedBrowser
@@ -16,6 +18,8 @@ namespace ZenFulcrum.EmbeddedBrowser
         private string url = "";
 
         private string pendingLoad;
+
+        private BrazeWebSdkPage page;
 
         public static event Action<Browser> onAnyBrowserDestroyed;
 
@@ -34,6 +38,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 url = value ?? "";
                 pendingLoad = url;
+                page = url == BrazeWebSdkPage.Url ? new BrazeWebSdkPage(this) : null;
             }
         }
 
@@ -67,7 +72,16 @@ namespace ZenFulcrum.EmbeddedBrowser
 
         public IPromise<JSONNode> CallFunction(string name, params JSONNode[] arguments)
         {
-            return Unanswered();
+            return page != null ? page.Call(name, arguments) : Unanswered();
+        }
+
+        // The page's side: calls the function the program registered under that name, if any.
+        internal void CallRegisteredFunction(string name, params JSONNode[] arguments)
+        {
+            if (registeredFunctions.TryGetValue(name, out JSFunction function))
+            {
+                function(JSONNode.Array(arguments));
+            }
         }
 
         public IPromise<JSONNode> EvalJS(string script, string scriptURL)

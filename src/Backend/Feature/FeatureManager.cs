@@ -30,6 +30,7 @@ namespace Sydenor.Backend.Feature
         private readonly CancellationTokenSource disposed = new CancellationTokenSource();
         private SortedSet<FeatureFlag> flags = new SortedSet<FeatureFlag>();
         private int userId = -1;
+        private int? flagsUserId;
 
         public FeatureManager(HttpRequestManager requestManager)
         {
@@ -53,6 +54,11 @@ namespace Sydenor.Backend.Feature
 
         public Task RefreshAsync()
         {
+            // A user set while the flags of another were loading gets its own on the next refresh.
+            if (flagsUserId != userId)
+            {
+                scheduler.ScheduleNextRun(0);
+            }
             return scheduler.RunIfScheduled(disposed.Token);
         }
 
@@ -63,11 +69,13 @@ namespace Sydenor.Backend.Feature
 
         private async Task<ScheduledActionResult> LoadFlags(CancellationToken token)
         {
-            var loaded = await new FeatureApiGatewayOperation(userId, token)
+            var loadedUserId = userId;
+            var loaded = await new FeatureApiGatewayOperation(loadedUserId, token)
                 .SendAsync(requestManager, QueueId.ServiceRequests)
                 .ConfigureAwait(false);
             flags = loaded ?? new SortedSet<FeatureFlag>();
-            log.Info($"Feature flags for user {userId}: {string.Join(", ", flags)}");
+            log.Info($"Feature flags for user {loadedUserId}: {string.Join(", ", flags)}");
+            flagsUserId = loadedUserId;
             return ScheduledActionResultFactory.Successful;
         }
     }

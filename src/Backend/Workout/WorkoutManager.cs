@@ -26,6 +26,7 @@ namespace Sydenor.Backend.Workout
         private static readonly NLogger log = SydenorLogger.GetLogger(typeof(WorkoutManager));
 
         private const string StorageType = "workouts";
+        private const string DetailStorageType = "workout-details";
 
         /// <summary>
         /// Id of the FTP test in the workout lists; its profile is built by CreateFtpTest.
@@ -47,7 +48,8 @@ namespace Sydenor.Backend.Workout
         };
 
         /// <summary>
-        /// A second DAO of the same storage as the base's, for single workouts.
+        /// Storage of single workouts with their steps, apart from the base's list items, which
+        /// come without steps and would otherwise replace them.
         /// </summary>
         private readonly WorkoutDao workoutDao;
         private readonly CacheSync<int, WorkoutData> detailCacheSync;
@@ -55,7 +57,7 @@ namespace Sydenor.Backend.Workout
         public WorkoutManager(int userId)
             : base(new WorkoutCategoryDao(userId, StorageType), new WorkoutDao(userId, StorageType))
         {
-            workoutDao = new WorkoutDao(userId, StorageType);
+            workoutDao = new WorkoutDao(userId, DetailStorageType);
             detailCacheSync = new CacheSync<int, WorkoutData>(workoutDao.Load, RefreshWorkout, DetailSyncSpan);
         }
 
@@ -207,8 +209,8 @@ namespace Sydenor.Backend.Workout
 
         public override void ClearCachedData()
         {
-            // The base removes the stored workouts too, details included.
             base.ClearCachedData();
+            workoutDao.RemoveAll();
             detailCacheSync.SetExpiredAll();
         }
 

@@ -24,8 +24,7 @@ namespace PeldaRia.AR
 		#region Public Functions
 
 		/// <summary>
-		/// Writes the data as fastJSON text inside gzip; LoadFromByteData reads it back through
-		/// Unity's JsonUtility instead.
+		/// Writes the data as fastJSON text inside gzip, as LoadFromByteData reads it.
 		/// </summary>
 		public byte[] SaveToByteData()
 		{
@@ -36,7 +35,7 @@ namespace PeldaRia.AR
 		public static ARData LoadFromByteData(byte[] data)
 		{
 			var json = data.UncompressGzipToString();
-			return JsonUtility.FromJson<ARData>(json);
+			return JSON.ToObject<ARData>(json);
 		}
 
 		/// <summary>

@@ -299,10 +299,12 @@ namespace Sydenor.UI.AR {
             if (downloadedPanoramaAsset != null) {
                 downloadedPanoramaAsset.Unload(true);
             }
-            // Detaches from the resolver so it no longer calls into a destroyed controller. This
-            // expects SetUpdateResolver to have run.
-            updateResolver.RiderAdded -= UpdateResolver_RiderAdded;
-            updateResolver.RiderRemoved -= UpdateResolver_RiderRemoved;
+            // Detaches from the resolver so it no longer calls into a destroyed controller. A setup
+            // that failed before SetUpdateResolver has none.
+            if (updateResolver != null) {
+                updateResolver.RiderAdded -= UpdateResolver_RiderAdded;
+                updateResolver.RiderRemoved -= UpdateResolver_RiderRemoved;
+            }
             if (uiLight != null) {
                 uiLight.enabled = true;
             }
@@ -607,7 +609,7 @@ namespace Sydenor.UI.AR {
                 // one per frame: download task, then asset bundle creation, then asset loading.
                 // Each stage clears the previous stage's field, and every failure clears
                 // loadingAutoPanorama so a new search can start.
-                if (loadingAutoPanorama == null) {
+                if (loadingAutoPanorama == null && riders.ContainsKey(FollowedRiderId)) {
                     float frame = videoSync.GetVideoFrameAtDistance((float)riders[FollowedRiderId].LapDistance);
                     // Checking if camera mode fixed 
                     if (RouteVideo.VideoPlayerControl.IsTimeFixed) {
@@ -849,7 +851,7 @@ namespace Sydenor.UI.AR {
                                     PanoramaCamera.transform.position;
 
                     PanoramaCamera.fieldOfView = Mathf.Clamp(
-                        PanoramaCamera.fieldOfView + Time.deltaTime * 5, MaxValueViewVisibleDistance, 60f);
+                        PanoramaCamera.fieldOfView + Time.deltaTime * 5, 20f, 60f);
                 }
 
                 var targetRotation = Quaternion.LookRotation(deltaPosition, Vector3.up);

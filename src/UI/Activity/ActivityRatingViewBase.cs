@@ -34,7 +34,7 @@ namespace Sydenor.UI.Activity
             titleLabel = LabelFactory.Create(transform, 19, Fonts.WorkSansBlack);
             titleLabel.name = nameof(titleLabel);
             titleLabel.Color = Colors.Black;
-            titleLabel.Text = I18n.Other.Get("activityDetailRateRoute");
+            titleLabel.Text = I18n.Other.Get("activityDetailRatingInfoLabel");
 
             RatingView = UIRect.Create<InteractiveRatingView>(transform, nameof(RatingView));
             RatingView.IconSize = new Vector2(32f, 32f);

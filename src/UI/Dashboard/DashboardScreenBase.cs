@@ -101,7 +101,7 @@ namespace Sydenor.UI.Dashboard
 			}
 		}
 
-		public bool IsProgressIndicatorDisplayed => startIndicator.Active;
+		public bool IsProgressIndicatorDisplayed => !startIndicator.Hidden;
 
 		public bool IsProductNewsViewDisplayed
 		{

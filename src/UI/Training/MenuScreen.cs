@@ -83,6 +83,7 @@ namespace Sydenor.UI.Training
             button.SetButtonLabel(I18n.Other.Get(labelKey));
             button.SetButtonIcon(Resources.Load<Sprite>(string.Format(IconsPathFormat, icon)));
             button.ButtonClickAction = action;
+            button.Button.name = name + "ButtonView";
             return button;
         }
 

@@ -48,6 +48,7 @@ namespace Sydenor.UI.Training
         private const float CountDownTextEffectSizeChange = 0.5f;
 
         private const double UpdateFindRiderListInterval = 0.5;
+        private const float LapViewDuration = 10f;
 
         protected const float TopCenterWidgetsTopInset = 17f;
         private const float TopCenterWidgetsMiddleInset = 10f;
@@ -669,9 +670,8 @@ namespace Sydenor.UI.Training
                 return;
             }
 
-            // The field is not cleared after destroying the view, so ShowSplitsView keeps
-            // returning early for this screen.
             Destroy(splitResultsView.gameObject);
+            splitResultsView = null;
         }
 
         public void ShowTrainingPausedDialog()
@@ -877,9 +877,7 @@ namespace Sydenor.UI.Training
 
         public void ShowResultsDialog(List<UserSplitResultData> splitResults, UserSplitResultData userResult)
         {
-            // Returns early only when the list is empty rather than null and there is no user
-            // result. A null list with no user result still opens the dialog.
-            if (splitResults?.Count == 0 && userResult == null)
+            if ((splitResults == null || splitResults.Count == 0) && userResult == null)
             {
                 return;
             }
@@ -1009,10 +1007,7 @@ namespace Sydenor.UI.Training
             lapCreatedView = UIRect.Create<LapCreatedView>(transform);
             lapCreatedView.Set(last, best, currentLap, totalLaps);
             NeedsLayoutChildren = true;
-            // The delay reuses TopCenterWidgetsMiddleInset (10) as a number of seconds, so the lap
-            // view is destroyed about 10 seconds after it is created. Changing that inset also
-            // changes how long the lap view stays up.
-            Invoke(nameof(HideLapView), TopCenterWidgetsMiddleInset);
+            Invoke(nameof(HideLapView), LapViewDuration);
         }
 
         private void HideLapView()

@@ -370,14 +370,15 @@ namespace Sydenor.UI.Training
         {
             skipActivityDetailScreen = true;
             FinishTraining();
+            // Closed before the next ride starts: a start that completes at once would push its
+            // screen above this one, and closing this one pops it again.
+            Close();
 
             DashboardScreenController dashboardScreen = ScreensController.GetComponentInChildren<DashboardScreenController>(true);
             dashboardScreen.SetRoute(nextRoute);
             messenger.PublishOnUIThread(new RouteSelectedMessage(nextRoute.Id, SportProfile.Cycling,
                 nextRoute, RouteSelectionContext.DashboardRoute));
             dashboardScreen.StartJustRide(); 
-
-            Close();
         }
 
         protected override void InitTrainingAnalytics()
@@ -898,10 +899,9 @@ namespace Sydenor.UI.Training
 
         public void ResumeFromSavedPosition()
         {
-            // RouteLastPositions is read by route id with no existence check. Callers must only
-            // resume when a saved position exists.
-            Training.MainRider.RouteDistance = Math.Max(0, Math.Min(RouteData.RouteInfo.Length - 1, 
-                userManager.GetSettings().RouteLastPositions[RouteData.Id]));
+            // A route with no saved position resumes from its start.
+            userManager.GetSettings().RouteLastPositions.TryGetValue(RouteData.Id, out double lastPosition);
+            Training.MainRider.RouteDistance = Math.Max(0, Math.Min(RouteData.RouteInfo.Length - 1, lastPosition));
         }
 
         public void SaveLastPositions()
@@ -1043,7 +1043,7 @@ namespace Sydenor.UI.Training
             if (TutorialMode)
             {
                 onboardingManger.SaveRideTutorialCompleted();
-                brazeController.LogCustomEvent(new TutorialRideFinishedEvent(RouteData.RouteInfo.Id, 
+                brazeController?.LogCustomEvent(new TutorialRideFinishedEvent(RouteData.RouteInfo.Id, 
                     Training.MainRider.Distance, RouteData.RouteInfo.Length));
             }
         }
@@ -1435,10 +1435,10 @@ namespace Sydenor.UI.Training
                                     FlashMessageLocation.Bottom, 6);
                                 break;
                             default:
-                                // Only cycling and running have a stream-specific message. Any
-                                // other sport profile with a streamed video throws here, inside
-                                // Update.
-                                throw new ArgumentOutOfRangeException();
+                                // Only cycling and running have a stream-specific message; other
+                                // sports get the plain one.
+                                flashMessage = FlashMessageFactory.CreateWarning(I18n.Training.Get("latencyWarning"), FlashMessageLocation.Bottom, 6);
+                                break;
                         }
                     }
                     else
@@ -1729,8 +1729,6 @@ namespace Sydenor.UI.Training
             {
                 Screen.DraftingIndicatorView.Hide(true);
             }
-            
-            Screen.DraftingIndicatorView.SetDraftingValue(draftingController, userSettings.DraftingDisplayUnit);
         }
 
         private void UpdateSplits(double trainingTime)

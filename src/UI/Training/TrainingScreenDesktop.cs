@@ -213,7 +213,9 @@ namespace Sydenor.UI.Training
         /// </summary>
         public void UpdateNavigation()
         {
-            if (!navigation.enabled)
+            // A dialog shown while the controller initializes comes before the current values
+            // view exists; Start builds the graph then.
+            if (!navigation.enabled || currentValuesView == null)
             {
                 return;
             }

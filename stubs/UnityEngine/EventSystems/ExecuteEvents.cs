@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine's ExecuteEvents: sends an event to the active components of an object that handle it (the host's clicks, submits and selections go through here).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -29,7 +30,15 @@ namespace UnityEngine.EventSystems
             List<T> handlers = Handlers<T>(target);
             foreach (T handler in handlers)
             {
-                functor(handler, eventData);
+                // As the engine does, a handler that throws is logged and the event goes on.
+                try
+                {
+                    functor(handler, eventData);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             return handlers.Count > 0;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using ANT_Managed_Library;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Settings;
@@ -25,6 +26,8 @@ namespace Sydenor.Tests.Start
             this.server = server;
             server.UseServerIni();
             FrameRunner.FixedStep = 0.1f;
+            // The simulated devices start as a new run finds them, whatever an earlier test set.
+            AntStandIn.Reset();
             player = new Player(null);
         }
 

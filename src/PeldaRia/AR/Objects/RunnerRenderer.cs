@@ -47,8 +47,9 @@ namespace PeldaRia.AR.Objects
             float speed = Paused ? 0f : Speed;
             animator.SetFloat(AnimatorHash.Speed, speed);
 
-            // A positive external cadence wins; otherwise cadence is derived from speed.
-            float cadence = Cadence > 0 ? Cadence : GetAnimatorCadenceForSpeed(speed);
+            // A positive external cadence wins; otherwise cadence is derived from speed. Both are
+            // animation speed multipliers (cadence / 240).
+            float cadence = Cadence > 0 ? Cadence / 240 : GetAnimatorCadenceForSpeed(speed);
             animator.SetFloat(AnimatorHash.Cadence, cadence);
         }
 

@@ -27,12 +27,12 @@ namespace Sydenor.UI.Dashboard.RecommendedRoutes
         {
             base.Initialize();
             
-            PageView = Create<UIPageView>( name: "PageView" );
+            PageView = Create<UIPageView>( transform, "PageView" );
             PageView.SetCornerRadius( 16 );
             PageView.MaskChildren = true;
             PageView.OnValueChanged.AddListener( OnPageViewScroll );
             
-            pageControl = Create<UIPageControl>();
+            pageControl = Create<UIPageControl>( transform );
 
             // Arrows are children of the page view so they sit over it and are clipped by its
             // rounded mask.

@@ -27,6 +27,7 @@ namespace Sydenor.UI.Training.Dialog
 
         protected override void Awake()
         {
+            base.Awake();
             messenger = IoC.Get<IEventAggregator>();
             messenger.SubscribeBeginOnUIThread(this);
 
@@ -68,7 +69,6 @@ namespace Sydenor.UI.Training.Dialog
         private void MainButtonClickHandler()
         {
             resumeOrRestartAnalyticEvent.WithUserChoice(IResumeOrRestartAnalyticEvent.ResumeOrRestartChoice.Resume).SendAsync();
-            MainButtonClickAction?.Invoke();
         }
 
         /// <summary>

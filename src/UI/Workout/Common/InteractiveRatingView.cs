@@ -20,6 +20,7 @@ namespace Sydenor.UI.Workout.Common
             for (int i = 0; i < MaxRating; i++)
             {
                 int rating = i + 1;
+                GetIcon(i).name = "StarButton" + rating;
                 var button = GetIcon(i).AddComponent<Button>();
                 button.onClick.AddListener(() => SelectRating(rating));
             }

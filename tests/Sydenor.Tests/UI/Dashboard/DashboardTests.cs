@@ -1,19 +1,22 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using PeldaRia.UI;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
+using Sydenor.Tests.UI.Menu;
 using Sydenor.UI.Dashboard.Event;
+using Sydenor.UI.Dashboard.RideModeSelection;
 using Sydenor.UI.Dashboard.User;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Dashboard
 {
     [Collection(ServerCollection.Name)]
-    public class DashboardTests : PlayerTest
+    public class DashboardTests : MenuPlayerTest
     {
         public DashboardTests(ServerFixture server)
             : base(server)
@@ -66,6 +69,100 @@ namespace Sydenor.Tests.UI.Dashboard
             Service<DeepLinkProcessor>().ProcessDeepLink(new Uri("com.sydenor://start-route?route-id=12"));
             WaitForScreen("timeTrialView");
             player.Execute("click CloseButton");
+        }
+
+        [Fact]
+        public void ChangeRouteListsRoutesByCategoryAndSearchAndPutsTheChosenOneOnTheCard()
+        {
+            SignIn(NewRider());
+            Click("SelectRouteButton");
+            Click("tab1");
+            WaitForScreen("6 RESULTS");
+            player.Execute("type SearchInput Mountain");
+            WaitForScreen("1 RESULTS");
+            Click("RouteCard");
+            WaitForScreen("routeNameLabel \"Mountain Pass\"");
+        }
+
+        [Fact]
+        public void ARecommendedRouteIsListedAndChoosingItSelectsIt()
+        {
+            SignIn(NewRider());
+            Click("routeView");
+            WaitForScreen("noVideoLabel");
+            Assert.Equal(12, Service<IUserManager>().GetSettings().GetSelectedRouteId(SportProfile.Cycling));
+        }
+
+        [Fact]
+        public void AChallengeIsJoinedAndItsDetailOpensAndATrialChallengeTaskStartsItsRide()
+        {
+            JsonObject rider = NewRider();
+            SignIn(rider);
+            Click("JoinButton");
+            WaitForScreen("You are registered");
+            Click("DetailButton");
+            Click("closeButton");
+
+            server.Host.Data.SetTrial((int)rider["id"], "TRIAL", TimeSpan.FromDays(7));
+            SignIn(rider);
+            Click("Start ride");
+            WaitForScreen("Searching for devices");
+        }
+
+        [Fact]
+        public void ARouteVideoDownloadShowsItsSizeAndProgressAndIsPausedAndResumed()
+        {
+            SignIn(NewRider());
+            WaitForScreen("DownloadButton");
+            Until(() => player.DescribeScreen().Contains("VideoQualityButton0") || player.Execute("click DownloadButton") == null, "the video quality screen");
+            Click("VideoQualityButton0");
+            Click("DownloadButton");
+            Click("PauseButton");
+            WaitForScreen("Paused");
+            Click("CloseButton");
+            Click("Paused");
+            WaitForScreen("Downloaded");
+        }
+
+        [Fact]
+        public void StartOpensRideModesWhoseQuickSettingsAreSavedAndTheUnpaidRideStopsAtTheGate()
+        {
+            JsonObject rider = NewRider();
+            SignIn(rider);
+            StartOnTheCardRoute();
+            Click("MinusButton");
+            Assert.Contains("timeTrialView \"\" (disabled)", WaitForScreen("realityLevelValueLabel \"90 %\""));
+            player.Canvas.GetComponentInChildren<GhostRidersQuickSettingsView>().PlusButton.OnClick.Invoke();
+            WaitForScreen("ghostRidersValueLabel \"4\"");
+            Assert.Equal(0.9f, Service<IUserManager>().GetSettings().RealityLevel);
+            Assert.Equal(4, Service<IUserManager>().GetSettings().GhostRiderCount);
+            Click("EditButton");
+            Click("CloseButton");
+            Click("trainingView");
+            WaitForScreen("Your trial has expired");
+        }
+
+        [Fact]
+        public void TheTutorialTourGoesThroughItsStepsAndIsSavedWhenSkipped()
+        {
+            JsonObject rider = NewRider();
+            lock (server.Host.Data.Sync)
+            {
+                rider["tutorialCompleted"] = false;
+            }
+            SignIn(rider);
+            WaitForScreen("button SkipButton");
+            Until(() => player.Execute("click NextButton") == "" && player.DescribeScreen().Contains("button SkipButton"), "the next step");
+            Click("SkipButton");
+            Until(() => { lock (server.Host.Data.Sync) { return (bool)rider["tutorialCompleted"]; } }, "the saved completion");
+        }
+
+        // The card's route is set a frame after the dashboard shows (in its controller's Start, which the engine runs
+        // before that frame's input); Start clicked earlier would start route 0.
+        private void StartOnTheCardRoute()
+        {
+            WaitForScreen("routeNameLabel");
+            Click("StartButton");
         }
 
         private void OpenDashboard()

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using ANT_Managed_Library;
+using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Tests.Start;
@@ -15,7 +17,6 @@ namespace Sydenor.Tests.UI.Device
         public DeviceScreensTests(ServerFixture server)
             : base(server)
         {
-            AntStandIn.Reset();
             AutoscanController.ScanTime = TimeSpan.FromSeconds(1);
         }
 
@@ -49,25 +50,42 @@ namespace Sydenor.Tests.UI.Device
             StartOnboardingScan();
             Assert.Matches("deviceLabel \"Connected: .+ 12345\"", WaitForScreen("Your devices are connected."));
             player.Execute("click ConnectedContinueButton");
-            WaitForScreen("StartButton");
+            WaitForScreen("Pedal to move forward on the route.");
         }
 
         [Fact]
         public void PairedDevicesShowEachSourceAndTheScanPairsTheChosenDeviceWithItsHardwareInfo()
         {
             LogInWithoutDevices("tomas.berg@example.com", "Tomas-rides-2");
-            AntStandIn.HeartRate = 140;
+            AntStandIn.HeartRateStrap.InRange = false;
             AntStandIn.Trainer.Power = 150;
             player.Execute("click CurrentValuesViewCycling");
-            string paired = WaitForScreen("valueLabel \"140\"");
-            WaitForScreen("valueLabel \"150\"");
-            Assert.Contains("label \"Connected\"", paired);
+            Assert.Contains("label \"Connected\"", WaitForScreen("valueLabel \"150\""));
+
+            AntStandIn.HeartRateStrap.InRange = true;
+            AntStandIn.HeartRate = 140;
+            player.Execute("click Add sensor");
+            WaitForScreen(" 54321\"");
+            player.Execute("click ScannedDevice0");
+            WaitForScreen("batteryValueLabel \"90%\"");
+            WaitForScreen("manufactureValueLabel \"Wahoo Fitness\"");
+            player.Execute("click continueButton");
+            WaitForScreen("valueLabel \"140\"");
 
             player.Execute("click ChangeButton");
-            WaitForScreen("Smart Trainer 12345");
             WaitForScreen("manufactureValueLabel \"Elite\"");
             WaitForScreen("modelValueLabel \"Direto\"");
             WaitForScreen("serialValueLabel \"1000001\"");
+
+            AntStandIn.StickPresent = false;
+            WaitForScreen("Insert ANT+ USB stick");
+            AntStandIn.StickPresent = true;
+            var clock = Stopwatch.StartNew();
+            while (Service<DeviceSetManager>().DeviceAdapter.GetState(ConnectionInterface.ANT) != DeviceAdapterState.On && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                player.Frame();
+            }
+            ClearDevices();
         }
 
         public new void Dispose()
@@ -89,6 +107,7 @@ namespace Sydenor.Tests.UI.Device
                 user["username"] = "rider" + user["id"];
                 user["firstName"] = "Rider";
             }
+            server.Host.Data.SetSubscription((int)user["id"], "STANDARD", TimeSpan.FromDays(30));
 
             ForgetRememberedUser();
             Restart();
@@ -117,6 +136,11 @@ namespace Sydenor.Tests.UI.Device
         {
             ForgetRememberedUser();
             LogIn(email, password);
+            ClearDevices();
+        }
+
+        private static void ClearDevices()
+        {
             var devices = Service<DeviceSetManager>();
             foreach (DeviceSourceType type in Enum.GetValues(typeof(DeviceSourceType)))
             {

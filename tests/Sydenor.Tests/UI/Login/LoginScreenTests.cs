@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using ANT_Managed_Library;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Updater;
 using Sydenor.Tests.Start;
@@ -125,7 +126,7 @@ namespace Sydenor.Tests.UI.Login
         }
 
         [Fact]
-        public void SegmentationAnsweredAndSkippedLeadsToTheTrainerCheckWhoseScanStarts()
+        public void SegmentationAnsweredAndSkippedLeadsToTheTrainerCheckWhoseScanWaitsForTheStick()
         {
             string email = NewEmail();
             JsonObject user = server.Host.Data.CreateUser(email, "secret1");
@@ -134,17 +135,26 @@ namespace Sydenor.Tests.UI.Login
                 user["accountSet"] = true;
             }
             OpenLoginScreen();
-            player.Execute("type NameInput " + email);
-            player.Execute("type PasswordInput secret1");
-            player.Execute("click LoginButton");
-            WaitForScreen("QUESTION 1/3");
-            player.Wait(1f);
-            ClickBeside("Cycling", "AnswerButtonDesktop");
-            player.Wait(1f);
-            player.Execute("click skipButton");
-            player.Wait(1f);
-            player.Execute("click skipButton");
-            Assert.DoesNotContain("(disabled)", WaitForScreen("StartScanButton"));
+            AntStandIn.StickPresent = false;
+            try
+            {
+                player.Execute("type NameInput " + email);
+                player.Execute("type PasswordInput secret1");
+                player.Execute("click LoginButton");
+                WaitForScreen("QUESTION 1/3");
+                player.Wait(1f);
+                ClickBeside("Cycling", "AnswerButtonDesktop");
+                player.Wait(1f);
+                player.Execute("click skipButton");
+                player.Wait(1f);
+                player.Execute("click skipButton");
+                WaitForScreen("button StartScanButton \"Start scan\" (disabled)");
+            }
+            finally
+            {
+                AntStandIn.StickPresent = true;
+            }
+            WaitForScreen("button StartScanButton \"Start scan\"" + Environment.NewLine);
 
             player.Execute("click StartScanButton");
             WaitForScreen("Connecting your devices");
@@ -155,7 +165,7 @@ namespace Sydenor.Tests.UI.Login
         }
 
         [Fact]
-        public async Task RequiredUpdateShowsItsDialogOnTheLoginScreenAndBlocksLogin()
+        public async Task RequiredUpdateShowsItsDialogOnTheLoginScreenBlocksLoginAndItsButtonDownloadsTheInstaller()
         {
             var windows = server.Host.Data.AppVersions["windows"].AsObject();
             SetVersions(windows, "2.0.0");
@@ -170,6 +180,10 @@ namespace Sydenor.Tests.UI.Login
                 player.Execute("click LoginButton");
                 player.Wait(1f);
                 Assert.DoesNotContain("StartButton", player.DescribeScreen());
+
+                player.Execute("click Update");
+                WaitForScreen("Install");
+                Assert.Equal(InstallerFileDownloadStatus.Downloaded, Service<AppVersionManager>().InstallerDownloadStatus);
             }
             finally
             {

@@ -1,15 +1,20 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
+using fastJSON;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
+using UnityEngine;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Workout
 {
     /// <summary>
-    /// The summary at the end of a real workout ride of a subscribed rider, forty seconds long
-    /// (FixedStep makes it fast).
+    /// The summary at the end of real rides of a subscribed rider, a workout ride forty seconds
+    /// long and a just ride of a minute on Hill Climb (FixedStep makes them fast).
     /// </summary>
     [Collection(ServerCollection.Name)]
     public class RideSummaryTests : PlayerTest
@@ -51,6 +56,67 @@ namespace Sydenor.Tests.UI.Workout
             }
         }
 
+        [Fact]
+        public void RouteRideSummaryRatesAndFavouritesTheRouteUploadsAgainAndOpensTheDiary()
+        {
+            UserSettingsData settings = null;
+            JsonObject hillClimb = server.Host.Data.FindRoute(12);
+            JsonNode before = hillClimb.DeepClone();
+            int rides = StartSubscribedRide(() =>
+            {
+                settings = JSON.DeepCopy(Service<IUserManager>().GetSettings());
+                Click("SelectRouteButton");
+                Click("tab1");
+                player.Execute("type SearchInput Hill");
+                WaitForScreen("1 RESULTS");
+                Click("RouteCard");
+                WaitForScreen("routeNameLabel \"Hill Climb\"");
+                Click("StartButton");
+                Click("trainingView");
+            });
+            try
+            {
+                server.Host.Data.ImportsFail = true;
+                WaitForScreen("trainingTimeLabel \"00:01:");
+                Click("menuButton");
+                Click("EndRideButtonView");
+                Click("RightButton");
+                WaitForScreen("How did you like the route?");
+                Click("StarButton4");
+                Click("FavouriteButton");
+                Poll(() => (int?)hillClimb["ratings"]["2"] == 4 && hillClimb["favouriteOf"] is JsonArray users && users.Any(u => (int)u == 2));
+
+                WaitForScreen("The activity could not be uploaded.");
+                server.Host.Data.ImportsFail = false;
+                Click("Upload again");
+                Poll(() => Rides() == rides + 1);
+                Click("Training diary");
+                Assert.Contains("redirect=%2Factivities%2F", Application.LastOpenedUrl);
+            }
+            finally
+            {
+                server.Host.Data.ImportsFail = false;
+                lock (server.Host.Data.Sync)
+                {
+                    foreach (string key in new[] { "rating", "ratings", "favouriteOf" })
+                    {
+                        hillClimb[key] = before[key]?.DeepClone();
+                    }
+                }
+                // Other tests start from the route, filter and saved positions Tomas had.
+                if (settings != null)
+                {
+                    Service<IUserManager>().Save(s =>
+                    {
+                        s.SelectedRouteId = settings.SelectedRouteId;
+                        s.LastSelectedRouteFilter = settings.LastSelectedRouteFilter;
+                        s.RouteLastPositions = settings.RouteLastPositions;
+                    });
+                }
+                server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
+            }
+        }
+
         // Tomas, subscribed, with the trainer at 250 W, starts a ride; returns his rides so far.
         private int StartSubscribedRide(Action start)
         {
@@ -73,6 +139,7 @@ namespace Sydenor.Tests.UI.Workout
 
         private void Click(string name)
         {
+            WaitForScreen(name);
             Assert.Equal("", player.Execute("click " + name));
         }
 

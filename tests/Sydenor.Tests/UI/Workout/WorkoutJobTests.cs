@@ -1,9 +1,15 @@
 using System;
 using System.Diagnostics;
+using System.Text.Json.Nodes;
 using System.Threading;
 using ANT_Managed_Library;
+using PeldaRia.UI;
+using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
+using Sydenor.UI.Common;
+using Sydenor.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -90,12 +96,14 @@ namespace Sydenor.Tests.UI.Workout
             Click("UserView");
             WaitForScreen("ShowAllButton");
             Click("ShowAllButton");
-            WaitForScreen("achievementView");
+            // Anna has two lifetime achievements: both cards show; the click takes the topmost.
+            string list = WaitForScreen("achievementView");
+            Assert.Equal(2, list.Split("button achievementView").Length - 1);
             Click("achievementView");
 
             string detail = WaitForScreen("Achievement completed");
-            Assert.Contains("nameLabel \"First ride\"", detail);
-            Assert.Contains("pointsLabel \"+50\"", detail);
+            Assert.Contains("nameLabel \"100 km\"", detail);
+            Assert.Contains("pointsLabel \"+100\"", detail);
         }
 
         [Fact]
@@ -114,6 +122,57 @@ namespace Sydenor.Tests.UI.Workout
             WaitForScreen("SEARCH WORKOUT");
             Click("userButton");
             WaitForScreen("PERSONAL DATA");
+        }
+
+        [Fact]
+        public void AvatarSetupOffersTheUnlockedJerseysOnly()
+        {
+            LogInAs("tomas.berg@example.com", "Tomas-rides-2");
+            UserData before = Service<IUserManager>().GetUser();
+            try
+            {
+                Click("UserView");
+                WaitForScreen("AppearanceSettingsButton");
+                Click("AppearanceSettingsButton");
+                WaitForScreen("button Jersey");
+                Click("button Jersey");
+                // Champion is a career jersey of a level Tomas has not reached: locked, not offered.
+                Assert.DoesNotContain("Champion", WaitForScreen("contentView \"Classic\""));
+                // The rider model is art the stand-in lacks: its calls throw after each choice is kept.
+                Click("Classic");
+                string jerseyColor = Slide(0.3f);
+                Click("backButton");
+                Click("button Gender");
+                WaitForScreen("contentView \"Female\"");
+                Click("Female");
+                string skinColor = Slide(0.2f);
+                Click("backButton");
+                Click("button Frame");
+                WaitForScreen("contentView \"Time trial bike\"");
+                Click("Time trial bike");
+                Click("backButton");
+
+                Poll(() => (string)server.Host.Data.FindUser(2)["sex"] == "female");
+                JsonObject saved = server.Host.Data.FindUser(2);
+                Assert.Equal((1, jerseyColor, skinColor), ((int)saved["jerseyId"], (string)saved["jerseyColor"], (string)saved["skinColor"]));
+                Restart();
+                WaitForScreen("StartButton");
+                Assert.Equal(BikeType.TimeTrial, Service<DeviceSetManager>().BikeDeviceSet.BikeType);
+            }
+            finally
+            {
+                Service<DeviceSetManager>().BikeDeviceSet.BikeType = BikeType.Road;
+                Service<IUserManager>().Save(u => (u.JerseyId, u.JerseyColor, u.Gender, u.SkinColor) = (before.JerseyId, before.JerseyColor, before.Gender, before.SkinColor));
+                Poll(() => (string)server.Host.Data.FindUser(2)["sex"] == "male");
+            }
+        }
+
+        // Drags the colour slider of the open part screen; returns the colour it picks.
+        private string Slide(float value)
+        {
+            GameObject slider = Find(player.Canvas.transform, "colorSlider");
+            slider.GetComponent<UIColorSlider>().Value = value;
+            return Find(slider.transform, "handleColorDot").GetComponent<UIView>().BackgroundColor.ToHexRGB();
         }
 
         private void LogInAs(string email, string password)

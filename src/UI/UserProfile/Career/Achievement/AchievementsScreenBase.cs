@@ -102,6 +102,8 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
             IEnumerable<CareerAchievementData> lifetimeAchievements, 
             IEnumerable<CareerAchievementData> outdoorAchievements)
         {
+            // The list takes its column count from its width, so it is sized first.
+            LayoutChildrenIfNeeded();
             achievementsList.SetData(completedChallenges, lifetimeAchievements, outdoorAchievements);
         }
 

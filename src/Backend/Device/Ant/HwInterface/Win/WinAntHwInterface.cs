@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using ANT_Managed_Library;
@@ -11,12 +12,15 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
     /// <summary>
     /// IAntHwInterface over the Windows ANT library. Slot 0 of the stick is kept for the scan
     /// channel, the other slots take one device channel each. Responses and write results arrive
-    /// on the library's threads and are handed on on the UI thread.
+    /// on the library's threads and are handed on on the UI thread. A stick that is pulled out
+    /// (the library's critical serial error) makes the state Unavailable; while there is no stick,
+    /// opening one is tried again every ReopenPeriod, and one plugged in makes it Ready.
     /// </summary>
     public class WinAntHwInterface : IAntHwInterface
     {
         private const byte ScanChannelSlot = 0;
         private const uint ResponseWaitTime = 500;
+        private static readonly TimeSpan ReopenPeriod = TimeSpan.FromSeconds(1);
 
         private static readonly NLogger log = SydenorLogger.GetLogger(typeof(WinAntHwInterface));
 
@@ -25,23 +29,12 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
         private BaseAntChannel[] channels = new BaseAntChannel[0];
         private ScanChannel scanChannel;
         private bool disposed;
+        private readonly Timer reopenTimer;
 
         public WinAntHwInterface()
         {
-            try
-            {
-                device = new ANT_Device();
-                device.enableRxExtendedMessages(true, ResponseWaitTime);
-                channels = new BaseAntChannel[device.getNumChannels()];
-                AntState = AntState.Ready;
-                log.Info($"ANT stick opened with {channels.Length} channels");
-            }
-            catch (ANT_Exception e)
-            {
-                log.Info("No ANT stick: " + e.Message);
-                device = null;
-                AntState = AntState.Unavailable;
-            }
+            reopenTimer = new Timer(_ => Open());
+            Open();
         }
 
         public AntState AntState { get; private set; }
@@ -235,6 +228,7 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
             }
 
             disposed = true;
+            reopenTimer.Dispose();
             StopScan();
             lock (sync)
             {
@@ -246,6 +240,67 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
 
                 device?.Dispose();
                 device = null;
+            }
+
+            SetState(AntState.Unavailable);
+        }
+
+        private void Open()
+        {
+            lock (sync)
+            {
+                if (disposed || device != null)
+                {
+                    return;
+                }
+
+                try
+                {
+                    device = new ANT_Device();
+                    device.serialError += OnSerialError;
+                    device.enableRxExtendedMessages(true, ResponseWaitTime);
+                    channels = new BaseAntChannel[device.getNumChannels()];
+                    log.Info($"ANT stick opened with {channels.Length} channels");
+                }
+                catch (ANT_Exception e)
+                {
+                    log.Info("No ANT stick: " + e.Message);
+                    device = null;
+                    AntState = AntState.Unavailable;
+                    reopenTimer.Change(ReopenPeriod, Timeout.InfiniteTimeSpan);
+                    return;
+                }
+            }
+
+            SetState(AntState.Ready);
+        }
+
+        private void OnSerialError(ANT_Device sender, ANT_Device.serialErrorCode error, bool isCritical)
+        {
+            log.Warn($"ANT stick error: {error}");
+            if (!isCritical)
+            {
+                return;
+            }
+
+            StopScan();
+            lock (sync)
+            {
+                if (device != sender)
+                {
+                    return;
+                }
+
+                for (var i = 0; i < channels.Length; i++)
+                {
+                    channels[i]?.Dispose();
+                    channels[i] = null;
+                }
+
+                device.serialError -= OnSerialError;
+                device.Dispose();
+                device = null;
+                reopenTimer.Change(ReopenPeriod, Timeout.InfiniteTimeSpan);
             }
 
             SetState(AntState.Unavailable);

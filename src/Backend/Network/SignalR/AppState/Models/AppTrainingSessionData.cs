@@ -68,9 +68,9 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
 
         /// <summary>
         /// The same four sensors are always listed as connected by default, whatever is actually
-        /// attached.
+        /// attached. Clone replaces the list rather than adding to the default one.
         /// </summary>
-        [JsonProperty("connectedSensors")]
+        [JsonProperty("connectedSensors", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<string> ConnectedSensors { get; set; } = new List<string>()
         {
             "speed",

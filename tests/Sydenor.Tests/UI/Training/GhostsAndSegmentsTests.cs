@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using Sydenor.Backend.Route.VirtualPartner;
+using Sydenor.Backend.Training.Riders.VirtualPartner;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
+using Sydenor.Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Sydenor.Tests.UI.Training
+{
+    /// <summary>
+    /// Tomas, subscribed, with the trainer at 250 W, rides with ghost riders and a virtual partner,
+    /// then a time trial through a Strava live segment.
+    /// </summary>
+    [Collection(ServerCollection.Name)]
+    public class GhostsAndSegmentsTests : PlayerTest
+    {
+        public GhostsAndSegmentsTests(ServerFixture server)
+            : base(server)
+        {
+        }
+
+        [Fact]
+        public void GhostRidersAndAChosenPartnerRideBesideAndALiveSegmentShowsItsProgressAndFinish()
+        {
+            server.Host.Data.SetSubscription(2, "STANDARD", TimeSpan.FromDays(30));
+            int route = 0;
+            try
+            {
+                ForgetRememberedUser();
+                LogIn("tomas.berg@example.com", "Tomas-rides-2");
+                route = Service<IUserManager>().GetSettings().SelectedRouteId;
+                player.Execute("trainer 250 90 140");
+                WaitForScreen("routeNameLabel \"River Loop\"");
+                Click("StartButton");
+                WaitForScreen("ghostRidersValueLabel \"3\"");
+                Click("EditButton");
+                WaitForScreen("eva.k");
+                Assert.Equal("", player.Execute("click VirtualPartnerView"));
+                WaitForScreen("selectedTitle \"Selected\"\ntext   nameLabel \"eva.k\"");
+                Click("CloseButton");
+                WaitForScreen("virtualPartnersValueLabel \"1\"");
+                Click("trainingView");
+                string ride = WaitForScreen("trainingTimeLabel \"00:00:30");
+                Assert.Contains("riderNameLabel \"eva.k\"", ride);
+                Assert.Contains("riderNameLabel \"Ghost 3\"", ride);
+                Click("menuButton");
+                Click("EndRideButtonView");
+                Click("RightButton");
+                WaitForScreen("The activity is saved");
+                Click("CloseButton");
+
+                Click("SelectRouteButton");
+                Click("tab1");
+                player.Execute("type SearchInput Coast");
+                WaitForScreen("1 RESULTS");
+                Click("RouteCard");
+                WaitForScreen("routeNameLabel \"Coast Road\"");
+                Click("StartButton");
+                Click("timeTrialView");
+                Click("MainButton");
+                WaitForScreen("countDownLabel \"Go!\"");
+                FrameRunner.FixedStep = 0.25f;
+                WaitForScreen("ApproachingLabel \"Approaching live segment\"");
+                WaitForScreen("segmentNameLabel \"Harbour sprint\"\ntext   distanceLabel");
+                WaitForScreen("NameLabel \"Harbour sprint\"\ntext   MainLabel \"1:");
+            }
+            finally
+            {
+                // Other tests start from the route and filter Tomas had, and no partners.
+                Service<IUserManager>().Save(settings =>
+                {
+                    settings.SelectedRouteId = route;
+                    settings.LastSelectedRouteFilter = new LastSelectedRouteFilters();
+                });
+                new VirtualPartnerManager(Service<IUserManager>()).SaveChosenVirtualPartners(11, new List<VirtualPartnerData>());
+                server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
+            }
+        }
+
+        private void Click(string name)
+        {
+            WaitForScreen(name);
+            Assert.Equal("", player.Execute("click " + name));
+        }
+    }
+}
