@@ -83,6 +83,29 @@ namespace Sydenor.Tests.Start
         }
 
         /// <summary>
+        /// Waits for the element, then clicks it.
+        /// </summary>
+        protected void Click(string nameOrText)
+        {
+            WaitForScreen(nameOrText);
+            Assert.Equal("", player.Execute("click " + nameOrText));
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, for at most 30 seconds of real time.
+        /// </summary>
+        protected void Poll(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                player.Frame();
+                System.Threading.Thread.Sleep(5);
+            }
+            Assert.True(condition(), player.DescribeScreen());
+        }
+
+        /// <summary>
         /// Runs frames until the screen shows the text, for at most a minute of real time; returns
         /// the screen.
         /// </summary>

@@ -58,12 +58,6 @@ namespace Sydenor.Tests.UI.Menu
             return WaitForScreen(shows);
         }
 
-        protected void Click(string nameOrText)
-        {
-            WaitForScreen(nameOrText);
-            Assert.Equal("", player.Execute("click " + nameOrText));
-        }
-
         /// <summary>
         /// Opens the dropdown and picks its entry.
         /// </summary>

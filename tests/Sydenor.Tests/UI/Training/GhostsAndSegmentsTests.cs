@@ -79,11 +79,5 @@ namespace Sydenor.Tests.UI.Training
                 server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
             }
         }
-
-        private void Click(string name)
-        {
-            WaitForScreen(name);
-            Assert.Equal("", player.Execute("click " + name));
-        }
     }
 }

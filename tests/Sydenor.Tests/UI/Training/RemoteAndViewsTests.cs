@@ -114,22 +114,5 @@ namespace Sydenor.Tests.UI.Training
         {
             server.Host.CompApp.SendAction(2, action, null).Wait();
         }
-
-        private void Click(string name)
-        {
-            WaitForScreen(name);
-            Assert.Equal("", player.Execute("click " + name));
-        }
-
-        private void Poll(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                player.Frame();
-                Thread.Sleep(5);
-            }
-            Assert.True(condition(), player.DescribeScreen());
-        }
     }
 }

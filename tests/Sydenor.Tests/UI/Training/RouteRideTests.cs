@@ -173,11 +173,5 @@ namespace Sydenor.Tests.UI.Training
         }
 
         private const string Running = "button pauseButton \"\"\n";
-
-        private void Click(string name)
-        {
-            WaitForScreen(name);
-            Assert.Equal("", player.Execute("click " + name));
-        }
     }
 }

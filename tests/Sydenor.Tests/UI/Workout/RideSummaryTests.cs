@@ -136,22 +136,5 @@ namespace Sydenor.Tests.UI.Workout
                 return (server.Host.Data.FindUser(2)["activities"] as JsonArray)?.Count ?? 0;
             }
         }
-
-        private void Click(string name)
-        {
-            WaitForScreen(name);
-            Assert.Equal("", player.Execute("click " + name));
-        }
-
-        private void Poll(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                player.Frame();
-                Thread.Sleep(5);
-            }
-            Assert.True(condition());
-        }
     }
 }

@@ -205,21 +205,5 @@ namespace Sydenor.Tests.UI.Workout
             }
             return null;
         }
-
-        private void Click(string name)
-        {
-            Assert.Equal("", player.Execute("click " + name));
-        }
-
-        private void Poll(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                player.Frame();
-                Thread.Sleep(5);
-            }
-            Assert.True(condition());
-        }
     }
 }
