@@ -17,7 +17,7 @@ namespace Sydenor.Server
     /// "capacity", "allowedLateStartSeconds", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
     /// "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap",
     /// "magnetmodespline", "virtualleader" (true: the leader is a recording, served under /cdn/events/)};
-    /// the wire form is that of EventDataFactory. All are planned.
+    /// the wire form is that of EventDataFactory. An event is planned until its start, then running.
     /// </summary>
     public static class EventEndpoints
     {
@@ -125,16 +125,17 @@ namespace Sydenor.Server
         private static JsonObject ToWire(JsonObject e, DataStore data, HttpRequest request)
         {
             bool groupRide = (string)e["type"] == "GroupRide";
+            DateTime start = Started.AddMinutes((int?)e["startInMinutes"] ?? 60);
             JsonObject route = data.Routes.OfType<JsonObject>().FirstOrDefault(r => (int)r["id"] == (int)e["routeId"]);
             var wire = new JsonObject
             {
                 ["id"] = (int)e["id"],
                 ["name"] = (string)e["name"],
                 ["type"] = groupRide ? "groupride" : "race",
-                ["status"] = "planned",
+                ["status"] = DateTime.UtcNow < start ? "planned" : "running",
                 ["routeid"] = (int)e["routeId"],
                 ["distance"] = route == null ? 0 : (double)route["length"],
-                ["starttime"] = Started.AddMinutes((int?)e["startInMinutes"] ?? 60).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+                ["starttime"] = start.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                 ["ownername"] = (string)e["ownername"],
                 ["capacity"] = (int?)e["capacity"] ?? 0,
                 ["allowedlatestartseconds"] = (int?)e["allowedLateStartSeconds"] ?? 0,

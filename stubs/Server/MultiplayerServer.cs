@@ -14,7 +14,7 @@ namespace Sydenor.Server
     /// <summary>
     /// Accepts riders and watchers into rooms (an event's, else a route's), relays each rider's
     /// latest runtime data to the room's others every tick, passes on status changes and keeps
-    /// the split results of races. Everything runs on its own thread.
+    /// the split results of races until the room empties. Everything runs on its own thread.
     /// </summary>
     public sealed class MultiplayerServer : IDisposable
     {
@@ -181,6 +181,11 @@ namespace Sydenor.Server
                     Send(other, w => w.Put(client.NetId), 12);
                 }
             }
+            // A room and its split results last while somebody is in it.
+            if (!client.Room.Members(null).Any())
+            {
+                rooms.Remove(client.RoomKey);
+            }
         }
 
         private void OnReceive(NetPeer peer, NetPacketReader reader, byte channel, DeliveryMethod deliveryMethod)
@@ -195,13 +200,11 @@ namespace Sydenor.Server
                 {
                     short split = reader.GetShort();
                     int userId = reader.GetInt();
-                    Dictionary<int, uint> results = client.Room.SplitResults(split);
-                    if (results.TryAdd(userId, reader.GetUInt()))
+                    // A time sent again keeps the first; the room gets the results either way.
+                    client.Room.SplitResults(split).TryAdd(userId, reader.GetUInt());
+                    foreach (Client member in client.Room.Members(null))
                     {
-                        foreach (Client member in client.Room.Members(null))
-                        {
-                            SendSplitResults(member, split);
-                        }
+                        SendSplitResults(member, split);
                     }
                 }
                 else if (type == 3)

@@ -181,12 +181,18 @@ namespace Sydenor.Server
             })));
 
             // GetStravaLiveSegmentsApiOperation.cs: {"premiumUser", "segments"} of the route's
-            // "liveSegments"; a route without any answers 400.
+            // "liveSegments"; a route without any answers 400, a user who has not connected Strava
+            // ("stravaConnected") 403.
             endpoints.MapGet("/providers/strava/live-segments/routes/{routeId:int}", (HttpContext context, int routeId) =>
             {
-                if (tokens.UserOf(context.Request) == null)
+                JsonObject user = tokens.UserOf(context.Request);
+                if (user == null)
                 {
                     return TokenIssuer.Unauthorized();
+                }
+                if ((bool?)user["stravaConnected"] != true)
+                {
+                    return ApiErrors.Error(StatusCodes.Status403Forbidden, "Strava is not connected");
                 }
                 lock (data.Sync)
                 {

@@ -92,6 +92,19 @@ namespace Sydenor.Tests.Start
         }
 
         /// <summary>
+        /// On the dashboard, chooses the one route the search finds in the select-route screen's tab.
+        /// </summary>
+        protected void ChooseRoute(string name, string tab = "tab1")
+        {
+            Click("SelectRouteButton");
+            Click(tab);
+            player.Execute("type SearchInput " + name);
+            WaitForScreen("1 RESULTS");
+            Click("RouteCard");
+            WaitForScreen("routeNameLabel \"" + name);
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds, for at most 30 seconds of real time.
         /// </summary>
         protected void Poll(Func<bool> condition)

@@ -38,6 +38,7 @@ namespace Sydenor.UI.Dashboard.Event
             EventDetailView = CreateEventDetailView();
             EventDetailView.name = nameof(EventDetailView);
             EventDetailView.Active = false;
+            EventDetailView.WatchButton.OnClick.AddListener(Controller.WatchSelectedEvent);
 
             ActionButton = Create<EventDashboardActionButton>(transform, nameof(ActionButton));
             ActionButton.Size = new Vector2(225f, 66f);

@@ -183,6 +183,24 @@ namespace Sydenor.UI.Dashboard.Event
         }
 
         /// <summary>
+        /// Follows the detail's watch button, shown while the selected event runs.
+        /// </summary>
+        public async void WatchSelectedEvent()
+        {
+            try
+            {
+                if (SelectedEvent != null)
+                {
+                    await DashboardController.StartWatching(SelectedEvent);
+                }
+            }
+            catch (Exception e)
+            {
+                log.Warn(e, "Selected event could not be watched");
+            }
+        }
+
+        /// <summary>
         /// Follows the action button: a started event or one a minute or less away is entered; a
         /// planned one is registered for (asking for the password when it has one) or, when the
         /// user is registered, unregistered, if the app may register for it.

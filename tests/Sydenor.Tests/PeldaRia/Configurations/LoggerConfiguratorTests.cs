@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Sydenor.Tests.PeldaRia.Configurations
 {
+    // With the tests that start the program, which configures the logging too.
+    [Collection(ServerCollection.Name)]
     public class LoggerConfiguratorTests
     {
         [Fact]

@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
-using System.Threading;
-using LiteNetLib;
-using LiteNetLib.Utils;
-using MPCommon.ClientCommand;
-using MPCommon.Messages;
 using Sydenor.Tests.Start;
 using Sydenor.UI.Common.AltitudeChart;
+using Sydenor.UI.Menu;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Training
@@ -25,14 +21,10 @@ namespace Sydenor.Tests.UI.Training
         {
         }
 
-        [Fact(Skip = "Fails in full runs: the split results and the magnet view depend on when the event started")]
+        [Fact]
         public void ARaceShowsTheOtherRiderInTheListAndOnTheChartAndTheSplitResults()
         {
-            JsonObject race = server.Host.Data.FindEvent(101);
-            race["startInMinutes"] = 0;
-            race["racers"] = new JsonArray(1, 2);
-            using var anna = new OtherRider(server, 11, 101);
-            try
+            InMorningRace(anna =>
             {
                 EnterEvent("Morning");
                 WaitForScreen("riderNameLabel \"A. Novak\"\ntext   RiderRankLabel \"2.\"");
@@ -41,16 +33,10 @@ namespace Sydenor.Tests.UI.Training
                 string results = WaitForScreen("positionLabel \"2.\"");
                 Assert.Contains("userNameLabel \"A. Novak\"\ntext   userTimeLabel \"1:00.0\"", results);
                 Assert.Matches("infoLabel \"2\\. ", results);
-            }
-            finally
-            {
-                race["startInMinutes"] = 60;
-                race["racers"] = new JsonArray();
-                server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
-            }
+            });
         }
 
-        [Fact(Skip = "Fails in full runs: the split results and the magnet view depend on when the event started")]
+        [Fact]
         public void AGroupRideShowsTheMagnetViewAndTellsWhenTheLeaderLeaves()
         {
             JsonObject ride = server.Host.Data.FindEvent(102);
@@ -102,8 +88,52 @@ namespace Sydenor.Tests.UI.Training
             }
         }
 
+        [Fact]
+        public void ASpectatorOfARaceSeesItsSplitResults()
+        {
+            InMorningRace(anna =>
+            {
+                FindEvent("Morning");
+                Click("Watch");
+                WaitForScreen("gainedDistanceLabel \"10");
+                anna.PassSplit(0, 60000);
+                Click("menuButton");
+                WaitForScreen("Splits");
+                // The menu's buttons are named by the views that hold them.
+                var splits = player.Canvas.GetComponentsInChildren<MenuToggleButtonView>().Single(view => view.name == "SplitsButton");
+                ExecuteEvents.Execute(splits.Button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                WaitForScreen("nameLabel \"Anna Novak\"\ntext   timeGapLabel \"1:00.0\"");
+            });
+        }
+
+        // The Morning Race starts now for Tomas and Anna, who rides it on the multiplayer stand-in.
+        private void InMorningRace(Action<OtherRider> race)
+        {
+            JsonObject morning = server.Host.Data.FindEvent(101);
+            morning["startInMinutes"] = 0;
+            morning["racers"] = new JsonArray(1, 2);
+            using var anna = new OtherRider(server, 11, 101);
+            try
+            {
+                race(anna);
+            }
+            finally
+            {
+                morning["startInMinutes"] = 60;
+                morning["racers"] = new JsonArray();
+                server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
+            }
+        }
+
         // Tomas, subscribed, with the trainer at 250 W, enters the event the search finds.
         private void EnterEvent(string search)
+        {
+            FindEvent(search);
+            Assert.Equal("", player.Execute("click ActionButton"));
+        }
+
+        // Tomas, subscribed, with the trainer at 250 W, has the event the search finds on the dashboard.
+        private void FindEvent(string search)
         {
             server.Host.Data.SetSubscription(2, "STANDARD", TimeSpan.FromDays(30));
             ForgetRememberedUser();
@@ -115,53 +145,6 @@ namespace Sydenor.Tests.UI.Training
             WaitForScreen("raceNameLabel");
             player.Execute("type SearchInput " + search);
             player.Execute("click SearchButton");
-            Assert.Equal("", player.Execute("click ActionButton"));
-        }
-
-        /// <summary>
-        /// Anna on the multiplayer stand-in: connects to the room of the route or event and sends
-        /// her runtime data.
-        /// </summary>
-        private sealed class OtherRider : IDisposable
-        {
-            private readonly NetManager client = new NetManager(new EventBasedNetListener());
-            private readonly NetDataWriter writer = new NetDataWriter();
-            private readonly NetPeer peer;
-            private readonly Timer timer;
-
-            public OtherRider(ServerFixture server, int routeId, int eventId)
-            {
-                string info = new HttpClient().GetStringAsync(server.Host.BaseUrl + "/multiplayer/server?" + (eventId > 0 ? "eventId=" + eventId : "routeId=" + routeId)).Result;
-                string[] address = ((string)JsonNode.Parse(info)["connectionString"]).Split(':');
-                var rider = new RiderInfo { Id = 1, Username = "anna.novak", Firstname = "Anna", Lastname = "Novak", IsRace = eventId > 0, Gender = RiderGender.Female, Weight = 62, Ftp = 210, CountryCode = "cz", CareerLevelIndex = 0xFF };
-                new ConnectCommand { ClientAppId = "WindowsPlayer//1.0.0", RouteId = routeId, EventId = eventId, RiderInfo = rider }.Write(writer);
-                client.Start();
-                peer = client.Connect(address[0], int.Parse(address[1]), writer);
-                timer = new Timer(_ => Send(), null, 0, 100);
-            }
-
-            public float Distance { get; set; } = 100;
-
-            private void Send()
-            {
-                client.PollEvents();
-                writer.Reset();
-                new RuntimeDataCommand { Data = new RiderRuntimeData { Id = 1, Status = RiderStatus.Running, Power = 200, Cadence = 85, Distance = Distance, Speed = 9 } }.Write(writer);
-                peer.Send(writer, DeliveryMethod.Sequenced);
-            }
-
-            public void PassSplit(short split, uint milliseconds)
-            {
-                var command = new NetDataWriter();
-                new SplitResultCommand { SplitIndex = split, Result = new SplitResult { UserId = 1, Time = milliseconds } }.Write(command);
-                peer.Send(command, DeliveryMethod.ReliableOrdered);
-            }
-
-            public void Dispose()
-            {
-                timer.Dispose();
-                client.Stop();
-            }
         }
     }
 }

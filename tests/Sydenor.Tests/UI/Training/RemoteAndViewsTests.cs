@@ -79,12 +79,7 @@ namespace Sydenor.Tests.UI.Training
                 route = Service<IUserManager>().GetSettings().SelectedRouteId;
                 server.Host.CompApp.SendConnectionInfo(2, "Tomas's phone", "3.1", 1).Wait();
                 player.Execute("trainer 250 90 140");
-                Click("SelectRouteButton");
-                Click("tab1");
-                player.Execute("type SearchInput Coast");
-                WaitForScreen("1 RESULTS");
-                Click("RouteCard");
-                WaitForScreen("routeNameLabel \"Coast Road\"");
+                ChooseRoute("Coast Road");
                 Click("StartButton");
                 Click("trainingView");
                 WaitForScreen("trainingTimeLabel \"00:00:05");

@@ -1,12 +1,6 @@
 using System;
-using System.Net.Http;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using fastJSON;
-using LiteNetLib;
-using LiteNetLib.Utils;
-using MPCommon.ClientCommand;
-using MPCommon.Messages;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
@@ -55,56 +49,39 @@ namespace Sydenor.Tests.UI.Training
         [Fact]
         public void ALapTheStatisticsAJumpToAFoundRiderAndADragOfThePinOnLakeLaps()
         {
-            // Anna rides Lake Laps at 5.5 km, a plain client of the multiplayer stand-in.
-            var client = new NetManager(new EventBasedNetListener());
-            var writer = new NetDataWriter();
-            string[] address = ((string)JsonNode.Parse(new HttpClient().GetStringAsync(server.Host.BaseUrl + "/multiplayer/server?routeId=14").Result)["connectionString"]).Split(':');
-            new ConnectCommand { ClientAppId = "WindowsPlayer//1.0.0", RouteId = 14, RiderInfo = new RiderInfo { Id = 1, Username = "anna.novak", Firstname = "Anna", Lastname = "Novak", Gender = RiderGender.Female, Weight = 62, Ftp = 210, CountryCode = "cz", CareerLevelIndex = 0xFF } }.Write(writer);
-            client.Start();
-            NetPeer peer = client.Connect(address[0], int.Parse(address[1]), writer);
-            using var timer = new System.Threading.Timer(_ =>
+            // Anna rides Lake Laps at 5.5 km.
+            using var anna = new OtherRider(server, 14, 0) { Distance = 5500 };
+            Ride(() =>
             {
-                client.PollEvents();
-                writer.Reset();
-                new RuntimeDataCommand { Data = new RiderRuntimeData { Id = 1, Status = RiderStatus.Running, Power = 200, Distance = 5500, Speed = 0 } }.Write(writer);
-                peer.Send(writer, DeliveryMethod.Sequenced);
-            }, null, 0, 100);
-            try
-            {
-                Ride(() =>
-                {
-                    Click("menuButton");
-                    Click("LapButtonView");
-                    WaitForScreen("MessageLabel \"Lap created\"");
-                    Click("menuButton");
-                    Click("StatisticsButtonView");
-                    WaitForScreen("UILabel \"Activity statistics\"");
-                    Click("menuButton");
-                    Click("FindRiderButtonView");
-                    WaitForScreen("RiderListViewItem1");
-                    Click("RiderListViewItem0");
-                    WaitForScreen("gainedDistanceLabel \"5.5");
-                    var pin = player.Canvas.GetComponentInChildren<MainRiderPositionDragger>().gameObject;
-                    Input.MoveMouse(new Vector3(500, 100, 0));
-                    ExecuteEvents.Execute(pin, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-                    Input.MoveMouse(new Vector3(300, 100, 0));
-                    player.Frame();
-                    ExecuteEvents.Execute(pin, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
-                    WaitForScreen("gainedDistanceLabel \"4.");
-                }, "Lake Laps", 100);
-            }
-            finally
-            {
-                client.Stop();
-            }
+                Click("menuButton");
+                Click("LapButtonView");
+                WaitForScreen("MessageLabel \"Lap created\"");
+                Click("menuButton");
+                Click("StatisticsButtonView");
+                WaitForScreen("UILabel \"Activity statistics\"");
+                Click("menuButton");
+                Click("FindRiderButtonView");
+                WaitForScreen("RiderListViewItem1");
+                Click("RiderListViewItem0");
+                WaitForScreen("gainedDistanceLabel \"5.5");
+                var pin = player.Canvas.GetComponentInChildren<MainRiderPositionDragger>().gameObject;
+                Input.MoveMouse(new Vector3(500, 100, 0));
+                ExecuteEvents.Execute(pin, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                Input.MoveMouse(new Vector3(300, 100, 0));
+                player.Frame();
+                ExecuteEvents.Execute(pin, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                WaitForScreen("gainedDistanceLabel \"4.");
+            }, "Lake Laps", 100);
         }
 
-        [Fact(Skip = "Fails in full runs: the resumed ride starts from 0 after the earlier ride tests")]
+        [Fact]
         public void AnAutoPausedRideContinuesAndItsSavedPositionIsResumedOnTheNextRide()
         {
             Ride(() =>
             {
-                WaitForScreen("gainedDistanceLabel \"5");
+                // Past 500 m, which two seconds of riding from the start would not reach.
+                var resumed = new Regex("gainedDistanceLabel \"([5-9]\\d\\d m|\\d\\.\\d\\d km)\"");
+                Poll(() => resumed.IsMatch(player.DescribeScreen()));
                 player.Execute("trainer 0 0 140");
                 WaitForScreen("Start pedalling to continue.");
                 player.Execute("trainer 1000 100 140");
@@ -119,14 +96,13 @@ namespace Sydenor.Tests.UI.Training
                 Click("trainingView");
                 WaitForScreen("Resume your last ride or start again?");
                 Click("MainButton");
-                // Two seconds of riding from the start would not reach 500 m.
-                var resumed = new Regex("gainedDistanceLabel \"([5-9]\\d\\d m|\\d\\.\\d\\d km)\"");
                 for (int frame = 0; frame < 20 && !resumed.IsMatch(player.DescribeScreen()); frame++)
                 {
                     System.Threading.Thread.Sleep(50);
                     player.Frame();
                 }
-                Assert.Matches(resumed, player.DescribeScreen());
+                string screen = player.DescribeScreen();
+                Assert.True(resumed.IsMatch(screen), screen);
             }, "Lake Laps");
         }
 
@@ -145,12 +121,7 @@ namespace Sydenor.Tests.UI.Training
                 Click("Cycling");
                 if (search != null)
                 {
-                    Click("SelectRouteButton");
-                    Click("tab0");
-                    player.Execute("type SearchInput " + search);
-                    WaitForScreen("1 RESULTS");
-                    Click("RouteCard");
-                    WaitForScreen("routeNameLabel \"" + search);
+                    ChooseRoute(search, "tab0");
                 }
                 Click("StartButton");
                 Click("trainingView");

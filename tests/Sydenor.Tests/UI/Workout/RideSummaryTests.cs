@@ -65,12 +65,7 @@ namespace Sydenor.Tests.UI.Workout
             int rides = StartSubscribedRide(() =>
             {
                 settings = JSON.DeepCopy(Service<IUserManager>().GetSettings());
-                Click("SelectRouteButton");
-                Click("tab1");
-                player.Execute("type SearchInput Hill");
-                WaitForScreen("1 RESULTS");
-                Click("RouteCard");
-                WaitForScreen("routeNameLabel \"Hill Climb\"");
+                ChooseRoute("Hill Climb");
                 Click("StartButton");
                 Click("trainingView");
             });
