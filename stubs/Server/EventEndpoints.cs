@@ -22,7 +22,10 @@ namespace Sydenor.Server
     public static class EventEndpoints
     {
         private const int WrongPasswordCode = 4031;
-        private static readonly DateTime Started = DateTime.UtcNow;
+        /// <summary>
+        /// When the events' "startInMinutes" count from.
+        /// </summary>
+        public static readonly DateTime Started = DateTime.UtcNow;
 
         public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens)
         {

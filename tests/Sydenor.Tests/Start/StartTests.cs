@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Sydenor.Backend.Updater;
+using Sydenor.Backend.User;
 using Xunit;
 
 namespace Sydenor.Tests.Start
@@ -20,7 +21,10 @@ namespace Sydenor.Tests.Start
             string login = WaitForScreen("LoginButton");
             Assert.Contains("input  NameInput", login);
             Assert.Contains("input  PasswordInput", login);
+            string remembered = Service<UserDao>().LoadSettings(1)?.RememberMe;
             LogIn("anna.novak@example.com", "Anna-rides-1");
+            // The token that remembers her comes after the dashboard; a person takes longer to quit.
+            Poll(() => Service<UserDao>().LoadSettings(1)?.RememberMe != remembered);
 
             Restart();
 

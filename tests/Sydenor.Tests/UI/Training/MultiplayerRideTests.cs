@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Sydenor.Server;
 using Sydenor.Tests.Start;
 using Sydenor.UI.Common.AltitudeChart;
 using Sydenor.UI.Menu;
@@ -40,7 +41,7 @@ namespace Sydenor.Tests.UI.Training
         public void AGroupRideShowsTheMagnetViewAndTellsWhenTheLeaderLeaves()
         {
             JsonObject ride = server.Host.Data.FindEvent(102);
-            ride["startInMinutes"] = 0;
+            StartNow(ride);
             ride["allowedLateStartSeconds"] = 3600;
             ride["racers"] = new JsonArray(1, 2);
             ride["leaderid"] = 1;
@@ -110,7 +111,7 @@ namespace Sydenor.Tests.UI.Training
         private void InMorningRace(Action<OtherRider> race)
         {
             JsonObject morning = server.Host.Data.FindEvent(101);
-            morning["startInMinutes"] = 0;
+            StartNow(morning);
             morning["racers"] = new JsonArray(1, 2);
             using var anna = new OtherRider(server, 11, 101);
             try
@@ -123,6 +124,12 @@ namespace Sydenor.Tests.UI.Training
                 morning["racers"] = new JsonArray();
                 server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
             }
+        }
+
+        // The event started in the last minute: its time, and a group ride's end, count from then.
+        private static void StartNow(JsonObject e)
+        {
+            e["startInMinutes"] = (int)(DateTime.UtcNow - EventEndpoints.Started).TotalMinutes;
         }
 
         // Tomas, subscribed, with the trainer at 250 W, enters the event the search finds.
