@@ -38,7 +38,7 @@ namespace Sydenor.Tests.UI.Training
         }
 
         [Fact]
-        public void AGroupRideShowsTheMagnetViewAndTellsWhenTheLeaderLeaves()
+        public void AGroupRideShowsTheMagnetViewTellsWhenTheLeaderLeavesAndItsSummaryTheGroupRidePerformance()
         {
             JsonObject ride = server.Host.Data.FindEvent(102);
             StartNow(ride);
@@ -52,8 +52,18 @@ namespace Sydenor.Tests.UI.Training
                 anna.Distance = 1000;
                 EnterEvent("group");
                 Assert.Matches("UILabel \"[1-9][0-9]?% Power savings\"", WaitForScreen("Behind leader"));
+                // The ride starts once the multiplayer server has answered.
+                WaitForScreen("riderValueLabel \"3.2\"");
                 anna.Dispose();
                 WaitForScreen("The leader of the group ride has disconnected.");
+                // Long enough for the 30 s of samples an activity needs.
+                WaitForScreen("trainingTimeLabel \"00:01:1");
+                Click("menuButton");
+                Click("EndRideButtonView");
+                Click("RightButton");
+                WaitForScreen("Cool-down");
+                Click("MainButton");
+                WaitForScreen("Group ride performance");
             }
             finally
             {
