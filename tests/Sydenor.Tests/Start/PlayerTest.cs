@@ -4,6 +4,8 @@ using ANT_Managed_Library;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Host;
 using UnityEngine;
 using Xunit;
@@ -89,6 +91,23 @@ namespace Sydenor.Tests.Start
         {
             WaitForScreen(nameOrText);
             Assert.Equal("", player.Execute("click " + nameOrText));
+        }
+
+        /// <summary>
+        /// Puts back the route, route filter and saved positions of the settings copied before a ride,
+        /// for the tests that start from them.
+        /// </summary>
+        protected static void RestoreRideSettings(UserSettingsData settings)
+        {
+            if (settings != null)
+            {
+                Service<IUserManager>().Save(s =>
+                {
+                    s.SelectedRouteId = settings.SelectedRouteId;
+                    s.LastSelectedRouteFilter = settings.LastSelectedRouteFilter;
+                    s.RouteLastPositions = settings.RouteLastPositions;
+                });
+            }
         }
 
         /// <summary>

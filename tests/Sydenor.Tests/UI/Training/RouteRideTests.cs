@@ -130,15 +130,7 @@ namespace Sydenor.Tests.UI.Training
             }
             finally
             {
-                if (settings != null)
-                {
-                    Service<IUserManager>().Save(s =>
-                    {
-                        s.SelectedRouteId = settings.SelectedRouteId;
-                        s.LastSelectedRouteFilter = settings.LastSelectedRouteFilter;
-                        s.RouteLastPositions = settings.RouteLastPositions;
-                    });
-                }
+                RestoreRideSettings(settings);
                 server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
             }
         }

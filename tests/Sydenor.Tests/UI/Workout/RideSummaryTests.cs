@@ -98,16 +98,7 @@ namespace Sydenor.Tests.UI.Workout
                         hillClimb[key] = before[key]?.DeepClone();
                     }
                 }
-                // Other tests start from the route, filter and saved positions Tomas had.
-                if (settings != null)
-                {
-                    Service<IUserManager>().Save(s =>
-                    {
-                        s.SelectedRouteId = settings.SelectedRouteId;
-                        s.LastSelectedRouteFilter = settings.LastSelectedRouteFilter;
-                        s.RouteLastPositions = settings.RouteLastPositions;
-                    });
-                }
+                RestoreRideSettings(settings);
                 server.Host.Data.SetSubscription(2, null, TimeSpan.Zero);
             }
         }
