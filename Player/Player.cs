@@ -1,6 +1,7 @@
 // The start: plays the Unity player's part for the program. It sets the engine's paths, runs the
 // program's [RuntimeInitializeOnLoadMethod] methods, builds what the first scene holds and runs
-// frames; typed commands stand in for mouse and keyboard (see Execute).
+// frames; typed commands stand in for mouse and keyboard and for what the operating system, a web
+// page or the ANT stick would do (see Execute).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,6 +20,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ZenFulcrum.EmbeddedBrowser;
 
 namespace Sydenor.Host
 {
@@ -98,6 +100,13 @@ namespace Sydenor.Host
                     return DescribeScreen();
                 case "click":
                     return Click(rest) ? "" : "no button or toggle '" + rest + "'";
+                case "drag":
+                    string[] move = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (move.Length != 3)
+                    {
+                        return "drag NAME DX DY";
+                    }
+                    return Drag(move[0], new Vector3(float.Parse(move[1], CultureInfo.InvariantCulture), float.Parse(move[2], CultureInfo.InvariantCulture), 0f)) ? "" : "no object '" + move[0] + "'";
                 case "type":
                     string[] field = rest.Split(' ', 2);
                     return Type(field[0], field.Length > 1 ? field[1] : "") ? "" : "no input '" + field[0] + "'";
@@ -116,11 +125,27 @@ namespace Sydenor.Host
                     return "";
                 case "trainer":
                     return SetTrainer(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                case "stick" when rest == "out" || rest == "in":
+                    AntStandIn.StickPresent = rest == "in";
+                    return "";
+                case "link":
+                    Application.OpenDeepLink(rest);
+                    Frame();
+                    return "";
+                case "browse":
+                    Browser browser = ActiveObjects(Canvas.transform).Where(Shown).Select(go => go.GetComponent<Browser>()).LastOrDefault(b => b != null && b.EnableRendering);
+                    if (browser == null)
+                    {
+                        return "no browser shown";
+                    }
+                    browser.Url = rest;
+                    Frame();
+                    return "";
                 case "quit":
                     Application.Quit();
                     return "";
                 default:
-                    return "commands: screen, click NAME|TEXT, type NAME TEXT, key KEYCODE, wait SECONDS, trainer WATTS [CADENCE [HEARTRATE]], quit";
+                    return "commands: screen, click NAME|TEXT, drag NAME DX DY, type NAME TEXT, key KEYCODE, wait SECONDS, trainer WATTS [CADENCE [HEARTRATE]]|off|on, stick out|in, link URL, browse URL, quit";
             }
         }
 
@@ -137,7 +162,7 @@ namespace Sydenor.Host
 
         /// <summary>
         /// Clicks the topmost active, interactable element that takes clicks, found by its object
-        /// name or its text.
+        /// name or its text, with a press and release of the pointer (see Press).
         /// </summary>
         private bool Click(string nameOrText)
         {
@@ -148,14 +173,37 @@ namespace Sydenor.Host
             {
                 return false;
             }
-            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Press(target);
+            Frame();
+            return true;
+        }
+
+        /// <summary>
+        /// Presses on the topmost shown object of that name, moves the pointer by the offset over
+        /// a frame and releases it there.
+        /// </summary>
+        private bool Drag(string name, Vector3 offset)
+        {
+            FrameRunner.RunPendingStarts();
+            GameObject target = Find(name, Shown);
+            if (target == null)
+            {
+                return false;
+            }
+            var pointer = new PointerEventData(EventSystem.current);
+            GameObject pressed = PointerDown(target, pointer);
+            Frame();
+            Input.MoveMouse(Input.mousePosition + offset);
+            Frame();
+            ExecuteEvents.Execute(pressed, pointer, ExecuteEvents.pointerUpHandler);
             Frame();
             return true;
         }
 
         /// <summary>
         /// Types into the topmost active input found by its object name (or its holder's) or its
-        /// placeholder: it is selected, gets the text and is left, as a person does.
+        /// placeholder: a click selects it and it gets the text; it stays selected, as after a
+        /// person's typing, until a click elsewhere or Return ends the edit.
         /// </summary>
         private bool Type(string name, string value)
         {
@@ -164,19 +212,43 @@ namespace Sydenor.Host
             {
                 return false;
             }
-            EventSystem.current.SetSelectedGameObject(input.gameObject);
+            Press(input.gameObject);
             input.text = value;
-            EventSystem.current.SetSelectedGameObject(null);
             Frame();
             return true;
         }
 
+        // A press and release of the pointer on the object, as the engine's input module sends them; then the click.
+        private static void Press(GameObject target)
+        {
+            var pointer = new PointerEventData(EventSystem.current);
+            GameObject pressed = PointerDown(target, pointer);
+            ExecuteEvents.Execute(pressed, pointer, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+        }
+
+        // The selection leaves for what the press selects (an edited input ends its edit), then pointer down reaches the object or
+        // the first parent that takes it, which is returned (else the object).
+        private static GameObject PointerDown(GameObject target, PointerEventData pointer)
+        {
+            if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != EventSystem.current.currentSelectedGameObject)
+            {
+                EventSystem.current.SetSelectedGameObject(null);
+            }
+            return ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler) ?? target;
+        }
+
         private static string SetTrainer(string[] values)
         {
+            if (values.Length == 1 && (values[0] == "off" || values[0] == "on"))
+            {
+                AntStandIn.Trainer.InRange = values[0] == "on";
+                return "";
+            }
             int watts;
             if (values.Length == 0 || !int.TryParse(values[0], out watts))
             {
-                return "trainer WATTS [CADENCE [HEARTRATE]]";
+                return "trainer WATTS [CADENCE [HEARTRATE]]|off|on";
             }
             AntStandIn.Trainer.Power = watts;
             if (values.Length > 1)
@@ -301,7 +373,8 @@ namespace Sydenor.Host
             return go.GetComponentInChildren<Text>()?.text;
         }
 
-        private static void Describe(Transform parent, StringBuilder text)
+        // Below an input or a button, the texts its line does not show (shown) are listed too: an input's error label, each label of a bar that is a button.
+        private static void Describe(Transform parent, StringBuilder text, params string[] shown)
         {
             foreach (Transform child in parent)
             {
@@ -316,6 +389,7 @@ namespace Sydenor.Host
                 if (input != null)
                 {
                     text.AppendLine("input  " + go.name + " = \"" + input.text + "\" (" + Label(go) + ")");
+                    Describe(child, text, input.textComponent?.text, Label(go));
                     continue;
                 }
                 if (toggle != null)
@@ -327,14 +401,15 @@ namespace Sydenor.Host
                 {
                     string disabled = go.GetComponent<Selectable>().IsInteractable() ? "" : " (disabled)";
                     text.AppendLine("button " + go.name + " \"" + Label(go) + "\"" + disabled);
+                    Describe(child, text, Label(go));
                     continue;
                 }
                 string own = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
-                if (!string.IsNullOrEmpty(own))
+                if (!string.IsNullOrEmpty(own) && !shown.Contains(own))
                 {
                     text.AppendLine("text   " + go.name + " \"" + own + "\"");
                 }
-                Describe(child, text);
+                Describe(child, text, shown);
             }
         }
     }

@@ -1,5 +1,5 @@
 // Part of the servers' stand-in: the companion app's (the phone's) side of the hub, which a test
-// drives through ServerHost.CompApp.
+// drives through ServerHost.CompApp and a person through lines on the stand-in's standard input.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -66,6 +66,30 @@ namespace Sydenor.Server
         public Task SendAction(int userId, string action, string json)
         {
             return hub.Clients.Clients(ConnectionsOf(userId)).SendAsync("CompAppAction", action, json);
+        }
+
+        /// <summary>
+        /// A line typed for the phone app of the user of that id: "USER info VERSION PROTOCOL
+        /// DEVICE NAME", "USER state Connected|Disconnected|NotRegistered" or "USER action NAME
+        /// [JSON]". Returns what became of it.
+        /// </summary>
+        public string Run(string line)
+        {
+            string[] words = line.Trim().Split(' ');
+            if (words.Length >= 3 && int.TryParse(words[0], out int userId))
+            {
+                Task sent = words[1] == "info" && words.Length >= 5 && int.TryParse(words[3], out int protocol)
+                    ? SendConnectionInfo(userId, string.Join(" ", words.Skip(4)), words[2], protocol)
+                    : words[1] == "state" ? SendConnectionState(userId, words[2])
+                    : words[1] == "action" ? SendAction(userId, words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null)
+                    : null;
+                if (sent != null)
+                {
+                    sent.Wait();
+                    return IsConnected(userId) ? "sent" : "user " + userId + " has no open connection";
+                }
+            }
+            return "USER info VERSION PROTOCOL DEVICE NAME | USER state STATE | USER action NAME [JSON]";
         }
 
         /// <summary>

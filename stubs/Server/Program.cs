@@ -1,4 +1,5 @@
-// Part of the servers' stand-in: its command line, `--port N` (default 5080).
+// Part of the servers' stand-in: its command line, `--port N` (default 5080); each line typed on its
+// standard input is what a user's phone app sends (see CompAppHubPhone.Run).
 using System;
 using System.Threading.Tasks;
 
@@ -28,6 +29,14 @@ namespace Sydenor.Server
             using (ServerHost host = ServerHost.Start(port))
             {
                 Console.WriteLine("Servers' stand-in listening on " + host.BaseUrl + " - press Ctrl+C to stop.");
+                _ = Task.Run(() =>
+                {
+                    string line;
+                    while ((line = Console.ReadLine()) != null)
+                    {
+                        Console.WriteLine(host.CompApp.Run(line));
+                    }
+                });
                 await host.WaitForShutdownAsync();
             }
             return 0;

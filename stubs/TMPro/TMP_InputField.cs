@@ -104,9 +104,11 @@ namespace TMPro
             }
         }
 
+        // Starts the edit; as the engine's field does, it becomes the event system's selected object.
         public void ActivateInputField()
         {
             isFocused = true;
+            EventSystem.current?.SetSelectedGameObject(gameObject);
         }
 
         // Leaving the field ends the edit.

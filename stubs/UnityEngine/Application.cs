@@ -33,7 +33,7 @@ namespace UnityEngine
             {
                 if (persistentPath == null)
                 {
-                    persistentPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".sydenor");
+                    persistentPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".sydenor", companyName, productName);
                 }
                 Directory.CreateDirectory(persistentPath);
                 return persistentPath;

@@ -56,6 +56,19 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
+        // The first object, from the root up through its parents, that handles T; null if none does.
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            {
+                if (Handlers<T>(t.gameObject).Count > 0)
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
         private static List<T> Handlers<T>(GameObject target)
         {
             List<T> handlers = new List<T>();
