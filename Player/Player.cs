@@ -279,7 +279,7 @@ namespace Sydenor.Host
             }
         }
 
-        // A hidden view keeps its object active and switches its graphics and controls off.
+        // An element whose graphics or controls are switched off is not shown.
         private static bool Shown(GameObject go)
         {
             return go.GetComponents<Behaviour>().Where(b => b is Graphic || b is Selectable).All(b => b.enabled);

@@ -104,8 +104,13 @@ namespace TMPro
             }
         }
 
+        // An active field that is activated takes the event system's selection, as the engine's does.
         public void ActivateInputField()
         {
+            if (IsActive() && EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject)
+            {
+                EventSystem.current.SetSelectedGameObject(gameObject);
+            }
             isFocused = true;
         }
 

@@ -29,9 +29,8 @@ namespace PeldaRia.UI
     /// runs <see cref="LayoutChildrenIfNeeded"/> over its subtree, parents before children, so a
     /// marked view lays out its children once before the frame ends. Call LayoutChildrenIfNeeded
     /// (or LayoutChildren) to lay out at once.
-    /// Active is the GameObject's active flag; Hidden is a separate flag that keeps the object
-    /// active but stops its graphics and controls (and those of its subtree) from being drawn or
-    /// hit.
+    /// Active is the GameObject's active flag and Hidden its opposite: a view is hidden with
+    /// Hidden = true or Active = false, and shown with Hidden = false or Active = true.
     /// </summary>
     public class UIRect : MonoBehaviourWithLog
     {
@@ -43,8 +42,6 @@ namespace PeldaRia.UI
         private bool initialized;
 
         private bool destroyed;
-
-        private bool hidden;
 
         private float alpha = 1f;
 
@@ -194,23 +191,15 @@ namespace PeldaRia.UI
 
         public bool ActiveInHierarchy => gameObject.activeInHierarchy;
 
-        /// <summary>
-        /// True when this view or one of its ancestors is Hidden.
-        /// </summary>
-        public bool HiddenInHierarchy => IsHiddenInHierarchy();
+        public bool HiddenInHierarchy => !ActiveInHierarchy;
 
         /// <summary>
-        /// Hidden views stay active (their scripts run and their layout is kept), but their
-        /// graphics and controls, and those of their subtree, are switched off.
+        /// The opposite of Active.
         /// </summary>
         public bool Hidden
         {
-            get => hidden;
-            set
-            {
-                hidden = value;
-                ApplyVisibility(transform, !IsHiddenInHierarchy());
-            }
+            get => !Active;
+            set => Active = !value;
         }
 
         /// <summary>
@@ -489,10 +478,6 @@ namespace PeldaRia.UI
             initialized = true;
             Initialize();
             NeedsLayoutChildren = true;
-            if (IsHiddenInHierarchy())
-            {
-                ApplyVisibility(transform, false);
-            }
         }
 
         private static void LayoutSubtree(Transform parent)
@@ -513,38 +498,6 @@ namespace PeldaRia.UI
                 {
                     LayoutSubtree(child);
                 }
-            }
-        }
-
-        private bool IsHiddenInHierarchy()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                UIRect rect = t.GetComponent<UIRect>();
-                if (rect != null && rect.hidden)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        // Switches the graphics and controls of t's subtree on or off; a hidden view below keeps its
-        // subtree off.
-        private static void ApplyVisibility(Transform t, bool visible)
-        {
-            UIRect rect = t.GetComponent<UIRect>();
-            bool on = visible && (rect == null || !rect.hidden);
-            foreach (UnityEngine.EventSystems.UIBehaviour behaviour in t.GetComponents<UnityEngine.EventSystems.UIBehaviour>())
-            {
-                if (behaviour is UnityEngine.UI.Graphic || behaviour is UnityEngine.UI.Selectable)
-                {
-                    behaviour.enabled = on;
-                }
-            }
-            for (int i = 0; i < t.childCount; i++)
-            {
-                ApplyVisibility(t.GetChild(i), on);
             }
         }
 

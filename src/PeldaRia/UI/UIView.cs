@@ -135,7 +135,6 @@ namespace PeldaRia.UI
             {
                 background = gameObject.AddComponent<Image>();
                 background.color = Color.clear;
-                background.enabled = !Hidden;
             }
             return background;
         }

@@ -101,7 +101,7 @@ namespace Sydenor.UI.Dashboard
 			}
 		}
 
-		public bool IsProgressIndicatorDisplayed => !startIndicator.Hidden;
+		public bool IsProgressIndicatorDisplayed => startIndicator.Active;
 
 		public bool IsProductNewsViewDisplayed
 		{
@@ -640,7 +640,7 @@ namespace Sydenor.UI.Dashboard
 					}
 					else
 					{
-						SubscriptionButton.Hidden = false;
+						SubscriptionButton.Active = true;
 						SubscriptionButton.OnClick.AddListener( Controller.ShowSubscriptionByPlatform );
 
 						if ( subscription.HasTrial() )
@@ -654,7 +654,7 @@ namespace Sydenor.UI.Dashboard
 				}
 				case SportProfile.Running:
 				{
-					SubscriptionButton.Hidden = false;
+					SubscriptionButton.Active = true;
 					SubscriptionButton.Text = I18n.Dashboard.Get( "subscriptionButtonFreeRunningBetaText" );
 					SubscriptionButton.OnClick.AddListener( Controller.ShowRunningKbPage );
 					SubscriptionButton.SetPreferredWidth();
@@ -692,7 +692,7 @@ namespace Sydenor.UI.Dashboard
 					}
 					else
 					{
-						SubscriptionButton.Hidden = false;
+						SubscriptionButton.Active = true;
 						SubscriptionButton.OnClick.AddListener( Controller.ShowSubscriptionByPlatform );
 
 						if ( subscription.HasTrial() )
@@ -707,7 +707,7 @@ namespace Sydenor.UI.Dashboard
 				}
 				case SportProfile.Running:
 				{
-					SubscriptionButton.Hidden = false;
+					SubscriptionButton.Active = true;
 					SubscriptionButton.Text = I18n.Dashboard.Get( "subscriptionButtonFreeRunningBetaText" );
 					SubscriptionButton.OnClick.AddListener( Controller.ShowRunningKbPage );
 					SubscriptionButton.SetPreferredWidth();

@@ -86,7 +86,7 @@ namespace Sydenor.UI.Subscription
                 return;
             }
 
-            this.SubscriptionButton.Hidden = !IsSubscriptionAllowed;
+            this.SubscriptionButton.Active = IsSubscriptionAllowed;
             if (!IsSubscriptionAllowed)
             {
                 return;

@@ -384,14 +384,12 @@ namespace PeldaRia.UI.ListView
             item.Position = new Vector2(0f, rowTops[path.Section][path.Row]);
         }
 
-        // Puts a view into the content; a view coming from elsewhere takes on the list's hidden
-        // state.
+        // Puts a view into the content.
         private void AdoptChild(UIRect view)
         {
             if (view.transform.parent != Content.transform)
             {
                 view.Parent = Content.transform;
-                view.Hidden = view.Hidden;
             }
         }
 

@@ -122,7 +122,6 @@ namespace PeldaRia.UI.PageView
             UIView indicator = Create<UIView>(transform, "indicator" + index);
             Button button = indicator.AddComponent<Button>();
             button.onClick.AddListener(() => CurrentPage = index);
-            indicator.Hidden = indicator.Hidden;
             indicators.Add(indicator);
         }
 

@@ -50,7 +50,6 @@ namespace PeldaRia.UI.PageView
             if (page.transform.parent != Content.transform)
             {
                 page.Parent = Content.transform;
-                page.Hidden = page.Hidden;
             }
             pages.Add(page);
             if (currentPage == -1)

@@ -190,14 +190,14 @@ namespace Sydenor.UI.Dashboard.Challenge
 
             if (challenge.IsCompleted)
             {
-                progressInfoLabel.Hidden = false;
+                progressInfoLabel.Active = true;
                 progressInfoLabel.Text = I18n.Dashboard.Get("challengesChallengeCompleted");
                 JoinButton.Active = false;
                 JoinButton.Hidden = true;
             }
             else if (challenge.IsSigned)
             {
-                progressInfoLabel.Hidden = false;
+                progressInfoLabel.Active = true;
                 progressInfoLabel.Text = I18n.Dashboard.Get("challengesYouAreRegistered");
                 JoinButton.Active = false;
                 JoinButton.Hidden = true;

@@ -68,10 +68,10 @@ namespace Sydenor.UI.Device.PlatformSpecific {
         }
 
         /// <summary>
-        /// Only shows the dialog. The infoView argument is not used.
+        /// Only activates the dialog. The infoView argument is not used.
         /// </summary>
         public void ShowInfoDialog(HWInfoView infoView) {
-            this.infoDialog.Hidden = false;
+            this.infoDialog.Active = true;
         }
     }
 }

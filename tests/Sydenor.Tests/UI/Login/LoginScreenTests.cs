@@ -126,6 +126,23 @@ namespace Sydenor.Tests.UI.Login
         }
 
         [Fact]
+        public void ProfileWithoutABirthDateShowsTheDateError()
+        {
+            string email = NewEmail();
+            server.Host.Data.CreateUser(email, "secret1");
+            OpenLoginScreen();
+            player.Execute("type NameInput " + email);
+            player.Execute("type PasswordInput secret1");
+            player.Execute("click LoginButton");
+            WaitForScreen("ContinueButton");
+            player.Frame();
+            player.Execute("click ContinueButton");
+            WaitForScreen("countryInput");
+            player.Execute("click continueButton");
+            WaitForScreen("ErrorLabel \"Please enter a valid date.\"");
+        }
+
+        [Fact]
         public void SegmentationAnsweredAndSkippedLeadsToTheTrainerCheckWhoseScanWaitsForTheStick()
         {
             string email = NewEmail();

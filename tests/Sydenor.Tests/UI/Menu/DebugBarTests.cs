@@ -37,6 +37,25 @@ namespace Sydenor.Tests.UI.Menu
             }
         }
 
+        [Fact]
+        public void TheBarFlagsAChangedRealityLevel()
+        {
+            server.UseServerIni("ShowDebugBar = true");
+            try
+            {
+                SignIn(NewRider());
+                WaitForScreen("routeNameLabel");
+                Click("StartButton");
+                Click("MinusButton");
+                Until(() => !View<UILabel>("realityLevelModifiedLabel").HiddenInHierarchy, "the reality level flag");
+                Assert.Equal("Reality level!", Label("realityLevelModifiedLabel"));
+            }
+            finally
+            {
+                server.UseServerIni();
+            }
+        }
+
         private string Label(string name)
         {
             return View<UILabel>(name).Text ?? "";
