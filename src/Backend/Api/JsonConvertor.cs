@@ -13,7 +13,7 @@ namespace Sydenor.Backend.Api
     /// </summary>
     public static class JsonConvertor
     {
-        public static string GetString(IDictionary<string, object> json, string key, string defaultValue = null)
+        public static string GetString(this IDictionary<string, object> json, string key, string defaultValue = null)
         {
             var value = GetValue(json, key);
             switch (value)
@@ -77,7 +77,7 @@ namespace Sydenor.Backend.Api
             return DateTime.MinValue;
         }
 
-        public static IDictionary<string, object> GetJsonObject(IDictionary<string, object> json, string key)
+        public static IDictionary<string, object> GetJsonObject(this IDictionary<string, object> json, string key)
         {
             return GetValue(json, key) as IDictionary<string, object>;
         }
@@ -127,7 +127,7 @@ namespace Sydenor.Backend.Api
         /// <summary>
         /// The value as JSON, e.g. 12 as 12 and a text as a quoted, escaped string.
         /// </summary>
-        public static string Format(object value)
+        public static string Format(this object value)
         {
             return JSON.ToJSON(value);
         }

@@ -21,7 +21,7 @@ namespace Sydenor.Backend.Logging {
             if (logger == null) {
                 return null;
             }
-            var hash = Util.CountHash(objects);
+            var hash = objects.CountHash();
             if (hash != null) {
                 return logger.OncePerUser(hash.Value);
             }
@@ -54,7 +54,7 @@ namespace Sydenor.Backend.Logging {
             if (logger == null) {
                 return null;
             }
-            var hash = Util.CountHash(objects);
+            var hash = objects.CountHash();
             if (hash != null) {
                 return logger.OncePerApp(hash.Value);
             }

@@ -47,7 +47,7 @@ namespace Sydenor.Backend.User
 			p["username"] = UserName;
 			p["email"] = Email;
 			p["password"] = Password;
-			p["sportid"] = JsonConvertor.Format(SportId);
+			p["sportid"] = SportId.Format();
 			p["countryid"] = CountryId;
 			p["sex"] = Sex;
 			p["firstname"] = Firstname;
@@ -63,14 +63,14 @@ namespace Sydenor.Backend.User
 		{
 			PostUserData result = new PostUserData();
 
-			IDictionary<string, object> userTokenJson = JsonConvertor.GetJsonObject(json, "accesstoken");
+			IDictionary<string, object> userTokenJson = json.GetJsonObject("accesstoken");
 			result.Token = new OAuth2Token
 			{
-				AccessToken = JsonConvertor.GetString(userTokenJson, "access_token"),
-				RefreshToken = JsonConvertor.GetString(userTokenJson, "refresh_token"),
+				AccessToken = userTokenJson.GetString("access_token"),
+				RefreshToken = userTokenJson.GetString("refresh_token"),
 			};
 
-			IDictionary<string, object> userData = JsonConvertor.GetJsonObject(json, "userprofile");
+			IDictionary<string, object> userData = json.GetJsonObject("userprofile");
 			result.UserData = UserDataFactory.ParseUser(userData);
 			return result;
 		}

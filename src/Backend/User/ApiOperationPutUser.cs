@@ -33,12 +33,12 @@
 			 p["sex"] = user.Gender == UserGender.Male ? "male" : "female";
 			 // Any unit system other than Metric is sent as english-US.
 			 p["units"] = user.UnitSystem == PeldaRia.Utils.Units.UnitSystem.Metric ? "metric" : "english-US";
-			 p["weight"] = JsonConvertor.Format(user.Weight);
-			 p["height"] = JsonConvertor.Format(user.Height);
-			 p["ftp"] = JsonConvertor.Format(user.Ftp);
+			 p["weight"] = user.Weight.Format();
+			 p["height"] = user.Height.Format();
+			 p["ftp"] = user.Ftp.Format();
 			 p["countryid"] = user.CountryCode;
 			 p["skincolor"] = user.SkinColor;
-			 p["jersey_id"] = JsonConvertor.Format(user.JerseyId);
+			 p["jersey_id"] = user.JerseyId.Format();
 			 p["jersey_color"] = user.JerseyColor;
 			 // A birth date is sent only when one is set, so a null does not overwrite the stored
 			 // value.

@@ -7,10 +7,10 @@ namespace Sydenor.Backend.Utils
         /// <summary>
         /// A Guid whose first eight bytes are the number, so each number gives its own Guid.
         /// </summary>
-        public static Guid FromLong(long value)
+        public static Guid FromLong(this int value)
         {
             var bytes = new byte[16];
-            BitConverter.GetBytes(value).CopyTo(bytes, 0);
+            BitConverter.GetBytes((long)value).CopyTo(bytes, 0);
             return new Guid(bytes);
         }
     }

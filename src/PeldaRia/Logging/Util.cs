@@ -9,7 +9,7 @@ namespace PeldaRia.Logging
         /// <summary>
         /// Null entries are dropped first; returns null when nothing is left.
         /// </summary>
-        public static int? CountHash(params object[] objects)
+        public static int? CountHash(this object[] objects)
         {
             objects = objects?.Where(o => o != null).ToArray();
             if (objects.IsNullOrEmpty())

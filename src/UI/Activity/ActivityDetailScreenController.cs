@@ -384,7 +384,7 @@ namespace Sydenor.UI.Activity
 
         void IHandle<ActivityImportRefreshedMessage>.Handle(ActivityImportRefreshedMessage message)
         {
-            if (activityDataViewModel.LocalId == GuidExtension.FromLong(message.LocalId))
+            if (activityDataViewModel.LocalId == message.LocalId.FromLong())
             {
                 // Import refreshes are matched by local id, converted from long before comparing.
                 screen.SetImportState(message.Import.State, message.ActivityId.ToString(), ShowActivityDetail, Reupload);

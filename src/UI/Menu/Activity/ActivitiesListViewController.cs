@@ -190,7 +190,7 @@ namespace Sydenor.UI.Menu.Activity {
     /// changes nothing on screen.
     /// </summary>
     void IHandle<ActivityImportRefreshedMessage>.Handle(ActivityImportRefreshedMessage message) {
-      var index = activities.FindIndex(a => a.LocalId == GuidExtension.FromLong(message.LocalId));
+      var index = activities.FindIndex(a => a.LocalId == message.LocalId.FromLong());
       if(index == -1) {
         return;
       }
@@ -205,7 +205,7 @@ namespace Sydenor.UI.Menu.Activity {
 
     void IHandle<ActivitySendRefreshedMessage>.Handle(ActivitySendRefreshedMessage message) {
       // Sending state is read live from the manager in UpdateView, so redrawing the row is enough.
-      var index = activities.FindIndex(a => a.LocalId == GuidExtension.FromLong(message.LocalId));
+      var index = activities.FindIndex(a => a.LocalId == message.LocalId.FromLong());
       if(index == -1) {
         return;
       }

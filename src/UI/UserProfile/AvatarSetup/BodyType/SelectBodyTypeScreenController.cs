@@ -61,7 +61,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.BodyType {
             selectedSkinColor = skinColor;
             // The hex form is cached here so that saving compares strings and does not convert
             // colours again.
-            selectedSkinColorHex = ColorUtils.ToHexRGB(skinColor);
+            selectedSkinColorHex = skinColor.ToHexRGB();
 
             screen.SetSkinColor( skinColor );
 
