@@ -188,6 +188,16 @@ namespace Sydenor.UI
 		public const int StatisticsTitleSize = 24;
 
 		public const int AutoConnectDeviceSize = 24;
+
+		// Sizes named by their value
+		public const int Size12 = 12;
+		public const int Size14 = 14;
+		public const int Size16 = 16;
+		public const int Size18 = 18;
+		public const int Size19 = 19;
+		public const int Size40 = 40;
+		public const int Size54 = 54;
+		public const int Size56 = 56;
 		#endregion Font Size Constants
 
 		#region Properties

@@ -1,5 +1,7 @@
 using System;
+using Caliburn.Micro;
 using PeldaRia.UI.Dialogs;
+using Sydenor.Backend.Device;
 using Sydenor.UI.Common.Navigation;
 using UnityEngine;
 
@@ -23,6 +25,8 @@ namespace PeldaRia.UI
         public Action MainButtonClickAction { get; set; }
 
         public bool BlockEscape { get; set; }
+
+        protected IDeviceEnvironment EnvironmentSettings => IoC.Get<IDeviceEnvironment>();
 
         public bool Modal
         {

@@ -24,7 +24,7 @@ namespace Sydenor.UI.Spectator
 
         protected override string GetDialogTitle()
         {
-            switch (Caliburn.Micro.IoC.Get<Sydenor.Backend.Device.IDeviceEnvironment>().SportProfile)
+            switch (EnvironmentSettings.SportProfile)
             {
                 case SportProfile.Cycling:
                     return I18n.Training.Get("spectatorNoRiderDialogTitle");

@@ -223,7 +223,7 @@ namespace Sydenor.Backend.Training.Riders
             {
                 AccelerationFactor -= deltaTime / 5; // Decrease by default
             }
-            AccelerationFactor = Math.Clamp(AccelerationFactor, 0, 1);
+            AccelerationFactor = Mathd.Clamp01(AccelerationFactor);
         }
 
         private void CheckRouteDistanceModified(double oldDistance, double newDistance, double deltaTrainingTime)

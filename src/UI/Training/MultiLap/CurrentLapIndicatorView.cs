@@ -30,19 +30,19 @@ namespace Sydenor.UI.Training.MultiLap
             multilapIcon.Size = new Vector2(24, 24);
             multilapIcon.Color = Colors.White;
 
-            lapsLabel = LabelFactory.Create(transform, 14, Fonts.WorkSansBold);
+            lapsLabel = LabelFactory.Create(transform, Fonts.Size14, Fonts.WorkSansBold);
             lapsLabel.name = "lapsLabel";
             lapsLabel.Size = new Vector2(33, 18);
             lapsLabel.Text = I18n.Training.Get("lapLabel").ToUpper() + ":";
 
-            currentLapLabel = LabelFactory.Create(transform, 18, Fonts.DriveMonoExtraBold);
+            currentLapLabel = LabelFactory.Create(transform, Fonts.Size18, Fonts.DriveMonoExtraBold);
             currentLapLabel.EnableAutoSizing = true;
-            currentLapLabel.FontSizeMax = 18;
+            currentLapLabel.FontSizeMax = Fonts.Size18;
             currentLapLabel.name = "currentLapLabel";
 
-            totalLapsLabel = LabelFactory.Create(transform, 14, Fonts.DriveMonoExtraBold);
+            totalLapsLabel = LabelFactory.Create(transform, Fonts.Size14, Fonts.DriveMonoExtraBold);
             totalLapsLabel.EnableAutoSizing = true;
-            totalLapsLabel.FontSizeMax = 14;
+            totalLapsLabel.FontSizeMax = Fonts.Size14;
             totalLapsLabel.name = "totalLapsLabel";
             totalLapsLabel.Size = new Vector2(27, 15);
             totalLapsLabel.Alignment = TextAnchor.MiddleLeft;

@@ -34,29 +34,29 @@ namespace Sydenor.UI.Training.MultiLap
             multilapIcon.Size = new Vector2(64f, 64f);
             multilapIcon.Color = Colors.White;
 
-            currentLapLabel = LabelFactory.Create(transform, 54, Fonts.WorkSansBlack);
+            currentLapLabel = LabelFactory.Create(transform, Fonts.Size54, Fonts.WorkSansBlack);
             currentLapLabel.name = "currentLapLabel";
 
-            totalLapsLabel = LabelFactory.Create(transform, 40, Fonts.WorkSansBold);
+            totalLapsLabel = LabelFactory.Create(transform, Fonts.Size40, Fonts.WorkSansBold);
             totalLapsLabel.name = "totalLapsLabel";
 
-            lastLapLabel = LabelFactory.Create(transform, 19, Fonts.WorkSansBold);
+            lastLapLabel = LabelFactory.Create(transform, Fonts.Size19, Fonts.WorkSansBold);
             lastLapLabel.name = "lastLapLabel";
             lastLapLabel.Text = I18n.Training.Get("lastLapLabel").ToUpper();
             lastLapLabel.Color = Colors.White60;
             lastLapLabel.TrimSize();
 
-            lastLapValueLabel = LabelFactory.Create(transform, 56, Fonts.DriveMonoExtraBold);
+            lastLapValueLabel = LabelFactory.Create(transform, Fonts.Size56, Fonts.DriveMonoExtraBold);
             lastLapValueLabel.name = "lastLapValueLabel";
             lastLapValueLabel.Color = Colors.White;
 
-            bestLapLabel = LabelFactory.Create(transform, 19, Fonts.WorkSansBold);
+            bestLapLabel = LabelFactory.Create(transform, Fonts.Size19, Fonts.WorkSansBold);
             bestLapLabel.name = "bestLapLabel";
             bestLapLabel.Color = Colors.White60;
             bestLapLabel.Text = I18n.Training.Get("bestLapLabel").ToUpper();
             bestLapLabel.TrimSize();
 
-            bestLapValueLabel = LabelFactory.Create(transform, 40, Fonts.DriveMonoExtraBold);
+            bestLapValueLabel = LabelFactory.Create(transform, Fonts.Size40, Fonts.DriveMonoExtraBold);
             bestLapValueLabel.name = "bestLapValueLabel";
             bestLapValueLabel.Color = Colors.Yellow;
         }

@@ -78,7 +78,7 @@ public class RiderView : UIView
 
         Size = new Vector2(DefaultWidth, DefaultHeight);
 
-        riderNameLabel = LabelFactory.Create(transform, 16, FontTypeFace.Proportional);
+        riderNameLabel = LabelFactory.Create(transform, Fonts.Size16, FontTypeFace.Proportional);
         riderNameLabel.name = "riderNameLabel";
         riderNameLabel.Color = Colors.White;
         riderNameLabel.Alignment = TextAnchor.MiddleLeft;
@@ -106,35 +106,35 @@ public class RiderView : UIView
         groupRideLeaderIcon.Sprite = Resources.Load<Sprite>(IconGroupRideLeaderPath);
         groupRideLeaderIcon.Size = new Vector2(12.0f, 12.0f);
         
-        RiderRankLabel = LabelFactory.Create(transform, 14, FontTypeFace.Proportional);
+        RiderRankLabel = LabelFactory.Create(transform, Fonts.Size14, FontTypeFace.Proportional);
         RiderRankLabel.name = "RiderRankLabel";
         RiderRankLabel.Size = new Vector2(34.0f, 44.0f);
-        RiderRankLabel.FontSizeMax = 14;
+        RiderRankLabel.FontSizeMax = Fonts.Size14;
         RiderRankLabel.EnableWordWrapping = false;
         RiderRankLabel.EnableAutoSizing = true;
         RiderRankLabel.Color = Colors.White;
         // The rank label starts hidden. UpdateRank turns it on and turns the avatar off.
         RiderRankLabel.Active = false;
 
-        riderDistanceDifferenceLabel = LabelFactory.Create(transform, null, 14, FontTypeFace.Monospaced);
+        riderDistanceDifferenceLabel = LabelFactory.Create(transform, null, Fonts.Size14, FontTypeFace.Monospaced);
         riderDistanceDifferenceLabel.name = "riderDistanceDifferenceLabel";
         riderDistanceDifferenceLabel.Color = Colors.White;
         riderDistanceDifferenceLabel.EnableWordWrapping = false;
         riderDistanceDifferenceLabel.Alignment = TextAnchor.MiddleRight;
 
-        riderDistanceDifferenceUnitsLabel = LabelFactory.Create(transform, 12, FontTypeFace.Proportional);
+        riderDistanceDifferenceUnitsLabel = LabelFactory.Create(transform, Fonts.Size12, FontTypeFace.Proportional);
         riderDistanceDifferenceUnitsLabel.name = "riderDistanceDifferenceUnitsLabel";
         riderDistanceDifferenceUnitsLabel.Color = Colors.White70;
         riderDistanceDifferenceUnitsLabel.EnableWordWrapping = false;
         riderDistanceDifferenceUnitsLabel.Alignment = TextAnchor.MiddleLeft;
 
-        riderValueLabel = LabelFactory.Create(transform, null, 14, FontTypeFace.Monospaced);
+        riderValueLabel = LabelFactory.Create(transform, null, Fonts.Size14, FontTypeFace.Monospaced);
         riderValueLabel.name = "riderValueLabel";
         riderValueLabel.Color = Colors.White;
         riderValueLabel.EnableWordWrapping = false;
         riderValueLabel.Alignment = TextAnchor.MiddleLeft;
 
-        riderValueUnitsLabel = LabelFactory.Create(transform, 12, FontTypeFace.Proportional);
+        riderValueUnitsLabel = LabelFactory.Create(transform, Fonts.Size12, FontTypeFace.Proportional);
         riderValueUnitsLabel.name = "riderValueUnitsLabel";
         // This is only the initial units text. SetRiderValueUnitsLabel replaces it to match the
         // attribute and unit passed to UpdateValues.
@@ -142,7 +142,7 @@ public class RiderView : UIView
         riderValueUnitsLabel.EnableWordWrapping = false;
         riderValueUnitsLabel.Alignment = TextAnchor.MiddleLeft;
         riderValueUnitsLabel.Color = Colors.White70;
-        riderValueUnitsLabel.FontSize = 12;
+        riderValueUnitsLabel.FontSize = Fonts.Size12;
 
         currentCareerLevelImage = UIRect.Create<CurrentCareerLevelImage>(transform, "currentCareerLevelImage");
         currentCareerLevelImage.Size = new Vector2(36.0f, 36.0f);
