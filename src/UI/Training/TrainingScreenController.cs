@@ -1729,6 +1729,8 @@ namespace Sydenor.UI.Training
             {
                 Screen.DraftingIndicatorView.Hide(true);
             }
+            
+            Screen.DraftingIndicatorView.SetDraftingValue(draftingController, userSettings.DraftingDisplayUnit);
         }
 
         private void UpdateSplits(double trainingTime)
