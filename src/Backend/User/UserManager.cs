@@ -221,8 +221,7 @@ namespace Sydenor.Backend.User
 
             if (hasNewerLocalData)
             {
-                // Sends the merged user back to the server in the background, outside the lock;
-                // a later refresh may replace the user field before the task runs.
+                // Sends the merged user back to the server in the background, outside the lock.
                 _ = Task.Run(() => SendUserUpdate(merged));
             }
             

@@ -49,8 +49,8 @@ namespace Sydenor.UI.Workout.Activity
 
 		/// <summary>
 		/// The chart gets the card size minus ChartInsets, clamped at zero. With the 1600 x 457
-		/// default that gives 1600 - 80 = 1520 by 457 - 158 = 299, the insets being (left, top,
-		/// right, bottom).
+		/// default that gives 1600 - 158 = 1442 by 457 - 80 = 377, assuming the insets add up as
+		/// their pairs suggest.
 		/// </summary>
 		public void Set(WorkoutData workout, WorkoutEffortPlotData effortData, float width, float height, Func<WorkoutIntervalData, float> valueFunc = null)
 		{

@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
             // accepts.
             var requestPageData = RequestPageDataFactory.RequestPage(FePage.FeCapabilitiesPage0X36);
             // The request counts as done once capabilitiesRead is true. If that has not happened
-            // within the 6-second invalidation window, the fallback lambda runs.
+            // after RequiredCommandRetriesCount sends, the fallback lambda runs.
             AddPageRequestCommand(new RequestPageCommandWrapper(this, CommandFactory.RequestAntPage(requestPageData), () => capabilitiesRead, () =>
             {
                 log.Warn($"Unable to request page {FePage.FeCapabilitiesPage0X36} on {ChannelId},");
