@@ -21,8 +21,9 @@ namespace Sydenor.Server
     /// <summary>
     /// Activity/ApiOperationImportActivity.cs, AsyncState/ApiAsyncState.2.cs,
     /// ApiOperationGetActivity.cs and Upload/*ApiGatewayOperation.cs; all need the user's token. A
-    /// user keeps the rides in "activities": {"id", "userId", "routeId", "race", "userWeight",
-    /// "startUtc", "distance", "points", "timeseries" (attribute id as text to the 1 Hz values)}.
+    /// user keeps the rides in "activities": {"id", "userId", "routeId", "eventId" (0 for none),
+    /// "race", "userWeight", "startUtc", "distance", "points", "timeseries" (attribute id as text to
+    /// the 1 Hz values)}.
     /// The career points of a ride are added to the user's career only when its points checksum
     /// matches its start time, points and distance.
     /// </summary>
@@ -159,6 +160,7 @@ namespace Sydenor.Server
                     var activity = new JsonObject
                     {
                         ["routeId"] = (int?)upload["routeId"] ?? 0,
+                        ["eventId"] = (int?)upload["eventId"] ?? 0,
                         ["race"] = upload["raceTime"] != null && (double)upload["raceTime"] > 0,
                         ["userWeight"] = upload["user"]?["weight"]?.DeepClone(),
                         ["startUtc"] = upload["startUTC"]?.DeepClone(),
@@ -245,7 +247,7 @@ namespace Sydenor.Server
 
         /// <summary>
         /// The ride of a TrainingRecord: "start" (yyyy-MM-dd HH:mm:ss, UTC), "dist", "track",
-        /// "racetime", "careerInfo" and the "samples", each with its atrID and "vals" of ordered
+        /// "NetRaceID", "racetime", "careerInfo" and the "samples", each with its atrID and "vals" of ordered
         /// "sval" values; a missing value (NaN) is kept as null.
         /// </summary>
         private static JsonObject FromTrainingRecord(XElement record)
@@ -263,6 +265,7 @@ namespace Sydenor.Server
             return new JsonObject
             {
                 ["routeId"] = (int?)record.Element("track") ?? 0,
+                ["eventId"] = (int?)record.Element("NetRaceID") ?? 0,
                 ["race"] = ((double?)record.Element("racetime") ?? 0) > 0,
                 ["userWeight"] = null,
                 ["startUtc"] = start.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),

@@ -14,20 +14,33 @@ namespace Sydenor.Server
     /// <summary>
     /// Event/ApiOperation*.cs: every call needs the user's token. A seed event is {"id", "type"
     /// ("Race" | "GroupRide"), "name", "routeId", "startInMinutes" (from the server's start),
-    /// "capacity", "allowedLateStartSeconds", "password", "cycling", "running", "racers" (user ids), and a group ride's "mode",
-    /// "durationseconds", "distancemeters", "leaderid", "magnetmodeteleportgap",
-    /// "magnetmodespline", "virtualleader" (true: the leader is a recording, served under /cdn/events/)};
-    /// the wire form is that of EventDataFactory. An event is planned until its start, then running.
+    /// "capacity", "allowedLateStartSeconds", "password", "laps", "freeAccess", "cycling", "running",
+    /// "racers" (user ids), and a group ride's "mode", "durationseconds", "distancemeters", "leaderid",
+    /// "magnetmodeteleportgap", "magnetmodespline", "virtualleader" (true: the leader is a
+    /// recording, the leader's fastest uploaded ride of the route (RouteWire.BestRide), served under
+    /// /cdn/events/)}; the wire form is that of EventDataFactory. An event is planned until its
+    /// start, then running until it is finished (see IsFinished). A racer is running while in the
+    /// event's room on the multiplayer server, finished once the racer uploaded a ride of the event,
+    /// else registered.
     /// </summary>
     public static class EventEndpoints
     {
         private const int WrongPasswordCode = 4031;
         /// <summary>
+        /// The leader's series by attribute id, as a ride keeps them, to their names on the wire.
+        /// </summary>
+        private static readonly Dictionary<string, string> LeaderSeries = new Dictionary<string, string>
+        {
+            ["12"] = "Distance",
+            ["3"] = "Speed",
+            ["4"] = "Power"
+        };
+        /// <summary>
         /// When the events' "startInMinutes" count from.
         /// </summary>
         public static readonly DateTime Started = DateTime.UtcNow;
 
-        public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens)
+        public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens, MultiplayerServer multiplayer)
         {
             // ApiOperationGetEventsList.cs: limit, offset, type, userinvolved, finished and the
             // sport flags (see ApiEventFilter).
@@ -45,7 +58,7 @@ namespace Sydenor.Server
                     IEnumerable<JsonObject> found = data.Events.OfType<JsonObject>()
                         .Where(e => !p.TryGetValue("type", out string type) || string.Equals((string)e["type"], type, StringComparison.OrdinalIgnoreCase))
                         .Where(e => !Flag(p, "userinvolved") || IsRegistered(e, userId))
-                        .Where(e => !Flag(p, "finished"))
+                        .Where(e => !p.TryGetValue("finished", out string finished) || (finished == "1") == IsFinished(e, multiplayer))
                         .Where(e => !Flag(p, "suitableforcycling") || ((bool?)e["cycling"] ?? false))
                         .Where(e => !Flag(p, "suitableforrunning") || ((bool?)e["running"] ?? false))
                         .Skip(Int(p, "offset"));
@@ -53,17 +66,17 @@ namespace Sydenor.Server
                     {
                         found = found.Take(limit);
                     }
-                    return WireFormat.Json(new JsonArray(found.Select(e => (JsonNode)ToWire(e, data, context.Request)).ToArray()));
+                    return WireFormat.Json(new JsonArray(found.Select(e => (JsonNode)ToWire(e, data, multiplayer, context.Request)).ToArray()));
                 }
             });
 
             // ApiOperationGetOnlineRaceDetail.cs: raceid.
             endpoints.MapGet("/event/race/detail", (Func<HttpContext, Task<IResult>>)(context =>
-                WithEventAsync(context, data, tokens, "raceid", "Race", (e, userId, p) => WireFormat.Json(ToWire(e, data, context.Request)))));
+                WithEventAsync(context, data, tokens, "raceid", "Race", (e, userId, p) => WireFormat.Json(ToWire(e, data, multiplayer, context.Request)))));
 
             // ApiOperationGetGroupRideDetail.cs: groupRideId.
             endpoints.MapGet("/event/groupride/detail", (Func<HttpContext, Task<IResult>>)(context =>
-                WithEventAsync(context, data, tokens, "groupRideId", "GroupRide", (e, userId, p) => WireFormat.Json(ToWire(e, data, context.Request)))));
+                WithEventAsync(context, data, tokens, "groupRideId", "GroupRide", (e, userId, p) => WireFormat.Json(ToWire(e, data, multiplayer, context.Request)))));
 
             // ApiOperationEventRegister.cs: eventid, password; a wrong password answers 403.
             endpoints.MapPost("/event/register", (Func<HttpContext, Task<IResult>>)(context =>
@@ -97,25 +110,22 @@ namespace Sydenor.Server
                 })));
 
             // VirtualGroupRideLeaderCdnOperation.cs: {"routeId", "timeseries"}, the series by
-            // attribute name as base64 of gzipped JSON; the leader rides "distancemeters" evenly in
-            // "durationseconds", a sample a second.
+            // attribute name as base64 of gzipped JSON: those of the leader's recording; 404 while
+            // the leader has none.
             endpoints.MapGet("/cdn/events/{id:int}/leader.json", (int id) =>
             {
                 lock (data.Sync)
                 {
                     JsonObject e = data.Events.OfType<JsonObject>().FirstOrDefault(found => (int)found["id"] == id);
-                    if (!((bool?)e?["virtualleader"] ?? false))
+                    JsonObject ride = (bool?)e?["virtualleader"] ?? false
+                        ? RouteWire.BestRide(data.FindRoute((int)e["routeId"]), data.FindUser((int?)e["leaderid"] ?? 0)).Ride
+                        : null;
+                    if (ride == null)
                     {
                         return Results.NotFound();
                     }
-                    int seconds = (int)e["durationseconds"];
-                    double metres = (double)e["distancemeters"];
-                    var series = new JsonObject
-                    {
-                        ["Distance"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)(metres * t / seconds)).ToArray()),
-                        ["Speed"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)(metres / seconds * 3.6)).ToArray()),
-                        ["Power"] = new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)150).ToArray())
-                    };
+                    var series = new JsonObject(LeaderSeries.Where(s => ride["timeseries"][s.Key] != null)
+                        .Select(s => KeyValuePair.Create(s.Value, ride["timeseries"][s.Key].DeepClone())));
                     return WireFormat.Json(new JsonObject
                     {
                         ["routeId"] = (int)e["routeId"],
@@ -125,17 +135,18 @@ namespace Sydenor.Server
             });
         }
 
-        private static JsonObject ToWire(JsonObject e, DataStore data, HttpRequest request)
+        private static JsonObject ToWire(JsonObject e, DataStore data, MultiplayerServer multiplayer, HttpRequest request)
         {
             bool groupRide = (string)e["type"] == "GroupRide";
-            DateTime start = Started.AddMinutes((int?)e["startInMinutes"] ?? 60);
+            DateTime start = Start(e);
+            List<int> riding = multiplayer.RidersIn((int)e["id"]);
             JsonObject route = data.Routes.OfType<JsonObject>().FirstOrDefault(r => (int)r["id"] == (int)e["routeId"]);
             var wire = new JsonObject
             {
                 ["id"] = (int)e["id"],
                 ["name"] = (string)e["name"],
                 ["type"] = groupRide ? "groupride" : "race",
-                ["status"] = DateTime.UtcNow < start ? "planned" : "running",
+                ["status"] = DateTime.UtcNow < start ? "planned" : IsFinished(e, multiplayer) ? "finished" : "running",
                 ["routeid"] = (int)e["routeId"],
                 ["distance"] = route == null ? 0 : (double)route["length"],
                 ["starttime"] = start.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
@@ -143,7 +154,8 @@ namespace Sydenor.Server
                 ["capacity"] = (int?)e["capacity"] ?? 0,
                 ["allowedlatestartseconds"] = (int?)e["allowedLateStartSeconds"] ?? 0,
                 ["passwordrequired"] = !string.IsNullOrEmpty((string)e["password"]),
-                ["laps"] = 1,
+                ["laps"] = (int?)e["laps"] ?? 1,
+                ["freeaccess"] = (bool?)e["freeAccess"] ?? false,
                 ["suitableforcycling"] = (bool?)e["cycling"] ?? false,
                 ["suitableforrunning"] = (bool?)e["running"] ?? false,
                 ["racers"] = new JsonArray((e["racers"] as JsonArray ?? new JsonArray()).Select(r =>
@@ -153,7 +165,8 @@ namespace Sydenor.Server
                     {
                         ["userid"] = (int)r,
                         ["name"] = (string)rider?["username"],
-                        ["status"] = "registered"
+                        ["status"] = riding.Contains((int)r) ? "running"
+                            : (rider?["activities"] as JsonArray ?? new JsonArray()).Any(a => (int?)a["eventId"] == (int)e["id"]) ? "finished" : "registered"
                     };
                 }).ToArray())
             };
@@ -169,6 +182,21 @@ namespace Sydenor.Server
                 }
             }
             return wire;
+        }
+
+        private static DateTime Start(JsonObject e)
+        {
+            return Started.AddMinutes((int?)e["startInMinutes"] ?? 60);
+        }
+
+        /// <summary>
+        /// Whether the event's time is over: nobody may start it any longer (its allowed late start
+        /// and a group ride's duration have passed since its start) and nobody rides it.
+        /// </summary>
+        private static bool IsFinished(JsonObject e, MultiplayerServer multiplayer)
+        {
+            int seconds = Math.Max((int?)e["allowedLateStartSeconds"] ?? 0, (int?)e["durationseconds"] ?? 0);
+            return DateTime.UtcNow > Start(e).AddSeconds(seconds) && multiplayer.RidersIn((int)e["id"]).Count == 0;
         }
 
         private static bool IsRegistered(JsonObject e, int userId)

@@ -12,7 +12,10 @@ namespace Sydenor.Server
     /// </summary>
     public static class MultiplayerEndpoints
     {
-        public static void Map(WebApplication app, DataStore data, TokenIssuer tokens)
+        /// <summary>
+        /// Maps the endpoints; the server is the one that the routes' and events' answers ask.
+        /// </summary>
+        public static MultiplayerServer Map(WebApplication app, DataStore data, TokenIssuer tokens)
         {
             var server = new MultiplayerServer();
             app.Lifetime.ApplicationStopping.Register(server.Dispose);
@@ -45,6 +48,7 @@ namespace Sydenor.Server
                 int.TryParse(context.Request.Query["routeId"], out int routeId);
                 return WireFormat.Json(new JsonObject { ["count"] = server.RidersOn(routeId) });
             });
+            return server;
         }
     }
 }

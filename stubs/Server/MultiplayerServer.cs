@@ -31,7 +31,8 @@ namespace Sydenor.Server
         private readonly Thread thread;
         private readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
         private readonly Dictionary<NetPeer, Client> clients = new Dictionary<NetPeer, Client>();
-        private readonly ConcurrentDictionary<int, int> ridersOnRoute = new ConcurrentDictionary<int, int>();
+        // The riders in rooms, also read from the threads of the HTTP handlers.
+        private readonly ConcurrentDictionary<Client, byte> riders = new ConcurrentDictionary<Client, byte>();
         private volatile bool stopped;
         private long ticks;
 
@@ -61,7 +62,15 @@ namespace Sydenor.Server
         /// </summary>
         public int RidersOn(int routeId)
         {
-            return ridersOnRoute.GetValueOrDefault(routeId);
+            return riders.Keys.Count(c => c.RouteId == routeId);
+        }
+
+        /// <summary>
+        /// The user ids of the riders in the event's room now.
+        /// </summary>
+        public List<int> RidersIn(int eventId)
+        {
+            return riders.Keys.Where(c => c.EventId == eventId).Select(c => c.UserId).ToList();
         }
 
         public void Dispose()
@@ -106,7 +115,7 @@ namespace Sydenor.Server
             data.GetString();
             var client = new Client { Watch = data.GetBool() };
             int routeId = client.RouteId = data.GetInt();
-            int eventId = data.GetInt();
+            int eventId = client.EventId = data.GetInt();
             client.RoomKey = eventId > 0 ? "event " + eventId : "route " + routeId;
             if (!client.Watch)
             {
@@ -153,7 +162,7 @@ namespace Sydenor.Server
                 Announce(client, other);
             }
             room.Riders.Add(client);
-            ridersOnRoute.AddOrUpdate(client.RouteId, 1, (_, count) => count + 1);
+            riders.TryAdd(client, 0);
         }
 
         private void Announce(Client rider, Client to)
@@ -175,7 +184,7 @@ namespace Sydenor.Server
             client.Room.Watchers.Remove(client);
             if (client.Room.Riders.Remove(client))
             {
-                ridersOnRoute.AddOrUpdate(client.RouteId, 0, (_, count) => count - 1);
+                riders.TryRemove(client, out _);
                 foreach (Client other in client.Room.Members(client))
                 {
                     Send(other, w => w.Put(client.NetId), 12);
@@ -318,6 +327,7 @@ namespace Sydenor.Server
             public bool Watch;
             public int UserId;
             public int RouteId;
+            public int EventId;
             public byte[] RiderInfo;
             public ushort NetId;
             public byte Status;

@@ -23,7 +23,7 @@ namespace Sydenor.Server
         private const int VideoChunk = 4 * 1024;
         private const int VideoChunkDelayMs = 25;
 
-        public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens)
+        public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens, MultiplayerServer multiplayer)
         {
             // ApiOperationGetRouteCategories.cs: the categories of the sport; the favourites one
             // only while the user has favourite routes.
@@ -74,14 +74,14 @@ namespace Sydenor.Server
                         .Where(r => sport == null || RouteWire.Suits(r, sport))
                         .Where(r => string.IsNullOrEmpty(name) || ((string)r["name"]).Contains(name, StringComparison.OrdinalIgnoreCase))
                         .Where(r => !categoryId.HasValue || IsInCategory(r, category, userId));
-                    return WireFormat.Json(new JsonArray(found.Select(r => (JsonNode)RouteWire.Info(r, userId, origin)).ToArray()));
+                    return WireFormat.Json(new JsonArray(found.Select(r => (JsonNode)RouteWire.Info(r, userId, origin, multiplayer)).ToArray()));
                 }
             });
 
             // ApiOperationGetRouteDetail.cs: v=2, routeid; the route with geometry, video points
             // and splits.
             endpoints.MapGet("/route/detail", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens,
-                (route, userId, p) => WireFormat.Json(RouteWire.Detail(route, userId, Origin(context.Request))))));
+                (route, userId, p) => WireFormat.Json(RouteWire.Detail(route, data.FindUser(userId), Origin(context.Request), multiplayer)))));
 
             // ApiOperationGetRouteSplitResults.cs: the route's "splitresults" (ms), else one entry a
             // split with no results.
@@ -90,7 +90,7 @@ namespace Sydenor.Server
                     .Select(s => (JsonNode)new JsonObject { ["distance"] = (double)s["distance"], ["results"] = new JsonArray() }).ToArray())))));
 
             // ApiOperationGetRecommendedList.cs: the routes with a recorded best time, for the route's
-            // "recommendedReason" (default "featured").
+            // "recommendedReason" (default "featured"), with the riders on the route now.
             endpoints.MapGet("/route/recommended", (HttpContext context) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -104,16 +104,17 @@ namespace Sydenor.Server
                     int userId = (int)user["id"];
                     return WireFormat.Json(new JsonArray(data.Routes.OfType<JsonObject>().Where(r => r["record"] != null).Select(r => (JsonNode)new JsonObject
                     {
-                        ["route"] = RouteWire.Info(r, userId, origin),
+                        ["route"] = RouteWire.Info(r, userId, origin, multiplayer),
                         ["reason"] = (string)r["recommendedReason"] ?? "featured",
-                        ["attributes"] = new JsonObject { ["userscount"] = 2 }
+                        ["attributes"] = new JsonObject { ["userscount"] = multiplayer.RidersOn((int)r["id"]) }
                     }).ToArray()));
                 }
             });
 
             // ApiOperationGetVirtualPartners.cs: the route's "records", filtered by username (part
             // of it, any case), wattkg (at least that many W/kg) or duration (ms, at most that
-            // long), ordered by orderby ("wattkg" | "duration") and orderdir, then limit and offset.
+            // long), ordered by orderby ("wattkg" | "duration") and orderdir, then limit and offset;
+            // a record's samples ("timeseries") stay out.
             endpoints.MapGet("/route/virtualpartners", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens, (route, userId, p) =>
             {
                 IEnumerable<JsonObject> records = (route["records"] as JsonArray ?? new JsonArray()).OfType<JsonObject>();
@@ -139,7 +140,12 @@ namespace Sydenor.Server
                 {
                     records = records.Take(limit);
                 }
-                return WireFormat.Json(new JsonArray(records.Select(r => r.DeepClone()).ToArray()));
+                return WireFormat.Json(new JsonArray(records.Select(r =>
+                {
+                    var record = (JsonObject)r.DeepClone();
+                    record.Remove("timeseries");
+                    return (JsonNode)record;
+                }).ToArray()));
             })));
 
             // ApiOperationRateRoute.cs: routeid, rating (1-5); the route's rating is the rounded
@@ -181,8 +187,8 @@ namespace Sydenor.Server
             })));
 
             // GetStravaLiveSegmentsApiOperation.cs: {"premiumUser", "segments"} of the route's
-            // "liveSegments"; a route without any answers 400, a user who has not connected Strava
-            // ("stravaConnected") 403.
+            // "liveSegments", premium while the user's subscription is a running "PREMIUM" one; a
+            // route without any answers 400, a user who has not connected Strava ("stravaConnected") 403.
             endpoints.MapGet("/providers/strava/live-segments/routes/{routeId:int}", (HttpContext context, int routeId) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -201,7 +207,8 @@ namespace Sydenor.Server
                     {
                         return ApiErrors.Error(StatusCodes.Status400BadRequest, "The route has no live segments");
                     }
-                    return WireFormat.Json(new JsonObject { ["premiumUser"] = false, ["segments"] = segments.DeepClone() });
+                    bool premium = (string)user["subscription"]?["type"] == "PREMIUM" && UserProfile.SubscriptionSecondsLeft(user) > 0;
+                    return WireFormat.Json(new JsonObject { ["premiumUser"] = premium, ["segments"] = segments.DeepClone() });
                 }
             });
 
@@ -244,8 +251,8 @@ namespace Sydenor.Server
 
         /// <summary>
         /// The ride of a route's record ("workoutid") in the wire form of ActivityEndpoints'
-        /// /workout/detail, or null: the route's length ridden evenly in "duration" at "speedavg"
-        /// and "poweravg", a sample a second. Call under the data's lock.
+        /// /workout/detail, or null: the samples the record carries ("timeseries", as an uploaded
+        /// activity keeps them). Call under the data's lock.
         /// </summary>
         public static JsonObject RecordRide(DataStore data, int workoutId)
         {
@@ -256,15 +263,6 @@ namespace Sydenor.Server
                 {
                     continue;
                 }
-                int seconds = (int)((double)record["duration"] / 1000);
-                double length = (double)route["length"];
-                var series = new Dictionary<string, Func<int, double>>
-                {
-                    ["2"] = t => 85,
-                    ["3"] = t => (double)record["speedavg"],
-                    ["4"] = t => (double)record["poweravg"],
-                    ["12"] = t => length * t / seconds
-                };
                 return new JsonObject
                 {
                     ["id"] = workoutId,
@@ -272,8 +270,7 @@ namespace Sydenor.Server
                     ["routeId"] = (int)route["id"],
                     ["race"] = false,
                     ["userWeight"] = (double)record["userweight"],
-                    ["timeseries"] = new JsonObject(series.Select(s => KeyValuePair.Create(s.Key,
-                        (JsonNode)new JsonArray(Enumerable.Range(0, seconds + 1).Select(t => (JsonNode)s.Value(t)).ToArray()))))
+                    ["timeseries"] = record["timeseries"]?.DeepClone() ?? new JsonObject()
                 };
             }
             return null;

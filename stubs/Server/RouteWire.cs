@@ -10,6 +10,8 @@ namespace Sydenor.Server
     /// "cycling", "running", "categories", "countrycode", "rating", "ratings" (user id to stars),
     /// "favouriteOf" (user ids), "multilap", "laplength", "lapupclimb", "splits", "record" (ms),
     /// "video", "trial", "ar" (see ArEndpoints)}; the wire form is that of RouteDataFactory. The video moves at 8 m/s.
+    /// "onlineusers" are the riders on the route on the multiplayer server, "userrecord" the user's
+    /// best time from the rides the user uploaded (see BestRide).
     /// </summary>
     public static class RouteWire
     {
@@ -25,7 +27,7 @@ namespace Sydenor.Server
             return (bool?)route[sportFlag == "suitableforrunning" ? "running" : "cycling"] ?? false;
         }
 
-        public static JsonObject Info(JsonObject route, int userId, string origin)
+        public static JsonObject Info(JsonObject route, int userId, string origin, MultiplayerServer multiplayer)
         {
             int id = (int)route["id"];
             JsonArray points = route["points"].AsArray();
@@ -76,16 +78,16 @@ namespace Sydenor.Server
                 ["lapupclimb"] = (double?)route["lapupclimb"] ?? 0,
                 ["livesegmentscount"] = route["liveSegments"] is JsonArray segments ? segments.Count : 0,
                 ["estimatedtime"] = (int)(length / VideoMetresPerSecond),
-                ["onlineusers"] = 0
+                ["onlineusers"] = multiplayer.RidersOn(id)
             };
         }
 
-        public static JsonObject Detail(JsonObject route, int userId, string origin)
+        public static JsonObject Detail(JsonObject route, JsonObject user, string origin, MultiplayerServer multiplayer)
         {
             JsonArray points = route["points"].AsArray();
             return new JsonObject
             {
-                ["route"] = Info(route, userId, origin),
+                ["route"] = Info(route, (int)user["id"], origin, multiplayer),
                 ["geometry"] = new JsonArray(points.Select(p => (JsonNode)new JsonObject
                 {
                     ["latitude"] = (double)p["lat"],
@@ -100,8 +102,24 @@ namespace Sydenor.Server
                 }).ToArray()),
                 ["splits"] = route["splits"]?.DeepClone() ?? new JsonArray(),
                 ["record"] = (double?)route["record"] ?? 0,
-                ["userrecord"] = 0
+                ["userrecord"] = BestRide(route, user).Time * 1000
             };
+        }
+
+        /// <summary>
+        /// The user's fastest ride of the route's length, as the user uploaded it, and its time in
+        /// seconds: until its distance series ("12", sample i at the end of second i + 1) reached
+        /// the length; (null, 0) when none did.
+        /// </summary>
+        public static (JsonObject Ride, int Time) BestRide(JsonObject route, JsonObject user)
+        {
+            double length = (double)route["length"];
+            return (user?["activities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .Where(a => (int)a["routeId"] == (int)route["id"])
+                .Select(a => (Ride: a, Time: (a["timeseries"]?["12"] as JsonArray ?? new JsonArray()).ToList().FindIndex(d => d != null && (double)d >= length) + 1))
+                .Where(r => r.Time > 0)
+                .OrderBy(r => r.Time)
+                .FirstOrDefault();
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Sydenor.Server
     /// (stubs/Firebase) reaches its accounts under /firebase/ from the root: its setting
     /// Firebase.FirebaseApp.ServiceUrl is this BaseUrl (the ini's ApiGatewayUrl). The recommendation
     /// service stand-in (stubs/Recombee) asks under /recombee/, and the server time (SntpServer)
-    /// answers on the same port number over UDP.
+    /// answers on the same port number over UDP. The translation server is under /translations/.
     /// </summary>
     public sealed class ServerHost : IDisposable
     {
@@ -91,18 +91,19 @@ namespace Sydenor.Server
             TrainingPeaksEndpoints.Map(app, data, tokens);
             CareerEndpoints.Map(app, data, tokens);
             AvatarEndpoints.Map(app, data, tokens);
-            RouteEndpoints.Map(app, data, tokens);
-            EventEndpoints.Map(app, data, tokens);
+            MultiplayerServer multiplayer = MultiplayerEndpoints.Map(app, data, tokens);
+            RouteEndpoints.Map(app, data, tokens, multiplayer);
+            EventEndpoints.Map(app, data, tokens, multiplayer);
             ArEndpoints.Map(app, data, tokens);
             ChallengeEndpoints.Map(app, data, tokens);
             RecombeeEndpoints.Map(app, data);
-            MultiplayerEndpoints.Map(app, data, tokens);
             ActivityEndpoints.Map(app, data, tokens);
             AnalyticsEndpoints.Map(app, data);
             CompAppHubEndpoints.Map(app, tokens);
             CommonEndpoints.Map(app);
             UpdateEndpoints.Map(app, data);
             BrazeEndpoints.Map(app, data);
+            TranslationEndpoints.Map(app);
 
             app.StartAsync().GetAwaiter().GetResult();
             return new ServerHost(app, data);

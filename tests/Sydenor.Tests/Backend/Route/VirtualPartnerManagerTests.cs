@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -13,8 +14,11 @@ namespace Sydenor.Tests.Backend.Route
     [Collection(ServerCollection.Name)]
     public class VirtualPartnerManagerTests
     {
+        private readonly ServerFixture server;
+
         public VirtualPartnerManagerTests(ServerFixture server)
         {
+            this.server = server;
             server.UseServerIni();
         }
 
@@ -43,10 +47,14 @@ namespace Sydenor.Tests.Backend.Route
             VirtualPartnerResult rides = await partners.LoadVirtualPartnersAndActivities(11, CancellationToken.None);
             Assert.True(rides.IsValid);
             Assert.Equal(new[] { 7002, 7003, 7004 }, rides.Data.Select(r => r.Value.Id).OrderBy(id => id));
+            // Each ride is the samples its record carries.
             foreach (var ride in rides.Data)
             {
-                var distance = ride.Value.Timeseries[SydenorAttribute.Distance];
-                Assert.Equal((ride.Key.Duration.TotalSeconds, 4000.0), (distance.Count - 1.0, distance.Last()));
+                lock (server.Host.Data.Sync)
+                {
+                    JsonNode record = server.Host.Data.FindRoute(11)["records"].AsArray().Single(r => (int)r["workoutid"] == ride.Value.Id);
+                    Assert.Equal(record["timeseries"]["12"].AsArray().Select(d => (double)d), ride.Value.Timeseries[SydenorAttribute.Distance]);
+                }
             }
         }
     }

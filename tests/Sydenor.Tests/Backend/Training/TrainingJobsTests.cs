@@ -92,10 +92,10 @@ namespace Sydenor.Tests.Backend.Training
             var replay = training.VirtualRiders.Values.Single();
             training.Start();
 
-            Ride(training.Update, () => training.Time >= 30.5);
+            Ride(training.Update, () => training.Time >= 5.5);
             Assert.Equal("tomas.berg", replay.NameShort);
-            // Tomas rode the 4000 m evenly in 420 s; the replay starts with a sample at 0 m.
-            Assert.Equal(4000 * 29.5 / 420, replay.RouteDistance, 6);
+            // Tomas's record rode 34.8 m in its first 5 s and 44.3 m in 6 s; the replay starts with a sample at 0 m.
+            Assert.Equal((34.8 + 44.3) / 2, replay.RouteDistance, 6);
             Assert.NotEqual(replay.Id, training.MainRider.Id);
         }
 
@@ -196,8 +196,8 @@ namespace Sydenor.Tests.Backend.Training
 
             Ride(training.Update, () => training.Time >= 60);
             GroupRideReality reality = training.RideReality;
-            // The leader rides 3000 m evenly in 360 s, its replay a second behind from the start.
-            Assert.InRange(training.LeaderRouteDistance(), 59 * 3000 / 360.0, 59.5 * 3000 / 360);
+            // The leader's recording, Tomas's fastest ride of Hill Climb, was at 525.8 m after 60 s and at 534.4 m after 61 s.
+            Assert.InRange(training.LeaderRouteDistance(), 525.8, (525.8 + 534.4) / 2);
             Assert.InRange(reality.TimeGap, 3, 19);
             // The ride's spline: full force up to 2 s behind, a tenth at 20 s.
             Assert.Equal(1 - 0.9 * (reality.TimeGap - 2) / 18, reality.ForceReductionCoefficient, 6);

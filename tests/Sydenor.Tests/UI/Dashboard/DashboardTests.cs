@@ -143,6 +143,19 @@ namespace Sydenor.Tests.UI.Dashboard
         }
 
         [Fact]
+        public void TheUnpaidRiderRidesTheFreeGroupRideFromTheDashboard()
+        {
+            SignIn(NewRider());
+            player.Execute("trainer 200 90 140");
+            WaitForScreen("eventNameLabel \"Morning Race\"");
+            Click("groupRidesButton");
+            WaitForScreen("eventNameLabel \"Open Social Ride\"");
+            Click("Join now");
+            WaitForScreen("routeNameLabel \"Hill Climb\"");
+            WaitForScreen("gainedDistanceLabel \"1");
+        }
+
+        [Fact]
         public void TheTutorialTourGoesThroughItsStepsAndIsSavedWhenSkipped()
         {
             JsonObject rider = NewRider();
