@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Sydenor.Backend.Api;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Route;
@@ -10,6 +11,7 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.User;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Dialog;
+using Sydenor.UI.Factories;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.Dashboard.Event
@@ -245,6 +247,11 @@ namespace Sydenor.UI.Dashboard.Event
             {
                 await eventManager.Register(eventData, password, CancellationToken.None);
                 SelectedEventChanged(eventData);
+            }
+            catch (ApiErrorException e)
+            {
+                // A wrong or empty password is shown as the dashboard's event card shows it.
+                FlashMessageFactory.CreateError(e.Message).Show();
             }
             catch (Exception e)
             {

@@ -75,6 +75,10 @@ namespace Sydenor.UI.Dashboard.Event
         {
             base.LayoutChildren();
 
+            // The view takes the right half of the dashboard's content, at full height.
+            Size = new Vector2(ParentSize.x / 2f, ParentSize.y);
+            Layout(1f, 0f, 1f, 0f);
+
             float half = Width / 2f;
             EventDetailView.Size = new Vector2(half - 46f, 160f);
             EventDetailView.Left = 23f;

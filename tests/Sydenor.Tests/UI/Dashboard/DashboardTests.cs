@@ -8,7 +8,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
 using Sydenor.Tests.UI.Menu;
-using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.RideModeSelection;
 using Sydenor.UI.Dashboard.User;
 using Xunit;
@@ -43,11 +42,16 @@ namespace Sydenor.Tests.UI.Dashboard
         {
             OpenDashboard();
             player.Execute("click Events");
-            WaitForScreen("raceNameLabel \"Morning Race\"");
+            WaitForScreen("nameLabel \"Morning Race\"");
             player.Execute("type SearchInput group");
             player.Execute("click SearchButton");
-            Assert.Equal(new[] { "Evening Group Ride" }, player.Canvas.GetComponentsInChildren<OnlineRacesListView>().SelectMany(l => l.Events).Select(e => e.Name).Distinct());
+            Assert.DoesNotContain("nameLabel \"Morning Race\"", WaitForScreen("nameLabel \"Evening Group Ride\""));
 
+            player.Execute("click ActionButton");
+            WaitForScreen("Enter race password");
+            player.Execute("type PasswordInput wrong");
+            player.Execute("click MainButton");
+            WaitForScreen("Wrong password");
             player.Execute("click ActionButton");
             WaitForScreen("Enter race password");
             player.Execute("type PasswordInput tempo");
