@@ -97,11 +97,13 @@ namespace Sydenor.Backend.Category
         }
 
         /// <summary>
-        /// Fetches the categories again even when they are fresh; null when the fetch failed.
+        /// Fetches the categories again even when they are fresh; null when the fetch failed. The
+        /// items they hold may have changed too (favourites, own items), so they go stale.
         /// </summary>
         public Task<IReadOnlyList<CategoryData>> RefreshCategories()
         {
             categoriesCacheSync.SetExpired();
+            itemsCacheSync.SetExpiredAll();
             return categoriesCacheSync.GetFreshAsync();
         }
 

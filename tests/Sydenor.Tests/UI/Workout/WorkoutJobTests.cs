@@ -35,8 +35,13 @@ namespace Sydenor.Tests.UI.Workout
             LogInAs("anna.novak@example.com", "Anna-rides-1");
             AntStandIn.Trainer.Power = 200;
             OpenWorkout("Easy");
+            // The favourites tab, opened before, lists the new favourite at once.
+            Click("tab3");
+            WaitForScreen("0 RESULTS");
             Click("favouriteButton");
-            string favourite = WaitForScreen("favouriteButton \"Remove\"");
+            WaitForScreen("favouriteButton \"Remove\"");
+            Click("tab3");
+            WaitForScreen("1 RESULTS");
             Click("favouriteButton");
             WaitForScreen("favouriteButton \"Add to favourites\"");
             Click("selectedWorkoutCard");
