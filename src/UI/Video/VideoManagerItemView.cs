@@ -10,7 +10,7 @@ namespace Sydenor.UI.Video
     /// <summary>
     /// One route video of the video manager: its name, download state and size, and the buttons
     /// the state allows (pause or continue and cancel while downloading, retry after a failure,
-    /// delete when done).
+    /// delete when done, failed or cancelled).
     /// </summary>
     public class VideoManagerItemView : UIView
     {
@@ -80,7 +80,7 @@ namespace Sydenor.UI.Video
             ContinueButton.Active = status == RouteVideoDownloadStatus.Paused;
             CancelButton.Active = downloading;
             RetryButton.Active = status == RouteVideoDownloadStatus.Failed;
-            DeleteButton.Active = status == RouteVideoDownloadStatus.Done || status == RouteVideoDownloadStatus.Failed;
+            DeleteButton.Active = status == RouteVideoDownloadStatus.Done || status == RouteVideoDownloadStatus.Failed || status == RouteVideoDownloadStatus.Cancelled;
             NeedsLayoutChildren = true;
         }
 

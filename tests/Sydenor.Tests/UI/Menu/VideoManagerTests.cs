@@ -37,7 +37,13 @@ namespace Sydenor.Tests.UI.Menu
             Click("CancelButton");
             Click("RightButton");
             WaitForScreen("Cancelled");
-            Assert.Equal(RouteVideoDownloadStatus.Cancelled, videos.GetVideoDownloadStatus(RiverLoop));
+            Click("DeleteButton");
+            Click("RightButton");
+            WaitForScreen("noVideosLabel");
+            Click("CloseButton");
+            Click("CloseButton");
+            Download();
+            Until(() => videos.GetVideoDownloadStatus(RiverLoop) == RouteVideoDownloadStatus.Done, "the new download");
             videos.DeleteVideo(RiverLoop);
         }
 
