@@ -2,11 +2,14 @@ using System;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
+using Sydenor.Backend.AR;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Login;
+using Sydenor.Backend.Route;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
+using Sydenor.Backend.Workout;
 using Sydenor.Utils;
 using UnityEngine;
 using UnityEngine.Profiling;
@@ -35,6 +38,7 @@ namespace Sydenor.UI.DebugBar
 			loginManager = IoC.Get<ILoginManager>();
 			appSettingsManager = IoC.Get<AppSettingsManager>();
 			view = UIRect.Create<DebugBarView>(transform, "debugBarView");
+			view.CacheButtonClicked = OnCacheButtonClicked;
 			view.MemoryButtonClicked = OnMemoryButtonClicked;
 			view.SimulateLmwButton = OnLowMemory;
 			view.ShowCareerDetailScreenDebugViews(false);
@@ -90,6 +94,21 @@ namespace Sydenor.UI.DebugBar
 
 			var settings = IoC.Get<IUserManager>().GetSettings();
 			view.ShowRealityLevelModified(settings != null && settings.RealityLevel != UserSettingsData.DefaultRealityLevel);
+		}
+
+		/// <summary>
+		/// Drops the app's cached data: the AR files and, for a signed-in user, the stored career,
+		/// routes and workouts, so that their next reads load them from the API again.
+		/// </summary>
+		private void OnCacheButtonClicked()
+		{
+			IoC.Get<ARManager>().ClearCachedData();
+			if (!loginManager.IsLogged)
+				return;
+
+			IoC.Get<CareerManager>().ClearCachedData();
+			IoC.Get<RouteManager>().ClearCachedData();
+			IoC.Get<WorkoutManager>().ClearCachedData();
 		}
 
 		private void OnMemoryButtonClicked()

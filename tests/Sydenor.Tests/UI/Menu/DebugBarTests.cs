@@ -1,5 +1,6 @@
 using System.Linq;
 using PeldaRia.UI;
+using Sydenor.Backend.Route;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Menu
@@ -18,7 +19,7 @@ namespace Sydenor.Tests.UI.Menu
             server.UseServerIni("ShowDebugBar = true");
             try
             {
-                Restart();
+                SignIn(NewRider());
                 WaitForScreen("debugBarView");
                 Until(() => Label("fpsLabel").EndsWith(" fps") && Label("memoryLabel").Length > 0, "the fps and memory");
                 Assert.Matches("^Q-?[0-9] V[0-9]+$", Label("qualityLabel"));
@@ -30,6 +31,14 @@ namespace Sydenor.Tests.UI.Menu
                 Click("debugBarView");
                 Assert.Equal("", player.Execute("click simLmwButton"));
                 Until(() => View<UIView>("lowMemoryWarningView").Alpha > 0, "the low memory warning");
+
+                // The cache button drops the stored routes (among the user's cached data).
+                WaitForScreen("routeNameLabel \"River Loop\"");
+                Click("debugBarView");
+                Assert.Equal("", player.Execute("click cacheButton"));
+                Assert.Null(Service<RouteManager>().GetRouteInfo(11));
+                // Signed out, the rider's services with their cleared data are not kept for the next start.
+                OpenMenu("logoutButtonView", "LoginButton");
             }
             finally
             {
