@@ -16,7 +16,7 @@ namespace Sydenor.Tests.UI.Menu
         {
             SignIn(NewRider());
             string about = OpenMenu("aboutButtonView", "Customer care");
-            Assert.Contains("Version 1.0.0", about);
+            Assert.Contains("\"Version 1.0.0.1\"", about);
             Assert.Contains("Phone: +420 600 000 002", about);
 
             Click("Check for update");
