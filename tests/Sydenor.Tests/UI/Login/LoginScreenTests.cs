@@ -111,7 +111,7 @@ namespace Sydenor.Tests.UI.Login
             player.Execute("type weightInput 70");
             PickBirthDate(DateTime.Now.Year - 10);
             player.Execute("click continueButton");
-            WaitForScreen("You must be at least 16 years old.");
+            WaitForScreen("You must be at least 15 years old.");
             PickBirthDate(1990);
             player.Execute("click continueButton");
             WaitForScreen("QUESTION 1/3");
