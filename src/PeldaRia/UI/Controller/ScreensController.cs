@@ -116,7 +116,8 @@ namespace PeldaRia.UI.Controller
             if (wasTop && Top != null)
             {
                 appearing = Top;
-                appearingPushed = false;
+                // A screen covered before it ever started appears for the first time, as pushed.
+                appearingPushed = Top.GetController()?.Started == false;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -162,6 +163,43 @@ namespace Sydenor.Tests.UI.Login
             {
                 Assert.True((bool)user["segmentationDone"]);
             }
+        }
+
+        [Fact]
+        public void ClosingTheOnboardingsTrainerCheckShowsTheDashboardWhoseRefreshDoesNotFail()
+        {
+            string email = NewEmail();
+            JsonObject user = server.Host.Data.CreateUser(email, "secret1");
+            lock (server.Host.Data.Sync)
+            {
+                user["accountSet"] = true;
+            }
+            OpenLoginScreen();
+            player.Execute("type NameInput " + email);
+            player.Execute("type PasswordInput secret1");
+            player.Execute("click LoginButton");
+            WaitForScreen("QUESTION 1/3");
+            for (int question = 0; question < 3; question++)
+            {
+                player.Wait(1f);
+                player.Execute("click skipButton");
+            }
+            WaitForScreen("StartScanButton");
+            // The engine's console (standard error) gets what the program logs.
+            var console = new StringWriter();
+            TextWriter standardError = Console.Error;
+            Console.SetError(console);
+            try
+            {
+                player.Execute("click CloseButton");
+                WaitForScreen("routeNameLabel");
+                player.Wait(1f);
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+            Assert.DoesNotContain("refresh has failed", console.ToString());
         }
 
         [Fact]
