@@ -94,6 +94,7 @@ namespace Sydenor.UI.Device
             DisconnectButton = ButtonFactory.CreateBlack(transform, I18n.Settings.Get("deviceDetailDisconnectButton"));
             DisconnectButton.name = nameof(DisconnectButton);
             DisconnectButton.OnClick.AddListener(Controller.Disconnect);
+            DisconnectButton.Hidden = true;
 
             calibrationButton = ButtonFactory.CreateBlack(transform, I18n.Settings.Get("deviceCalibrationButton"));
             calibrationButton.name = nameof(calibrationButton);

@@ -93,11 +93,12 @@ namespace Sydenor.UI.Device
             if (current != shownDevice)
             {
                 shownDevice = current;
-                view.SetName(current?.Name);
                 view.DisconnectButton.Hidden = current == null;
                 view.DebugButton.Hidden = current == null || ShowDebugScreenAction == null;
             }
 
+            // A device's pages can name it after it is chosen.
+            view.SetName(current?.Name);
             view.InfoView.SetDevice(current);
             view.SetConnectionStatus(current?.ConnectionStatus);
             view.SetSignalStrength(current == null ? null : deviceSetManager.DeviceAdapter.SignalStrength(current.Address));

@@ -65,10 +65,11 @@ namespace Sydenor.Tests.UI.Device
             AntStandIn.HeartRateStrap.InRange = true;
             AntStandIn.HeartRate = 140;
             player.Execute("click Add sensor");
-            WaitForScreen(" 54321\"");
+            Assert.DoesNotContain("DisconnectButton", WaitForScreen(" 54321\""));
             player.Execute("click ScannedDevice0");
             WaitForScreen("batteryValueLabel \"90%\"");
             WaitForScreen("manufactureValueLabel \"Wahoo Fitness\"");
+            WaitForScreen("nameLabel \"Wahoo Fitness TICKR 54321\"");
             player.Execute("click continueButton");
             WaitForScreen("valueLabel \"140\"");
 
