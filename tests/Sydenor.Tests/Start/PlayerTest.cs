@@ -117,6 +117,9 @@ namespace Sydenor.Tests.Start
         {
             Click("SelectRouteButton");
             Click(tab);
+            // The tab's own list is there first, so that no late list of the tab replaces the
+            // search's result.
+            Poll(() => !player.DescribeScreen().Contains("resultsLabel \"0 RESULTS\""));
             player.Execute("type SearchInput " + name);
             WaitForScreen("1 RESULTS");
             Click("RouteCard");
