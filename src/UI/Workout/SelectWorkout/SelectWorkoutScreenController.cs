@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Caliburn.Micro;
 using Sydenor.Backend.Category;
+using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Workout.FlashMessage;
@@ -124,7 +125,9 @@ namespace Sydenor.UI.Workout.SelectWorkout
         {
             var detailScreen = UIScreen.CreateScreen<WorkoutDetailScreenBase, WorkoutDetailScreenDesktop,
                 WorkoutDetailScreenMobile, WorkoutDetailScreenDesktop>();
-            detailScreen.Controller.Set(selectedWorkout, CategoryId);
+            // An FTP test starts from the user's FTP, which the detail shows as its target.
+            int? targetFtp = selectedWorkout.IsFtpTest() ? IoC.Get<IUserManager>().GetUser().Ftp : (int?)null;
+            detailScreen.Controller.Set(selectedWorkout, CategoryId, targetFtp);
             ScreensController.Push(detailScreen);
         }
 

@@ -10,9 +10,7 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
 using Sydenor.UI.Common;
 using Sydenor.Utils;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Workout
@@ -60,20 +58,37 @@ namespace Sydenor.Tests.UI.Workout
         }
 
         [Fact]
+        public void FtpTestDetailStartsFromTheUsersFtpRefusesOneOutOfRangeAndStartsToTheGate()
+        {
+            LogInAs("anna.novak@example.com", "Anna-rides-1");
+            AntStandIn.Trainer.Power = 200;
+            Click("Cycling");
+            Click("WorkoutButton");
+            Click("tab2");
+            WaitForScreen("titleLabel \"FTP Test\"");
+            Click("WorkoutCardSmall");
+            Click("selectedWorkoutCard");
+            int ftp = Service<IUserManager>().GetUser().Ftp;
+            Assert.Contains("input  targetFtpInputField = \"" + ftp + "\"", WaitForScreen("Target FTP"));
+
+            player.Execute("type targetFtpInputField 20");
+            player.Execute("key Return");
+            WaitForScreen("FTP must be between 50 and 500.");
+            player.Execute("type targetFtpInputField 200");
+            player.Execute("key Return");
+            Click("startWorkoutButton");
+            WaitForScreen("Subscribe to ride without limits.");
+        }
+
+        [Fact]
         public void WeightEditedInTheProfileIsSavedAndSent()
         {
             LogInAs("tomas.berg@example.com", "Tomas-rides-2");
             double weight = server.Host.Data.FindUser(2)["weight"].GetValue<double>() + 1;
             Click("UserView");
             WaitForScreen("PERSONAL DATA");
-            // The Player's click does not select what it clicks, as a pointer press does; the
-            // row and then its field are selected here, as the press and the typing would.
-            GameObject item = Find(player.Canvas.transform, "WeightItem");
-            EventSystem.current.SetSelectedGameObject(item);
             Click("WeightItem");
-            TMP_InputField field = item.GetComponentInChildren<TMP_InputField>();
-            EventSystem.current.SetSelectedGameObject(field.gameObject);
-            field.text = weight.ToString();
+            player.Execute("type WeightItem " + weight);
             player.Execute("key Return");
 
             Poll(() => server.Host.Data.FindUser(2)["weight"].GetValue<double>() == weight);
