@@ -37,16 +37,6 @@ namespace ANT_Managed_Library
         /// </summary>
         internal SimulatedAntDevice TrackedDevice { get; set; }
 
-        public byte getChannelNum()
-        {
-            return Number;
-        }
-
-        public bool assignChannel(ANT_ReferenceLibrary.ChannelType channelType, byte netNumber, uint responseWaitTime)
-        {
-            return assignChannelExt(channelType, netNumber, ANT_ReferenceLibrary.ChannelTypeExtended.STD_Options, responseWaitTime);
-        }
-
         public bool assignChannelExt(ANT_ReferenceLibrary.ChannelType channelType, byte netNumber,
             ANT_ReferenceLibrary.ChannelTypeExtended extendedType, uint responseWaitTime)
         {
@@ -117,11 +107,6 @@ namespace ANT_Managed_Library
 
             AntRadio.ChannelOpened(this);
             return true;
-        }
-
-        public bool openChannel()
-        {
-            return openChannel(0);
         }
 
         public bool closeChannel(uint responseWaitTime)
@@ -202,11 +187,6 @@ namespace ANT_Managed_Library
 
             RaiseEvent(ANT_ReferenceLibrary.ANTEventID.EVENT_TRANSFER_TX_COMPLETED_0x05);
             return ANT_ReferenceLibrary.MessagingReturnCode.Pass;
-        }
-
-        public bool sendBroadcastData(byte[] data)
-        {
-            return sendAcknowledgedData(data, 0) == ANT_ReferenceLibrary.MessagingReturnCode.Pass;
         }
 
         public void Dispose()

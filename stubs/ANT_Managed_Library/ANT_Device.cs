@@ -41,10 +41,7 @@ namespace ANT_Managed_Library
 
         public enum serialErrorCode
         {
-            SerialWriteError,
-            SerialReadError,
-            DeviceConnectionLost,
-            UnknownError
+            DeviceConnectionLost
         }
 
         public event dSerialErrorHandler serialError;
@@ -69,11 +66,6 @@ namespace ANT_Managed_Library
             }
 
             return channels[num];
-        }
-
-        public bool setNetworkKey(byte netNumber, byte[] networkKey, uint responseWaitTime)
-        {
-            return !disposed && networkKey != null && networkKey.Length == 8;
         }
 
         public bool enableRxExtendedMessages(bool enable, uint responseWaitTime)

@@ -5,9 +5,6 @@ namespace ANT_Managed_Library
     {
         public enum ChannelType : byte
         {
-            BASE_Slave_Receive_0x00 = 0x00,
-            BASE_Master_Transmit_0x10 = 0x10,
-            ADV_Shared_0x20 = 0x20,
             ADV_TxRx_Only_or_RxAlwaysWildCard_0x40 = 0x40
         }
 
@@ -17,11 +14,7 @@ namespace ANT_Managed_Library
         /// </summary>
         public enum ChannelTypeExtended : byte
         {
-            STD_Options = 0x00,
-            ALWAYS_RX_WILD_CARD_SEARCH_ID = 0x01,
-            FREQUENCY_AGILITY = 0x04,
-            FAST_CHANNEL_INITIATION = 0x10,
-            ASYNC_TX_MODE = 0x20
+            ALWAYS_RX_WILD_CARD_SEARCH_ID = 0x01
         }
 
         public enum ANTMessageID : byte
@@ -37,7 +30,6 @@ namespace ANT_Managed_Library
 
         public enum ANTEventID : byte
         {
-            RESPONSE_NO_ERROR_0x00 = 0x00,
             EVENT_RX_SEARCH_TIMEOUT_0x01 = 0x01,
             EVENT_RX_FAIL_0x02 = 0x02,
             EVENT_TX_0x03 = 0x03,
@@ -54,8 +46,6 @@ namespace ANT_Managed_Library
         {
             Fail = 0,
             Pass = 1,
-            Timeout = 2,
-            Cancelled = 3,
             InvalidParams = 4
         }
     }

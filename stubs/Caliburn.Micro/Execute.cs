@@ -12,11 +12,6 @@ namespace Caliburn.Micro
 
         private static SynchronizationContext Context => uiContext ?? FrameRunner.MainThread;
 
-        public static void InitializeWithContext(SynchronizationContext context)
-        {
-            uiContext = context;
-        }
-
         public static void OnUIThread(Action action)
         {
             SynchronizationContext context = Context;

@@ -11,8 +11,6 @@ namespace Caliburn.Micro
 
         void Unsubscribe(object subscriber);
 
-        void Publish(object message, Action<Action> marshal);
-
         void PublishOnCurrentThread(object message);
 
         void PublishOnUIThread(object message);

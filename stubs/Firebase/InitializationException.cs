@@ -6,8 +6,5 @@ namespace Firebase
 {
     public class InitializationException : Exception
     {
-        public InitializationException(string message) : base(message)
-        {
-        }
     }
 }

@@ -5,9 +5,6 @@ namespace TMPro
     {
         Left = 0x1,
         Center = 0x2,
-        Right = 0x4,
-        Justified = 0x8,
-        Flush = 0x10,
-        Geometry = 0x20
+        Right = 0x4
     }
 }

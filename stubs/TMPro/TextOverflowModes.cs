@@ -4,11 +4,6 @@ namespace TMPro
     public enum TextOverflowModes
     {
         Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6
+        Truncate = 3
     }
 }

@@ -5,9 +5,6 @@ namespace TMPro
     {
         Top = 0x100,
         Middle = 0x200,
-        Bottom = 0x400,
-        Baseline = 0x800,
-        Geometry = 0x1000,
-        Capline = 0x2000
+        Bottom = 0x400
     }
 }

@@ -71,11 +71,6 @@ namespace UnityEngine
             layerStates[0] = new AnimatorStateInfo { fullPathHash = StringToHash(stateName) };
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            Play(stateName);
-        }
-
         public void CrossFade(int stateHashName, float normalizedTransitionDuration)
         {
             CrossFade(stateHashName, normalizedTransitionDuration, 0, 0f);

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public static bool isEditor => false;
 
-        public static bool isMobilePlatform => false;
-
         // A desktop player on a local network; whether a server answers is up to that server.
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -62,8 +60,6 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-
-        public static string dataPath { get; set; } = AppContext.BaseDirectory;
 
         // The deep link the program was started with; the host sets it (or calls OpenDeepLink).
         public static string absoluteURL { get; set; } = "";
@@ -112,15 +108,7 @@ namespace UnityEngine
         }
 
         // Host side: the player goes to the background (true) or comes back (false), as the operating system would tell it.
-        public static void SetPaused(bool paused)
-        {
-            FrameRunner.SendToAll("OnApplicationPause", paused);
-        }
 
         // Host side: reports low memory as the operating system would.
-        public static void RaiseLowMemory()
-        {
-            lowMemory?.Invoke();
-        }
     }
 }

@@ -11,11 +11,7 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
-
         public float farClipPlane { get; set; } = 1000f;
-
-        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
 
         public Color backgroundColor { get; set; }
 

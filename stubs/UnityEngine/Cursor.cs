@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public static bool visible { get; set; } = true;
 
-        public static CursorLockMode lockState { get; set; }
-
         // The texture set last (null: the system arrow), its hot spot and mode.
         public static Texture2D Texture { get; private set; }
 

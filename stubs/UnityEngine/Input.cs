@@ -57,28 +57,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool anyKey
-        {
-            get
-            {
-                lock (sync)
-                {
-                    return held.Count > 0 || downThisFrame.Count > 0;
-                }
-            }
-        }
-
-        public static bool anyKeyDown
-        {
-            get
-            {
-                lock (sync)
-                {
-                    return downThisFrame.Count > 0;
-                }
-            }
-        }
-
         public static bool GetKey(KeyCode key)
         {
             lock (sync)
@@ -95,42 +73,9 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            lock (sync)
-            {
-                return upThisFrame.Contains(key);
-            }
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return GetKeyDown(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetButton(string buttonName)
-        {
-            return Array.Exists(ButtonKeys(buttonName), GetKey);
-        }
-
         public static bool GetButtonDown(string buttonName)
         {
             return Array.Exists(ButtonKeys(buttonName), GetKeyDown);
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            return Array.Exists(ButtonKeys(buttonName), GetKeyUp);
         }
 
         // The default axes, unsmoothed: -1, 0 or 1 from the arrow and WASD keys; the wheel's movement this frame.
@@ -183,13 +128,6 @@ namespace UnityEngine
         }
 
         // Host side: the wheel turns; it reads as this frame's scroll delta.
-        public static void ScrollMouse(Vector2 delta)
-        {
-            lock (sync)
-            {
-                scrollDelta += delta;
-            }
-        }
 
         // Called by FrameRunner at the end of each frame: what went down or up, and the wheel's turn, belong to that frame only.
         internal static void EndFrame()

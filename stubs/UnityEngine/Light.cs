@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
 
-        public Color color { get; set; } = Color.white;
-
         public float intensity { get; set; } = 1f;
 
         public LightShadows shadows { get; set; } = LightShadows.None;

@@ -11,11 +11,5 @@ namespace UnityEngine
         {
             vectors[name] = value;
         }
-
-        public Vector4 GetVector(string name)
-        {
-            Vector4 value;
-            return vectors.TryGetValue(name, out value) ? value : Vector4.zero;
-        }
     }
 }

@@ -18,10 +18,5 @@ namespace UnityEngine
             this.indices = indices ?? new int[0];
             this.topology = topology;
         }
-
-        public int[] GetIndices(int submesh)
-        {
-            return indices;
-        }
     }
 }

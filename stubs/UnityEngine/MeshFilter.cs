@@ -4,11 +4,5 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 }

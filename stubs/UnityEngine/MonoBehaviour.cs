@@ -44,11 +44,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            StopCoroutine(Coroutines.Find(c => c.Routine == routine));
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in Coroutines)

@@ -97,11 +97,6 @@ namespace UnityEngine
             return (T)Clone(original, t => t.SetParent(parent, false));
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, position, rotation, null);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Clone(original, t =>

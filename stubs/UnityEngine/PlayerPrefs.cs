@@ -29,32 +29,6 @@ namespace UnityEngine
             Set(key, new JValue(value ?? ""));
         }
 
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            lock (sync)
-            {
-                return Values.TryGetValue(key, out JToken v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-            }
-        }
-
-        public static void SetInt(string key, int value)
-        {
-            Set(key, new JValue(value));
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            lock (sync)
-            {
-                return Values.TryGetValue(key, out JToken v) && v.Type == JTokenType.Float ? (float)v : defaultValue;
-            }
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, new JValue((double)value));
-        }
-
         public static bool HasKey(string key)
         {
             lock (sync)
@@ -71,15 +45,6 @@ namespace UnityEngine
                 {
                     Write();
                 }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (sync)
-            {
-                Values.Clear();
-                Write();
             }
         }
 

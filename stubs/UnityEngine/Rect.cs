@@ -34,19 +34,9 @@ namespace UnityEngine
 
         public float xMax => x + width;
 
-        public float yMin => y;
-
-        public float yMax => y + height;
-
         public Vector2 size => new Vector2(width, height);
 
         public Vector2 position => new Vector2(x, y);
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= Math.Min(xMin, xMax) && point.x < Math.Max(xMin, xMax)
-                && point.y >= Math.Min(yMin, yMax) && point.y < Math.Max(yMin, yMax);
-        }
 
         public static bool operator ==(Rect a, Rect b)
         {

@@ -4,9 +4,6 @@ namespace UnityEngine
     public enum RuntimeInitializeLoadType
     {
         AfterSceneLoad = 0,
-        BeforeSceneLoad = 1,
-        AfterAssembliesLoaded = 2,
-        BeforeSplashScreen = 3,
-        SubsystemRegistration = 4
+        AfterAssembliesLoaded = 2
     }
 }

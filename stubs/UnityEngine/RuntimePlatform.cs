@@ -9,8 +9,6 @@ namespace UnityEngine
         WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
         WebGLPlayer = 17,
         tvOS = 31
     }

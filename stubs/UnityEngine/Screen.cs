@@ -7,11 +7,7 @@ namespace UnityEngine
 
         public static int height { get; private set; } = 1080;
 
-        public static float dpi { get; set; } = 96f;
-
         public static bool fullScreen { get; set; }
-
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 

@@ -8,11 +8,6 @@ namespace UnityEngine
     {
         private readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(string name, byte[] bytes)
         {
             this.name = name;
@@ -29,8 +24,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public byte[] bytes => data;
 
         public override string ToString()
         {

@@ -46,20 +46,6 @@ namespace UnityEngine
             return a * d;
         }
 
-        public static bool operator ==(Vector4 a, Vector4 b)
-        {
-            float dx = a.x - b.x;
-            float dy = a.y - b.y;
-            float dz = a.z - b.z;
-            float dw = a.w - b.w;
-            return dx * dx + dy * dy + dz * dz + dw * dw < 1e-10f;
-        }
-
-        public static bool operator !=(Vector4 a, Vector4 b)
-        {
-            return !(a == b);
-        }
-
         public bool Equals(Vector4 other)
         {
             return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);

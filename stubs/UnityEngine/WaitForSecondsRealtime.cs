@@ -7,11 +7,6 @@ namespace UnityEngine
 
         private float waitUntil = -1f;
 
-        public WaitForSecondsRealtime(float time)
-        {
-            seconds = time;
-        }
-
         // The wait starts when the coroutine first asks, and the instruction can be yielded again afterwards.
         public override bool keepWaiting
         {

@@ -7,11 +7,6 @@ namespace UnityEngine
     {
         private readonly Func<bool> predicate;
 
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
         public override bool keepWaiting => predicate();
     }
 }

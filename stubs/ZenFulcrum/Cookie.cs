@@ -5,18 +5,7 @@ namespace ZenFulcrum.EmbeddedBrowser
     {
         private readonly CookieManager manager;
 
-        public Cookie(CookieManager manager)
-        {
-            this.manager = manager;
-        }
-
-        public string name { get; set; }
-
-        public string value { get; set; }
-
         public string domain { get; set; }
-
-        public string path { get; set; } = "/";
 
         public void Delete()
         {

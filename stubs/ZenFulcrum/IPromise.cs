@@ -12,8 +12,6 @@ namespace ZenFulcrum.EmbeddedBrowser
 
         void Done();
 
-        void Done(Action<PromisedT> onResolved);
-
         void Done(Action<PromisedT> onResolved, Action<Exception> onRejected);
 
         // A yield instruction that waits in a coroutine until the promise settles; abortOnFail throws its failure there.

@@ -30,8 +30,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         // A missing field or item reads as this undefined value (not null), so lookups can go on from it.
         public static JSONNode Undefined => new JSONNode();
 
-        public bool IsUndefined => value == null && items == null && fields == null;
-
         public int Count => items?.Count ?? fields?.Count ?? 0;
 
         public JSONNode this[string key]

@@ -41,11 +41,6 @@ namespace ZenFulcrum.EmbeddedBrowser
             Done(null, null);
         }
 
-        public void Done(Action<PromisedT> onResolved)
-        {
-            Done(onResolved, null);
-        }
-
         public void Done(Action<PromisedT> onResolved, Action<Exception> onRejected)
         {
             When(() =>

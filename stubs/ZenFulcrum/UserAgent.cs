@@ -5,11 +5,6 @@ namespace ZenFulcrum.EmbeddedBrowser
     {
         private static string userAgent = "Mozilla/5.0 (Windows NT 10.0; Win64; x64) ZFBrowser";
 
-        public static string GetUserAgent()
-        {
-            return userAgent;
-        }
-
         public static void SetUserAgent(string agent)
         {
             userAgent = agent;

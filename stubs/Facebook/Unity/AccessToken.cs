@@ -3,11 +3,6 @@ namespace Facebook.Unity
 {
     public class AccessToken
     {
-        internal AccessToken(string tokenString)
-        {
-            TokenString = tokenString;
-        }
-
         public string TokenString { get; }
     }
 }

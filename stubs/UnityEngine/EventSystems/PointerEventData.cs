@@ -10,9 +10,7 @@ namespace UnityEngine.EventSystems
 
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
 
         public InputButton button { get; set; } = InputButton.Left;

@@ -1,6 +1,6 @@
 // Part of the billing stand-in: the initialized store that UnityPurchasing.Initialize gives the
-// listener - products, purchases (failing unless a test let one through, see StandInStore),
-// confirmation, restore and receipts.
+// listener - products, purchases (each fails: the user stays unpaid), confirmation, restore and
+// receipts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,14 +36,6 @@ namespace UnityEngine.Purchasing
                     return;
                 }
                 listener.OnInitialized(this, this);
-                foreach (KeyValuePair<string, string> purchase in StandInStore.GetOpenPurchases())
-                {
-                    Product product = products.WithID(purchase.Key);
-                    if (product != null)
-                    {
-                        Deliver(product, purchase.Value);
-                    }
-                }
             });
         }
 
@@ -56,27 +48,18 @@ namespace UnityEngine.Purchasing
                 {
                     listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
                 }
-                else if (StandInStore.IsOpen(product.definition.id))
-                {
-                    listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending);
-                }
-                else if (!StandInStore.TakeSucceeding(product.definition.id))
-                {
-                    listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);
-                }
                 else
                 {
-                    Deliver(product, StandInStore.NewReceipt(product));
+                    listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);
                 }
             });
         }
 
+        /// <summary>
+        /// No purchase is ever open: nothing to confirm.
+        /// </summary>
         public void ConfirmPendingPurchase(Product product)
         {
-            if (product != null)
-            {
-                StandInStore.Close(product.definition.id);
-            }
         }
 
         public T GetExtension<T>() where T : class
@@ -102,16 +85,6 @@ namespace UnityEngine.Purchasing
         public string GetTransactionReceiptForProduct(Product product)
         {
             return product?.receipt;
-        }
-
-        private void Deliver(Product product, string receipt)
-        {
-            product.receipt = receipt;
-            StandInStore.Open(product.definition.id, receipt);
-            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
-            {
-                StandInStore.Close(product.definition.id);
-            }
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's StandardPurchasingModule: the store module, here the billing stand-in (StandInStore).
+// Stand-in for Unity IAP's StandardPurchasingModule: the store module, here the billing stand-in (StandInStoreController).
 namespace UnityEngine.Purchasing
 {
     public class StandardPurchasingModule

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's UnityPurchasing: initializes the billing stand-in (StandInStore).
+// Stand-in for Unity IAP's UnityPurchasing: initializes the billing stand-in (StandInStoreController).
 using System;
 
 namespace UnityEngine.Purchasing
@@ -8,7 +8,7 @@ namespace UnityEngine.Purchasing
         /// <summary>
         /// Reports to the listener later, on the caller's synchronization context (at once when it
         /// has none): OnInitialized with the builder's products, or OnInitializeFailed when there
-        /// are none; then purchases left open by an earlier run go to ProcessPurchase again.
+        /// are none.
         /// </summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {

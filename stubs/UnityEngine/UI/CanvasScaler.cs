@@ -5,15 +5,6 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode
-        {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2
-        }
-
-        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
-
         public float scaleFactor { get; set; } = 1f;
 
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);

@@ -13,19 +13,13 @@ namespace UnityEngine.UI
 
         public enum FillMethod
         {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
             Radial360 = 4
         }
 
         public enum Origin360
         {
-            Bottom = 0,
             Right = 1,
-            Top = 2,
-            Left = 3
+            Top = 2
         }
 
         public Sprite sprite { get; set; }

@@ -14,7 +14,5 @@ namespace UnityEngine.UI
         public float preferredHeight { get; set; } = -1f;
 
         public float flexibleWidth { get; set; } = -1f;
-
-        public float flexibleHeight { get; set; } = -1f;
     }
 }

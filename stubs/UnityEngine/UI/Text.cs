@@ -7,8 +7,6 @@ namespace UnityEngine.UI
 
         public int fontSize { get; set; } = 14;
 
-        public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-
         public float preferredWidth => TextMeasure.Width(text, fontSize);
 
         public float preferredHeight => TextMeasure.Height(text, fontSize, 0f);

@@ -10,7 +10,6 @@ namespace UnityEngine
         MiddleCenter = 4,
         MiddleRight = 5,
         LowerLeft = 6,
-        LowerCenter = 7,
         LowerRight = 8
     }
 }

@@ -4,8 +4,6 @@ namespace Zendesk.Internal.Models.Common
     public enum InitialisationStatus
     {
         NotStarted = 0,
-        InProgress = 1,
-        Initialised = 2,
-        Failed = 3
+        Initialised = 2
     }
 }
