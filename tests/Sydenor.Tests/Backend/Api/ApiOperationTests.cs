@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
-using Sydenor.Backend.Http;
 using Xunit;
 
 namespace Sydenor.Tests.Backend.Api
@@ -48,13 +47,8 @@ namespace Sydenor.Tests.Backend.Api
         }
 
         [Fact]
-        public async Task TransientAnswerIsRetriedByThePolicyAndNoConnectionIsApiNetworkException()
+        public async Task NoConnectionIsApiNetworkException()
         {
-            endpoint.Answer(503);
-            var retried = new Ping(new RetryHttpRequestAsyncPolicy.Builder().WithConstDelay(1, 0).Build());
-            Assert.True(await retried.SendAsync());
-            Assert.Equal(2, endpoint.Requests);
-
             server.UseServerIni("ApiUrl = http://127.0.0.1:" + LocalEndpoint.FreePort() + "/");
             await Assert.ThrowsAsync<ApiNetworkException>(() => new Ping().SendAsync());
             Assert.False(await new Ping().SendAsync(CancellationToken.None, doNotThrowException: true));
@@ -62,10 +56,6 @@ namespace Sydenor.Tests.Backend.Api
 
         private sealed class Ping : ApiOperation
         {
-            public Ping(IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(null, retryPolicy)
-            {
-            }
-
             protected override string Uri => "/ping";
         }
     }

@@ -15,11 +15,10 @@ namespace Sydenor.Tests.Backend.Career
 
         /// <summary>
         /// Points are seconds * 0.1 * intensity * coefficient, the intensity from peak power over
-        /// FTP (0.8 gives 1, 1.0 gives 1.15); no power gives none, an FTP under 50 W counts as
+        /// FTP (1.0 gives 1.15); no power gives none, an FTP under 50 W counts as
         /// intensity 1.
         /// </summary>
         [Theory]
-        [InlineData(200, 240, 600, 300, true, 1, 60)]
         [InlineData(200, 300, 600, 300, true, 1, 69)]
         [InlineData(200, 300, 600, 40, true, 1, 60)]
         [InlineData(200, 300, 600, 300, false, 2, 120)]

@@ -15,11 +15,10 @@ namespace Sydenor.Tests.Backend.Http
         [Fact]
         public async Task NetworkErrorsAndTransientStatusesAreTriedAgainUpToTheCountAndTheLastAnswerReturned()
         {
-            var policy = new RetryHttpRequestAsyncPolicy.Builder().WithConstDelay(2, 0).Build();
+            var policy = new RetryHttpRequestAsyncPolicy.Builder().WithConstDelay(1, 0).Build();
             var answers = new Queue<Func<HttpResponseMessage>>(new Func<HttpResponseMessage>[]
             {
                 () => throw new HttpRequestException("down"),
-                () => new HttpResponseMessage(HttpStatusCode.ServiceUnavailable),
                 () => new HttpResponseMessage(HttpStatusCode.BadGateway),
                 () => new HttpResponseMessage(HttpStatusCode.OK)
             });

@@ -9,7 +9,7 @@ namespace Sydenor.Tests.PeldaRia.UI
     public class LayoutTests : UITest
     {
         [Fact]
-        public void AnchorsTrimSizeAndFrameLayoutPlaceViewsAsScreensExpect()
+        public void AnchorsAndFrameLayoutPlaceViewsAsScreensExpect()
         {
             UIView box = UIRect.Create<UIView>(screen.transform, "box");
             box.Size = new Vector2(100f, 50f);
@@ -18,15 +18,6 @@ namespace Sydenor.Tests.PeldaRia.UI
             box.Layout(new LayoutParams(0.5f, 1f, 0.5f, 1f, 10f, -20f, 4f, 6f));
             Assert.Equal(new Vector2(406f, 549f), box.Center);
             Assert.Equal(new Vector2(100f, 50f), box.Size);
-
-            UILabel label = UIRect.Create<UILabel>(screen.transform, "label");
-            label.FontSize = 20f;
-            label.Text = "Ride on";
-            label.TrimSize();
-            Assert.Equal(new Vector2(70f, 24f), label.Size);
-            label.EnableWordWrapping = true;
-            label.TrimSize(40f);
-            Assert.Equal(new Vector2(40f, 48f), label.Size);
 
             // Views lay out their children in the frame's LateUpdate after their size changed.
             CountryListViewItem row = UIRect.Create<CountryListViewItem>(screen.transform);

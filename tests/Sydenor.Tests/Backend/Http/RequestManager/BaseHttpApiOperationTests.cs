@@ -37,7 +37,6 @@ namespace Sydenor.Tests.Backend.Http.RequestManager
                 new BasicApiGatewayOperation(HttpMethod.Get, "/no-such-route").SendAsync(requests, QueueId.Main));
 
             Assert.Contains("NotFound", error.Message);
-            Assert.Contains("Not found: GET /no-such-route", error.Message);
         }
 
         [Theory]

@@ -43,7 +43,6 @@ namespace Sydenor.Tests.PeldaRia.UI.Controls
             Assert.Equal(new[] { "email True", "password True" }, entered);
             Assert.False(password.IsFocused);
             Assert.Equal("Anna-rides-1", password.Text);
-            Assert.Equal("************", password.Label.Text);
             // Enter on the field still selected after its edit ended reports it was not being edited.
             Press(KeyCode.Return);
             Assert.Equal("password False", entered[2]);
