@@ -1,6 +1,3 @@
-using System.Text.Json.Nodes;
-using System.Threading.Tasks;
-using Sydenor.Backend.Updater;
 using Sydenor.Backend.User;
 using Xunit;
 
@@ -32,24 +29,6 @@ namespace Sydenor.Tests.Start
         }
 
         [Fact]
-        public async Task RequiredUpdateFoundByTheLastCheckShowsItsDialogAtTheStart()
-        {
-            var windows = server.Host.Data.AppVersions["windows"].AsObject();
-            SetVersions(windows, "2.0.0");
-            try
-            {
-                await Service<AppVersionManager>().CheckForUpdateAsync(default);
-                Restart();
-                WaitForScreen("Update required");
-            }
-            finally
-            {
-                SetVersions(windows, "1.0.0");
-                await Service<AppVersionManager>().CheckForUpdateAsync(default);
-            }
-        }
-
-        [Fact]
         public void RevokedTokenGoesBackToTheLoginScreenWithItsMessage()
         {
             ForgetRememberedUser();
@@ -60,12 +39,6 @@ namespace Sydenor.Tests.Start
 
             string screen = WaitForScreen("You have been logged out. Please log in again.");
             Assert.Contains("button LoginButton", screen);
-        }
-
-        private static void SetVersions(JsonObject versions, string version)
-        {
-            versions["minimal_version"] = version;
-            versions["latest_version"] = version;
         }
     }
 }

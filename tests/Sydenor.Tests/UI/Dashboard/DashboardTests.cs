@@ -167,9 +167,11 @@ namespace Sydenor.Tests.UI.Dashboard
             {
                 rider["tutorialCompleted"] = false;
             }
+            string first = I18n.Dashboard.Get("tutorialUserProfileTitle");
             SignIn(rider);
-            WaitForScreen("button SkipButton");
-            Until(() => player.Execute("click NextButton") == "" && player.DescribeScreen().Contains("button SkipButton"), "the next step");
+            WaitForScreen(first);
+            Until(() => !player.DescribeScreen().Contains(first) || player.Execute("click NextButton") == null, "the next step");
+            WaitForScreen(I18n.Dashboard.Get("tutorialRoutesTitle"));
             Click("SkipButton");
             Until(() => { lock (server.Host.Data.Sync) { return (bool)rider["tutorialCompleted"]; } }, "the saved completion");
         }

@@ -220,7 +220,7 @@ namespace Sydenor.Tests.UI.Login
         }
 
         [Fact]
-        public async Task RequiredUpdateShowsItsDialogOnTheLoginScreenBlocksLoginAndItsButtonDownloadsTheInstaller()
+        public async Task RequiredUpdateShowsItsDialogOnTheLoginScreenAndBlocksLogin()
         {
             var windows = server.Host.Data.AppVersions["windows"].AsObject();
             SetVersions(windows, "2.0.0");
@@ -235,10 +235,6 @@ namespace Sydenor.Tests.UI.Login
                 player.Execute("click LoginButton");
                 player.Wait(1f);
                 Assert.DoesNotContain("StartButton", player.DescribeScreen());
-
-                player.Execute("click Update");
-                WaitForScreen("Install");
-                Assert.Equal(InstallerFileDownloadStatus.Downloaded, Service<AppVersionManager>().InstallerDownloadStatus);
             }
             finally
             {

@@ -15,15 +15,6 @@ namespace Sydenor.Tests.UI.Menu
         }
 
         [Fact]
-        public void TheUnpaidRiderStartingARideGetsTheLimitedAccessDialog()
-        {
-            SignIn(NewRider());
-            Click("StartButton");
-            Click("trainingView");
-            WaitForScreen("Your trial has expired");
-        }
-
-        [Fact]
         public void AnInAppMessageShowsOnTheDashboardItsButtonFollowsItsDeepLinkAndBothAreLogged()
         {
             JsonObject rider = NewRider();

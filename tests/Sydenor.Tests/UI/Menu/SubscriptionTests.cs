@@ -1,5 +1,7 @@
 using System;
 using System.Text.Json.Nodes;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Subscription;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +30,7 @@ namespace Sydenor.Tests.UI.Menu
             JsonObject rider = NewRider();
             server.Host.Data.SetSubscription((int)rider["id"], "STANDARD", TimeSpan.FromDays(30));
             SignIn(rider);
+            Until(() => UserSubscriptionHelper.HasSubscription(Service<IUserManager>().GetUser()?.Subscription), "the subscription");
             Click("WorkoutButton");
             Assert.DoesNotContain("buyButton", WaitForScreen("tab0"));
         }

@@ -25,7 +25,7 @@ namespace Sydenor.Tests.Backend.Device.Autoscan
         /// The autoscan analytics is the container's, as the parameterless start takes it.
         /// </summary>
         [Fact]
-        public void AutoscanSetsTheTrainerAndTheStrapAndReportsItsPhases()
+        public void AutoscanGoesThroughItsPhasesSetsTheTrainerAndTheStrapAndSendsItsAnalyticsEvent()
         {
             var scanTime = AutoscanController.ScanTime;
             AutoscanController.ScanTime = TimeSpan.FromSeconds(1);

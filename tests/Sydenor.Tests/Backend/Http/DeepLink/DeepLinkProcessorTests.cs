@@ -1,6 +1,7 @@
 using System;
+using System.Linq;
+using System.Threading;
 using Caliburn.Micro;
-using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.User.Settings;
@@ -12,15 +13,15 @@ namespace Sydenor.Tests.Backend.Http.DeepLink
     [Collection(ServerCollection.Name)]
     public class DeepLinkProcessorTests
     {
-        private readonly RecordingAnalytics analytics = new RecordingAnalytics();
+        private readonly ServerFixture server;
         private readonly MessageRecorder messages;
         private readonly DeepLinkProcessor processor;
 
         public DeepLinkProcessorTests(ServerFixture server)
         {
+            this.server = server;
             server.UseServerIni();
             SimpleContainer container = TestBackend.Start();
-            container.Instance<IAnalyticEventManager>(analytics);
             messages = new MessageRecorder(container);
             processor = container.GetInstance<DeepLinkProcessor>();
         }
@@ -56,7 +57,7 @@ namespace Sydenor.Tests.Backend.Http.DeepLink
             Assert.Equal("spring", Assert.Single(messages.Of<ExtendTrialDeepLinkMessage>()).CampaignId);
             Assert.Single(messages.Of<BuySubscriptionDeepLinkMessage>());
             Assert.Single(messages.Of<OpenAppDeepLinkMessage>());
-            Assert.Equal("u-1", Assert.Single(analytics.Sent)["uuid"]);
+            Assert.True(SpinWait.SpinUntil(() => Collected("u-1"), TimeSpan.FromSeconds(10)), "the link's event at the collect endpoint");
         }
 
         [Theory]
@@ -90,6 +91,14 @@ namespace Sydenor.Tests.Backend.Http.DeepLink
             finally
             {
                 Application.absoluteURL = "";
+            }
+        }
+
+        private bool Collected(string uuid)
+        {
+            lock (server.Host.Data.Sync)
+            {
+                return server.Host.Data.AnalyticsCollected.SelectMany(body => body["events"].AsArray()).Any(e => (string)e["params"]?["uuid"] == uuid);
             }
         }
     }
