@@ -17,9 +17,8 @@ namespace Sydenor.Backend.Workout
 {
     /// <summary>
     /// Workout catalogue of one user: categories and their workouts (stored and cached by the
-    /// category base), workout details (stored, fetched again after an hour), search, efforts, and
-    /// the user's own workouts (import, rename, update, delete, favourites). FTP tests are not
-    /// fetched but built here for the rider's target FTP.
+    /// category base), workout details (stored, fetched again after an hour), search, efforts and
+    /// the user's favourites. FTP tests are not fetched but built here for the rider's target FTP.
     /// </summary>
     public class WorkoutManager : CategoryItemsManager<WorkoutData>
     {
@@ -34,7 +33,6 @@ namespace Sydenor.Backend.Workout
         public const int FtpTestWorkoutId = 90001;
 
         private static readonly TimeSpan DetailSyncSpan = AppConfig.AlwaysRefreshFromApi ? TimeSpan.FromMinutes(1) : TimeSpan.FromHours(1);
-        private static readonly TimeSpan ImportTimeout = TimeSpan.FromMinutes(2);
 
         /// <summary>
         /// FTP test steps: minutes and percent of the target FTP. The test itself is 20 minutes at
@@ -158,43 +156,6 @@ namespace Sydenor.Backend.Workout
                 log.Warn(e, $"Workout {workoutId} cannot be loaded: {e.Message}");
                 return null;
             }
-        }
-
-        /// <summary>
-        /// Uploads a workout file; the imported workout is cached, and the categories are
-        /// refreshed so that it shows among the user's workouts. Failures throw.
-        /// </summary>
-        public async Task<WorkoutImportResultData> ImportWorkout(WorkoutImportRequestData requestData, CancellationToken token = default)
-        {
-            var result = await new ApiOperationImportWorkout(requestData, ImportTimeout).SendAsync(token);
-            if (result?.Workout != null)
-            {
-                workoutDao.Save(result.Workout);
-                detailCacheSync.SetFresh(result.Workout.Id);
-            }
-
-            await RefreshCategories();
-            return result;
-        }
-
-        public async Task<bool> RenameWorkout(int workoutId, string name)
-        {
-            var renamed = await new ApiOperationRenameWorkout(workoutId, name).SendAsync();
-            await RefreshAfterChange(workoutId);
-            return renamed;
-        }
-
-        public async Task UpdateWorkout(int workoutId, WorkoutUpdateData data)
-        {
-            await new ApiOperationUpdateWorkout(workoutId, data).SendAsync();
-            await RefreshAfterChange(workoutId);
-        }
-
-        public async Task DeleteWorkout(int workoutId)
-        {
-            await new ApiOperationDeleteWorkout(workoutId).SendAsync();
-            detailCacheSync.SetExpired(workoutId);
-            await RefreshCategories();
         }
 
         public Task AddToFavourites(int workoutId)

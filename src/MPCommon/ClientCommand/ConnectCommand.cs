@@ -36,32 +36,5 @@ namespace MPCommon.ClientCommand
                 RiderInfo.Serialize(writer);
             }
         }
-
-        /// <summary>
-        /// Null when the data does not start with the key.
-        /// </summary>
-        public static ConnectCommand Read(NetDataReader reader)
-        {
-            if (!reader.TryGetString(out var key) || key != Key)
-            {
-                return null;
-            }
-
-            var command = new ConnectCommand
-            {
-                ProtocolVersion = reader.GetUShort(),
-                ClientAppId = reader.GetString(),
-                Watch = reader.GetBool(),
-                RouteId = reader.GetInt(),
-                EventId = reader.GetInt()
-            };
-            if (!command.Watch)
-            {
-                command.RiderInfo = new RiderInfo();
-                command.RiderInfo.Deserialize(reader);
-            }
-
-            return command;
-        }
     }
 }

@@ -15,10 +15,5 @@ namespace MPCommon.ClientCommand
             writer.Put((byte)MessageType.RequestSplitResults);
             writer.Put(SplitIndex);
         }
-
-        public static RequestSplitResultsCommand Read(NetDataReader reader)
-        {
-            return new RequestSplitResultsCommand { SplitIndex = reader.GetShort() };
-        }
     }
 }

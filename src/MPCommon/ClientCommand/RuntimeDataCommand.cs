@@ -15,12 +15,5 @@ namespace MPCommon.ClientCommand
             writer.Put((byte)MessageType.RuntimeData);
             Data.Serialize(writer);
         }
-
-        public static RuntimeDataCommand Read(NetDataReader reader)
-        {
-            var data = new RiderRuntimeData();
-            data.Deserialize(reader);
-            return new RuntimeDataCommand { Data = data };
-        }
     }
 }

@@ -18,14 +18,5 @@ namespace MPCommon.ClientCommand
             writer.Put(Result.UserId);
             writer.Put(Result.Time);
         }
-
-        public static SplitResultCommand Read(NetDataReader reader)
-        {
-            return new SplitResultCommand
-            {
-                SplitIndex = reader.GetShort(),
-                Result = new SplitResult { UserId = reader.GetInt(), Time = reader.GetUInt() }
-            };
-        }
     }
 }

@@ -6,7 +6,7 @@ namespace MPCommon.Messages
     /// A rider's live ride values. Id is the rider's user id. Time is the race time in
     /// milliseconds (0 outside races). Cadence may be NaN when the rider has no cadence sensor.
     /// </summary>
-    public class RiderRuntimeData : INetSerializable
+    public class RiderRuntimeData
     {
         public int Id { get; set; }
         public RiderStatus Status { get; set; }
@@ -29,17 +29,6 @@ namespace MPCommon.Messages
             writer.Put(Distance);
             writer.Put(Speed);
             writer.Put(Time);
-        }
-
-        public void Deserialize(NetDataReader reader)
-        {
-            Id = reader.GetInt();
-            Status = (RiderStatus)reader.GetByte();
-            Power = reader.GetFloat();
-            Cadence = reader.GetFloat();
-            Distance = reader.GetFloat();
-            Speed = reader.GetFloat();
-            Time = reader.GetUInt();
         }
     }
 }

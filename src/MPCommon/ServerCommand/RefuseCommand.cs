@@ -10,11 +10,6 @@ namespace MPCommon.ServerCommand
     {
         public ClientState Reason { get; set; }
 
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)Reason);
-        }
-
         /// <summary>
         /// An empty reader (a plain reject) reads as DisconnectedByNetwork.
         /// </summary>

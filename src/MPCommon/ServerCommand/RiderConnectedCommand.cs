@@ -12,13 +12,6 @@ namespace MPCommon.ServerCommand
         public ushort NetId { get; set; }
         public RiderInfo RiderInfo { get; set; }
 
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.RiderConnected);
-            writer.Put(NetId);
-            RiderInfo.Serialize(writer);
-        }
-
         public static RiderConnectedCommand Read(NetDataReader reader)
         {
             var command = new RiderConnectedCommand { NetId = reader.GetUShort(), RiderInfo = new RiderInfo() };

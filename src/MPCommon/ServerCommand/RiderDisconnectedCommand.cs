@@ -1,5 +1,4 @@
 using LiteNetLib.Utils;
-using MPCommon.Messages;
 
 namespace MPCommon.ServerCommand
 {
@@ -9,12 +8,6 @@ namespace MPCommon.ServerCommand
     public class RiderDisconnectedCommand
     {
         public ushort NetId { get; set; }
-
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.RiderDisconnected);
-            writer.Put(NetId);
-        }
 
         public static RiderDisconnectedCommand Read(NetDataReader reader)
         {

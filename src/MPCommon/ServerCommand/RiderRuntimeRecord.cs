@@ -8,22 +8,11 @@ namespace MPCommon.ServerCommand
     /// </summary>
     public class RiderRuntimeRecord
     {
-        public const int Size = 18;
-
         public ushort NetId { get; set; }
         public float Power { get; set; }
         public float Cadence { get; set; }
         public float Distance { get; set; }
         public float Speed { get; set; }
-
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put(NetId);
-            writer.Put(Power);
-            writer.Put(Cadence);
-            writer.Put(Distance);
-            writer.Put(Speed);
-        }
 
         public static RiderRuntimeRecord Read(NetDataReader reader)
         {

@@ -12,14 +12,6 @@ namespace MPCommon.ServerCommand
         public RiderStatus Status { get; set; }
         public uint Time { get; set; }
 
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.RiderStatus);
-            writer.Put(NetId);
-            writer.Put((byte)Status);
-            writer.Put(Time);
-        }
-
         public static RiderStatusCommand Read(NetDataReader reader)
         {
             return new RiderStatusCommand

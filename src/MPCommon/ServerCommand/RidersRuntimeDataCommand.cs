@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LiteNetLib.Utils;
-using MPCommon.Messages;
 
 namespace MPCommon.ServerCommand
 {
@@ -11,16 +10,6 @@ namespace MPCommon.ServerCommand
     public class RidersRuntimeDataCommand
     {
         public List<RiderRuntimeRecord> Records { get; set; } = new List<RiderRuntimeRecord>();
-
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.RidersRuntimeData);
-            writer.Put((byte)Records.Count);
-            foreach (var record in Records)
-            {
-                record.Write(writer);
-            }
-        }
 
         public static RidersRuntimeDataCommand Read(NetDataReader reader)
         {

@@ -12,18 +12,6 @@ namespace MPCommon.ServerCommand
         public short SplitIndex { get; set; }
         public List<SplitResult> Results { get; set; } = new List<SplitResult>();
 
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.SplitResults);
-            writer.Put(SplitIndex);
-            writer.Put((ushort)Results.Count);
-            foreach (var result in Results)
-            {
-                writer.Put(result.UserId);
-                writer.Put(result.Time);
-            }
-        }
-
         public static SplitResultsCommand Read(NetDataReader reader)
         {
             var command = new SplitResultsCommand { SplitIndex = reader.GetShort() };

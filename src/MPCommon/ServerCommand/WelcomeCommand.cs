@@ -12,13 +12,6 @@ namespace MPCommon.ServerCommand
         public ushort NetId { get; set; }
         public ConnectionLimitationStatus ConnectionLimitation { get; set; }
 
-        public void Write(NetDataWriter writer)
-        {
-            writer.Put((byte)MessageType.Welcome);
-            writer.Put(NetId);
-            writer.Put((byte)ConnectionLimitation);
-        }
-
         public static WelcomeCommand Read(NetDataReader reader)
         {
             return new WelcomeCommand
