@@ -11,7 +11,6 @@
 //   result (ApiOperation) only need the 2xx.
 // - Failure: a non-2xx status with the JSON body {"code": int, "message": string} (ApiError);
 //   404 gives ApiNotFoundErrorException, other statuses ApiErrorException.
-using System;
 using Sydenor.Backend.Http;
 
 namespace Sydenor.Backend.Api
@@ -22,10 +21,6 @@ namespace Sydenor.Backend.Api
     public abstract class ApiOperation : ApiOperation<bool>
     {
         protected ApiOperation(ApiManager api = null, IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(api, retryPolicy)
-        {
-        }
-
-        protected ApiOperation(TimeSpan timeout, ApiManager api = null, IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(timeout, api, retryPolicy)
         {
         }
 

@@ -1,5 +1,3 @@
-using Sydenor.UI.Device;
-
 namespace Sydenor.Backend.Device
 {
     /// <summary>
@@ -7,6 +5,5 @@ namespace Sydenor.Backend.Device
     /// </summary>
     public interface IDeviceSourceTypeProvider
     {
-        DeviceSourceType GetSourceTypesDeviceIsAssignedTo(AbstractDevice device);
     }
 }

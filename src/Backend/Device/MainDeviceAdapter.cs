@@ -37,8 +37,6 @@ namespace Sydenor.Backend.Device
             log.Info($"Device adapters: {string.Join(", ", this.adapters.Select(a => $"{a.GetType().Name} {a.State}"))}");
         }
 
-        public IReadOnlyList<BaseDeviceAdapter> Adapters => adapters;
-
         public override IEnumerable<ConnectionInterface> Interfaces => adapters.SelectMany(a => a.Interfaces).Distinct().ToList();
 
         public override DeviceAdapterState State

@@ -10,11 +10,6 @@ namespace Sydenor.Backend.Device
         /// </summary>
         private const int NoSignalRssi = -127;
 
-        public SignalStrength(int rssi)
-        {
-            Rssi = rssi;
-        }
-
         public int Rssi { get; }
 
         public static bool IsValid(SignalStrength signalStrength)

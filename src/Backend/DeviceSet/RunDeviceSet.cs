@@ -29,10 +29,6 @@ namespace Sydenor.Backend.DeviceSet
 
         public AbstractDevice HeartRateSource => GetSource(DeviceSourceType.HeartRate);
 
-        public AbstractDevice PowerSource => GetSource(DeviceSourceType.RunningPower);
-
-        public ResistanceController ResistanceController => GetSource(DeviceSourceType.RunningControllable) as ResistanceController;
-
         public override bool ReadyForTraining => SpeedSource != null;
 
         public override bool IsDeviceSetComplete() => SpeedSource != null && CadenceSource != null && HeartRateSource != null;

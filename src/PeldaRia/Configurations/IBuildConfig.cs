@@ -27,7 +27,5 @@ namespace PeldaRia.Configurations
         bool IsOsx { get; }
 
         RuntimePlatform Platform { get; }
-
-        string ApplicationDataPath { get; }
     }
 }

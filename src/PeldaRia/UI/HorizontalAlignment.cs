@@ -6,7 +6,6 @@ namespace PeldaRia.UI
     public enum HorizontalAlignment
     {
         Left,
-        Center,
-        Right
+        Center
     }
 }

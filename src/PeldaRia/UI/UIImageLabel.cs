@@ -72,7 +72,7 @@ namespace PeldaRia.UI
             base.LayoutChildren();
             float imageWidth = ImageWidth();
             float contentWidth = imageWidth + Label.Width;
-            float left = horizontalAlignment == HorizontalAlignment.Left ? 0f : horizontalAlignment == HorizontalAlignment.Center ? (Width - contentWidth) / 2f : Width - contentWidth;
+            float left = horizontalAlignment == HorizontalAlignment.Left ? 0f : (Width - contentWidth) / 2f;
             Image.Left = left;
             Image.CenterY = Height / 2f;
             Label.Left = left + imageWidth;

@@ -19,10 +19,8 @@ namespace PeldaRia.UI
 
         private Color color = Color.white;
 
-        private bool tinted = true;
-
         /// <summary>
-        /// The colour the image is tinted with while Tinted.
+        /// The colour the image is tinted with.
         /// </summary>
         public virtual Color Color
         {
@@ -30,21 +28,17 @@ namespace PeldaRia.UI
             set
             {
                 color = value;
-                Image.Color = tinted ? value : Color.white;
+                Image.Color = value;
             }
         }
 
         /// <summary>
-        /// Whether Color tints the image; untinted, it shows in its own colours.
+        /// Color always tints the image; the route profile's views override this to say so too.
         /// </summary>
         public virtual bool Tinted
         {
-            get => tinted;
-            set
-            {
-                tinted = value;
-                Image.Color = value ? color : Color.white;
-            }
+            get => true;
+            set => throw new System.NotSupportedException();
         }
 
         public Insets Insets

@@ -290,11 +290,6 @@ namespace PeldaRia.UI
             transform.localScale = new Vector3(scale, scale, 1f);
         }
 
-        public void SetScale(Vector3 scale)
-        {
-            transform.localScale = scale;
-        }
-
         /// <summary>
         /// This rect's position (Left, Top) in the rectangle of ancestor; false if ancestor is not
         /// above it.

@@ -28,8 +28,6 @@ namespace Sydenor.UI.Activity
 
         double ElapsedTimeInSeconds { get; }
 
-        double MovingTimeInSeconds { get; }
-
         double TraveledDistanceInMetres { get; }
     }
 }

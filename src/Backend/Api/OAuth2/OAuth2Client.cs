@@ -3,7 +3,7 @@
 //   with an application/x-www-form-urlencoded body (UTF-8, percent-encoded), Accept: application/json.
 //   Password grant: grant_type=password, username, password, client_id, client_secret, scope=login.
 //   Refresh grant: grant_type=refresh_token, refresh_token, client_id, client_secret, scope=login.
-//   client_id/client_secret are ApiManager's (this client's password grant, sign-up) or
+//   client_id/client_secret are ApiManager's (password grant with a config, sign-up) or
 //   BaseTokenOperation's (refresh grant, password grant without a config): the server takes both.
 // - Success: 200 with {"access_token": "...", "refresh_token": "...", "expires_in": 3600,
 //   "token_type": "Bearer"}. Another token_type or no access_token gives no token (null).
@@ -34,7 +34,6 @@ namespace Sydenor.Backend.Api.OAuth2
     {
         private readonly HttpClient httpClient;
         private readonly IUserRefreshService userRefreshService;
-        private readonly IOAuthTokenService oAuthTokenService;
 
         /// <param name="userRefreshService">null refreshes with the refresh grant of the token endpoint</param>
         public OAuth2Client(HttpClient httpClient, OAuth2Config config, IUserRefreshService userRefreshService,
@@ -43,25 +42,9 @@ namespace Sydenor.Backend.Api.OAuth2
             this.httpClient = httpClient ?? throw new ArgumentNullException(nameof(httpClient));
             Config = config ?? throw new ArgumentNullException(nameof(config));
             this.userRefreshService = userRefreshService;
-            this.oAuthTokenService = oAuthTokenService;
         }
 
         public OAuth2Config Config { get; }
-
-        /// <summary>
-        /// Password grant. Null when the answer holds no token; error answers throw as described
-        /// at the top of this file.
-        /// </summary>
-        public async Task<OAuth2Token> GetTokenPasswordAsync(string username, string password)
-        {
-            var token = await OAuth2Operations.GetTokenPasswordAsync(httpClient, Config, username, password).ConfigureAwait(false);
-            if (token != null && token.IsAccessTokenValid())
-            {
-                oAuthTokenService?.Init(token, this);
-            }
-
-            return token;
-        }
 
         /// <summary>
         /// New tokens for the refresh token, from the refresh service given at construction, else

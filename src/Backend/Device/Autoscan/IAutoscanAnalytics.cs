@@ -19,8 +19,6 @@ namespace Sydenor.Backend.Device.Autoscan
 
         void AddFailDevice(BaseDevice device);
 
-        void AddFailDevice(DeviceInfo device);
-
         void SetReceivedPower(double watts);
     }
 }

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-
 namespace Sydenor.Backend.Device.Trainers
 {
     /// <summary>
@@ -8,13 +5,6 @@ namespace Sydenor.Backend.Device.Trainers
     /// </summary>
     public class TrainerManager
     {
-        private readonly List<TrainerData> trainers = new List<TrainerData>();
-
-        public TrainerManager()
-        {
-            trainers.Add(Generic);
-        }
-
         /// <summary>
         /// A fluid trainer of average resistance: about 100 W at 20 km/h and 350 W at 35 km/h.
         /// </summary>
@@ -27,9 +17,5 @@ namespace Sydenor.Backend.Device.Trainers
             C2 = 0,
             C3 = 0.0061
         };
-
-        public IReadOnlyList<TrainerData> Trainers => trainers;
-
-        public TrainerData GetTrainer(int id) => trainers.FirstOrDefault(t => t.Id == id);
     }
 }

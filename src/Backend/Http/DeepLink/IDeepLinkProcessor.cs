@@ -7,16 +7,5 @@ namespace Sydenor.Backend.Http.DeepLink
     /// </summary>
     public interface IDeepLinkProcessor : IDisposable
     {
-        bool HasPendingDeepLink { get; }
-
-        event Action<Uri> ExternalDeepLinkReceived;
-
-        void DiscardPendingDeepLink();
-
-        bool IsSupportedDeepLink(Uri uri);
-
-        bool ProcessDeepLink(Uri uri);
-
-        bool ProcessPendingDeepLink();
     }
 }

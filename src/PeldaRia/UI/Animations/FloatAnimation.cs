@@ -19,7 +19,7 @@ namespace PeldaRia.UI.Animations
             this.to = to;
         }
 
-        public override object GetValue()
+        public object GetValue()
         {
             return Mathf.Lerp(from, to, Progress);
         }

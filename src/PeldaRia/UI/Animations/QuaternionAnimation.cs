@@ -25,7 +25,7 @@ namespace PeldaRia.UI.Animations
             to = target;
         }
 
-        public override object GetValue()
+        public object GetValue()
         {
             // Normalized linear blend along the shorter way round.
             float t = Progress;

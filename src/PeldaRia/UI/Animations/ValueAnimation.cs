@@ -31,7 +31,5 @@ namespace PeldaRia.UI.Animations
         /// The share of the duration gone, 0 to 1.
         /// </summary>
         protected float Progress => duration <= 0f ? 1f : Mathf.Clamp01((Time.time - startTime) / duration);
-
-        public abstract object GetValue();
     }
 }

@@ -25,8 +25,6 @@ namespace PeldaRia.UI.Dropdown
 
         public float MaxHeight { get; set; } = float.MaxValue;
 
-        public int ItemCount => items.Count;
-
         public bool IsOpen => !list.Hidden;
 
         public int SelectedIndex
@@ -46,11 +44,6 @@ namespace PeldaRia.UI.Dropdown
                 Text = value < 0 ? string.Empty : items[value].Text;
                 OnValueChanged.Invoke(value);
             }
-        }
-
-        public UIDropdownItem GetItem(int index)
-        {
-            return items[index];
         }
 
         public UIDropdownItem AddItem(string text)

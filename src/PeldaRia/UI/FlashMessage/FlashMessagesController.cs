@@ -18,11 +18,6 @@ namespace PeldaRia.UI.FlashMessage
 
         public static FlashMessagesController Instance { get; private set; }
 
-        /// <summary>
-        /// The messages shown, in the order shown (a copy).
-        /// </summary>
-        public List<UIFlashMessage> Messages => new List<UIFlashMessage>(messages);
-
         public void Show(UIFlashMessage message)
         {
             if (!messages.Contains(message))

@@ -10,22 +10,12 @@ namespace Sydenor.UI.Common.Navigation
     /// </summary>
     public class Node
     {
-        // The highlight option that frames the parent view of the control instead of the control.
-        private const string HighlightParent = "HighlightParent";
-
         private readonly UINavigation navigation;
 
-        private readonly string highlight;
-
-        private readonly UIRect highlightRect;
-
-        internal Node(UINavigation navigation, Selectable selectable, string highlight, bool highlightOnTop, UIRect highlightRect)
+        internal Node(UINavigation navigation, Selectable selectable)
         {
             this.navigation = navigation;
-            this.highlight = highlight;
-            this.highlightRect = highlightRect;
             Selectable = selectable;
-            HighlightOnTop = highlightOnTop;
         }
 
         public Selectable Selectable { get; }
@@ -34,28 +24,6 @@ namespace Sydenor.UI.Common.Navigation
         /// The view the control belongs to, or null when it is on no view.
         /// </summary>
         public UIRect Rect => Selectable != null ? Selectable.GetComponentInParent<UIRect>(true) : null;
-
-        /// <summary>
-        /// The view a focus frame would surround: the given one, else the control's view, or its
-        /// parent view with the "HighlightParent" option. Kept for drawing; nothing is drawn.
-        /// </summary>
-        public UIRect HighlightRect
-        {
-            get
-            {
-                if (highlightRect != null)
-                {
-                    return highlightRect;
-                }
-                UIRect rect = Rect;
-                return highlight == HighlightParent && rect != null && rect.ParentRect != null ? rect.ParentRect : rect;
-            }
-        }
-
-        /// <summary>
-        /// Whether a focus frame would be drawn above the control's siblings; kept, nothing is drawn.
-        /// </summary>
-        public bool HighlightOnTop { get; }
 
         /// <summary>
         /// The control exists, is active in the hierarchy and enabled (not hidden).

@@ -56,12 +56,12 @@ namespace Sydenor.UI.Common.Navigation
         public float WorkoutScrollVerticalOffset { get; set; }
 
         /// <summary>
-        /// Adds a node for a control. highlight "HighlightParent" frames the control's parent view,
-        /// highlightRect (if given) frames that view instead; see <see cref="Node.HighlightRect"/>.
+        /// Adds a node for a control. highlight, highlightOnTop and highlightRect say how a focus
+        /// frame would surround it; no frame is drawn.
         /// </summary>
         public Node Add(Selectable selectable, string highlight = null, bool highlightOnTop = false, UIRect highlightRect = null)
         {
-            Node node = new Node(this, selectable, highlight, highlightOnTop, highlightRect);
+            Node node = new Node(this, selectable);
             nodes.Add(node);
             return node;
         }

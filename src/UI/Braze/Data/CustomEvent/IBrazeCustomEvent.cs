@@ -7,8 +7,6 @@ namespace Sydenor.UI.Braze.Data.CustomEvent
 	/// </summary>
 	public interface IBrazeCustomEvent
 	{
-		string Name { get; }
-
 		string FullName { get; }
 
 		Dictionary<string, object> Properties { get; }

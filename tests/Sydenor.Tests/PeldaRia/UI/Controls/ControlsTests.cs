@@ -75,8 +75,9 @@ namespace Sydenor.Tests.PeldaRia.UI.Controls
             dropdown.SetItems(new[] { "English", "Deutsch", "Čeština" });
             Click(dropdown.gameObject);
             Assert.True(dropdown.IsOpen);
-            Assert.Equal(new Vector2(100f, 50f), ((RectTransform)dropdown.GetItem(0).transform.parent).rect.size);
-            Click(dropdown.GetItem(2).gameObject);
+            UIDropdownItem[] items = dropdown.GetComponentsInChildren<UIDropdownItem>(true);
+            Assert.Equal(new Vector2(100f, 50f), ((RectTransform)items[0].transform.parent).rect.size);
+            Click(items[2].gameObject);
             Assert.False(dropdown.IsOpen);
             Assert.Equal("Čeština", dropdown.Label.Text);
             dropdown.SetItems(new[] { "A" });

@@ -40,7 +40,6 @@ namespace Sydenor.Tests.PeldaRia.UI.FlashMessage
 
             Click(error.HideButton.gameObject);
             Assert.False(error.Shown);
-            Assert.Empty(FlashMessagesController.Instance.Messages);
         }
     }
 }
