@@ -39,15 +39,7 @@ namespace Sydenor.UI.Device
 
         public virtual bool ShowDebugSupportsGearing { get; set; }
 
-        public virtual bool ShowCalibration
-        {
-            get => !calibrationButton.Hidden;
-            set
-            {
-                calibrationButton.Hidden = !value;
-                NeedsLayoutChildren = true;
-            }
-        }
+        public virtual bool ShowCalibration { get; set; }
 
         protected override void Awake()
         {

@@ -8,14 +8,6 @@ namespace Sydenor.UI.RemoteAnalytics
     /// </summary>
     public interface IElementDisplayAnalyticEvent
     {
-        IElementDisplayAnalyticEvent WithUid(string uid);
-
-        IElementDisplayAnalyticEvent WithCallerClass(string callerClass);
-
-        IElementDisplayAnalyticEvent WithCallerBaseClass(string callerBaseClass);
-
-        IElementDisplayAnalyticEvent WithCaller(string caller);
-
         IElementDisplayAnalyticEvent WithElementName(string name);
 
         IElementDisplayAnalyticEvent WithElementType(AnalyticsComponentType ct);

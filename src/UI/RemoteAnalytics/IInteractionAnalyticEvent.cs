@@ -10,17 +10,7 @@ namespace Sydenor.UI.RemoteAnalytics
     {
         IInteractionAnalyticEvent WithUid(string uid);
 
-        IInteractionAnalyticEvent WithCallerClass(string callerClass);
-
-        IInteractionAnalyticEvent WithCallerBaseClass(string callerBaseClass);
-
-        IInteractionAnalyticEvent WithCaller(string caller);
-
-        IInteractionAnalyticEvent WithElementName(string name);
-
         IInteractionAnalyticEvent WithInteractionId(string interactionId);
-
-        IInteractionAnalyticEvent WithButton(string interactiveId, string buttonName);
 
         IInteractionAnalyticEvent WithButton(string interactiveId);
 

@@ -20,8 +20,6 @@ namespace Sydenor.UI.Dashboard.Event
 
         public EventsListFilter Filter { get; set; }
 
-        public IReadOnlyList<EventData> Events => events;
-
         protected override void Initialize()
         {
             base.Initialize();

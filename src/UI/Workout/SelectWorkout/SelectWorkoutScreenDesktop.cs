@@ -28,11 +28,6 @@ namespace Sydenor.UI.Workout.SelectWorkout
             topBar.UpdateNavigationAction = UpdateNavigation;
         }
 
-        public override UIScrollView GetMainScrollView()
-        {
-            return workoutListView;
-        }
-
         protected override void Start()
         {
             base.Start();
