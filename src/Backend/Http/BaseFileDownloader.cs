@@ -28,11 +28,6 @@ namespace Sydenor.Backend.Http
 
         protected BaseFileDownloader(string url, string filePath)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                throw new ArgumentNullException(nameof(url));
-            }
-
             RequestUri = new Uri(url, UriKind.Absolute);
             FilePath = filePath ?? throw new ArgumentNullException(nameof(filePath));
             RequestTimeout = DefaultRequestTimeout;

@@ -32,18 +32,12 @@ namespace PeldaRia.AR
 
         public ARRoute(ARRouteData data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException(nameof(data));
-            }
-
-            CameraPositions = ToPositions(data.CameraPositions) ?? new Vector3[0];
-            CameraRotations = ToRotations(data.CameraRotations) ?? new Quaternion[0];
+            CameraPositions = ToPositions(data.CameraPositions);
+            CameraRotations = ToRotations(data.CameraRotations);
             CameraRotationsRear = ToRotations(data.CameraRotationsRear);
             SphericalHarmonics = data.SphericalHarmonics;
             CameraHeight = data.CameraHeight;
-            // A missing scale would hide the riders, so it counts as the natural size.
-            RiderScale = data.RiderScale > 0f ? data.RiderScale : 1f;
+            RiderScale = data.RiderScale;
             RouteMargin = data.RouteMargin;
             LeftHanded = data.LeftHanded;
             VideoFrameOffset = data.VideoFrameOffset;
@@ -300,11 +294,6 @@ namespace PeldaRia.AR
 
         private static Quaternion Sample(Quaternion[] values, float frame)
         {
-            if (values == null || values.Length == 0)
-            {
-                return Quaternion.identity;
-            }
-
             GetNeighbours(values.Length, frame, out int index, out int next, out float t);
             return Nlerp(values[index], values[next], t);
         }

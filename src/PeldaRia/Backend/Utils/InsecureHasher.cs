@@ -1,6 +1,5 @@
-using System;
-using System.Security.Cryptography;
 using System.Text;
+using Sydenor.Backend.Utils;
 
 namespace PeldaRia.Backend.Utils
 {
@@ -11,16 +10,11 @@ namespace PeldaRia.Backend.Utils
     public static class InsecureHasher
     {
         /// <summary>
-        /// 32 lowercase hex characters of the MD5 of the UTF-8 text; null for null text.
+        /// 32 lowercase hex characters of the MD5 of the UTF-8 text.
         /// </summary>
         public static string HashUtf8(string input)
         {
-            if (input == null)
-            {
-                return null;
-            }
-
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
+            return SimpleHasher.Md5Simple(input, Encoding.UTF8);
         }
     }
 }
