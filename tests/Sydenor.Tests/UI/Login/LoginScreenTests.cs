@@ -105,11 +105,12 @@ namespace Sydenor.Tests.UI.Login
             Assert.Contains("(Weight [kg])", profile);
 
             player.Execute("type userNameInput anna.novak");
-            player.Wait(1f);
-            Assert.Equal("This username is already taken.", Error("userNameInput"));
+            Poll(() => Error("userNameInput") == "This username is already taken.");
             string nickname = "r" + Guid.NewGuid().ToString("N").Substring(0, 8);
             player.Execute("type userNameInput " + nickname);
             player.Execute("type weightInput 70");
+            player.Execute("click continueButton");
+            WaitForScreen("ErrorLabel \"Please enter a valid date.\"");
             PickBirthDate(DateTime.Now.Year - 10);
             player.Execute("click continueButton");
             WaitForScreen("You must be at least 15 years old.");
@@ -124,23 +125,6 @@ namespace Sydenor.Tests.UI.Login
                 Assert.Equal(70.0, (double)user["weight"], 1);
                 Assert.True((bool)user["accountSet"]);
             }
-        }
-
-        [Fact]
-        public void ProfileWithoutABirthDateShowsTheDateError()
-        {
-            string email = NewEmail();
-            server.Host.Data.CreateUser(email, "secret1");
-            OpenLoginScreen();
-            player.Execute("type NameInput " + email);
-            player.Execute("type PasswordInput secret1");
-            player.Execute("click LoginButton");
-            WaitForScreen("ContinueButton");
-            player.Frame();
-            player.Execute("click ContinueButton");
-            WaitForScreen("countryInput");
-            player.Execute("click continueButton");
-            WaitForScreen("ErrorLabel \"Please enter a valid date.\"");
         }
 
         [Fact]
