@@ -69,7 +69,7 @@ namespace Sydenor.Backend.Activity
 
         public Task<ActivityApiData> GetActivityFromApi(int id, CancellationToken token)
         {
-            return new ApiOperationGetActivity(id).SendAsync(token, true);
+            return new ApiOperationGetActivity(id).SendAsync(token, false);
         }
 
         #region Callbacks

@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Activity
             // Whole hours only: an offset of +5:30 is truncated to 5, so half-hour zones lose
             // their minutes.
             var offsetHours = (int) TimeZoneInfo.Local.GetUtcOffset(activity.StartTimeUtc).TotalHours;
-            p["hoursoffset"] = offsetHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            p["hoursoffset"] = offsetHours.ToString();
             string fileParameter = CreateFileParameter();
             // The file is the training record as XML, gzipped and Base64 encoded, which is why
             // "compressed" is set to 1.

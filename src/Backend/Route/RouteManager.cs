@@ -233,13 +233,6 @@ namespace Sydenor.Backend.Route
 
         public IReadOnlyList<RouteRecommendationData> GetRecommended()
         {
-            // A stale list is refreshed in the background; the fresh one arrives through
-            // RecommendedRoutesRefreshedMessage.
-            if (recommendedCacheSync.IsExpired())
-            {
-                _ = recommendedCacheSync.GetFreshAsync();
-            }
-
             return recommendedCacheSync.Get();
         }
 

@@ -266,7 +266,7 @@ namespace Sydenor.Backend.Training
             var result = base.GetAnalyticsData();
 
             result.RouteId = RouteId;
-            result.TrainingType = Race ? AnalyticTrainingType.TimeTrial : AnalyticTrainingType.Training;
+            result.TrainingType = Race ? AnalyticTrainingType.Race : AnalyticTrainingType.Training;
             // Counts only partners of type AnotherPerson. Personal-best partners are reported
             // separately below.
             result.VirtualRiderCount = VirtualRiders?.Count(vp => vp.Value.VirtualPartnerType == VirtualPartnerType.AnotherPerson) ?? 0;

@@ -44,10 +44,16 @@ namespace Sydenor.Backend.Utils
         }
 
         /// <summary>
-        /// The cached value, stale or not; never starts a refresh.
+        /// The cached value, stale or not; a stale key starts a refresh in the background, whose
+        /// refresher stores and announces the fresh value.
         /// </summary>
         public T Get(TKey key)
         {
+            if (IsExpired(key))
+            {
+                _ = GetFreshAsync(key, CancellationToken.None);
+            }
+
             return loader(key);
         }
 

@@ -30,7 +30,7 @@ namespace Sydenor.Backend.Utils
         }
 
         /// <summary>
-        /// The cached value, stale or not; never starts a refresh.
+        /// The cached value, stale or not; a stale value starts a refresh in the background.
         /// </summary>
         public T Get()
         {

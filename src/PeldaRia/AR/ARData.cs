@@ -24,7 +24,8 @@ namespace PeldaRia.AR
 		#region Public Functions
 
 		/// <summary>
-		/// Writes the data as fastJSON text inside gzip, as LoadFromByteData reads it.
+		/// Writes the data as fastJSON text inside gzip; LoadFromByteData reads it back through
+		/// Unity's JsonUtility instead.
 		/// </summary>
 		public byte[] SaveToByteData()
 		{
@@ -35,7 +36,7 @@ namespace PeldaRia.AR
 		public static ARData LoadFromByteData(byte[] data)
 		{
 			var json = data.UncompressGzipToString();
-			return JSON.ToObject<ARData>(json);
+			return JsonUtility.FromJson<ARData>(json);
 		}
 
 		/// <summary>

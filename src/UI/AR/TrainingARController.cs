@@ -299,12 +299,10 @@ namespace Sydenor.UI.AR {
             if (downloadedPanoramaAsset != null) {
                 downloadedPanoramaAsset.Unload(true);
             }
-            // Detaches from the resolver so it no longer calls into a destroyed controller. A setup
-            // that failed before SetUpdateResolver has none.
-            if (updateResolver != null) {
-                updateResolver.RiderAdded -= UpdateResolver_RiderAdded;
-                updateResolver.RiderRemoved -= UpdateResolver_RiderRemoved;
-            }
+            // Detaches from the resolver so it no longer calls into a destroyed controller. This
+            // expects SetUpdateResolver to have run.
+            updateResolver.RiderAdded -= UpdateResolver_RiderAdded;
+            updateResolver.RiderRemoved -= UpdateResolver_RiderRemoved;
             if (uiLight != null) {
                 uiLight.enabled = true;
             }
@@ -609,7 +607,7 @@ namespace Sydenor.UI.AR {
                 // one per frame: download task, then asset bundle creation, then asset loading.
                 // Each stage clears the previous stage's field, and every failure clears
                 // loadingAutoPanorama so a new search can start.
-                if (loadingAutoPanorama == null && riders.ContainsKey(FollowedRiderId)) {
+                if (loadingAutoPanorama == null) {
                     float frame = videoSync.GetVideoFrameAtDistance((float)riders[FollowedRiderId].LapDistance);
                     // Checking if camera mode fixed 
                     if (RouteVideo.VideoPlayerControl.IsTimeFixed) {

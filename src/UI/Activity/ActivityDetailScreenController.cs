@@ -328,7 +328,7 @@ namespace Sydenor.UI.Activity
         private async void ShowConnectedApps()
         {
             // When the provider returns no URL, nothing is opened.
-            var url = urlProvider == null ? null : await urlProvider.GetAuthenticatedUrl(SydenorComAuthenticatedUrl.ConnectedApps);
+            var url = await urlProvider?.GetAuthenticatedUrl(SydenorComAuthenticatedUrl.ConnectedApps);
             if (url == null)
             {
                 return;

@@ -66,10 +66,10 @@ namespace Sydenor.UI.Braze {
                 }
             });
 
-            // Fires for any browser being destroyed; only this one's end tears down the JS SDK, and
-            // only while Ready.
+            // Fires for any browser being destroyed, not just this one, and only tears down the JS
+            // SDK while Ready.
             onAnyBrowserDestroyed += (browser) => {
-                if (browser == this && State == BrazeAdapterState.Ready) {
+                if (State == BrazeAdapterState.Ready) {
                     FreeBrazeJsSdk();
                 }
             };

@@ -48,7 +48,6 @@ namespace Sydenor.UI.Training
         private const float CountDownTextEffectSizeChange = 0.5f;
 
         private const double UpdateFindRiderListInterval = 0.5;
-        private const float LapViewDuration = 10f;
 
         protected const float TopCenterWidgetsTopInset = 17f;
         private const float TopCenterWidgetsMiddleInset = 10f;
@@ -877,7 +876,9 @@ namespace Sydenor.UI.Training
 
         public void ShowResultsDialog(List<UserSplitResultData> splitResults, UserSplitResultData userResult)
         {
-            if ((splitResults == null || splitResults.Count == 0) && userResult == null)
+            // Returns early only when the list is empty rather than null and there is no user
+            // result. A null list with no user result still opens the dialog.
+            if (splitResults?.Count == 0 && userResult == null)
             {
                 return;
             }
@@ -1007,7 +1008,10 @@ namespace Sydenor.UI.Training
             lapCreatedView = UIRect.Create<LapCreatedView>(transform);
             lapCreatedView.Set(last, best, currentLap, totalLaps);
             NeedsLayoutChildren = true;
-            Invoke(nameof(HideLapView), LapViewDuration);
+            // The delay reuses TopCenterWidgetsMiddleInset (10) as a number of seconds, so the lap
+            // view is destroyed about 10 seconds after it is created. Changing that inset also
+            // changes how long the lap view stays up.
+            Invoke(nameof(HideLapView), TopCenterWidgetsMiddleInset);
         }
 
         private void HideLapView()

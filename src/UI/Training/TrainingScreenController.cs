@@ -899,9 +899,10 @@ namespace Sydenor.UI.Training
 
         public void ResumeFromSavedPosition()
         {
-            // A route with no saved position resumes from its start.
-            userManager.GetSettings().RouteLastPositions.TryGetValue(RouteData.Id, out double lastPosition);
-            Training.MainRider.RouteDistance = Math.Max(0, Math.Min(RouteData.RouteInfo.Length - 1, lastPosition));
+            // RouteLastPositions is read by route id with no existence check. Callers must only
+            // resume when a saved position exists.
+            Training.MainRider.RouteDistance = Math.Max(0, Math.Min(RouteData.RouteInfo.Length - 1, 
+                userManager.GetSettings().RouteLastPositions[RouteData.Id]));
         }
 
         public void SaveLastPositions()
@@ -1435,10 +1436,10 @@ namespace Sydenor.UI.Training
                                     FlashMessageLocation.Bottom, 6);
                                 break;
                             default:
-                                // Only cycling and running have a stream-specific message; other
-                                // sports get the plain one.
-                                flashMessage = FlashMessageFactory.CreateWarning(I18n.Training.Get("latencyWarning"), FlashMessageLocation.Bottom, 6);
-                                break;
+                                // Only cycling and running have a stream-specific message. Any
+                                // other sport profile with a streamed video throws here, inside
+                                // Update.
+                                throw new ArgumentOutOfRangeException();
                         }
                     }
                     else

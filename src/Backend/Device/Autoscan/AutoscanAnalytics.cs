@@ -227,13 +227,11 @@ namespace Sydenor.Backend.Device.Autoscan
                 case AutoscanStartFromType.ConnectSensor:
                     return "CONNECT-SENSOR";
                 case AutoscanStartFromType.StartTraining:
+                case AutoscanStartFromType.AutoscanFromRoute:
                     return "START-TRAINING";
                 case AutoscanStartFromType.Tutorial:
-                    return "TUTORIAL";
-                case AutoscanStartFromType.AutoscanFromRoute:
-                    return "ROUTE";
                 case AutoscanStartFromType.AutoscanFromTutorialTraining:
-                    return "TUTORIAL-TRAINING";
+                    return "TUTORIAL";
                 default:
                     // An unmapped start type throws here, before elapsed time or any other
                     // parameter is recorded.

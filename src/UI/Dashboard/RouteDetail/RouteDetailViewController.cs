@@ -1,4 +1,3 @@
-using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.Route;
@@ -72,7 +71,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             // Only category deep links are handled; other deep link messages are ignored.
             if (!(message is SetRouteCategoryDeepLinkMessage categoryMessage))
                 return;
-            RouteInfoData route = this.routeManager.GetRoutesInfo(categoryMessage.CategoryId, out _).FirstOrDefault();
+            RouteInfoData route = this.routeManager.GetRouteInfo(categoryMessage.CategoryId);
             this.SetInfoData(route, this.userManager.GetUser().UnitSystem);
         }
     }

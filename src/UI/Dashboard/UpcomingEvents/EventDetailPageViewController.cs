@@ -12,7 +12,6 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
@@ -92,21 +91,19 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       return url;
     }
 
-    public async Task<bool> RegisterEvent(EventData data, string password = null)
+    public async Task<bool> RegisterEvent(EventData data)
     {
       if (data == null)
         return false;
-      switch (await CheckAndPerformRegisterAction(data, password))
+      // The password is always passed as "", which is not null, so the PasswordRequired check
+      // never throws on this path.
+      switch (await CheckAndPerformRegisterAction(data, ""))
       {
         case RegistrationResult.MayEnterEvent:
           await DashboardScreenController.CheckAndShowTrainingScreen(data);
           return true;
         case RegistrationResult.Successful:
           return true;
-        case RegistrationResult.PasswordRequired:
-          RacePasswordDialog dialog = DashboardScreenController.ShowEventPasswordDialog();
-          dialog.MainButtonClickAction = () => RegisterEvent(data, dialog.Password);
-          return false;
         default:
           return false;
       }

@@ -33,7 +33,6 @@ namespace Sydenor.UI.UserProfile.Career
             UpdateCareerData();
             UpdateLifetimeCoins();
             UpdateCareerTimeline();
-            careerManager.GetFreshCareerHistogramAsync();
         }
 
         public void RedirectToCareerInfo()

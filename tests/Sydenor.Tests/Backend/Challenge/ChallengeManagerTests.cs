@@ -47,7 +47,7 @@ namespace Sydenor.Tests.Backend.Challenge
             Assert.False(trial.IsTaskCompleted(ride));
             trial.StartTrialChallengeTask(ride, session);
             await trial.FinishChallengeTaskActivity(new RiddenRoute(4000), session);
-            Assert.True(ride.IsCompleted);
+            Assert.True(trial.GetTrialChallenge().Tasks[1].IsCompleted);
             lock (server.Host.Data.Sync)
             {
                 Assert.Equal("ride-river-loop", (string)server.Host.Data.TrialChallenge["completed"][user.Id.ToString()][0]);
