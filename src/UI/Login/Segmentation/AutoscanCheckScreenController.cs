@@ -37,8 +37,10 @@ namespace Sydenor.UI.Login.Segmentation
         {
             base.Start();
 
-            // Checked once in Start so the screen shows the right state before the first Update.
+            // Checked once in Start so the screen shows the right state before the first Update;
+            // told even when no adapter is on, as IsAnyAdapterOn starts false.
             UpdateState();
+            screen.SetState(IsAnyAdapterOn);
         }
 
         protected void Update()
@@ -72,8 +74,6 @@ namespace Sydenor.UI.Login.Segmentation
         private void UpdateState()
         {   
             // Runs every frame, so screen.SetState is only called when the result flips.
-            // IsAnyAdapterOn starts false, so with no adapter on the screen is never told
-            // anything.
             var isAdapterOn = interfaces.Any(i => deviceSetManager.DeviceAdapter.GetState(i) == DeviceAdapterState.On);
             if (IsAnyAdapterOn == isAdapterOn)
                 return;
