@@ -223,7 +223,8 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
 
         public void Handle(RoutesInfoRefreshedMessage message)
         {
-            if (IsDestroyed || !waitingForRoutes || message.CategoryId != CategoryId)
+            // A shown search result stays; the refreshed routes show once the search text is cleared.
+            if (IsDestroyed || !waitingForRoutes || message.CategoryId != CategoryId || searchText.Length >= SearchMinimumLength)
             {
                 return;
             }
