@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's AssetBundle: bundles hold art, so a bundle loaded from a file or from bytes holds one blank placeholder texture named after it.
+// Stand-in for the Unity engine's AssetBundle: bundles hold art, so a bundle loaded from a file or from bytes holds one blank placeholder named after it: a blank GameObject for a model's bundle (one kept in a folder named "models"), else a blank texture.
 using System.IO;
 
 namespace UnityEngine
@@ -7,10 +7,10 @@ namespace UnityEngine
     {
         private Object[] assets;
 
-        private AssetBundle(string name)
+        private AssetBundle(string name, bool model = false)
         {
             this.name = name;
-            assets = new Object[] { new Texture2D(1, 1) { name = name } };
+            assets = new Object[] { model ? new GameObject(name) : new Texture2D(1, 1) { name = name } };
         }
 
         // As in Unity, a missing file gives null (with an error in the log).
@@ -21,7 +21,7 @@ namespace UnityEngine
                 Debug.LogError("Unable to open archive file: " + path);
                 return null;
             }
-            return new AssetBundle(Path.GetFileName(path));
+            return new AssetBundle(Path.GetFileName(path), Path.GetFileName(Path.GetDirectoryName(path)) == "models");
         }
 
         public static AssetBundle LoadFromMemory(byte[] binary)
