@@ -82,6 +82,7 @@ namespace Sydenor.Tests.Start
             UnityEngine.Object.Destroy(player.Canvas);
             UnityEngine.Object.Destroy(UnityEngine.EventSystems.EventSystem.current.gameObject);
             UnityEngine.Object.Destroy(GameObject.Find("Map"));
+            UnityEngine.Object.Destroy(GameObject.Find("AR"));
         }
 
         /// <summary>

@@ -6,8 +6,9 @@ namespace PeldaRia.UI.Controller
 {
     /// <summary>
     /// The stack of screens: a component on a full-size object of the canvas. A pushed screen is
-    /// put under it, stretched over its rectangle, and comes on top; the screens it covers are
-    /// deactivated (an Overlay screen leaves the one below shown). The top screen's controller is
+    /// put under it, stretched over its rectangle and laid out at once (its controller starts on a
+    /// laid-out screen), and comes on top; the screens it covers are deactivated (an Overlay
+    /// screen leaves the one below shown). The top screen's controller is
     /// told OnAppear and OnFocus(true), and a <see cref="ScreenAppearedMessage"/> is published, in
     /// the LateUpdate after the controller's Start has run. The screen that loses the top gets
     /// OnFocus(false); a closed screen's controller gets OnClose and the screen is destroyed.
@@ -38,6 +39,7 @@ namespace PeldaRia.UI.Controller
             screen.Parent = transform;
             screen.SetAsLastSibling();
             Fit(screen);
+            screen.LayoutChildrenIfNeeded();
             screens.Add(screen);
             if (below != null && below != appearing)
             {

@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using PeldaRia.AR.Objects;
 using Sydenor.Server;
 using Sydenor.Tests.Start;
+using Sydenor.UI.AR;
 using Sydenor.UI.Common.AltitudeChart;
 using Sydenor.UI.Menu;
 using UnityEngine.EventSystems;
@@ -81,6 +83,7 @@ namespace Sydenor.Tests.UI.Training
         public void ASpectatorWatchesTheRouteFollowingItsRider()
         {
             using var anna = new OtherRider(server, 11, 0);
+            anna.Distance = 10;
             try
             {
                 server.Host.Data.SetSubscription(2, "STANDARD", TimeSpan.FromDays(30));
@@ -89,7 +92,12 @@ namespace Sydenor.Tests.UI.Training
                 player.Execute("click Cycling");
                 WaitForScreen("WatchButton");
                 Assert.Equal("", player.Execute("click WatchButton"));
-                WaitForScreen("gainedDistanceLabel \"100 m\"");
+                WaitForScreen("gainedDistanceLabel \"10 m\"");
+                // The models of the route's AR data stand in the scene, hidden until the camera nears
+                // them; Anna rides as a rider model, moved onto the road.
+                TrainingARController ar = null;
+                Poll(() => (ar = UnityEngine.Object.FindObjectOfType<TrainingARController>())?.GetComponentsInChildren<SimpleRendererObject>(true).Count(o => o.CustomUrl != null) == 3);
+                Poll(() => ar.GetComponentsInChildren<RiderRenderer>().Any(r => r.name == "RiderFemale 1" && r.transform.position != new UnityEngine.Vector3(0, 1000, 0)));
                 anna.Distance = 1500;
                 WaitForScreen("gainedDistanceLabel \"1.50 km\"");
             }

@@ -138,7 +138,6 @@ namespace Sydenor.Tests.UI.Workout
                 Click("button Jersey");
                 // Champion is a career jersey of a level Tomas has not reached: locked, not offered.
                 Assert.DoesNotContain("Champion", WaitForScreen("contentView \"Classic\""));
-                // The rider model is art the stand-in lacks: its calls throw after each choice is kept.
                 Click("Classic");
                 string jerseyColor = Slide(0.3f);
                 Click("backButton");
@@ -155,6 +154,14 @@ namespace Sydenor.Tests.UI.Workout
                 Poll(() => (string)server.Host.Data.FindUser(2)["sex"] == "female");
                 JsonObject saved = server.Host.Data.FindUser(2);
                 Assert.Equal((1, jerseyColor, skinColor), ((int)saved["jerseyId"], (string)saved["jerseyColor"], (string)saved["skinColor"]));
+                // Opened again and left with Back, the body type keeps the saved skin colour.
+                string savedSkinColor = Service<IUserManager>().GetUser().SkinColor;
+                Click("button Gender");
+                WaitForScreen("contentView \"Female\"");
+                player.Execute("wait 1");
+                Click("backButton");
+                WaitForScreen("button Frame");
+                Assert.Equal(savedSkinColor, Service<IUserManager>().GetUser().SkinColor);
                 Restart();
                 WaitForScreen("StartButton");
                 Assert.Equal(BikeType.TimeTrial, Service<DeviceSetManager>().BikeDeviceSet.BikeType);
