@@ -1,10 +1,7 @@
 // Part of the servers' stand-in: the workout catalogue and the user's own workouts on the REST API.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -16,8 +13,8 @@ namespace Sydenor.Server
 {
     /// <summary>
     /// Workout/ApiOperation*.cs: every call needs the user's token and names its workout by
-    /// intervalid. A user sees the public workouts (author_id 0) and the own ones; only own ones
-    /// can be renamed, changed or deleted. A workout that is not there answers code 4058.
+    /// intervalid. A user sees the public workouts (author_id 0) and the own ones. A workout
+    /// that is not there answers code 4058.
     /// </summary>
     public static class WorkoutEndpoints
     {
@@ -80,40 +77,12 @@ namespace Sydenor.Server
             });
 
             // ApiOperationGetWorkout.cs: the workout with its steps.
-            endpoints.MapGet("/interval/detail", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, false,
+            endpoints.MapGet("/interval/detail", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens,
                 (workout, userId, p) => WireFormat.Json(WorkoutWire.ToWire(workout, userId, true)))));
-
-            // ApiOperationUpdateWorkout.cs: interval, a JSON object {name, description, intervals,
-            // instructions}, replaces them.
-            endpoints.MapPut("/interval/detail", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, true, (workout, userId, p) =>
-            {
-                JsonObject change = p.TryGetValue("interval", out string text) ? JsonNode.Parse(text) as JsonObject : null;
-                if (change == null)
-                {
-                    return ApiErrors.Error(StatusCodes.Status400BadRequest, "No interval given");
-                }
-                foreach (string field in new[] { "name", "description", "intervals", "instructions" })
-                {
-                    if (change[field] != null)
-                    {
-                        workout[field] = change[field].DeepClone();
-                    }
-                }
-                JsonObject author = data.FindUser(userId);
-                WorkoutWire.SetFigures(workout, WorkoutWire.Number(author["ftp"], 200), WorkoutWire.Number(author["weight"], 75));
-                return WireFormat.Json(JsonValue.Create(true));
-            })));
-
-            // ApiOperationDeleteWorkout.cs.
-            endpoints.MapDelete("/interval/detail", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, true, (workout, userId, p) =>
-            {
-                data.Workouts.Remove(workout);
-                return WireFormat.Json(JsonValue.Create(true));
-            })));
 
             // ApiOperationFavouriteWorkout.cs: POST adds the workout to the user's favourites,
             // DELETE takes it out.
-            endpoints.MapPost("/interval/link", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, false, (workout, userId, p) =>
+            endpoints.MapPost("/interval/link", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, (workout, userId, p) =>
             {
                 if (!WorkoutWire.IsFavourite(workout, userId))
                 {
@@ -122,30 +91,17 @@ namespace Sydenor.Server
                 }
                 return WireFormat.Json(JsonValue.Create(true));
             })));
-            endpoints.MapDelete("/interval/link", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, false, (workout, userId, p) =>
+            endpoints.MapDelete("/interval/link", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, (workout, userId, p) =>
             {
                 JsonArray favouriteOf = workout["favouriteOf"]?.AsArray();
                 favouriteOf?.Remove(favouriteOf.FirstOrDefault(id => (int)id == userId));
                 return WireFormat.Json(JsonValue.Create(true));
             })));
 
-            // ApiOperationRenameWorkout.cs: name is a JSON string (JsonConvertor.Format); plain text
-            // is taken as it is.
-            endpoints.MapPost("/interval/rename", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, true, (workout, userId, p) =>
-            {
-                string name = JsonText(p.GetValueOrDefault("name"));
-                if (string.IsNullOrWhiteSpace(name))
-                {
-                    return ApiErrors.Error(StatusCodes.Status400BadRequest, "No name given");
-                }
-                workout["name"] = name.Trim();
-                return WireFormat.Json(JsonValue.Create(true));
-            })));
-
             // ApiOperationGetWorkoutEfforts.cs: the rides of the workout by the user of nickname
             // (else the signed-in user), ordered by date (orderdir asc or desc), up to limit;
             // [{"id", "date", "duration", "tss", "if"}].
-            endpoints.MapGet("/interval/passes", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, false, (workout, userId, p) =>
+            endpoints.MapGet("/interval/passes", (Func<HttpContext, Task<IResult>>)(context => WithWorkoutAsync(context, data, tokens, (workout, userId, p) =>
             {
                 JsonObject rider = p.TryGetValue("nickname", out string nickname) ? data.FindUserByUsername(nickname) : data.FindUser(userId);
                 int riderId = (int?)rider?["id"] ?? -1;
@@ -166,45 +122,6 @@ namespace Sydenor.Server
                     return (JsonNode)effort;
                 }).ToArray()));
             })));
-
-            // ApiOperationImportWorkout.cs: file (the file gzipped, in base64) and filename; read
-            // by WorkoutFile and kept as the user's own workout. The same workout imported again
-            // is not made twice. Answers {"isnew", "interval"}.
-            endpoints.MapPost("/interval/import", async (HttpContext context) =>
-            {
-                JsonObject user = tokens.UserOf(context.Request);
-                if (user == null)
-                {
-                    return TokenIssuer.Unauthorized();
-                }
-                Dictionary<string, string> p = await WireFormat.ReadParamsAsync(context.Request);
-                string content;
-                try
-                {
-                    content = Gunzip(p.GetValueOrDefault("file"));
-                }
-                catch (Exception e) when (e is FormatException || e is InvalidDataException || e is ArgumentNullException)
-                {
-                    return ApiErrors.Error(StatusCodes.Status400BadRequest, "The file is not gzipped base64: " + e.Message);
-                }
-                JsonObject imported = WorkoutFile.Read(p.GetValueOrDefault("filename"), content, out string problem);
-                if (imported == null)
-                {
-                    return ApiErrors.Error(StatusCodes.Status400BadRequest, problem);
-                }
-                lock (data.Sync)
-                {
-                    int userId = (int)user["id"];
-                    JsonObject workout = FindOwnCopy(data, userId, imported);
-                    bool isNew = workout == null;
-                    workout ??= AddOwnWorkout(data, user, imported);
-                    return WireFormat.Json(new JsonObject
-                    {
-                        ["isnew"] = isNew,
-                        ["interval"] = WorkoutWire.ToWire(workout, userId, true)
-                    });
-                }
-            });
         }
 
         /// <summary>
@@ -237,18 +154,11 @@ namespace Sydenor.Server
             return workout;
         }
 
-        private static JsonObject FindOwnCopy(DataStore data, int userId, JsonObject imported)
-        {
-            return data.Workouts.OfType<JsonObject>().FirstOrDefault(w => (int?)w["author_id"] == userId
-                && (string)w["name"] == (string)imported["name"]
-                && JsonNode.DeepEquals(w["intervals"], imported["intervals"]));
-        }
-
         /// <summary>
-        /// Reads the parameters, finds the workout of intervalid among those the user sees (and,
-        /// with own, among the user's own ones) and runs the action under the data's lock.
+        /// Reads the parameters, finds the workout of intervalid among those the user sees and runs
+        /// the action under the data's lock.
         /// </summary>
-        private static async Task<IResult> WithWorkoutAsync(HttpContext context, DataStore data, TokenIssuer tokens, bool own,
+        private static async Task<IResult> WithWorkoutAsync(HttpContext context, DataStore data, TokenIssuer tokens,
             Func<JsonObject, int, Dictionary<string, string>, IResult> action)
         {
             JsonObject user = tokens.UserOf(context.Request);
@@ -265,10 +175,6 @@ namespace Sydenor.Server
                 if (workout == null || !IsVisible(workout, userId))
                 {
                     return WireFormat.Error(StatusCodes.Status404NotFound, RecordNotFoundCode, "No workout " + workoutId);
-                }
-                if (own && (int?)workout["author_id"] != userId)
-                {
-                    return ApiErrors.Error(StatusCodes.Status403Forbidden, "Only the author can change workout " + workoutId);
                 }
                 return action(workout, userId, p);
             }
@@ -296,35 +202,6 @@ namespace Sydenor.Server
         private static int? Int(Dictionary<string, string> p, string name)
         {
             return p.TryGetValue(name, out string text) && int.TryParse(text, out int value) ? value : (int?)null;
-        }
-
-        /// <summary>
-        /// The string of a JSON string literal; other text as it is.
-        /// </summary>
-        private static string JsonText(string text)
-        {
-            if (text != null && text.StartsWith("\"", StringComparison.Ordinal))
-            {
-                try
-                {
-                    return JsonSerializer.Deserialize<string>(text);
-                }
-                catch (JsonException)
-                {
-                    // Not a whole literal: taken as plain text.
-                }
-            }
-            return text;
-        }
-
-        private static string Gunzip(string base64)
-        {
-            using (var input = new MemoryStream(Convert.FromBase64String(base64)))
-            using (var gzip = new GZipStream(input, CompressionMode.Decompress))
-            using (var reader = new StreamReader(gzip, Encoding.UTF8))
-            {
-                return reader.ReadToEnd();
-            }
         }
     }
 }
