@@ -130,13 +130,7 @@ namespace Sydenor.Tests.UI.Login
         [Fact]
         public void SegmentationAnsweredAndSkippedLeadsToTheTrainerCheckWhoseScanWaitsForTheStick()
         {
-            string email = NewEmail();
-            JsonObject user = server.Host.Data.CreateUser(email, "secret1");
-            lock (server.Host.Data.Sync)
-            {
-                user["accountSet"] = true;
-            }
-            OpenLoginScreen();
+            JsonObject user = OpenLoginScreenForNewActivatedUser(out string email);
             AntStandIn.StickPresent = false;
             try
             {
@@ -169,13 +163,7 @@ namespace Sydenor.Tests.UI.Login
         [Fact]
         public void ClosingTheOnboardingsTrainerCheckShowsTheDashboardWhoseRefreshDoesNotFail()
         {
-            string email = NewEmail();
-            JsonObject user = server.Host.Data.CreateUser(email, "secret1");
-            lock (server.Host.Data.Sync)
-            {
-                user["accountSet"] = true;
-            }
-            OpenLoginScreen();
+            OpenLoginScreenForNewActivatedUser(out string email);
             player.Execute("type NameInput " + email);
             player.Execute("type PasswordInput secret1");
             player.Execute("click LoginButton");
@@ -269,6 +257,19 @@ namespace Sydenor.Tests.UI.Login
             Restart();
             WaitForScreen("LoginButton");
             player.Frame();
+        }
+
+        // A new user whose account is set up, that is, who has a profile but no segmentation yet.
+        private JsonObject OpenLoginScreenForNewActivatedUser(out string email)
+        {
+            email = NewEmail();
+            JsonObject user = server.Host.Data.CreateUser(email, "secret1");
+            lock (server.Host.Data.Sync)
+            {
+                user["accountSet"] = true;
+            }
+            OpenLoginScreen();
+            return user;
         }
 
         private static string NewEmail()
