@@ -65,6 +65,7 @@ namespace Sydenor.Tests.Start
             FrameRunner.FixedStep = 0f;
             FrameRunner.RunFrame();
             FrameRunner.Stop();
+            RemoveUserServices();
         }
 
         /// <summary>
@@ -74,7 +75,15 @@ namespace Sydenor.Tests.Start
         {
             CloseScene();
             FrameRunner.RunFrame();
+            RemoveUserServices();
             player = new Player(null);
+        }
+
+        // The signed-in user's services end with the run, as the program's quitting removes them,
+        // so that none of them answers the messages of a later run in this process.
+        private static void RemoveUserServices()
+        {
+            IoC.Get<UserContainer>().RemoveAll();
         }
 
         private void CloseScene()

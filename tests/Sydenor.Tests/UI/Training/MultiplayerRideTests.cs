@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using PeldaRia.AR.Objects;
+using Sydenor.Backend.Training;
 using Sydenor.Server;
 using Sydenor.Tests.Start;
 using Sydenor.UI.AR;
@@ -58,8 +59,9 @@ namespace Sydenor.Tests.UI.Training
                 WaitForScreen("riderValueLabel \"3.2\"");
                 anna.Dispose();
                 WaitForScreen("The leader of the group ride has disconnected.");
-                // Long enough for the 30 s of samples an activity needs.
-                WaitForScreen("trainingTimeLabel \"00:01:1");
+                // The screen's clock is the event's; the 30 s of samples an activity needs count
+                // from Tomas's entry.
+                Poll(() => Service<TrainingManager>().Trainings.Any(t => t.Time > 31));
                 Click("menuButton");
                 Click("EndRideButtonView");
                 Click("RightButton");

@@ -85,6 +85,9 @@ namespace Sydenor.Tests.UI.Workout
         {
             LogInAs("tomas.berg@example.com", "Tomas-rides-2");
             double weight = server.Host.Data.FindUser(2)["weight"].GetValue<double>() + 1;
+            // The profile selects its Back button again whenever the challenges arrive, which ends
+            // an edit: they are on the dashboard first.
+            WaitForScreen("Ride 10 km");
             Click("UserView");
             WaitForScreen("PERSONAL DATA");
             Click("WeightItem");
