@@ -46,9 +46,9 @@ namespace Sydenor.Backend.Api
             return TryParseLong(GetValue(json, key), out var result) ? (int)result : (int?)null;
         }
 
-        public static long GetLong(IDictionary<string, object> json, string key, long defaultValue = 0L)
+        public static long GetLong(IDictionary<string, object> json, string key)
         {
-            return TryParseLong(GetValue(json, key), out var result) ? result : defaultValue;
+            return TryParseLong(GetValue(json, key), out var result) ? result : 0L;
         }
 
         public static float GetFloat(IDictionary<string, object> json, string key, float defaultValue = 0f)

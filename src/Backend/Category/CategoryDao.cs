@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Category
     {
         private readonly string categoriesKey;
 
-        public CategoryDao(string type, int userId, IStorageManager storage = null) : base(storage)
+        public CategoryDao(string type, int userId)
         {
             categoriesKey = StorageManager.CreateUserKey(userId, type, "categories");
         }

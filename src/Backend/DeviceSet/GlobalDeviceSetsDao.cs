@@ -7,7 +7,7 @@ namespace Sydenor.Backend.DeviceSet
     /// </summary>
     public class GlobalDeviceSetsDao : BaseDeviceSetsDao
     {
-        public GlobalDeviceSetsDao(IStorageManager storage = null) : base(storage)
+        public GlobalDeviceSetsDao() : base(null)
         {
         }
 

@@ -9,18 +9,15 @@ namespace Sydenor.Backend.Event
     /// </summary>
     public class ApiEventFilter
     {
-        public ApiEventFilter(int limit = 0, int offset = 0)
+        public ApiEventFilter(int limit = 0)
         {
             Limit = limit;
-            Offset = offset;
         }
 
         /// <summary>
         /// Most events to list; 0 for the server's default.
         /// </summary>
         public int Limit { get; }
-
-        public int Offset { get; }
 
         public ApiEventStatus? Status { get; set; }
 
@@ -67,11 +64,6 @@ namespace Sydenor.Backend.Event
             if (Limit > 0)
             {
                 p["limit"] = Limit.ToString(CultureInfo.InvariantCulture);
-            }
-
-            if (Offset > 0)
-            {
-                p["offset"] = Offset.ToString(CultureInfo.InvariantCulture);
             }
 
             if (Status.HasValue)

@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Route
     {
         private const string RoutesType = "routes";
 
-        public RouteDao(int userId, IStorageManager storage = null) : base(userId, RoutesType, storage)
+        public RouteDao(int userId) : base(userId, RoutesType)
         {
         }
 

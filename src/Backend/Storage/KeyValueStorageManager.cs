@@ -19,9 +19,9 @@ namespace Sydenor.Backend.Storage
 
         private readonly object storageLock = new object();
 
-        public KeyValueStorageManager(IKeyValueStorage keyValueStorage = null)
+        public KeyValueStorageManager()
         {
-            this.keyValueStorage = keyValueStorage ?? new PlayerPrefsKeyValueStorage();
+            this.keyValueStorage = new PlayerPrefsKeyValueStorage();
         }
 
         /// <summary>

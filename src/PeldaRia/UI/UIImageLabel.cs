@@ -49,13 +49,12 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Sizes the label to its text (at most maxWidth less the image and the space) and the view
-        /// to the pair.
+        /// Sizes the label to its text and the view to the pair.
         /// </summary>
-        public void TrimSize(float maxWidth = float.MaxValue)
+        public void TrimSize()
         {
             float imageWidth = ImageWidth();
-            Label.TrimSize(Mathf.Max(0f, maxWidth - imageWidth));
+            Label.TrimSize();
             Size = new Vector2(imageWidth + Label.Width, Mathf.Max(Image.Active ? Image.Height : 0f, Label.Height));
             LayoutChildren();
         }

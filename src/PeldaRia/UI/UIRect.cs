@@ -353,24 +353,24 @@ namespace PeldaRia.UI
             positionAnimation = Animate(duration, t => Position = from + (target - from) * t, completed);
         }
 
-        public void SetScaleAnimated(Vector3 target, float duration, Action completed = null)
+        public void SetScaleAnimated(Vector3 target, float duration)
         {
             if (scaleAnimation != null)
             {
                 StopCoroutine(scaleAnimation);
             }
             Vector3 from = transform.localScale;
-            scaleAnimation = Animate(duration, t => transform.localScale = Vector3.Lerp(from, target, t), completed);
+            scaleAnimation = Animate(duration, t => transform.localScale = Vector3.Lerp(from, target, t), null);
         }
 
-        public void SetSizeAnimated(Vector2 target, float duration, Action completed = null)
+        public void SetSizeAnimated(Vector2 target, float duration)
         {
             if (sizeAnimation != null)
             {
                 StopCoroutine(sizeAnimation);
             }
             Vector2 from = Size;
-            sizeAnimation = Animate(duration, t => Size = from + (target - from) * t, completed);
+            sizeAnimation = Animate(duration, t => Size = from + (target - from) * t, null);
         }
 
         /// <summary>

@@ -107,9 +107,9 @@ namespace PeldaRia.UI
             ScrollTo(new Vector2(ContentOffsetX, 0f), animated);
         }
 
-        public void ScrollToBottom(bool animated = true)
+        public void ScrollToBottom()
         {
-            ScrollTo(new Vector2(ContentOffsetX, MaxContentOffset.y), animated);
+            ScrollTo(new Vector2(ContentOffsetX, MaxContentOffset.y), true);
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace PeldaRia.UI
             CornerRadius = new Vector4(radius, radius, radius, radius);
         }
 
-        public void SetBackgroundColorAnimated(Color color, float duration, Action completed = null)
+        public void SetBackgroundColorAnimated(Color color, float duration)
         {
             if (backgroundColorAnimation != null)
             {
@@ -123,7 +123,7 @@ namespace PeldaRia.UI
                 from.r + (color.r - from.r) * t,
                 from.g + (color.g - from.g) * t,
                 from.b + (color.b - from.b) * t,
-                from.a + (color.a - from.a) * t), completed);
+                from.a + (color.a - from.a) * t), null);
         }
 
         /// <summary>

@@ -140,9 +140,9 @@ namespace Sydenor.UI.Factories
             return Create(parent, text, icon, Colors.Yellow, Colors.Black, size, style);
         }
 
-        public static UIButton CreateDarkGray(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateDarkGray(Transform parent, string text = null)
         {
-            return Create(parent, text, icon, Colors.DarkGray, Colors.White, size, style);
+            return Create(parent, text, null, Colors.DarkGray, Colors.White, ButtonSize.Plain, ButtonStyle.Plain);
         }
 
         public static UIButton CreateTransparent(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)

@@ -14,9 +14,9 @@ namespace Sydenor.Backend.Device.ClassicTrainers
     {
         private TrainingSample power;
 
-        public SpeedToPowerDevice(BaseDevice device, TrainerData trainer = null) : base(device)
+        public SpeedToPowerDevice(BaseDevice device) : base(device)
         {
-            Trainer = trainer ?? TrainerManager.Generic;
+            Trainer = TrainerManager.Generic;
         }
 
         public TrainerData Trainer { get; }

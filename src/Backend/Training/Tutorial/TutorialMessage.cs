@@ -11,10 +11,10 @@ namespace Sydenor.Backend.Training.Tutorial
 
         public TimeSpan MessageDuration { get; }
 
-        public TutorialMessage(string text, double durationSeconds = 10)
+        public TutorialMessage(string text)
         {
             Text = text;
-            MessageDuration = TimeSpan.FromSeconds(durationSeconds);
+            MessageDuration = TimeSpan.FromSeconds(10);
         }
     }
 }

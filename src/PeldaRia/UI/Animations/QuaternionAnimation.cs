@@ -13,8 +13,8 @@ namespace PeldaRia.UI.Animations
 
         private Quaternion to;
 
-        public QuaternionAnimation(Quaternion from, Quaternion to, float duration, Action completed = null)
-            : base(duration, completed)
+        public QuaternionAnimation(Quaternion from, Quaternion to, float duration)
+            : base(duration, null)
         {
             this.from = from;
             this.to = to;

@@ -11,7 +11,7 @@ namespace Sydenor.UI.Workout.FlashMessage
     {
         private const float DefaultTimeout = 6f;
 
-        public static UIFlashMessage CreateError(string text, float timeout = DefaultTimeout)
+        public static UIFlashMessage CreateError(string text)
         {
             var controller = WorkoutFlashMessagesController.Instance;
             var message = UIRect.Create<UIFlashMessage>(controller != null ? controller.transform : null);
@@ -19,7 +19,7 @@ namespace Sydenor.UI.Workout.FlashMessage
             message.Controller = controller;
             message.Type = FlashMessageType.Error;
             message.Location = FlashMessageLocation.Top;
-            message.Timeout = timeout;
+            message.Timeout = DefaultTimeout;
             message.Text = text;
 
             message.BackgroundColor = Colors.Workouts.ImperialRed;
