@@ -5,11 +5,7 @@ namespace Mapbox.Utils
     {
         public static double Clamp01(double value)
         {
-            if (value < 0d)
-            {
-                return 0d;
-            }
-            return value > 1d ? 1d : value;
+            return System.Math.Clamp(value, 0d, 1d);
         }
     }
 }

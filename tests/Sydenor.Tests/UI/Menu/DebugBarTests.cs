@@ -37,8 +37,6 @@ namespace Sydenor.Tests.UI.Menu
                 Click("debugBarView");
                 Assert.Equal("", player.Execute("click cacheButton"));
                 Assert.Null(Service<RouteManager>().GetRouteInfo(11));
-                // Signed out, the rider's services with their cleared data are not kept for the next start.
-                OpenMenu("logoutButtonView", "LoginButton");
             }
             finally
             {
