@@ -34,7 +34,7 @@ namespace Sydenor.Backend.Activity
             p["compressed"] = "1";
             // Whole hours only: an offset of +5:30 is truncated to 5, so half-hour zones lose
             // their minutes.
-            var offsetHours = (int) TimeZoneInfo.Local.GetUtcOffset(activity.StartTimeUtc).TotalHours;
+            var offsetHours = (int) TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours;
             p["hoursoffset"] = offsetHours.ToString();
             string fileParameter = CreateFileParameter();
             // The file is the training record as XML, gzipped and Base64 encoded, which is why

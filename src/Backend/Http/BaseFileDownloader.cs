@@ -82,7 +82,11 @@ namespace Sydenor.Backend.Http
 
                 if (from <= 0)
                 {
+                    // The temp data exists from the start, so that a download paused before its
+                    // first bytes can be resumed.
                     DeleteTemp();
+                    OpenTemp(0);
+                    CloseTemp();
                 }
 
                 // A resumed download continues after what is really on disk.

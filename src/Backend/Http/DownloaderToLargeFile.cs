@@ -76,6 +76,11 @@ namespace Sydenor.Backend.Http
             {
                 throw new IOException($"Only {kept} of {offset} bytes to resume from are on disk.");
             }
+
+            if (partStream == null)
+            {
+                OpenPart(partIndex, 0);
+            }
         }
 
         protected override async Task WriteTempAsync(byte[] buffer, int count, CancellationToken ct)

@@ -21,7 +21,7 @@ namespace Sydenor.Tests.Backend.Route
         }
 
         [Fact]
-        public async Task ARouteVideoDownloadsWithProgressPausesResumesAndIsDeletedAndACancelledOneLeavesNothing()
+        public async Task ARouteVideoDownloadsWithProgressPausesResumesAndIsDeletedACancelledOneLeavesNothingAndOnePausedAtOnceResumes()
         {
             SimpleContainer container = TestBackend.Start();
             await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
@@ -48,6 +48,14 @@ namespace Sydenor.Tests.Backend.Route
             await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Cancelled);
             Assert.Equal(0, videos.GetVideoDownloadProgress(11).DownloadedBytes);
             Assert.True(videos.DeleteVideo(11));
+
+            // Paused before its first bytes, it is resumed all the same.
+            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
+            videos.PauseVideoDownload(11);
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
+            Assert.True(videos.ResumeVideoDownloadAsync(11));
+            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Done);
+            Assert.True(videos.DeleteVideo(11));
         }
 
         /// <summary>
@@ -69,19 +77,21 @@ namespace Sydenor.Tests.Backend.Route
             await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
             long needed = river.Videos[0].Size - videos.GetVideoDownloadProgress(11).DownloadedBytes;
             Assert.InRange(needed, 1, river.Videos[0].Size - 1);
-            // Other programs write to the drive too: compare while its free space stands still.
-            await Until(() => drive() is long before && before - videos.GetFreeSpaceForVideoDownload() == needed && drive() == before);
+            // The drive's free space changes as anything writes to it (the manager's own log too):
+            // compare with a reading taken just before the manager's.
+            await Until(() => drive() is long before && before - videos.GetFreeSpaceForVideoDownload() == needed);
             Assert.True(videos.DeleteVideo(11));
         }
 
         private static async Task Until(Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
+            bool reached;
+            while (!(reached = condition()) && clock.Elapsed < TimeSpan.FromSeconds(10))
             {
                 await Task.Delay(5);
             }
-            Assert.True(condition(), "Not reached in 10 s");
+            Assert.True(reached, "Not reached in 10 s");
         }
     }
 }

@@ -115,8 +115,17 @@ namespace Sydenor.Tests.UI.Login
             player.Execute("click continueButton");
             WaitForScreen("You must be at least 15 years old.");
             PickBirthDate(1990);
-            player.Execute("click continueButton");
-            WaitForScreen("QUESTION 1/3");
+            // A free nickname shows nothing: Continue does nothing until its check, sent after a
+            // pause in typing, has answered, so it is pressed again as a person would.
+            Poll(() =>
+            {
+                if (player.DescribeScreen().Contains("QUESTION 1/3"))
+                {
+                    return true;
+                }
+                player.Execute("click continueButton");
+                return false;
+            });
 
             JsonObject user = server.Host.Data.FindUserByEmail(email);
             lock (server.Host.Data.Sync)

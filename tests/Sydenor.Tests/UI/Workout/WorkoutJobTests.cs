@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using ANT_Managed_Library;
 using PeldaRia.UI;
+using Sydenor.Backend.Career;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
@@ -85,11 +86,15 @@ namespace Sydenor.Tests.UI.Workout
         {
             LogInAs("tomas.berg@example.com", "Tomas-rides-2");
             double weight = server.Host.Data.FindUser(2)["weight"].GetValue<double>() + 1;
-            // The profile selects its Back button again whenever the challenges arrive, which ends
-            // an edit: they are on the dashboard first.
+            // The profile selects its Back button again whenever the challenges or the career it
+            // asked for arrive, which ends an edit: they are all in, and handed to the screen on
+            // the next frame, first.
             WaitForScreen("Ride 10 km");
             Click("UserView");
             WaitForScreen("PERSONAL DATA");
+            var career = Service<CareerManager>();
+            Poll(() => !career.CareerInfoCacheSync.IsExpired() && !career.CareerLevelsCacheSync.IsExpired() && !career.CareerAchievementsCacheSync.IsExpired());
+            player.Frame();
             Click("WeightItem");
             player.Execute("type WeightItem " + weight);
             player.Execute("key Return");

@@ -7,6 +7,7 @@ namespace AiUnity.NLog.Core.Targets
     internal class NLogTargetAdapter : global::NLog.Targets.TargetWithLayout
     {
         private readonly Target target;
+        private readonly object writeLock = new object();
 
         public NLogTargetAdapter(Target target)
         {
@@ -17,6 +18,17 @@ namespace AiUnity.NLog.Core.Targets
             if (layout != null)
             {
                 Layout = layout;
+            }
+        }
+
+        // Written under the adapter's own lock rather than NLog's: a target's write may create a
+        // logger, which takes the factory's lock that a new configuration holds while it closes
+        // this target.
+        protected override void WriteAsyncThreadSafe(global::NLog.Common.AsyncLogEventInfo logEvent)
+        {
+            lock (writeLock)
+            {
+                Write(logEvent);
             }
         }
 
