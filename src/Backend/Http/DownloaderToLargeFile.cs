@@ -88,13 +88,9 @@ namespace Sydenor.Backend.Http
             var written = 0;
             while (written < count)
             {
-                if (partStream == null || partStream.Length >= partSize)
+                if (partStream.Length >= partSize)
                 {
-                    if (partStream != null)
-                    {
-                        partIndex++;
-                    }
-
+                    partIndex++;
                     OpenPart(partIndex, 0);
                 }
 
