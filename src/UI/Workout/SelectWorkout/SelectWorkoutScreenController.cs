@@ -16,7 +16,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 {
     /// <summary>
     /// Fills the workout library: the categories as tabs and the workouts of the selected one
-    /// (waiting for the refresh when the stored list is stale and empty). A chosen workout can be
+    /// (the stored list, replaced by the refresh when it is stale). A chosen workout can be
     /// made a favourite or opened in the detail screen.
     /// </summary>
     public class SelectWorkoutScreenController : BaseScreenController,
@@ -194,7 +194,9 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
         public void Handle(WorkoutsCategoryItemsRefreshedMessage message)
         {
-            if (IsDestroyed || !waitingForWorkouts || message.CategoryId != CategoryId || !screen.Active)
+            // The shown category takes each refreshed list (a favourite added or removed changes
+            // the favourites); a failed refresh only replaces the placeholders.
+            if (IsDestroyed || message.CategoryId != CategoryId || !screen.Active || (message.Data == null && !waitingForWorkouts))
             {
                 return;
             }

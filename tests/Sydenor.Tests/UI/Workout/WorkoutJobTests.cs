@@ -34,13 +34,26 @@ namespace Sydenor.Tests.UI.Workout
             LogInAs("anna.novak@example.com", "Anna-rides-1");
             AntStandIn.Trainer.Power = 200;
             OpenWorkout("Easy");
-            // The favourites tab, opened before, lists the new favourite at once.
+            // The favourites tab, opened before, follows each add and remove at once.
             Click("tab3");
             WaitForScreen("0 RESULTS");
             Click("favouriteButton");
-            WaitForScreen("favouriteButton \"Remove\"");
-            Click("tab3");
             WaitForScreen("1 RESULTS");
+            // A selected workout leaves no room for the cards: the next one is chosen on a new screen.
+            Click("CloseButton");
+            Click("WorkoutButton");
+            Click("tab1");
+            WaitForScreen("Sweet Spot");
+            Click("WorkoutCardSmall");
+            Click("tab3");
+            WaitForScreen("favouriteButton \"Add to favourites\"");
+            Click("favouriteButton");
+            WaitForScreen("2 RESULTS");
+            Click("favouriteButton");
+            WaitForScreen("1 RESULTS");
+            Click("CloseButton");
+            OpenWorkout("Easy");
+            WaitForScreen("favouriteButton \"Remove\"");
             Click("favouriteButton");
             WaitForScreen("favouriteButton \"Add to favourites\"");
             Click("selectedWorkoutCard");
