@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using ANT_Managed_Library;
+using PeldaRia.UI;
 using Recombee.ApiClient;
 using Sydenor.Backend;
 using Sydenor.Backend.Settings;
@@ -374,12 +375,13 @@ namespace Sydenor.Host
         }
 
         // Below an input or a button, the texts its line does not show (shown) are listed too: an input's error label, each label of a bar that is a button.
+        // A disabled canvas and a view of alpha 0 hide their subtree.
         private static void Describe(Transform parent, StringBuilder text, params string[] shown)
         {
             foreach (Transform child in parent)
             {
                 GameObject go = child.gameObject;
-                if (!go.activeSelf || !Shown(go))
+                if (!go.activeSelf || !Shown(go) || go.GetComponent<Canvas>()?.enabled == false || go.GetComponent<UIRect>()?.Alpha <= 0f)
                 {
                     continue;
                 }

@@ -9,6 +9,7 @@ namespace PeldaRia.UI
     /// A whole screen of the UI: a view that ScreensController stretches over its own rectangle when
     /// the screen is pushed. Its ScreenController (if any) is a component on the same object.
     /// Escape goes to <see cref="OnEscape"/>, which closes the screen when CloseOnEscape is set.
+    /// Each screen has its own Canvas: disabling it hides the whole screen.
     /// </summary>
     public class UIScreen : UIView
     {
@@ -82,6 +83,12 @@ namespace PeldaRia.UI
             {
                 dialogsView.HideDialog(dialog);
             }
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            gameObject.AddComponent<Canvas>();
         }
 
         public ScreenController GetController()

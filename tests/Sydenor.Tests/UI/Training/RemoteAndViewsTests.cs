@@ -12,8 +12,8 @@ namespace Sydenor.Tests.UI.Training
 {
     /// <summary>
     /// Tomas, subscribed, rides Coast Road (a short 360 AR route with video): the companion app on
-    /// the stand-in's hub steers the ride and gets its state and data, and the screen's camera modes
-    /// and views switch.
+    /// the stand-in's hub steers the ride, hides and shows its views and gets its state and data,
+    /// and the screen's camera modes and views switch.
     /// </summary>
     [Collection(ServerCollection.Name)]
     public class RemoteAndViewsTests : PlayerTest
@@ -24,7 +24,7 @@ namespace Sydenor.Tests.UI.Training
         }
 
         [Fact]
-        public void TheCompanionAppPausesResumesLapsStopsAndGetsTheRideData()
+        public void TheCompanionAppPausesResumesLapsHidesTheViewsStopsAndGetsTheRideData()
         {
             RideCoastRoad(() =>
             {
@@ -38,6 +38,19 @@ namespace Sydenor.Tests.UI.Training
                 PollState("appRideCameraMode", "autoPanorama");
                 Assert.Equal(4, JObject.Parse(server.Host.CompApp.LastState(2))["connectedSensors"].Count());
                 Poll(() => server.Host.CompApp.Received(2, "RideData").Count > 0);
+                Send("toggleGui");
+                PollState("guiVisible", "False");
+                Assert.DoesNotContain("trainingTimeLabel", player.DescribeScreen());
+                Send("toggleGui");
+                WaitForScreen("trainingTimeLabel");
+                Send("toggleGui");
+                PollState("guiVisible", "False");
+                // Any phone state other than Connected shows the views again; the phone gets the
+                // state when it connects again.
+                server.Host.CompApp.SendConnectionState(2, "Disconnected").Wait();
+                WaitForScreen("trainingTimeLabel");
+                server.Host.CompApp.SendConnectionInfo(2, "Tomas's phone", "3.1", 1).Wait();
+                PollState("guiVisible", "True");
                 Send("stop");
                 WaitForScreen("End the training?");
             });
