@@ -171,7 +171,7 @@ namespace Sydenor.Backend
                 ReconnectPolicy = new CompAppRetryPolicy()
             };
             Set<ISignalRAppStateProvider>(appStateProvider);
-            Set(new CompAppHub(signalR, appStateProvider, IoC.Get<IEventAggregator>(), buildConfig, AppConfig.Version));
+            Set(new CompAppHub(signalR, appStateProvider, IoC.Get<EventAggregator>(), buildConfig, AppConfig.Version));
 
             Set(new CareerManager(user.Id, null, IoC.Get<IOAuthTokenProvider>()));
 

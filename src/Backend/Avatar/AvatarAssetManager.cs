@@ -20,7 +20,7 @@ namespace Sydenor.Backend.Avatar
         private const string ModelDownloadPathTemplate = "model/{0}";
         private const string TextureDownloadPathTemplate = "texture/{0}";
         private const string ModelCacheName = "avatar_model";
-        private const string TextureCacheName = "avatar_texture";
+        private const string TextureCacheName = "avatar_model";
         private static readonly TimeSpan AssetItemLifeTime = TimeSpan.FromDays(1);
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Sydenor.Backend.Avatar
                 .WithTotalSize(AppConfig.AvatarAssetsTotalSize)
                 .WithCleanUpOnStart()
                 .Build();
-            this.textureCache = SydenorCacheBuilder<string>.GetBuilder(TextureCacheName,
+            this.textureCache = SydenorCacheBuilder<string>.GetBuilder(ModelCacheName,
                     setup => new BasicAvatarAssetCacheItemProvider(AppConfig.CdnUrl, currentDateTimeProvider, setup))
                 .WithoutUser()
                 .WithDefaultLifeTime(AssetItemLifeTime)

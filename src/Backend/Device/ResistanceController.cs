@@ -20,30 +20,9 @@ namespace Sydenor.Backend.Device
 
         public override SourceDeviceType Type => SourceDeviceType.ResistanceController;
 
-        public CommandResponseCode? LastResponse { get; private set; }
-
-        /// <summary>
-        /// Watts the trainer last confirmed in ERG mode.
-        /// </summary>
-        public double? ConfirmedTargetPower { get; private set; }
-
-        /// <summary>
-        /// Slope (fraction) and wind resistance the trainer last confirmed in simulation mode.
-        /// </summary>
-        public SimModeParameters ConfirmedSimParameters { get; private set; }
-
         public bool SetTargetPower(double power)
         {
-            var command = CommandFactory.SetTargetPower((int)System.Math.Round(power), (code, response) =>
-            {
-                LastResponse = code;
-                if (code == CommandResponseCode.Success && response is short confirmed)
-                {
-                    ConfirmedTargetPower = confirmed;
-                    ConfirmedSimParameters = null;
-                }
-            });
-            return Send(command);
+            return Send(CommandFactory.SetTargetPower((int)System.Math.Round(power)));
         }
 
         /// <summary>
@@ -51,16 +30,7 @@ namespace Sydenor.Backend.Device
         /// </summary>
         public bool SetTargetSlope(double slope, double windResistanceCoefficient)
         {
-            var command = CommandFactory.SetSimParameters(new SimModeParameters(slope, windResistanceCoefficient), (code, response) =>
-            {
-                LastResponse = code;
-                if (code == CommandResponseCode.Success && response is SimModeParameters confirmed)
-                {
-                    ConfirmedSimParameters = confirmed;
-                    ConfirmedTargetPower = null;
-                }
-            });
-            return Send(command);
+            return Send(CommandFactory.SetSimParameters(new SimModeParameters(slope, windResistanceCoefficient)));
         }
 
         /// <summary>

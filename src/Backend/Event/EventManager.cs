@@ -173,8 +173,9 @@ namespace Sydenor.Backend.Event
             }
             catch (Exception e)
             {
-                Log.Warn(e,
-                    $"Information about virtual group ride leader has not been downloaded from url {virtualLeaderDataUrl}.");
+                Log.Warn(
+                    $"Information about virtual group ride leader has not been downloaded from url {virtualLeaderDataUrl}.",
+                    e);
             }
 
             return null;

@@ -616,7 +616,7 @@ namespace Sydenor.Backend.Training
         {
             BikeDeviceSet setForCycling = deviceSetManager.BikeDeviceSet;
             RunDeviceSet setForRunning = deviceSetManager.RunDeviceSet;
-            if (Sport == SportProfile.Cycling && setForCycling != null)
+            if (setForCycling != null)
             {
                 activity.Statistic = new ActivityStatisticData
                 {

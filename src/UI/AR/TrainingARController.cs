@@ -849,7 +849,7 @@ namespace Sydenor.UI.AR {
                                     PanoramaCamera.transform.position;
 
                     PanoramaCamera.fieldOfView = Mathf.Clamp(
-                        PanoramaCamera.fieldOfView + Time.deltaTime * 5, 20f, 60f);
+                        PanoramaCamera.fieldOfView + Time.deltaTime * 5, MaxValueViewVisibleDistance, 60f);
                 }
 
                 var targetRotation = Quaternion.LookRotation(deltaPosition, Vector3.up);

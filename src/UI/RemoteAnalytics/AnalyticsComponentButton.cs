@@ -62,9 +62,9 @@ namespace Sydenor.UI.RemoteAnalytics
         
         private void Press()
         {
-            if (button == null
-                || (!wasActive && !button.IsActive()) 
-                || (!wasInteractable && !button.IsInteractable()))
+            if ((!wasActive && !button.IsActive()) 
+                || (!wasInteractable && !button.IsInteractable())
+                || button == null)
                 return;
 
             InteractionEventDataCollector?.SendAsync();

@@ -669,8 +669,9 @@ namespace Sydenor.UI.Training
                 return;
             }
 
+            // The field is not cleared after destroying the view, so ShowSplitsView keeps
+            // returning early for this screen.
             Destroy(splitResultsView.gameObject);
-            splitResultsView = null;
         }
 
         public void ShowTrainingPausedDialog()

@@ -345,7 +345,6 @@ namespace Sydenor.Backend.Activity.OldModel
             TrainingRecord record = new TrainingRecord()
             {
                 UserId = activity.UserId,
-                TimeZone = (int)TimeZoneInfo.Local.GetUtcOffset(activity.StartTimeUtc).TotalHours,
                 SportID = (byte)activity.SportId,
                 RecordStart = Sydenor.Backend.Utils.DateTimeUtils.FormatActivityRecordDateTimeUtc(activity.StartTimeUtc),
                 RecordDistance = activity.Distance,

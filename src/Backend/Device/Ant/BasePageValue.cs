@@ -28,6 +28,6 @@ namespace Sydenor.Backend.Device.Ant
         /// <summary>
         /// What the page says about the last command, as a device command response.
         /// </summary>
-        public abstract CommandResponseCode ToDeviceCommandResponseCode();
+        public virtual CommandResponseCode ToDeviceCommandResponseCode() => CommandResponseCode.Success;
     }
 }

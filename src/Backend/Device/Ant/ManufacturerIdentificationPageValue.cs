@@ -1,6 +1,5 @@
 using PeldaRia.Utils;
 using Sydenor.Backend.Device.Ant.Extensions;
-using Sydenor.Backend.Device.Commands;
 
 namespace Sydenor.Backend.Device.Ant
 {
@@ -20,7 +19,5 @@ namespace Sydenor.Backend.Device.Ant
         public byte RawHwRevision { get; }
         public ManufacturerId RawManufacturerId { get; }
         public ushort RawModelNumber { get; }
-
-        public override CommandResponseCode ToDeviceCommandResponseCode() => CommandResponseCode.Success;
     }
 }

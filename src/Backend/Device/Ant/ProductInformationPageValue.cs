@@ -1,6 +1,5 @@
 using System.Globalization;
 using PeldaRia.Utils;
-using Sydenor.Backend.Device.Commands;
 
 namespace Sydenor.Backend.Device.Ant
 {
@@ -32,7 +31,5 @@ namespace Sydenor.Backend.Device.Ant
         public string SwRevision { get; }
 
         public uint? SerialNumber { get; }
-
-        public override CommandResponseCode ToDeviceCommandResponseCode() => CommandResponseCode.Success;
     }
 }

@@ -15,17 +15,17 @@ namespace Sydenor.Backend.Device.Commands
         /// <summary>
         /// Target power in watts (ERG mode).
         /// </summary>
-        public static Command SetTargetPower(int power, Action<CommandResponseCode, object> responseAction = null)
+        public static Command SetTargetPower(int power)
         {
-            return new Command(CommandType.SetTargetPower, power, responseAction);
+            return new Command(CommandType.SetTargetPower, power);
         }
 
         /// <summary>
         /// Simulation: slope as a fraction and wind resistance coefficient in kg/m.
         /// </summary>
-        public static Command SetSimParameters(SimModeParameters parameters, Action<CommandResponseCode, object> responseAction = null)
+        public static Command SetSimParameters(SimModeParameters parameters)
         {
-            return new Command(CommandType.SetSimParameters, parameters, responseAction);
+            return new Command(CommandType.SetSimParameters, parameters);
         }
     }
 }

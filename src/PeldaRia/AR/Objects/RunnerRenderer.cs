@@ -47,9 +47,8 @@ namespace PeldaRia.AR.Objects
             float speed = Paused ? 0f : Speed;
             animator.SetFloat(AnimatorHash.Speed, speed);
 
-            // A positive external cadence wins; otherwise cadence is derived from speed. Both are
-            // animation speed multipliers (cadence / 240).
-            float cadence = Cadence > 0 ? Cadence / 240 : GetAnimatorCadenceForSpeed(speed);
+            // A positive external cadence wins; otherwise cadence is derived from speed.
+            float cadence = Cadence > 0 ? Cadence : GetAnimatorCadenceForSpeed(speed);
             animator.SetFloat(AnimatorHash.Cadence, cadence);
         }
 

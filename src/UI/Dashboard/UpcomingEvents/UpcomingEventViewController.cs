@@ -75,7 +75,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       }
       catch (Exception ex)
       {
-        log.Warn(ex, "Error when getting race list");
+        log.Warn("Error when getting race list", ex);
         return new List<EventData>();
       }
     }

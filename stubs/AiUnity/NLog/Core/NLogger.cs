@@ -66,6 +66,11 @@ namespace AiUnity.NLog.Core
             Write(LogLevels.Warn, exception, message, args);
         }
 
+        public void Warn(string message, Exception exception)
+        {
+            Write(LogLevels.Warn, exception, message, null);
+        }
+
         public void Error(string message, params object[] args)
         {
             Write(LogLevels.Error, null, message, args);

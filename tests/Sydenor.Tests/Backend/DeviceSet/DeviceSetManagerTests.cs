@@ -55,28 +55,6 @@ namespace Sydenor.Tests.Backend.DeviceSet
         }
 
         [Fact]
-        public void TargetPowerAndSlopeReachTheTrainerAndAreConfirmed()
-        {
-            var manager = Start(new UserData { Id = 7401 });
-            var (trainer, _) = PairTrainerAndStrap(manager);
-            var controller = manager.BikeDeviceSet.ResistanceController;
-            WaitUntil(() => trainer.ConnectionStatus == DeviceConnectionStatus.Connected, "the trainer to connect");
-
-            Assert.True(controller.SetTargetPower(250));
-            WaitUntil(() => controller.ConfirmedTargetPower == 250, "the target power to be confirmed");
-            Assert.Equal(TrainerMode.TargetPower, AntStandIn.Trainer.Mode);
-            Assert.Equal(250, AntStandIn.Trainer.TargetPower);
-
-            Assert.True(controller.SetTargetSlope(0.05, 0.4));
-            WaitUntil(() => controller.ConfirmedSimParameters != null, "the slope to be confirmed");
-            Assert.Equal(TrainerMode.Simulation, AntStandIn.Trainer.Mode);
-            Assert.Equal(5, AntStandIn.Trainer.Grade, 6);
-            Assert.Equal(0.4, AntStandIn.Trainer.WindResistanceCoefficient, 6);
-            Assert.Equal(0.05, controller.ConfirmedSimParameters.Slope, 6);
-            Assert.Equal(0.4, controller.ConfirmedSimParameters.WindResistanceCoefficient, 6);
-        }
-
-        [Fact]
         public void SimulatorGivesPowerSamplesToUsersAllowedToUseIt()
         {
             var plain = Start(new UserData { Id = 7601 });

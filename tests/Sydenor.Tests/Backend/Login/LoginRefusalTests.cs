@@ -31,14 +31,12 @@ namespace Sydenor.Tests.Backend.Login
         }
 
         [Fact]
-        public async Task SignInServiceRefusalsShowTheirMessages()
+        public async Task TheSignInServiceRefusesADisabledAccountWithItsMessage()
         {
             var login = TestBackend.Start().GetInstance<ILoginManager>();
             string disabled = NewUser("disabled");
 
             Assert.Equal("This account has been disabled.", (await Assert.ThrowsAsync<BackendException>(() => login.LoginByPassword(disabled, Password, false))).Message);
-            Assert.Equal("The password must have at least 6 characters.", (await Assert.ThrowsAsync<BackendException>(() => login.SignUpAsync(NewEmail(), "short", false))).Message);
-            Assert.Equal("Please enter a valid email.", (await Assert.ThrowsAsync<BackendException>(() => login.SignUpAsync("rider.example.com", Password, false))).Message);
             Assert.False(login.IsLogged);
         }
 

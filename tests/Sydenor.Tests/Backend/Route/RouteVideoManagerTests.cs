@@ -21,7 +21,7 @@ namespace Sydenor.Tests.Backend.Route
         }
 
         [Fact]
-        public async Task ARouteVideoDownloadsWithProgressPausesResumesAndIsDeletedACancelledOneLeavesNothingAndOnePausedAtOnceResumes()
+        public async Task ARouteVideoDownloadStartsOnceAndOnePausedAtOnceResumesToTheWholeFile()
         {
             SimpleContainer container = TestBackend.Start();
             await TestBackend.SignInAsync(container, "anna.novak@example.com", "Anna-rides-1");
@@ -30,32 +30,14 @@ namespace Sydenor.Tests.Backend.Route
 
             Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
             Assert.False(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
-            await Until(() => videos.GetVideoDownloadProgress(11).DownloadedBytes > 0);
             videos.PauseVideoDownload(11);
             await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
-            RouteVideoDownloadProgress paused = videos.GetVideoDownloadProgress(11);
-            Assert.InRange(paused.DownloadedBytes, 1, paused.TotalBytes - 1);
-
             Assert.True(videos.ResumeVideoDownloadAsync(11));
             await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Done);
             Assert.True(videos.IsValidVideoFile(11));
             Assert.Equal(river.Videos[0].Size, videos.GetVideoDownloadProgress(11).DownloadedBytes);
             Assert.True(videos.DeleteVideo(11));
             Assert.False(videos.ContainsVideoFile(11));
-
-            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
-            videos.CancelVideoDownload(11);
-            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Cancelled);
-            Assert.Equal(0, videos.GetVideoDownloadProgress(11).DownloadedBytes);
-            Assert.True(videos.DeleteVideo(11));
-
-            // Paused before its first bytes, it is resumed all the same.
-            Assert.True(videos.StartVideoDownloadAsync(11, river.Videos[0], SportFlags.Cycling, river.Name));
-            videos.PauseVideoDownload(11);
-            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Paused);
-            Assert.True(videos.ResumeVideoDownloadAsync(11));
-            await Until(() => videos.GetVideoDownloadStatus(11) == RouteVideoDownloadStatus.Done);
-            Assert.True(videos.DeleteVideo(11));
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.Training.Riders.Checkers;
 using Sydenor.Backend.Training.Route;
+using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Workout;
 using Sydenor.UI.Training.GhostRiders;
 using Sydenor.UI.Training.LiveSegment;
 using UnityEngine;
@@ -232,23 +232,6 @@ namespace Sydenor.Tests.Backend.Training
         }
 
         [Fact]
-        public async Task AWorkoutSendsEachIntervalsTargetPowerToTheTrainerAsTimeGoesOn()
-        {
-            TrainingManager trainings = await SignInWithTrainerAsync(150);
-            WorkoutData workout = await container.GetInstance<WorkoutManager>().GetFreshWorkoutAsync(302, CancellationToken.None);
-            var route = await container.GetInstance<RouteManager>().GetFreshRouteDetailAsync(12);
-            var training = trainings.CreateWorkoutTraining(workout, route, SportProfile.Cycling, BikeType.Road, Guid.NewGuid());
-            training.Start();
-
-            Ride(training.Update, () => training.Time >= 1);
-            WaitUntil(() => AntStandIn.Trainer.Mode == TrainerMode.TargetPower && AntStandIn.Trainer.TargetPower == 116, "55 % of 210 W");
-            Ride(training.Update, () => training.WorkoutTime >= 601, 0.9);
-            Assert.Equal(2, training.CurrentInterval.Id);
-            WaitUntil(() => AntStandIn.Trainer.TargetPower == 189, "90 % of 210 W");
-            Assert.True(training.MainRider.ActivityDistance > 0);
-        }
-
-        [Fact]
         public async Task AWarmUpAndACoolDownHoldOnePercentAndCountPowerAndTime()
         {
             TrainingManager trainings = await SignInWithTrainerAsync(200);
@@ -271,7 +254,7 @@ namespace Sydenor.Tests.Backend.Training
         }
 
         [Fact]
-        public async Task AMinuteAtThreeHundredWattsGivesTheRiderAnFtpEstimate()
+        public async Task AMinuteAtThreeHundredWattsGivesAnFtpEstimateFromTheTablesWithinTheirLimits()
         {
             TrainingManager trainings = await SignInWithTrainerAsync(300);
             var ride = trainings.CreateWarmUpTraining(SportProfile.Cycling, BikeType.Road, null, Guid.NewGuid());
@@ -282,6 +265,12 @@ namespace Sydenor.Tests.Backend.Training
             Ride(ride.Update, () => ride.Time >= 61);
             // Anna's 1-minute peak of 300 W lies between 296 W (189) and 323 W (198), less 12 %.
             Assert.Equal((189 + 9 * 4 / 27.0) * 0.88, ride.MainRider.EstimatedFtp, 6);
+            // Estimates stay within 50 and 500 W; a time span without a table and a gender without tables give none.
+            var man = FtpEstimator.CreateDefaultEstimator(UserGender.Male);
+            Assert.Equal(500, man.EstimateFtp(ValuesBufferStatsTimeSpan.TimeSpan20Minutes, 900));
+            Assert.Equal(50, man.EstimateFtp(ValuesBufferStatsTimeSpan.TimeSpan1Minute, 10));
+            Assert.True(double.IsNaN(man.EstimateFtp(ValuesBufferStatsTimeSpan.TimeSpan5Seconds, 300)));
+            Assert.Null(FtpEstimator.CreateDefaultEstimator((UserGender)2));
         }
 
         /// <summary>

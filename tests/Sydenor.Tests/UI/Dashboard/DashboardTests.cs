@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using PeldaRia.UI;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Route;
@@ -120,9 +121,11 @@ namespace Sydenor.Tests.UI.Dashboard
             WaitForScreen("DownloadButton");
             Until(() => player.DescribeScreen().Contains("VideoQualityButton0") || player.Execute("click DownloadButton") == null, "the video quality screen");
             Click("VideoQualityButton0");
+            WaitForScreen(" / 64 KB\"");
             Click("DownloadButton");
+            Poll(() => Regex.IsMatch(player.DescribeScreen(), "sizeLabel \"Size: [1-9]"));
             Click("PauseButton");
-            WaitForScreen("Paused");
+            Assert.Matches("sizeLabel \"Size: [1-9][\\d.]* K?B / 64 KB\"", WaitForScreen("statusLabel \"Paused\""));
             Click("CloseButton");
             Click("Paused");
             WaitForScreen("Downloaded");

@@ -36,7 +36,7 @@ namespace Sydenor.Tests.UI.Menu
             OpenMenu("videoButtonView", "CancelButton");
             Click("CancelButton");
             Click("RightButton");
-            WaitForScreen("Cancelled");
+            Assert.Contains("sizeLabel \"Size: 0 B / 64 KB\"", WaitForScreen("Cancelled"));
             Click("DeleteButton");
             Click("RightButton");
             WaitForScreen("noVideosLabel");

@@ -402,7 +402,7 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
 
             // Reports the values the trainer acknowledged, not the requested ones.
             RemoveAndInvokeCommandSuccess(command,
-                new SimModeParameters(targetSimParamsOnDevice.Param1.Slope / 100, targetSimParamsOnDevice.Param2.Cw));
+                new SimModeParameters(targetSimParamsOnDevice.Param1.Slope, targetSimParamsOnDevice.Param2.Cw));
             return true;
         }
     }

@@ -27,7 +27,7 @@ namespace Sydenor.UI.Training.Notifications.LiveSegment
         public UIImage AscentIcon { get; private set; }
         public UILabel AscentLabel { get; private set; }
 
-        public override float MaxWidth { get; set; } = 500f;
+        public override float MaxWidth => 500f;
 
         protected override void Initialize()
         {

@@ -102,8 +102,6 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
             IEnumerable<CareerAchievementData> lifetimeAchievements, 
             IEnumerable<CareerAchievementData> outdoorAchievements)
         {
-            // The list takes its column count from its width, so it is sized first.
-            LayoutChildrenIfNeeded();
             achievementsList.SetData(completedChallenges, lifetimeAchievements, outdoorAchievements);
         }
 
