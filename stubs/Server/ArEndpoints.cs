@@ -15,7 +15,8 @@ namespace Sydenor.Server
     /// <summary>
     /// AR/ARManager.cs. A seed route with AR has "ar": {"objects": [{"model", "distance"}],
     /// "panoramas": [{"name", "distance"}], "rear": true for a 360 route}; its AR file (PeldaRia/AR/ARData.cs, gzipped JSON) has a
-    /// camera position per route point and the route's objects and panoramas, whose URLs the client
+    /// camera position and heading per frame of the route's video (30 frames a second at 8 m/s),
+    /// along the route's points, and the route's objects and panoramas, whose URLs the client
     /// suffixes with "_" and its platform. A seed jersey is {"id", "name", "careerLevel"}; it is
     /// locked while the user has reached fewer career levels. Art files are small placeholders.
     /// </summary>
@@ -81,20 +82,36 @@ namespace Sydenor.Server
         private static JsonObject ArFile(JsonObject route, JsonObject ar, string origin)
         {
             JsonArray points = route["points"].AsArray();
-            double lat0 = (double)points[0]["lat"];
-            double lon0 = (double)points[0]["lon"];
-            double elevation0 = (double)points[0]["elevation"];
+            int frames = (int)Math.Round((double)route["length"] * VideoFramesPerMetre);
+            var positions = new JsonNode[frames];
+            var rotations = new JsonNode[frames];
+            var rotationsRear = new JsonNode[frames];
+            int segment = 0;
+            for (int frame = 0; frame < frames; frame++)
+            {
+                double distance = frame / VideoFramesPerMetre;
+                while (segment < points.Count - 2 && (double)points[segment + 1]["distance"] <= distance)
+                {
+                    segment++;
+                }
+                double[] from = LocalPosition(points, segment);
+                double[] to = LocalPosition(points, segment + 1);
+                double start = (double)points[segment]["distance"];
+                double run = (double)points[segment + 1]["distance"] - start;
+                double t = run > 0 ? Math.Clamp((distance - start) / run, 0, 1) : 0;
+                positions[frame] = new JsonArray(Enumerable.Range(0, 3).Select(i => (JsonNode)Math.Round(from[i] + (to[i] - from[i]) * t, 2)).ToArray());
+                double heading = Math.Round(Math.Atan2(to[0] - from[0], to[2] - from[2]) * 180 / Math.PI, 2);
+                rotations[frame] = new JsonArray(0, heading, 0);
+                rotationsRear[frame] = new JsonArray(0, heading + 180, 0);
+            }
             return new JsonObject
             {
                 ["Route"] = new JsonObject
                 {
-                    ["CameraPositions"] = new JsonArray(points.Select(p => (JsonNode)new JsonArray(
-                        ((double)p["lon"] - lon0) * 111320 * Math.Cos(lat0 * Math.PI / 180),
-                        (double)p["elevation"] - elevation0,
-                        ((double)p["lat"] - lat0) * 110540)).ToArray()),
-                    ["CameraRotations"] = new JsonArray(points.Select(p => (JsonNode)new JsonArray(0, 0, 0)).ToArray()),
+                    ["CameraPositions"] = new JsonArray(positions),
+                    ["CameraRotations"] = new JsonArray(rotations),
                     // A 360 route ("rear": true) is filmed to the rear too.
-                    ["CameraRotationsRear"] = (bool?)ar["rear"] == true ? new JsonArray(points.Select(p => (JsonNode)new JsonArray(0, 180, 0)).ToArray()) : null,
+                    ["CameraRotationsRear"] = (bool?)ar["rear"] == true ? new JsonArray(rotationsRear) : null,
                     ["CameraHeight"] = 1.5,
                     ["RiderScale"] = 1
                 },
@@ -116,6 +133,21 @@ namespace Sydenor.Server
                     ["frame"] = (double)p["distance"] * VideoFramesPerMetre,
                     ["matrix"] = new JsonArray(Enumerable.Range(0, 16).Select(i => (JsonNode)(i % 5 == 0 ? 1 : 0)).ToArray())
                 }).ToArray())
+            };
+        }
+
+        /// <summary>
+        /// The route point in metres from the first point: east, up, north.
+        /// </summary>
+        private static double[] LocalPosition(JsonArray points, int index)
+        {
+            double lat0 = (double)points[0]["lat"];
+            JsonNode point = points[index];
+            return new[]
+            {
+                ((double)point["lon"] - (double)points[0]["lon"]) * 111320 * Math.Cos(lat0 * Math.PI / 180),
+                (double)point["elevation"] - (double)points[0]["elevation"],
+                ((double)point["lat"] - lat0) * 110540
             };
         }
 

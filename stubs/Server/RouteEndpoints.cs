@@ -81,16 +81,15 @@ namespace Sydenor.Server
             // ApiOperationGetRouteDetail.cs: v=2, routeid; the route with geometry, video points
             // and splits.
             endpoints.MapGet("/route/detail", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens,
-                (route, userId, p) => WireFormat.Json(RouteWire.Detail(route, data.FindUser(userId), Origin(context.Request), multiplayer)))));
+                (route, userId, p) => WireFormat.Json(RouteWire.Detail(route, data, data.FindUser(userId), Origin(context.Request), multiplayer)))));
 
-            // ApiOperationGetRouteSplitResults.cs: the route's "splitresults" (ms), else one entry a
-            // split with no results.
+            // ApiOperationGetRouteSplitResults.cs: the results of the route's records at its splits
+            // and the finish (RouteWire.SplitResults).
             endpoints.MapGet("/route/splitresults", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens,
-                (route, userId, p) => WireFormat.Json(route["splitresults"]?.DeepClone() as JsonArray ?? new JsonArray((route["splits"] as JsonArray ?? new JsonArray())
-                    .Select(s => (JsonNode)new JsonObject { ["distance"] = (double)s["distance"], ["results"] = new JsonArray() }).ToArray())))));
+                (route, userId, p) => WireFormat.Json(RouteWire.SplitResults(route, data)))));
 
-            // ApiOperationGetRecommendedList.cs: the routes with a recorded best time, for the route's
-            // "recommendedReason" (default "featured"), with the riders on the route now.
+            // ApiOperationGetRecommendedList.cs: the routes the seed recommends, for the route's
+            // "recommendedReason", with the riders on the route now.
             endpoints.MapGet("/route/recommended", (HttpContext context) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -102,22 +101,22 @@ namespace Sydenor.Server
                 lock (data.Sync)
                 {
                     int userId = (int)user["id"];
-                    return WireFormat.Json(new JsonArray(data.Routes.OfType<JsonObject>().Where(r => r["record"] != null).Select(r => (JsonNode)new JsonObject
+                    return WireFormat.Json(new JsonArray(data.Routes.OfType<JsonObject>().Where(r => r["recommendedReason"] != null).Select(r => (JsonNode)new JsonObject
                     {
                         ["route"] = RouteWire.Info(r, userId, origin, multiplayer),
-                        ["reason"] = (string)r["recommendedReason"] ?? "featured",
+                        ["reason"] = (string)r["recommendedReason"],
                         ["attributes"] = new JsonObject { ["userscount"] = multiplayer.RidersOn((int)r["id"]) }
                     }).ToArray()));
                 }
             });
 
-            // ApiOperationGetVirtualPartners.cs: the route's "records", filtered by username (part
-            // of it, any case), wattkg (at least that many W/kg) or duration (ms, at most that
-            // long), ordered by orderby ("wattkg" | "duration") and orderdir, then limit and offset;
-            // a record's samples ("timeseries") stay out.
+            // ApiOperationGetVirtualPartners.cs: the route's records (RouteWire.Records), filtered by
+            // username (part of it, any case), wattkg (at least that many W/kg) or duration (ms, at
+            // most that long), ordered by orderby ("wattkg" | "duration") and orderdir, then limit
+            // and offset; a record's samples ("timeseries") stay out.
             endpoints.MapGet("/route/virtualpartners", (Func<HttpContext, Task<IResult>>)(context => WithRouteAsync(context, data, tokens, (route, userId, p) =>
             {
-                IEnumerable<JsonObject> records = (route["records"] as JsonArray ?? new JsonArray()).OfType<JsonObject>();
+                IEnumerable<JsonObject> records = RouteWire.Records(route, data);
                 if (p.TryGetValue("username", out string name))
                 {
                     records = records.Where(r => ((string)r["username"]).Contains(name, StringComparison.OrdinalIgnoreCase));
@@ -142,9 +141,8 @@ namespace Sydenor.Server
                 }
                 return WireFormat.Json(new JsonArray(records.Select(r =>
                 {
-                    var record = (JsonObject)r.DeepClone();
-                    record.Remove("timeseries");
-                    return (JsonNode)record;
+                    r.Remove("timeseries");
+                    return (JsonNode)r;
                 }).ToArray()));
             })));
 

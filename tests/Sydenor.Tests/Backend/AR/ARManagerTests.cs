@@ -35,7 +35,7 @@ namespace Sydenor.Tests.Backend.AR
             var progress = new ConcurrentQueue<(LoadARDataProgress, float)>();
             string file = await ar.GetARFileAsync(river, CancellationToken.None);
             ARData data = await ar.LoadARData(file, CancellationToken.None, (step, done) => progress.Enqueue((step, done)));
-            Assert.Equal(5, data.Route.CameraPositions.Length);
+            Assert.Equal(15000, data.Route.CameraPositions.Length);
             Assert.True(File.Exists(Assert.Single(data.Panoramas).url));
             Assert.Equal(new[] { "tree", "tree", "barn" }, data.Objects.Select(o => o.ArName));
             Assert.Equal(new[] { LoadARDataProgress.LoadingARFile, LoadARDataProgress.LoadingPanoramas, LoadARDataProgress.LoadingModels },

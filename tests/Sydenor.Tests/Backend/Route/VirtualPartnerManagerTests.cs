@@ -30,8 +30,9 @@ namespace Sydenor.Tests.Backend.Route
             var userManager = container.GetInstance<IUserManager>();
             var partners = new VirtualPartnerManager(userManager);
 
-            var strong = await VirtualPartnerManager.GetVirtualPartners(11,
-                VirtualPartnerFilterHelper.Create("3.5", VirtualPartnerOrderBy.Time, VirtualPartnerOrderDirection.Ascending), 10, 0);
+            // Rides that other tests uploaded (ids from 20001) are records too.
+            var strong = (await VirtualPartnerManager.GetVirtualPartners(11,
+                VirtualPartnerFilterHelper.Create("3.5", VirtualPartnerOrderBy.Time, VirtualPartnerOrderDirection.Ascending), 10, 0)).Where(p => p.ActivityId < 20001).ToList();
             Assert.Equal(new[] { 7003, 7002 }, strong.Select(p => p.ActivityId));
             Assert.Equal(3.5f, strong[0].AveragePowerPerKg);
             var slow = await VirtualPartnerManager.GetVirtualPartners(11, VirtualPartnerFilterHelper.Create("eva"), 10, 0);
@@ -47,9 +48,10 @@ namespace Sydenor.Tests.Backend.Route
             VirtualPartnerResult rides = await partners.LoadVirtualPartnersAndActivities(11, CancellationToken.None);
             Assert.True(rides.IsValid);
             Assert.Equal(new[] { 7002, 7003, 7004 }, rides.Data.Select(r => r.Value.Id).OrderBy(id => id));
-            // Each ride is the samples its record carries.
+            // Each ride is the samples its record carries, and the record's time theirs to the 4 km finish.
             foreach (var ride in rides.Data)
             {
+                Assert.Equal(ride.Value.Timeseries[SydenorAttribute.Distance].FindIndex(d => d >= 4000) + 1, ride.Key.Duration.TotalSeconds);
                 lock (server.Host.Data.Sync)
                 {
                     JsonNode record = server.Host.Data.FindRoute(11)["records"].AsArray().Single(r => (int)r["workoutid"] == ride.Value.Id);

@@ -94,8 +94,8 @@ namespace Sydenor.Tests.Backend.Training
 
             Ride(training.Update, () => training.Time >= 5.5);
             Assert.Equal("tomas.berg", replay.NameShort);
-            // Tomas's record rode 34.8 m in its first 5 s and 44.3 m in 6 s; the replay starts with a sample at 0 m.
-            Assert.Equal((34.8 + 44.3) / 2, replay.RouteDistance, 6);
+            // Tomas's record rode 51.3 m in its first 5 s and 61.8 m in 6 s; the replay starts with a sample at 0 m.
+            Assert.Equal((51.3 + 61.8) / 2, replay.RouteDistance, 6);
             Assert.NotEqual(replay.Id, training.MainRider.Id);
         }
 
@@ -224,7 +224,8 @@ namespace Sydenor.Tests.Backend.Training
             training.Start();
 
             Ride(() => { training.Update(); splits.Update(training.MainRider.RouteDistance); }, () => training.IsFinished);
-            Assert.Equal(new[] { 2, 2 }, ranks);
+            // The records of Tomas and Anna pass the split before the rider, only Tomas's the finish.
+            Assert.Equal(new[] { 3, 2 }, ranks);
             ActivityData activity = training.CreateActivity();
             Assert.True(activity.Race);
             Assert.Equal(new[] { 2000d, 4000 }, activity.Splits.Select(s => s.Distance).OrderBy(d => d));

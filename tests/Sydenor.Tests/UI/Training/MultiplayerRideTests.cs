@@ -102,6 +102,9 @@ namespace Sydenor.Tests.UI.Training
                 Poll(() => ar.GetComponentsInChildren<RiderRenderer>().Any(r => r.name == "RiderFemale 1" && r.transform.position != new UnityEngine.Vector3(0, 1000, 0)));
                 anna.Distance = 1500;
                 WaitForScreen("gainedDistanceLabel \"1.50 km\"");
+                // The camera follows her there: her model and the tree at 1.5 km are placed.
+                Poll(() => ar.GetComponentsInChildren<RiderRenderer>().Any(r => r.name == "RiderFemale 1" && r.Distance == 1500 && r.transform.position.y < 1000)
+                    && ar.GetComponentsInChildren<SimpleRendererObject>().Any(o => o.Distance == 1500));
             }
             finally
             {

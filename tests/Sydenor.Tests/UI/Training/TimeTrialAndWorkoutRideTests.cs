@@ -41,10 +41,11 @@ namespace Sydenor.Tests.UI.Training
                 FrameRunner.FixedStep = 0.25f;
 
                 WaitForScreen("splitNameLabel \"Bridge\"");
-                Assert.Matches("infoLabel \"2\\. 3:\\d\\d\\.\\d\"", WaitForScreen("infoLabel \"2. 3:"));
+                // The records of Tomas and Anna are faster at the split and the finish.
+                Assert.Matches("infoLabel \"3\\. 3:\\d\\d\\.\\d\"", WaitForScreen("infoLabel \"3. 3:"));
                 string finish = WaitForScreen("titleLabel \"Results\"");
                 Assert.Contains("userNameLabel \"tomas.berg\"", finish);
-                Assert.Matches("infoLabel \"2\\. \\d:\\d\\d\\.\\d\"", finish);
+                Assert.Matches("infoLabel \"3\\. \\d:\\d\\d\\.\\d\"", finish);
                 Assert.Contains("dialogTitleLabel \"Cool-down\"", finish);
                 WaitForScreen("label \"250\"");
                 WaitForScreen("label \"140\"");

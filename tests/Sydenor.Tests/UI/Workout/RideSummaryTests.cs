@@ -67,6 +67,7 @@ namespace Sydenor.Tests.UI.Workout
                 settings = JSON.DeepCopy(Service<IUserManager>().GetSettings());
                 ChooseRoute("Hill Climb");
                 Click("StartButton");
+                WaitForScreen("Compare with PR");
                 Click("trainingView");
             });
             try
@@ -76,7 +77,8 @@ namespace Sydenor.Tests.UI.Workout
                 Click("menuButton");
                 Click("EndRideButtonView");
                 Click("RightButton");
-                WaitForScreen("How did you like the route?");
+                // The route's record is its fastest, Tomas's seeded ride of 6:00.
+                Assert.Contains("recordLabel \"00:06:00\"", WaitForScreen("How did you like the route?"));
                 Click("StarButton4");
                 Click("FavouriteButton");
                 Poll(() => (int?)hillClimb["ratings"]["2"] == 4 && hillClimb["favouriteOf"] is JsonArray users && users.Any(u => (int)u == 2));
