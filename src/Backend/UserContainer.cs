@@ -188,7 +188,7 @@ namespace Sydenor.Backend
 
             // Only one activity manager is registered. With the flag on, IActivityManager is left
             // unset, so Get<IActivityManager>() returns null and Init skips it.
-            if (featureManager?.HasFlag(FeatureFlag.NewActivityUploadV2) == true)
+            if (featureManager?.Contains(FeatureFlag.NewActivityUploadV2) == true)
             {
                 Set(new ActivityManagerNew(new ActivityDaoNew(user.Id), requestManager));
                 log.Info("App configured to use ActivityManagerNew.");
@@ -252,7 +252,7 @@ namespace Sydenor.Backend
             }
 
             Set(deviceSetManager);
-            // TrainingManager takes the DeviceSetManager when it is built, so it comes after it.
+            // TrainingManager takes the DeviceSetManager set above.
             Set(new TrainingManager());
 
             RegisterRefreshables();

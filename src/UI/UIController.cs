@@ -396,7 +396,7 @@ namespace Sydenor.UI
 			// FirebaseUId and no existing controller. Otherwise it just reports when the existing
 			// controller belongs to another user.
 			if (string.IsNullOrEmpty(userInfo?.Data?.FirebaseUId) || BuildConfig.IsLorvavoApp ||
-			    !featureManager.HasFlag(FeatureFlag.BrazeIntegration) || brazeController != null)
+			    !featureManager.Contains(FeatureFlag.BrazeIntegration) || brazeController != null)
 			{
 				if (brazeController != null)
 				{

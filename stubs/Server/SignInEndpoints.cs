@@ -134,8 +134,14 @@ namespace Sydenor.Server
         }
 
         /// <summary>
-        /// Api/OAuth2/OAuth2Client.cs and Login/ApiOperations: the legacy API's token endpoint, as
-        /// written at the top of OAuth2Client.cs. The access token is an ID token.
+        /// Api/OAuth2/OAuth2Client.cs and Login/ApiOperations: the legacy API's token endpoint. A
+        /// form POST (grant_type password with username and password, or refresh_token with
+        /// refresh_token; client_id, client_secret, scope=login) answers 200 with access_token,
+        /// refresh_token, expires_in (at least 3600: the program keeps a token one hour) and
+        /// token_type Bearer, or 400/401 with {"error", "error_description"}: invalid_client
+        /// refuses the app version, invalid_grant the user (PASSWORD_RESET_REQUIRED, or
+        /// EMAIL_NOT_FOUND, INVALID_PASSWORD, USER_DISABLED, TOO_MANY_ATTEMPTS_TRY_LATER for
+        /// wrong credentials). The access token is an ID token.
         /// </summary>
         private static void MapOAuth2(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens)
         {

@@ -11,8 +11,12 @@ using Microsoft.AspNetCore.Routing;
 namespace Sydenor.Server
 {
     /// <summary>
-    /// REST calls go as written at the top of src/Backend/Api/ApiOperation.cs. All but sign-up and
-    /// the username check need the user's ID token as Bearer.
+    /// The legacy REST API as the program's ApiOperation&lt;T&gt; calls it: ApiUrl joined with the
+    /// operation's Uri; parameters as the query string (GET, DELETE) or an
+    /// application/x-www-form-urlencoded body (POST, PUT), percent-encoded UTF-8. Success is a 2xx
+    /// whose body is the JSON result itself (an empty body is a null result); failure a non-2xx
+    /// with {"code": int, "message": string}. All but sign-up and the username check need the
+    /// user's ID token as Bearer; a 401 makes the program renew it and send once more.
     /// </summary>
     public static class UserEndpoints
     {

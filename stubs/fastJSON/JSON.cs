@@ -68,7 +68,12 @@ namespace fastJSON
 
         public static T ToObject<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json, Settings(Parameters));
+            return ToObject<T>(json, Parameters);
+        }
+
+        public static T ToObject<T>(string json, JSONParameters param)
+        {
+            return JsonConvert.DeserializeObject<T>(json, Settings(param));
         }
 
         public static T DeepCopy<T>(T obj)

@@ -462,7 +462,7 @@ namespace Sydenor.Backend.AR
                     loadedSum++;
                 }
                 
-                Execute.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingPanoramas, loadedSum / (float) arData.Panoramas.Length));
+                PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingPanoramas, loadedSum / (float) arData.Panoramas.Length));
             }));
 
             token.ThrowIfCancellationRequested();
@@ -562,7 +562,7 @@ namespace Sydenor.Backend.AR
 		            }
 
 		            loadedSum++;
-		            Execute.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, loadedSum / (float) downloadResults.Count)); 
+		            PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, loadedSum / (float) downloadResults.Count)); 
 		            
 		        });
 

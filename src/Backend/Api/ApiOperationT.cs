@@ -1,14 +1,15 @@
-// The wire format is described at the top of ApiOperation.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
+using fastJSON;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 using Sydenor.Backend.Api.OAuth2;
@@ -74,6 +75,14 @@ namespace Sydenor.Backend.Api
         public Task<T> SendAsync(bool throwException)
         {
             return SendAsync(CancellationToken.None, !throwException);
+        }
+
+        /// <summary>
+        /// Sends at once, as SendAsync(throwException) does.
+        /// </summary>
+        public Task<T> SendRawAsync(bool throwException)
+        {
+            return SendAsync(throwException);
         }
 
         /// <summary>
@@ -304,7 +313,7 @@ namespace Sydenor.Backend.Api
             var request = new HttpRequestMessage(method, uriBuilder.Uri);
             if (sendsBody)
             {
-                request.Content = new StringContent(query, System.Text.Encoding.UTF8, FormMediaType);
+                request.Content = new StringContent(query, Encoding.UTF8, FormMediaType);
             }
 
             HttpUtils.AddRequestMessageHeaderAcceptJson(request);
@@ -314,7 +323,7 @@ namespace Sydenor.Backend.Api
 
         private static object ParseJson(string body)
         {
-            return string.IsNullOrWhiteSpace(body) ? null : fastJSON.JSON.Parse(body);
+            return string.IsNullOrWhiteSpace(body) ? null : JSON.Parse(body);
         }
 
         private static ApiError ParseError(string body)

@@ -135,8 +135,7 @@ namespace Sydenor.Backend.DeviceSet
             {
                 if (sampleSourceMapping.ContainsKey(type))
                 {
-                    // The old source is removed, so it is unsubscribed when it isn't mapped
-                    // elsewhere and a later mapping does not subscribe it twice.
+                    // The old source is unsubscribed unless it is mapped elsewhere.
                     RemoveSourceInternal(GetSource(type), type);
                 }
 

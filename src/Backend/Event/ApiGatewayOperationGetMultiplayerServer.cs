@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Threading;
 using Sydenor.Backend.Http.RequestManager;
@@ -17,7 +18,7 @@ namespace Sydenor.Backend.Event
             CancellationToken cancellationToken = default)
             : base(HttpMethod.Get, UriPath, cancellationToken: cancellationToken)
         {
-            Timeout = System.TimeSpan.FromSeconds(15);
+            Timeout = TimeSpan.FromSeconds(15);
             AppendQueryParam("sport", sport.ToString().ToLowerInvariant());
             if (routeId.HasValue)
             {

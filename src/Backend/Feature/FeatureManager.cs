@@ -43,6 +43,11 @@ namespace Sydenor.Backend.Feature
             return (AppConfig.FeatureFlags ?? flags).Contains(flag);
         }
 
+        public bool Contains(FeatureFlag flag)
+        {
+            return HasFlag(flag);
+        }
+
         /// <summary>
         /// -1 means no user; the flags are loaded again on the next refresh.
         /// </summary>

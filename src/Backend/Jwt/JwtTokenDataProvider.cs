@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using fastJSON;
 
 namespace Sydenor.Backend.Jwt
 {
@@ -17,7 +18,7 @@ namespace Sydenor.Backend.Jwt
 
         public JwtTokenData Decode(string token)
         {
-            if (!(fastJSON.JSON.Parse(jwtTokenProvider.ReadPayload(token)) is IDictionary<string, object> payload))
+            if (!(JSON.Parse(jwtTokenProvider.ReadPayload(token)) is IDictionary<string, object> payload))
             {
                 throw new FormatException("JWT payload is not a JSON object.");
             }

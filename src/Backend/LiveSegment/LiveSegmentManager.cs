@@ -52,7 +52,7 @@ namespace Sydenor.Backend.LiveSegment
         /// <summary>
         /// A null payload, such as the one returned after a BadRequest response, produces an empty
         /// result. Its ConnectionType is left at the enum default, so it is neither Premium nor
-        /// Common.
+        /// NonPremium.
         /// </summary>
         private static RouteLiveSegments ConvertRouteLiveSegments(LiveSegmentsInfoData info, int routeId)
         {
@@ -60,7 +60,7 @@ namespace Sydenor.Backend.LiveSegment
             if (info == null)
                 return result;
 
-            result.ConnectionType = info.IsPremiumUser ? LiveSegmentConnectionType.Premium : LiveSegmentConnectionType.Common;
+            result.ConnectionType = info.IsPremiumUser ? LiveSegmentConnectionType.Premium : LiveSegmentConnectionType.NonPremium;
 
             // Conversion runs before validation, so the null checks on Start and End see the
             // converted locations.

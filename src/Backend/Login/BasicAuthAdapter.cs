@@ -49,7 +49,7 @@ namespace Sydenor.Backend.Login
             var authOperation = new ApiOperationSignUp(defaultUsername, user, password);
             
             // Sent directly rather than through the request queue that login uses.
-            var result = await authOperation.SendAsync(true);
+            var result = await authOperation.SendRawAsync(true);
             
             return result.Token;
         }

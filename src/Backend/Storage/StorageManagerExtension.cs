@@ -8,9 +8,9 @@ using Sydenor.Backend.Utils;
 namespace Sydenor.Backend.Storage
 {
     /// <summary>
-    /// JSON on top of the string storage. For saving, the parameters start as a copy of
-    /// JSON.Parameters and the optional action adjusts them for one call; the StorageNiceJson
-    /// setting writes indented JSON.
+    /// JSON on top of the string storage. The parameters start as a copy of JSON.Parameters and
+    /// the optional action adjusts them for one call; the StorageNiceJson setting writes indented
+    /// JSON.
     /// </summary>
     public static class StorageManagerExtension
     {
@@ -18,8 +18,7 @@ namespace Sydenor.Backend.Storage
 
         /// <summary>
         /// Returns default(T) when nothing is stored; an entry that does not parse is moved aside
-        /// as an error entry and also gives default(T). The fastJSON stand-in reads with
-        /// JSON.Parameters only, so parametersSetup does not change how the entry is read.
+        /// as an error entry and also gives default(T).
         /// </summary>
         public static T LoadJson<T>(this IStorageManager storage, string key, Action<JSONParameters> parametersSetup = null)
         {
@@ -31,7 +30,7 @@ namespace Sydenor.Backend.Storage
 
             try
             {
-                return JSON.ToObject<T>(json);
+                return JSON.ToObject<T>(json, FastJsonUtils.MakeCopy(JSON.Parameters, parametersSetup));
             }
             catch (Exception e)
             {

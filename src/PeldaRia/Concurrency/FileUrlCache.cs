@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
+using fastJSON;
 using PeldaRia.Logging;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
@@ -64,7 +65,7 @@ namespace PeldaRia.Concurrency
                     Directory.CreateDirectory(dir);
                     if (File.Exists(IndexPath))
                     {
-                        var stored = fastJSON.JSON.ToObject<Dictionary<string, Entry>>(File.ReadAllText(IndexPath));
+                        var stored = JSON.ToObject<Dictionary<string, Entry>>(File.ReadAllText(IndexPath));
                         foreach (var pair in stored ?? new Dictionary<string, Entry>())
                         {
                             entries[pair.Key] = pair.Value;
@@ -328,7 +329,7 @@ namespace PeldaRia.Concurrency
             try
             {
                 Directory.CreateDirectory(dir);
-                File.WriteAllText(IndexPath, fastJSON.JSON.ToJSON(entries));
+                File.WriteAllText(IndexPath, JSON.ToJSON(entries));
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {

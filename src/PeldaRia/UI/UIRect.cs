@@ -217,7 +217,7 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T>(Transform parent = null, string name = null) where T : UIRect
         {
-            GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            GameObject go = NewViewObject(name ?? typeof(T).Name);
             T rect = go.AddComponent<T>();
             Place(go, parent);
             rect.InitializeIfNeeded();
@@ -230,12 +230,20 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T, TController>(Transform parent = null, string name = null) where T : UIRect where TController : Component
         {
-            GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            GameObject go = NewViewObject(name ?? typeof(T).Name);
             T rect = go.AddComponent<T>();
             go.AddComponent<TController>();
             Place(go, parent);
             rect.InitializeIfNeeded();
             return rect;
+        }
+
+        // Anchored before any script wakes: a view's own Awake need not call this class's.
+        private static GameObject NewViewObject(string name)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            AnchorAtTopLeft((RectTransform)go.transform);
+            return go;
         }
 
         // The new object is placed under its parent after its scripts woke (as a root it is active),
@@ -288,6 +296,14 @@ namespace PeldaRia.UI
         public void SetScale(float scale)
         {
             transform.localScale = new Vector3(scale, scale, 1f);
+        }
+
+        /// <summary>
+        /// Scales the width and height, keeping the depth's scale.
+        /// </summary>
+        public void SetScaleXY(float scale)
+        {
+            transform.localScale = new Vector3(scale, scale, transform.localScale.z);
         }
 
         /// <summary>
@@ -403,11 +419,13 @@ namespace PeldaRia.UI
 
         protected virtual void Awake()
         {
-            if (!(transform is RectTransform))
-            {
-                gameObject.AddComponent<RectTransform>();
-            }
-            RectTransform rectTransform = (RectTransform)transform;
+            AnchorAtTopLeft(RectTransform);
+        }
+
+        // A rectangle still at the engine's centred defaults is anchored and pivoted at the
+        // parent's top-left corner.
+        private static void AnchorAtTopLeft(RectTransform rectTransform)
+        {
             if (rectTransform.anchorMin == new Vector2(0.5f, 0.5f) && rectTransform.anchorMax == new Vector2(0.5f, 0.5f) && rectTransform.pivot == new Vector2(0.5f, 0.5f))
             {
                 Vector2 size = rectTransform.sizeDelta;

@@ -174,6 +174,8 @@ namespace PeldaRia.UI
             VerticalScrollBar.Size = new Vector2(DefaultScrollbarThickness, 0f);
             HorizontalScrollBar = Create<UIScrollBar>(transform, "HorizontalScrollBar");
             HorizontalScrollBar.Size = new Vector2(0f, DefaultScrollbarThickness);
+            // The ScrollRect starts at the content's place, so a listener hears only later moves.
+            SyncScrollPosition();
         }
 
         protected override void LayoutChildren()

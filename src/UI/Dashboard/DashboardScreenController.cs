@@ -485,7 +485,7 @@ public class DashboardScreenController : BaseScreenController
 
         public void ShowMenu()
         {
-            var screen = UIRect.Create<Menu.MenuScreen>();
+            var screen = UIRect.Create<MenuScreen>();
             ScreensController.Push(screen);
         }
 

@@ -1,5 +1,6 @@
 using PeldaRia.UI;
 using Sydenor.UI.Common;
+using TMPro;
 using UnityEngine;
 
 namespace Sydenor.UI.Factories
@@ -56,7 +57,7 @@ namespace Sydenor.UI.Factories
             SetTextStyle(inputField.Placeholder, Fonts.GetFont(fontSize), fontSize, Colors.Gray, alignment);
         }
 
-        private static void SetTextStyle(UILabel label, TMPro.TMP_FontAsset font, int fontSize, Color color, TextAnchor alignment)
+        private static void SetTextStyle(UILabel label, TMP_FontAsset font, int fontSize, Color color, TextAnchor alignment)
         {
             label.Font = font;
             label.FontSize = fontSize;

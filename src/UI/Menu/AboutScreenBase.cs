@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -154,7 +155,7 @@ namespace Sydenor.UI.Menu
         {
             var label = CreateLabel(transform, regularSize);
             label.Text = text;
-            label.FontStyle = TMPro.FontStyles.Underline;
+            label.FontStyle = FontStyles.Underline;
             label.AddComponent<Button>().onClick.AddListener(() => onClick());
             return label;
         }
@@ -165,7 +166,7 @@ namespace Sydenor.UI.Menu
         protected virtual void CreateDeactivateAccountLinkLabel()
         {
             deactivateAccountButton.Text = I18n.Other.Get("aboutDeactivateAccount");
-            deactivateAccountButton.FontStyle = TMPro.FontStyles.Underline;
+            deactivateAccountButton.FontStyle = FontStyles.Underline;
             deactivateAccountButton.GetComponent<Button>().onClick.AddListener(controller.OpenDeactivateAccountUrl);
         }
 

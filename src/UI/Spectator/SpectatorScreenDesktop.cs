@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Career;
 using Sydenor.UI.Spectator.SplitsResults;
@@ -106,7 +107,7 @@ namespace Sydenor.UI.Spectator
         /// <summary>
         /// Only while the list is open.
         /// </summary>
-        public void ReloadRidersList(System.Collections.Generic.List<RiderWrapper> riders = null)
+        public void ReloadRidersList(List<RiderWrapper> riders = null)
         {
             if (FindRiderView.Active)
             {

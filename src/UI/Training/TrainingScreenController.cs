@@ -51,6 +51,7 @@ using Sydenor.UI.Device;
 using Sydenor.UI.Training.AltitudeChart;
 using Sydenor.UI.Training.Dialog;
 using Sydenor.UI.Training.GhostRiders;
+using Sydenor.UI.Training.Menu;
 using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Splits;
 using UnityEngine;
@@ -71,6 +72,7 @@ using Sydenor.UI.Activity;
 using Sydenor.UI.Activity.MultiLap;
 using Sydenor.UI.Training.Statistics;
 using Sydenor.UI.Training.TestRiders;
+using Sydenor.UI.Training.Menu;
 using Sydenor.UI.Factories;
 using PeldaRia.Utils.Units;
 using Sydenor.UI.Training.Magnet;
@@ -370,8 +372,6 @@ namespace Sydenor.UI.Training
         {
             skipActivityDetailScreen = true;
             FinishTraining();
-            // Closed before the next ride starts: a start that completes at once would push its
-            // screen above this one, and closing this one pops it again.
             Close();
 
             DashboardScreenController dashboardScreen = ScreensController.GetComponentInChildren<DashboardScreenController>(true);

@@ -213,8 +213,7 @@ namespace Sydenor.UI.Training
         /// </summary>
         public void UpdateNavigation()
         {
-            // A dialog shown while the controller initializes comes before the current values
-            // view exists; Start builds the graph then.
+            // The graph is built once the current values view exists.
             if (!navigation.enabled || currentValuesView == null)
             {
                 return;

@@ -1,22 +1,3 @@
-// Wire format of the legacy API's OAuth2 token endpoint; the servers' stand-in keeps to the same.
-// - POST to Config.ServerUri + Config.AccessTokenUri, i.e. AppConfig.ApiUrl + "oauth2/access-token",
-//   with an application/x-www-form-urlencoded body (UTF-8, percent-encoded), Accept: application/json.
-//   Password grant: grant_type=password, username, password, client_id, client_secret, scope=login.
-//   Refresh grant: grant_type=refresh_token, refresh_token, client_id, client_secret, scope=login.
-//   client_id/client_secret are ApiManager's (password grant with a config, sign-up) or
-//   BaseTokenOperation's (refresh grant, password grant without a config): the server takes both.
-// - Success: 200 with {"access_token": "...", "refresh_token": "...", "expires_in": 3600,
-//   "token_type": "Bearer"}. Another token_type or no access_token gives no token (null).
-//   expires_in is not read: a token counts as valid for one hour after it arrives (one minute with
-//   AppConfig.AlwaysRefreshToken), so the server gives at least 3600.
-// - Failure: 400 or 401 with {"error": "...", "error_description": "..."} (OAuth2Error), turned
-//   into exceptions by BaseHttpApiOperation: invalid_client -> OAuth2InvalidClientException (this app
-//   version is refused: forced logout); invalid_grant -> OAuth2InvalidGrantException (sign in
-//   again), with PasswordResetRequired when the description is PASSWORD_RESET_REQUIRED; an
-//   invalid_grant described EMAIL_NOT_FOUND, INVALID_PASSWORD, USER_DISABLED or
-//   TOO_MANY_ATTEMPTS_TRY_LATER -> OAuth2ErrorException with that description as its code (wrong
-//   credentials, no renewal); any other error -> OAuth2ErrorException. A 401 without such a body is
-//   an invalid grant; other failures ApiWrongResponseException.
 using System;
 using System.Net.Http;
 using System.Threading;

@@ -227,10 +227,8 @@ namespace Sydenor.Backend.Device.Autoscan
                 case AutoscanStartFromType.ConnectSensor:
                     return "CONNECT-SENSOR";
                 case AutoscanStartFromType.StartTraining:
-                case AutoscanStartFromType.AutoscanFromRoute:
                     return "START-TRAINING";
                 case AutoscanStartFromType.Tutorial:
-                case AutoscanStartFromType.AutoscanFromTutorialTraining:
                     return "TUTORIAL";
                 default:
                     // An unmapped start type throws here, before elapsed time or any other

@@ -2,7 +2,8 @@ namespace Sydenor.Backend.LiveSegment.Model
 {
 	/// <summary>
 	/// Unset until the segments are loaded. None: no Strava connection, Error: loading failed,
-	/// Common: connected without Strava premium (limited segments), Premium: connected with it.
+	/// Common (or NonPremium): connected without Strava premium (limited segments), Premium:
+	/// connected with it.
 	/// </summary>
 	public enum LiveSegmentConnectionType
 	{
@@ -10,6 +11,7 @@ namespace Sydenor.Backend.LiveSegment.Model
 		None,
 		Error,
 		Common,
+		NonPremium = Common,
 		Premium
 	}
 }

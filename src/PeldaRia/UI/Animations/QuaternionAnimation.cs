@@ -34,7 +34,7 @@ namespace PeldaRia.UI.Animations
             float y = from.y + (sign * to.y - from.y) * t;
             float z = from.z + (sign * to.z - from.z) * t;
             float w = from.w + (sign * to.w - from.w) * t;
-            float length = (float)System.Math.Sqrt(x * x + y * y + z * z + w * w);
+            float length = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
             return length > 0f ? new Quaternion(x / length, y / length, z / length, w / length) : to;
         }
     }

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -45,7 +46,7 @@ namespace PeldaRia.UI.ToggleBar
         protected override void Initialize()
         {
             base.Initialize();
-            BackgroundColor = UnityEngine.Color.clear;
+            BackgroundColor = Color.clear;
             Background = Create<UIView>(transform, "background");
             Background.RaycastTarget = false;
             Foreground = Create<UIView>(transform, "foreground");
@@ -57,9 +58,9 @@ namespace PeldaRia.UI.ToggleBar
         {
             base.LayoutChildren();
             Background.Size = Size;
-            Background.Position = UnityEngine.Vector2.zero;
+            Background.Position = Vector2.zero;
             Foreground.Size = Size;
-            Foreground.Position = UnityEngine.Vector2.zero;
+            Foreground.Position = Vector2.zero;
         }
     }
 }

@@ -4,6 +4,7 @@ using Sydenor.UI.Common.Route;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
+using Sydenor.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -63,8 +64,8 @@ namespace Sydenor.UI.ChangeRoute.Routes
             routeAltitudeProfileImage.Progress = progress;
             flagImage.CountryCode = route.CountryCode;
             routeNameLabel.Text = route.Name;
-            routeLengthLabel.Text = Sydenor.Utils.Units.FormatDistance(route.Length, unitSystem);
-            routeClimbLabel.Text = Sydenor.Utils.Units.FormatClimb(route.Upclimb, unitSystem);
+            routeLengthLabel.Text = Units.FormatDistance(route.Length, unitSystem);
+            routeClimbLabel.Text = Units.FormatClimb(route.Upclimb, unitSystem);
             NeedsLayoutChildren = true;
         }
 

@@ -148,7 +148,7 @@ namespace Sydenor.UI.Common.CurrentValues
                 ? userManager.GetSettings().UIScale
                 : 1;
             
-            view.SetScale(scale);
+            view.SetScaleXY(scale);
         }
 
         /// <summary>

@@ -107,6 +107,7 @@ namespace Sydenor.UI.Common.Route
             PageView = UIRect.Create<UIPageView>(backgroundImageView.transform);
             PageView.SetCornerRadius(16);
             PageView.MaskChildren = true;
+            PageView.OnValueChanged.AddListener(OnPageViewScroll);
 
             trackQuickSelectionPageControl = UIRect.Create<UIPageControl>(backgroundImageView.transform);
             // Dots mirror the fixed number of recommended pages; keep this in step with
@@ -196,9 +197,6 @@ namespace Sydenor.UI.Common.Route
                 // route recommendedRoutesIDs[i].
                 PageView.AddPage(routeContent);
             }
-            // Listened to once the pages are there: adding them scrolls the view before any route
-            // IDs are set.
-            PageView.OnValueChanged.AddListener(OnPageViewScroll);
             // Starts as all nulls; an entry stays null, or keeps a previous category's URL, when a
             // route has no video screen.
             recommendedRoutesUrls = new string[TrialCategoryRoutesCount];

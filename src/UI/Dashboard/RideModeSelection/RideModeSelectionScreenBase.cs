@@ -40,7 +40,6 @@ public class RideModeSelectionScreenBase : OverlayScreen
     /// </summary>
     protected override void Awake()
     {
-        base.Awake();
         controller = AddComponent<RideModeSelectionScreenController>();
         // The screen cannot read the reality level itself, so the quick settings call back through
         // this to enable or disable the time trial card.

@@ -17,7 +17,6 @@ public class VirtualPartnersQuickSettingsView : UIView
 
     protected override void Awake()
     {
-        base.Awake();
         // Adds its own screen controller, separate from the overlay's. Set gives it the route.
         rideModeSelectionScreenController = AddComponent<RideModeSelectionScreenController>();
     }

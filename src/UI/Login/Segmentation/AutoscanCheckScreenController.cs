@@ -37,8 +37,7 @@ namespace Sydenor.UI.Login.Segmentation
         {
             base.Start();
 
-            // Checked once in Start so the screen shows the right state before the first Update;
-            // told even when no adapter is on, as IsAnyAdapterOn starts false.
+            // Checked once in Start so the screen shows the right state before the first Update.
             UpdateState();
             screen.SetState(IsAnyAdapterOn);
         }

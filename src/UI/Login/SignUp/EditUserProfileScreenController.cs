@@ -58,8 +58,6 @@ namespace Sydenor.UI.Login.SignUp
         protected override void Awake()
         {
             base.Awake();
-            // Set here, as the screen's geo-IP lookup may read WeightUnit before Start.
-            screen = GetScreen<EditUserProfileScreenBase>();
             userManager = IoC.Get<IUserManager>();
             miscApiManager = IoC.Get<MiscApiManager>();
             networkCheckingManager = IoC.Get<INetworkCheckingManager>();
@@ -74,6 +72,7 @@ namespace Sydenor.UI.Login.SignUp
         protected override void Start()
         {
             base.Start();
+            screen = GetScreen<EditUserProfileScreenBase>();
             EditProfileInputValidator = new EditProfileInputValidator(GetMinimumWeight, GetMaximumWeight, GetWeightErrorMessage);
 
             UserData userData = userManager.GetUser();

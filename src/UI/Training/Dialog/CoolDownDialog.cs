@@ -1,11 +1,12 @@
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
+using UnityEngine;
 
 namespace Sydenor.UI.Training.Dialog
 {
 	public class CoolDownDialog : TrainingDialog
 	{
-		protected override UIButton CreateMainButton(UnityEngine.Transform parent)
+		protected override UIButton CreateMainButton(Transform parent)
 		{
             // Small so it fits the fixed 68 minimum action slot, like the warm-up's start button.
             return ButtonFactory.CreateOrange(parent, I18n.Training.Get("finishButton"), null, ButtonSize.Small);

@@ -27,7 +27,6 @@ namespace Sydenor.UI.Training.Dialog
 
         protected override void Awake()
         {
-            base.Awake();
             messenger = IoC.Get<IEventAggregator>();
             messenger.SubscribeBeginOnUIThread(this);
 

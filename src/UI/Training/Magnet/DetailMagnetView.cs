@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
+using PeldaRia.Utils.Formatters;
 using UnityEngine;
 
 namespace Sydenor.UI.Training.Magnet
@@ -69,9 +70,9 @@ namespace Sydenor.UI.Training.Magnet
       string direction = gapSeconds > 0
         ? I18n.Training.Get("magnetViewBehindLeader")
         : I18n.Training.Get("magnetViewAheadOfLeader");
-      timeGapLabel.Text = PeldaRia.Utils.Formatters.TimeFormatter.Format(
+      timeGapLabel.Text = TimeFormatter.Format(
         Math.Abs(gapSeconds),
-        PeldaRia.Utils.Formatters.TimeFormat.FORMAT_SECONDS) + " " + direction;
+        TimeFormat.FORMAT_SECONDS) + " " + direction;
       powerSavingsLabel.Text = string.Format("{0:0}% ", savings) + I18n.Training.Get("magnetViewPowerSavings");
       NeedsLayoutChildren = true;
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Training.Riders;
@@ -82,7 +83,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             foreach (RiderView riderView in riderViews.Values)
             {
                 riderView.Left = 0;
-                riderView.Top = (riderView.Order - (float)System.Math.Floor(firstOrder)) * RowSize.y;
+                riderView.Top = (riderView.Order - (float)Math.Floor(firstOrder)) * RowSize.y;
             }
         }
 

@@ -6,6 +6,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Route;
 using Sydenor.Backend.User;
 using PeldaRia.UI.Controller;
+using Sydenor.Utils;
 
 namespace Sydenor.UI.Training.Splits
 {
@@ -44,7 +45,7 @@ namespace Sydenor.UI.Training.Splits
             else if (!view.RiderResultShown || split != shownSplit)
             {
                 var distanceLeft = Math.Max(0, split.Distance - mainRider.RouteDistance);
-                view.SetDistanceLeft(Sydenor.Utils.Units.FormatDistance(distanceLeft, userManager.GetUser().UnitSystem));
+                view.SetDistanceLeft(Units.FormatDistance(distanceLeft, userManager.GetUser().UnitSystem));
             }
             shownSplit = split;
             view.SetResults(splitResults, ShownResults);

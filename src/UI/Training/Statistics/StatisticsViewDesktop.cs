@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using PeldaRia.UI;
@@ -19,7 +20,7 @@ namespace Sydenor.UI.Training.Statistics
         private static readonly Vector2 CellSize = new Vector2(254, 127);
         private static readonly Vector2 CompactCellSize = new Vector2(190, 95);
 
-        private readonly System.Collections.Generic.List<GridLayoutGroup> grids = new System.Collections.Generic.List<GridLayoutGroup>();
+        private readonly List<GridLayoutGroup> grids = new List<GridLayoutGroup>();
 
         private StatisticView cadenceStatistic;
         private StatisticView wpkgStatistic;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,7 +12,7 @@ namespace Sydenor.UI.Training.Statistics
         private static readonly Vector2 CellSize = new Vector2(160, 80);
         private static readonly Vector2 CompactCellSize = new Vector2(128, 64);
 
-        private readonly System.Collections.Generic.List<GridLayoutGroup> grids = new System.Collections.Generic.List<GridLayoutGroup>();
+        private readonly List<GridLayoutGroup> grids = new List<GridLayoutGroup>();
 
         protected override void SetGridLayout(GridLayoutGroup grid)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Sydenor.UI.Common.Navigation;
 using PeldaRia.UI;
@@ -95,8 +96,8 @@ namespace Sydenor.UI.Workout.SelectWorkout
                         rows[r][c]
                             .Left(c > 0 ? rows[r][c - 1] : null)
                             .Right(c < rows[r].Count - 1 ? rows[r][c + 1] : null)
-                            .Up(r > 0 ? rows[r - 1][System.Math.Min(c, rows[r - 1].Count - 1)] : searchInputNode)
-                            .Down(r < rows.Count - 1 ? rows[r + 1][System.Math.Min(c, rows[r + 1].Count - 1)] : null);
+                            .Up(r > 0 ? rows[r - 1][Math.Min(c, rows[r - 1].Count - 1)] : searchInputNode)
+                            .Down(r < rows.Count - 1 ? rows[r + 1][Math.Min(c, rows[r + 1].Count - 1)] : null);
                     }
                 }
                 belowSearchNode = rows.FirstOrDefault()?.FirstOrDefault();

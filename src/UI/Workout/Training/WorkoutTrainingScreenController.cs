@@ -13,6 +13,7 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Activity;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Training;
+using Sydenor.UI.Training.Menu;
 using Sydenor.UI.Training.TestRiders;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.FlashMessage;
@@ -175,7 +176,7 @@ namespace Sydenor.UI.Workout.Training
 
         public override void ShowMenu()
         {
-            Sydenor.UI.Training.MenuScreen menu = UIScreen.CreateScreen<Sydenor.UI.Training.MenuScreen, MenuScreenDesktop, MenuScreenMobile, MenuScreenDesktop>();
+            Sydenor.UI.Training.Menu.MenuScreen menu = UIScreen.CreateScreen<Sydenor.UI.Training.Menu.MenuScreen, MenuScreenDesktop, MenuScreenMobile, MenuScreenDesktop>();
             ScreensController.Push(menu);
         }
 

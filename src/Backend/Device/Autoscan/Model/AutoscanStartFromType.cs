@@ -1,7 +1,8 @@
 namespace Sydenor.Backend.Device.Autoscan.Model
 {
     /// <summary>
-    /// Where the user started the autoscan from; sent with the autoscan analytics event.
+    /// Where the user started the autoscan from; sent with the autoscan analytics event. A
+    /// route's start is StartTraining, the tutorial ride's start Tutorial.
     /// </summary>
     public enum AutoscanStartFromType
     {
@@ -9,7 +10,7 @@ namespace Sydenor.Backend.Device.Autoscan.Model
         ConnectSensor,
         StartTraining,
         Tutorial,
-        AutoscanFromRoute,
-        AutoscanFromTutorialTraining
+        AutoscanFromRoute = StartTraining,
+        AutoscanFromTutorialTraining = Tutorial
     }
 }

@@ -6,7 +6,7 @@ namespace Sydenor.Backend.LiveSegment.Api.Model
     public class LiveSegmentsInfoData
     {
         /// <summary>
-        /// Chooses between the Premium and Common connection types.
+        /// Chooses between the Premium and NonPremium connection types.
         /// </summary>
         [DataMember(Name = "premiumUser")] public bool IsPremiumUser { get; set; }
 

@@ -3,6 +3,7 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
+using Sydenor.Utils;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.SelectRoute.Routes
@@ -65,8 +66,8 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
                 foreground.Hidden = false;
 
                 nameLabel.Text = route.Name;
-                lengthLabel.Text = Sydenor.Utils.Units.FormatDistance(route.Length, unitSystem);
-                climbLabel.Text = Sydenor.Utils.Units.FormatClimb(route.Upclimb, unitSystem);
+                lengthLabel.Text = Units.FormatDistance(route.Length, unitSystem);
+                climbLabel.Text = Units.FormatClimb(route.Upclimb, unitSystem);
                 NeedsLayoutChildren = true;
             }
 

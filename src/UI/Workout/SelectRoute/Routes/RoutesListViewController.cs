@@ -10,6 +10,7 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.User;
 using PeldaRia.UI.Controller;
+using PeldaRia.Utils.Units;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.SelectRoute.Routes
@@ -198,9 +199,9 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
             view.UpdateView(routes, UnitSystemOfUser());
         }
 
-        private PeldaRia.Utils.Units.UnitSystem UnitSystemOfUser()
+        private UnitSystem UnitSystemOfUser()
         {
-            return userManager.GetUser()?.UnitSystem ?? default(PeldaRia.Utils.Units.UnitSystem);
+            return userManager.GetUser()?.UnitSystem ?? default(UnitSystem);
         }
 
         public void Handle(RouteCategoriesRefreshedMessage message)

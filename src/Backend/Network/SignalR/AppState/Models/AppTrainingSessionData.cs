@@ -68,7 +68,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
 
         /// <summary>
         /// The same four sensors are always listed as connected by default, whatever is actually
-        /// attached. Clone replaces the list rather than adding to the default one.
+        /// attached. JSON read into it, as Clone does, replaces the list.
         /// </summary>
         [JsonProperty("connectedSensors", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<string> ConnectedSensors { get; set; } = new List<string>()

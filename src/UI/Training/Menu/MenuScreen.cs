@@ -4,7 +4,7 @@ using Sydenor.UI.Menu;
 using PeldaRia.UI;
 using UnityEngine;
 
-namespace Sydenor.UI.Training
+namespace Sydenor.UI.Training.Menu
 {
     /// <summary>
     /// In-ride menu: video and map on top, find rider, statistics and lap in the middle, settings

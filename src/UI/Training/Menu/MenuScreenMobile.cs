@@ -1,4 +1,4 @@
-namespace Sydenor.UI.Training
+namespace Sydenor.UI.Training.Menu
 {
     /// <summary>
     /// Touch layout: no focus navigation, so no navigation map is built.

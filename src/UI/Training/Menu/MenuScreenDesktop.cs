@@ -3,7 +3,7 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Menu;
 using PeldaRia.UI;
 
-namespace Sydenor.UI.Training
+namespace Sydenor.UI.Training.Menu
 {
     /// <summary>
     /// Desktop and TV layout: focus moves sideways within a row, wrapping round, and up or down to

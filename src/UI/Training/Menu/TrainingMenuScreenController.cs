@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
 
-namespace Sydenor.UI.Training
+namespace Sydenor.UI.Training.Menu
 {
     /// <summary>
     /// Controller of the in-ride menu. The training screen sets the actions; each ride button
