@@ -37,7 +37,7 @@ namespace Sydenor.Translation
         {
             var texts = new Dictionary<string, string>();
 
-            TextAsset asset = UnityEngine.Resources.Load<TextAsset>(LangFolder + "/" + lang);
+            TextAsset asset = Resources.Load<TextAsset>(LangFolder + "/" + lang);
             if (asset != null)
                 Add(texts, asset.text);
 

@@ -74,7 +74,7 @@ namespace Sydenor.Backend.Http
         {
             try
             {
-                var uri = System.Uri.TryCreate(url, UriKind.Absolute, out var absolute) ? absolute : AppConfig.ResolveCdnUri(url);
+                var uri = Uri.TryCreate(url, UriKind.Absolute, out var absolute) ? absolute : AppConfig.ResolveCdnUri(url);
                 var downloader = new DownloaderToFile(uri.ToString(), filePath);
                 if (File.Exists(filePath))
                 {
