@@ -42,8 +42,8 @@ namespace Sydenor.Server
 
         public static void Map(IEndpointRouteBuilder endpoints, DataStore data, TokenIssuer tokens, MultiplayerServer multiplayer)
         {
-            // ApiOperationGetEventsList.cs: limit, offset, type, userinvolved, finished and the
-            // sport flags (see ApiEventFilter).
+            // ApiOperationGetEventsList.cs: limit, offset, status ("planned" | "active": running),
+            // type, userinvolved, finished and the sport flags (see ApiEventFilter).
             endpoints.MapGet("/event/list", async (HttpContext context) =>
             {
                 JsonObject user = tokens.UserOf(context.Request);
@@ -56,6 +56,7 @@ namespace Sydenor.Server
                 {
                     int userId = (int)user["id"];
                     IEnumerable<JsonObject> found = data.Events.OfType<JsonObject>()
+                        .Where(e => !p.TryGetValue("status", out string status) || Status(e, multiplayer) == (status == "active" ? "running" : status))
                         .Where(e => !p.TryGetValue("type", out string type) || string.Equals((string)e["type"], type, StringComparison.OrdinalIgnoreCase))
                         .Where(e => !Flag(p, "userinvolved") || IsRegistered(e, userId))
                         .Where(e => !p.TryGetValue("finished", out string finished) || (finished == "1") == IsFinished(e, multiplayer))
@@ -146,7 +147,7 @@ namespace Sydenor.Server
                 ["id"] = (int)e["id"],
                 ["name"] = (string)e["name"],
                 ["type"] = groupRide ? "groupride" : "race",
-                ["status"] = DateTime.UtcNow < start ? "planned" : IsFinished(e, multiplayer) ? "finished" : "running",
+                ["status"] = Status(e, multiplayer),
                 ["routeid"] = (int)e["routeId"],
                 ["distance"] = route == null ? 0 : (double)route["length"],
                 ["starttime"] = start.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
@@ -165,6 +166,10 @@ namespace Sydenor.Server
                     {
                         ["userid"] = (int)r,
                         ["name"] = (string)rider?["username"],
+                        ["age"] = Age((string)rider?["birthDate"]),
+                        ["ftp"] = (int?)rider?["ftp"] ?? 0,
+                        ["sex"] = (string)rider?["sex"],
+                        ["countrycode"] = (string)rider?["countryId"],
                         ["status"] = riding.Contains((int)r) ? "running"
                             : (rider?["activities"] as JsonArray ?? new JsonArray()).Any(a => (int?)a["eventId"] == (int)e["id"]) ? "finished" : "registered"
                     };
@@ -182,6 +187,25 @@ namespace Sydenor.Server
                 }
             }
             return wire;
+        }
+
+        private static string Status(JsonObject e, MultiplayerServer multiplayer)
+        {
+            return DateTime.UtcNow < Start(e) ? "planned" : IsFinished(e, multiplayer) ? "finished" : "running";
+        }
+
+        /// <summary>
+        /// Full years since the birth date ("yyyy-MM-dd"); 0 without one.
+        /// </summary>
+        private static int Age(string birthDate)
+        {
+            if (!DateTime.TryParse(birthDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime born))
+            {
+                return 0;
+            }
+            DateTime today = DateTime.UtcNow.Date;
+            int age = today.Year - born.Year;
+            return born.AddYears(age) > today ? age - 1 : age;
         }
 
         private static DateTime Start(JsonObject e)

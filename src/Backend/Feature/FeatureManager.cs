@@ -1,21 +1,25 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
+using Caliburn.Micro;
 using JetBrains.Annotations;
 using PeldaRia.Logging;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Refreshing;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Storage;
 using Sydenor.Backend.Utils;
 
 namespace Sydenor.Backend.Feature
 {
     /// <summary>
     /// The feature flags that the server gives the current user (or, before login, any user).
-    /// They are loaded again when the user changes and every ten minutes; in a debug build the
-    /// ini's FeatureFlags, when set, replace them.
+    /// They are loaded again when the user changes and every ten minutes; a user's last loaded
+    /// flags are kept in the storage and hold from the moment the user is set, so a remembered
+    /// user starts with them. In a debug build the ini's FeatureFlags, when set, replace them.
     /// </summary>
     [UsedImplicitly]
     public class FeatureManager : IFeatureManager, IRefreshable, IDisposable
@@ -49,6 +53,11 @@ namespace Sydenor.Backend.Feature
         public void SetUserId(int id)
         {
             userId = id;
+            FeatureFlag[] stored = id < 0 ? null : IoC.Get<IStorageManager>().LoadJson<FeatureFlag[]>(StorageKey(id));
+            if (stored != null)
+            {
+                flags = new SortedSet<FeatureFlag>(stored);
+            }
             scheduler.ScheduleNextRun(0);
         }
 
@@ -67,6 +76,11 @@ namespace Sydenor.Backend.Feature
             disposed.Cancel();
         }
 
+        private static string StorageKey(int id)
+        {
+            return StorageManager.CreateUserKey(id, "featureFlags");
+        }
+
         private async Task<ScheduledActionResult> LoadFlags(CancellationToken token)
         {
             var loadedUserId = userId;
@@ -74,6 +88,10 @@ namespace Sydenor.Backend.Feature
                 .SendAsync(requestManager, QueueId.ServiceRequests)
                 .ConfigureAwait(false);
             flags = loaded ?? new SortedSet<FeatureFlag>();
+            if (loaded != null && loadedUserId >= 0)
+            {
+                IoC.Get<IStorageManager>().SaveJson(StorageKey(loadedUserId), flags.ToArray());
+            }
             log.Info($"Feature flags for user {loadedUserId}: {string.Join(", ", flags)}");
             flagsUserId = loadedUserId;
             return ScheduledActionResultFactory.Successful;

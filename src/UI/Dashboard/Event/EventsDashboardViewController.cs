@@ -144,13 +144,20 @@ namespace Sydenor.UI.Dashboard.Event
         }
 
         /// <summary>
-        /// Selects the event (from the lists, or from the API when not listed), registers the user
-        /// when needed and enters it when it is about to start (e.g. from a deep link).
+        /// Selects the event (from the lists, loaded again when they do not hold it, or from the
+        /// race detail when not listed), registers the user when needed and enters it when it is
+        /// about to start (e.g. from a deep link).
         /// </summary>
         public async void SelectRegisterLaunch(int eventId)
         {
             try
             {
+                if (!view.AllEvents().Any(e => e.Id == eventId))
+                {
+                    // A newly created view has not loaded its lists yet.
+                    await SyncTimeIfNeeded();
+                    await LoadEvents();
+                }
                 EventData eventData = view.AllEvents().FirstOrDefault(e => e.Id == eventId)
                     ?? await eventManager.GetOnlineRaceDetailFromApi(eventId, DashboardController.SelectedSportProfile, CancellationToken.None);
                 if (eventData == null)
@@ -203,16 +210,19 @@ namespace Sydenor.UI.Dashboard.Event
         }
 
         /// <summary>
-        /// Follows the action button: a started event or one a minute or less away is entered; a
-        /// planned one is registered for (asking for the password when it has one) or, when the
-        /// user is registered, unregistered, if the app may register for it.
+        /// Follows the action button: a started event or one a minute or less away is entered, the
+        /// user registered first when needed, as the dashboard's event card does; a planned one is
+        /// registered for (asking for the password when it has one) or, when the user is
+        /// registered, unregistered, if the app may register for it.
         /// </summary>
         private async Task RegisterOrLaunch(EventData eventData)
         {
             await SyncTimeIfNeeded();
             // One second is added as the action button does.
             double startGapSeconds = (eventData.StartTimeUtc - ServerTimeUtc).TotalSeconds + 1;
-            if (eventData.Status != EventStatus.Planned || startGapSeconds <= EnterGapSeconds)
+            bool enter = eventData.Status != EventStatus.Planned || startGapSeconds <= EnterGapSeconds;
+            bool registered = eventData.IsUserRegistered(LoggedUserId);
+            if (enter && (registered || !eventData.IsInAppRegistrationPossible()))
             {
                 await DashboardController.CheckAndShowTrainingScreen(eventData);
                 return;
@@ -223,30 +233,36 @@ namespace Sydenor.UI.Dashboard.Event
                 return;
             }
 
-            if (eventData.IsUserRegistered(LoggedUserId))
+            if (registered)
             {
                 await eventManager.Unregister(eventData, CancellationToken.None);
-                SelectedEventChanged(eventData);
+                Reload(eventData);
                 return;
             }
 
             if (eventData.PasswordRequired)
             {
                 RacePasswordDialog dialog = DashboardController.ShowEventPasswordDialog();
-                dialog.MainButtonClickAction = () => Register(eventData, dialog.Password);
+                dialog.MainButtonClickAction = () => Register(eventData, dialog.Password, enter);
                 return;
             }
 
-            await eventManager.Register(eventData, null, CancellationToken.None);
-            SelectedEventChanged(eventData);
+            await Register(eventData, null, enter);
         }
 
-        private async void Register(EventData eventData, string password)
+        /// <summary>
+        /// Registers the user, then shows the reloaded lists or enters the event.
+        /// </summary>
+        private async Task Register(EventData eventData, string password, bool enter)
         {
             try
             {
                 await eventManager.Register(eventData, password, CancellationToken.None);
-                SelectedEventChanged(eventData);
+                Reload(eventData);
+                if (enter)
+                {
+                    await DashboardController.CheckAndShowTrainingScreen(eventData);
+                }
             }
             catch (ApiErrorException e)
             {
@@ -257,6 +273,16 @@ namespace Sydenor.UI.Dashboard.Event
             {
                 log.Warn(e, $"Registration for event {eventData.Id} has failed");
             }
+        }
+
+        /// <summary>
+        /// Shows the event as changed and reloads the lists, whose rows count its riders and whose
+        /// first list holds the user's events.
+        /// </summary>
+        private void Reload(EventData eventData)
+        {
+            SelectedEventChanged(eventData);
+            SynchronizeTimeOrLoad();
         }
     }
 }

@@ -2,12 +2,14 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using PeldaRia.UI;
+using Sydenor.Backend.Event;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Tests.Start;
 using Sydenor.Tests.UI.Menu;
+using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.RideModeSelection;
 using Sydenor.UI.Dashboard.User;
 using Xunit;
@@ -38,14 +40,14 @@ namespace Sydenor.Tests.UI.Dashboard
         }
 
         [Fact]
-        public void EventsAreFilteredAndAPasswordRaceAsksForItsPasswordAndShowsItsStartList()
+        public void EventsAreListedByStatusFilteredAndAPasswordRaceAsksForItsPasswordAndShowsItsStartList()
         {
             OpenDashboard();
             player.Execute("click Events");
             WaitForScreen("nameLabel \"Morning Race\"");
-            player.Execute("type SearchInput group");
-            player.Execute("click SearchButton");
-            Assert.DoesNotContain("nameLabel \"Morning Race\"", WaitForScreen("nameLabel \"Evening Group Ride\""));
+            player.Execute("click Morning Race");
+            Assert.DoesNotContain("Morning Race", Rows(EventsListFilter.Current));
+            Assert.DoesNotContain("Open Social Ride", Rows(EventsListFilter.Upcoming));
 
             player.Execute("click ActionButton");
             WaitForScreen("Enter race password");
@@ -57,10 +59,16 @@ namespace Sydenor.Tests.UI.Dashboard
             player.Execute("type PasswordInput tempo");
             player.Execute("click MainButton");
             WaitForScreen("raceRidersLabel \"1 rider\"");
+            Until(() => Rows(EventsListFilter.My) == "Morning Race 1 rider", "the race in the user's list with its rider");
+            player.Execute("click StartListButton");
+            Assert.DoesNotContain("ageLabel \"-\"", WaitForScreen("ftpLabel \"210\""));
+            player.Execute("click CloseButton");
             player.Execute("click ActionButton");
             WaitForScreen("raceRidersLabel \"0 riders\"");
-            player.Execute("click StartListButton");
-            WaitForScreen("Start list");
+
+            player.Execute("type SearchInput group");
+            player.Execute("click SearchButton");
+            Assert.DoesNotContain("nameLabel \"Morning Race\"", WaitForScreen("nameLabel \"Evening Group Ride\""));
         }
 
         [Fact]
@@ -182,6 +190,13 @@ namespace Sydenor.Tests.UI.Dashboard
         {
             WaitForScreen("routeNameLabel");
             Click("StartButton");
+        }
+
+        // The rows of an event list, each with its name and rider count.
+        private string Rows(EventsListFilter filter)
+        {
+            return string.Join(",", player.Canvas.GetComponentsInChildren<OnlineRacesListView>().Single(list => list.Filter == filter)
+                .GetComponentsInChildren<OnlineRaceListViewItem>().Select(row => string.Join(" ", row.GetComponentsInChildren<UILabel>().Select(l => l.Text.Split(" | ").Last()))));
         }
 
         private void OpenDashboard()

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using Sydenor.Backend.Feature;
-using UnityEngine;
 using Xunit;
 
 namespace Sydenor.Tests.UI.Menu
@@ -15,23 +14,25 @@ namespace Sydenor.Tests.UI.Menu
         }
 
         [Fact]
-        public void AnInAppMessageShowsOnTheDashboardItsButtonFollowsItsDeepLinkAndBothAreLogged()
+        public void AnInAppMessageShowsOnTheDashboardAfterARestartItsButtonEntersItsEventAndBothAreLogged()
         {
             JsonObject rider = NewRider();
             lock (server.Host.Data.Sync)
             {
                 rider["features"] = new JsonArray("BrazeIntegration");
-                rider["inAppMessages"] = JsonNode.Parse("[{\"triggerId\": \"spring\", \"header\": \"Spring rides\", \"message\": \"Ride the Alps this spring.\","
-                    + " \"buttons\": [{\"id\": 0, \"text\": \"Subscribe now\", \"clickAction\": \"URI\", \"uri\": \"com.sydenor://buy-subscription\"}]}]");
+                rider["inAppMessages"] = JsonNode.Parse("[{\"triggerId\": \"ride\", \"header\": \"Open Social Ride\", \"message\": \"Ride with everyone today.\","
+                    + " \"buttons\": [{\"id\": 0, \"text\": \"See the ride\", \"clickAction\": \"URI\", \"uri\": \"com.sydenor://set-event?event-id=103\"}]}]");
             }
             SignIn(rider);
             Until(() => Service<FeatureManager>().HasFlag(FeatureFlag.BrazeIntegration), "the rider's feature flags");
+            // A new run starts with the flags of no user.
+            Service<FeatureManager>().SetUserId(-1);
+            Service<FeatureManager>().RefreshAsync().Wait();
             Restart();
-            WaitForScreen("Ride the Alps this spring.");
-            string opened = Application.LastOpenedUrl;
-            Click("Subscribe now");
-            Until(() => Application.LastOpenedUrl != opened && Application.LastOpenedUrl.EndsWith("redirect=%2Fsubscription%2Fcheckout"), "the web checkout");
-            Until(() => Events(rider) == "impression spring,click spring", "the impression and the click");
+            player.Execute("trainer 200 90 140");
+            Click("See the ride");
+            WaitForScreen("gainedDistanceLabel");
+            Until(() => Events(rider).Contains("impression ride,click ride"), "the impression and the click");
         }
 
         private string Events(JsonObject rider)
