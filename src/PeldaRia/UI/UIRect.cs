@@ -217,7 +217,7 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T>(Transform parent = null, string name = null) where T : UIRect
         {
-            GameObject go = NewViewObject(name ?? typeof(T).Name);
+            GameObject go = NewViewObject(name ?? typeof(T).Name, typeof(T));
             T rect = go.AddComponent<T>();
             Place(go, parent);
             rect.InitializeIfNeeded();
@@ -230,7 +230,7 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T, TController>(Transform parent = null, string name = null) where T : UIRect where TController : Component
         {
-            GameObject go = NewViewObject(name ?? typeof(T).Name);
+            GameObject go = NewViewObject(name ?? typeof(T).Name, typeof(T));
             T rect = go.AddComponent<T>();
             go.AddComponent<TController>();
             Place(go, parent);
@@ -238,11 +238,16 @@ namespace PeldaRia.UI
             return rect;
         }
 
-        // Anchored before any script wakes: a view's own Awake need not call this class's.
-        private static GameObject NewViewObject(string name)
+        // Anchored before any script wakes: a view's own Awake need not call this class's. A
+        // screen gets its own Canvas, whose disabling hides the whole screen.
+        private static GameObject NewViewObject(string name, Type type)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));
             AnchorAtTopLeft((RectTransform)go.transform);
+            if (typeof(UIScreen).IsAssignableFrom(type))
+            {
+                go.AddComponent<Canvas>();
+            }
             return go;
         }
 

@@ -85,12 +85,6 @@ namespace PeldaRia.UI
             }
         }
 
-        protected override void Awake()
-        {
-            base.Awake();
-            gameObject.AddComponent<Canvas>();
-        }
-
         public ScreenController GetController()
         {
             return GetComponent<ScreenController>();
