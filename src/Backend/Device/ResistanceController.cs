@@ -1,3 +1,4 @@
+using System;
 using AiUnity.NLog.Core;
 using PeldaRia.Logging;
 using Sydenor.Backend.Device.Commands;
@@ -22,7 +23,7 @@ namespace Sydenor.Backend.Device
 
         public bool SetTargetPower(double power)
         {
-            return Send(CommandFactory.SetTargetPower((int)System.Math.Round(power)));
+            return Send(CommandFactory.SetTargetPower((int)Math.Round(power)));
         }
 
         /// <summary>
