@@ -108,6 +108,13 @@ namespace Sydenor.Host
                         return "drag NAME DX DY";
                     }
                     return Drag(move[0], new Vector3(float.Parse(move[1], CultureInfo.InvariantCulture), float.Parse(move[2], CultureInfo.InvariantCulture), 0f)) ? "" : "no object '" + move[0] + "'";
+                case "scroll":
+                    string[] wheel = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (wheel.Length != 2)
+                    {
+                        return "scroll NAME DY";
+                    }
+                    return Scroll(wheel[0], float.Parse(wheel[1], CultureInfo.InvariantCulture)) ? "" : "no object '" + wheel[0] + "'";
                 case "type":
                     string[] field = rest.Split(' ', 2);
                     return Type(field[0], field.Length > 1 ? field[1] : "") ? "" : "no input '" + field[0] + "'";
@@ -146,7 +153,7 @@ namespace Sydenor.Host
                     Application.Quit();
                     return "";
                 default:
-                    return "commands: screen, click NAME|TEXT, drag NAME DX DY, type NAME TEXT, key KEYCODE, wait SECONDS, trainer WATTS [CADENCE [HEARTRATE]]|off|on, stick out|in, link URL, browse URL, quit";
+                    return "commands: screen, click NAME|TEXT, drag NAME DX DY, scroll NAME DY, type NAME TEXT, key KEYCODE, wait SECONDS, trainer WATTS [CADENCE [HEARTRATE]]|off|on, stick out|in, link URL, browse URL, quit";
             }
         }
 
@@ -197,6 +204,26 @@ namespace Sydenor.Host
             Input.MoveMouse(Input.mousePosition + offset);
             Frame();
             ExecuteEvents.Execute(pressed, pointer, ExecuteEvents.pointerUpHandler);
+            Frame();
+            return true;
+        }
+
+        /// <summary>
+        /// Turns the mouse wheel over the topmost shown object of that name: the turn is the wheel's
+        /// delta in the next frame, and the scroll event reaches the object or the first parent
+        /// that takes it.
+        /// </summary>
+        private bool Scroll(string name, float delta)
+        {
+            FrameRunner.RunPendingStarts();
+            GameObject target = Find(name, Shown);
+            if (target == null)
+            {
+                return false;
+            }
+            var pointer = new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0f, delta) };
+            Input.TurnWheel(pointer.scrollDelta);
+            ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.scrollHandler);
             Frame();
             return true;
         }
@@ -340,7 +367,7 @@ namespace Sydenor.Host
         {
             foreach (Transform child in parent)
             {
-                if (!child.gameObject.activeSelf)
+                if (!child.gameObject.activeSelf || Hides(child.gameObject))
                 {
                     continue;
                 }
@@ -350,6 +377,12 @@ namespace Sydenor.Host
                     yield return go;
                 }
             }
+        }
+
+        // A disabled canvas and a view of alpha 0 hide their subtree from the eye and the pointer.
+        private static bool Hides(GameObject go)
+        {
+            return go.GetComponent<Canvas>()?.enabled == false || go.GetComponent<UIRect>()?.Alpha <= 0f;
         }
 
         // An element whose graphics or controls are switched off is not shown.
@@ -375,13 +408,12 @@ namespace Sydenor.Host
         }
 
         // Below an input or a button, the texts its line does not show (shown) are listed too: an input's error label, each label of a bar that is a button.
-        // A disabled canvas and a view of alpha 0 hide their subtree.
         private static void Describe(Transform parent, StringBuilder text, params string[] shown)
         {
             foreach (Transform child in parent)
             {
                 GameObject go = child.gameObject;
-                if (!go.activeSelf || !Shown(go) || go.GetComponent<Canvas>()?.enabled == false || go.GetComponent<UIRect>()?.Alpha <= 0f)
+                if (!go.activeSelf || !Shown(go) || Hides(go))
                 {
                     continue;
                 }

@@ -128,6 +128,13 @@ namespace UnityEngine
         }
 
         // Host side: the wheel turns; it reads as this frame's scroll delta.
+        public static void TurnWheel(Vector2 delta)
+        {
+            lock (sync)
+            {
+                scrollDelta += delta;
+            }
+        }
 
         // Called by FrameRunner at the end of each frame: what went down or up, and the wheel's turn, belong to that frame only.
         internal static void EndFrame()

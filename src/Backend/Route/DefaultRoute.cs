@@ -40,8 +40,8 @@ namespace Sydenor.Backend.Route
         }
 
         /// <summary>
-        /// A stand-in info of the sport's default route for when the route is not stored yet: only
-        /// its id and sport are known until its detail is downloaded.
+        /// The info of the sport's default route for when the route is not stored yet: only its id
+        /// and sport are known until its detail is downloaded.
         /// </summary>
         public static RouteInfoData GetDefaultRouteInfo(SportProfile sportProfile)
         {

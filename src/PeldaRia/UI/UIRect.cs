@@ -238,8 +238,8 @@ namespace PeldaRia.UI
             return rect;
         }
 
-        // Anchored before any script wakes: a view's own Awake need not call this class's. A
-        // screen gets its own Canvas, whose disabling hides the whole screen.
+        // The object is anchored at the top left before any of its scripts wakes. A screen gets
+        // its own Canvas, whose disabling hides the whole screen.
         private static GameObject NewViewObject(string name, Type type)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));

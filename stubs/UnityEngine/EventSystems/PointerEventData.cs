@@ -14,5 +14,8 @@ namespace UnityEngine.EventSystems
         }
 
         public InputButton button { get; set; } = InputButton.Left;
+
+        // The wheel's turn in this event (positive y is away from the person).
+        public Vector2 scrollDelta { get; set; }
     }
 }

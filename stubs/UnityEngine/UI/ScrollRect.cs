@@ -1,11 +1,12 @@
-// Stand-in for the Unity engine's ScrollRect: a scroll view over a content rectangle; setting its normalized position raises onValueChanged.
+// Stand-in for the Unity engine's ScrollRect: a scroll view over a content rectangle; setting its normalized position raises onValueChanged,
+// and the mouse wheel moves the content within its parent, the viewport.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : UIBehaviour, IScrollHandler
     {
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
@@ -35,6 +36,28 @@ namespace UnityEngine.UI
                 position = value;
                 onValueChanged.Invoke(position);
             }
+        }
+
+        // The wheel moves the content up or down by its delta in pixels (turned toward the person, it brings later rows into view),
+        // no further than the content reaches; the content's new place is the normalized position.
+        public void OnScroll(PointerEventData eventData)
+        {
+            if (!vertical || content == null || !(content.parent is RectTransform viewport))
+            {
+                return;
+            }
+            Rect view = viewport.rect;
+            Rect area = content.rect;
+            float range = area.height - view.height;
+            if (range <= 0f)
+            {
+                return;
+            }
+            // How far the content's top lies above the viewport's.
+            float offset = content.localPosition.y + area.y + area.height - (view.y + view.height);
+            float moved = Mathf.Clamp(offset - eventData.scrollDelta.y, 0f, range);
+            content.localPosition += new Vector3(0f, moved - offset, 0f);
+            normalizedPosition = new Vector2(position.x, 1f - moved / range);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace Sydenor.UI.UserProfile.Career
             FullScreenButton.Size = new Vector2(48, 48);
             // A radius of float.MaxValue rounds the 48 x 48 button into a circle.
             FullScreenButton.SetCornerRadius(float.MaxValue);
-            // Hidden from the start; ShowFullScreenButton sets Active, which is a separate flag.
+            // Hidden from the start; ShowFullScreenButton shows it by setting Active.
             FullScreenButton.Hidden = true;
         }
 

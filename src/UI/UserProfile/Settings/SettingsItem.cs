@@ -194,8 +194,7 @@ namespace Sydenor.UI.UserProfile.Settings
             isEditable = false;
             wrongValueLabel.Text = errorText;
             wrongValueLabel.TrimSize();
-            // Edit stays disabled and the error label is activated; it is not unhidden here, so
-            // the first EndEdit or SaveChanges decides whether it shows.
+            // Edit stays disabled and the error label shows at once.
             wrongValueLabel.Active = true;
             
             NeedsLayoutChildren = true;

@@ -31,6 +31,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         private bool waitingForWorkouts;
         private WorkoutData selectedWorkout;
         private IReadOnlyList<CategoryData> pendingCategories;
+        private bool showingSearch;
 
         private int CategoryId => categoryIndex >= 0 && categoryIndex < categories.Count ? categories[categoryIndex].Id : -1;
 
@@ -56,12 +57,16 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
         private void SetCategories(IReadOnlyList<CategoryData> newCategories)
         {
-            // The selected category stays selected when the list changes, else the first one is.
+            // The selected category stays selected when the list changes, else the first one is;
+            // shown search results stay.
             var selectedId = CategoryId;
             categories = newCategories.ToList();
             categoryIndex = Math.Max(0, categories.FindIndex(c => c.Id == selectedId));
             screen.SetCategories(categories.Select(c => c.Name.ToUpper()).ToArray(), categoryIndex);
-            ShowCategory();
+            if (!showingSearch)
+            {
+                ShowCategory();
+            }
         }
 
         public void SelectCategory(int index)
@@ -72,6 +77,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
         private void ShowCategory()
         {
+            showingSearch = false;
             if (categories.Count == 0)
             {
                 screen.SetWorkouts(new List<WorkoutData>());
@@ -84,10 +90,11 @@ namespace Sydenor.UI.Workout.SelectWorkout
         }
 
         /// <summary>
-        /// A cleared search field shows the selected category again.
+        /// A cleared search field shows the selected category again; other text shows the search.
         /// </summary>
         public void SearchTextChanged(string text)
         {
+            showingSearch = true;
             if (string.IsNullOrEmpty(text))
             {
                 ShowCategory();
@@ -195,8 +202,9 @@ namespace Sydenor.UI.Workout.SelectWorkout
         public void Handle(WorkoutsCategoryItemsRefreshedMessage message)
         {
             // The shown category takes each refreshed list (a favourite added or removed changes
-            // the favourites); a failed refresh only replaces the placeholders.
-            if (IsDestroyed || message.CategoryId != CategoryId || !screen.Active || (message.Data == null && !waitingForWorkouts))
+            // the favourites); a failed refresh only replaces the placeholders. A search's results
+            // stay until a category is shown again.
+            if (IsDestroyed || message.CategoryId != CategoryId || !screen.Active || showingSearch || (message.Data == null && !waitingForWorkouts))
             {
                 return;
             }

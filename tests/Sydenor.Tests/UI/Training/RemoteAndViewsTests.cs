@@ -41,8 +41,12 @@ namespace Sydenor.Tests.UI.Training
                 Send("toggleGui");
                 PollState("guiVisible", "False");
                 Assert.DoesNotContain("trainingTimeLabel", player.DescribeScreen());
+                // Hidden views take no click.
+                Assert.Equal("no button or toggle 'menuButton'", player.Execute("click menuButton"));
                 Send("toggleGui");
                 WaitForScreen("trainingTimeLabel");
+                Click("menuButton");
+                Click("LapButtonView");
                 Send("toggleGui");
                 PollState("guiVisible", "False");
                 // Any phone state other than Connected shows the views again; the phone gets the

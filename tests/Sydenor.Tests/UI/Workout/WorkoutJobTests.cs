@@ -8,6 +8,7 @@ using Sydenor.Backend.Career;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
+using Sydenor.Backend.Workout;
 using Sydenor.Tests.Start;
 using Sydenor.UI.Common;
 using Sydenor.Utils;
@@ -39,15 +40,25 @@ namespace Sydenor.Tests.UI.Workout
             WaitForScreen("0 RESULTS");
             Click("favouriteButton");
             WaitForScreen("1 RESULTS");
-            // A selected workout leaves no room for the cards: the next one is chosen on a new screen.
-            Click("CloseButton");
-            Click("WorkoutButton");
+            // The selected workout's card pushes the list down: the wheel brings its rows into view.
             Click("tab1");
-            WaitForScreen("Sweet Spot");
+            Poll(() => Service<WorkoutManager>().GetCategoryItems(2, out bool expired).Count > 0 && !expired);
+            player.Wait(0.5f);
+            Assert.DoesNotContain("WorkoutCardSmall", player.DescribeScreen());
+            Assert.Equal("", player.Execute("scroll workoutListView -300"));
             Click("WorkoutCardSmall");
+            WaitForScreen("titleLabel \"Sweet Spot 2x10\"");
+            // A search's results stay while the favourites change, until its text is cleared.
             Click("tab3");
-            WaitForScreen("favouriteButton \"Add to favourites\"");
+            player.Execute("type SearchInput Sweet");
+            WaitForScreen("0 RESULTS");
+            WaitForScreen("1 RESULTS");
             Click("favouriteButton");
+            WaitForScreen("favouriteButton \"Remove\"");
+            Poll(() => Service<WorkoutManager>().GetCategoryItems(4, out bool expired).Count == 2 && !expired);
+            player.Wait(0.5f);
+            Assert.Contains("resultsLabel \"1 RESULTS\"", player.DescribeScreen());
+            player.Execute("type SearchInput");
             WaitForScreen("2 RESULTS");
             Click("favouriteButton");
             WaitForScreen("1 RESULTS");
@@ -79,7 +90,8 @@ namespace Sydenor.Tests.UI.Workout
             Click("Cycling");
             Click("WorkoutButton");
             Click("tab2");
-            WaitForScreen("titleLabel \"FTP Test\"");
+            // The list shows the duration of the test that the program builds, as the detail does.
+            Assert.Contains("durationValueLabel \"00:46:00\"", WaitForScreen("titleLabel \"FTP Test\""));
             Click("WorkoutCardSmall");
             Click("selectedWorkoutCard");
             int ftp = Service<IUserManager>().GetUser().Ftp;
@@ -90,6 +102,7 @@ namespace Sydenor.Tests.UI.Workout
             WaitForScreen("FTP must be between 50 and 500.");
             player.Execute("type targetFtpInputField 200");
             player.Execute("key Return");
+            Assert.Contains("content \"00:46:00\"", player.DescribeScreen());
             Click("startWorkoutButton");
             WaitForScreen("Subscribe to ride without limits.");
         }
