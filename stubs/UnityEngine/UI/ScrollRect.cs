@@ -38,26 +38,36 @@ namespace UnityEngine.UI
             }
         }
 
-        // The wheel moves the content up or down by its delta in pixels (turned toward the person, it brings later rows into view),
-        // no further than the content reaches; the content's new place is the normalized position.
+        // The wheel moves the content by its delta in pixels, turned toward the person bringing later rows into view (a view that
+        // scrolls only sideways takes the turn as a sideways one), no further than the content reaches; the content's new place is
+        // the normalized position.
         public void OnScroll(PointerEventData eventData)
         {
-            if (!vertical || content == null || !(content.parent is RectTransform viewport))
+            if (!(vertical || horizontal) || content == null || !(content.parent is RectTransform viewport))
             {
                 return;
             }
             Rect view = viewport.rect;
             Rect area = content.rect;
-            float range = area.height - view.height;
+            Vector3 at = content.localPosition;
+            float range = vertical ? area.height - view.height : area.width - view.width;
             if (range <= 0f)
             {
                 return;
             }
-            // How far the content's top lies above the viewport's.
-            float offset = content.localPosition.y + area.y + area.height - (view.y + view.height);
+            // How far the content's top lies above the viewport's, or its left edge left of the viewport's.
+            float offset = vertical ? at.y + area.y + area.height - (view.y + view.height) : view.x - (at.x + area.x);
             float moved = Mathf.Clamp(offset - eventData.scrollDelta.y, 0f, range);
-            content.localPosition += new Vector3(0f, moved - offset, 0f);
-            normalizedPosition = new Vector2(position.x, 1f - moved / range);
+            if (vertical)
+            {
+                content.localPosition = at + new Vector3(0f, moved - offset, 0f);
+                normalizedPosition = new Vector2(position.x, 1f - moved / range);
+            }
+            else
+            {
+                content.localPosition = at - new Vector3(moved - offset, 0f, 0f);
+                normalizedPosition = new Vector2(moved / range, position.y);
+            }
         }
     }
 }
