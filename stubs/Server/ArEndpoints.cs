@@ -82,6 +82,7 @@ namespace Sydenor.Server
         private static JsonObject ArFile(JsonObject route, JsonObject ar, string origin)
         {
             JsonArray points = route["points"].AsArray();
+            double[][] local = Enumerable.Range(0, points.Count).Select(i => LocalPosition(points, i)).ToArray();
             int frames = (int)Math.Round((double)route["length"] * VideoFramesPerMetre);
             var positions = new JsonNode[frames];
             var rotations = new JsonNode[frames];
@@ -94,8 +95,8 @@ namespace Sydenor.Server
                 {
                     segment++;
                 }
-                double[] from = LocalPosition(points, segment);
-                double[] to = LocalPosition(points, segment + 1);
+                double[] from = local[segment];
+                double[] to = local[segment + 1];
                 double start = (double)points[segment]["distance"];
                 double run = (double)points[segment + 1]["distance"] - start;
                 double t = run > 0 ? Math.Clamp((distance - start) / run, 0, 1) : 0;
