@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
+using Caliburn.Micro;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Category;
 using Sydenor.Backend.Route;
@@ -122,7 +123,8 @@ namespace Sydenor.Backend.Workout
 
         public static RouteInfoData GetDefaultRecommendedRoute()
         {
-            return DefaultRoute.GetDefaultRouteInfo(SportProfile.Cycling);
+            return IoC.Get<RouteManager>().GetRouteInfo(GetDefaultRecommendedRouteId())
+                   ?? DefaultRoute.GetDefaultRouteInfo(SportProfile.Cycling);
         }
 
         /// <summary>

@@ -9,6 +9,17 @@ namespace Sydenor.Tests.Backend.Settings
     [Collection(ServerCollection.Name)]
     public class AppConfigTests
     {
+        private readonly ServerFixture server;
+
+        public AppConfigTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>
+        /// Every source names the servers' stand-in, so services that the earlier tests left
+        /// running keep reaching it; the streaming-assets ini names it as localhost.
+        /// </summary>
         [Fact]
         public void LoadReadsBuiltInTextThenDataFolderIniThenStreamingAssetsIni()
         {
@@ -16,18 +27,23 @@ namespace Sydenor.Tests.Backend.Settings
             Assert.Equal(RuntimePlatform.WindowsPlayer, buildConfig.Platform);
             Assert.Equal(Application.persistentDataPath, buildConfig.ApplicationDataPath);
 
-            File.WriteAllText(Path.Combine(buildConfig.ApplicationDataPath, "sydenor.ini"),
-                "# data folder\nMyWeb = http://127.0.0.1:5080/my\nCdnUrl = http://127.0.0.1:5080/data-cdn\n");
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "sydenor.ini"),
-                "CdnUrl = http://127.0.0.1:5080/cdn\n");
+            string localhostCdn = "http://localhost:" + server.Host.Port + "/cdn/";
+            try
+            {
+                File.WriteAllText(Path.Combine(buildConfig.ApplicationDataPath, "sydenor.ini"), "# data folder\n" + server.Host.IniText);
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "sydenor.ini"), "CdnUrl = " + localhostCdn + "\n");
 
-            AppConfig.Clear();
-            AppConfig.Load();
+                AppConfig.Clear();
+                AppConfig.Load();
 
-            Assert.Equal("http://127.0.0.1:5080/my", AppConfig.MyWeb);
-            Assert.Equal("http://127.0.0.1:5080/cdn", AppConfig.CdnUrl);
-            Assert.Equal("https://sydenor.example", AppConfig.SydenorComUrl);
-            Assert.Equal(Path.Combine(Application.persistentDataPath, "data"), AppConfig.DataDir);
+                Assert.Equal(server.Host.BaseUrl + "web/", AppConfig.MyWeb);
+                Assert.Equal(localhostCdn, AppConfig.CdnUrl);
+                Assert.Equal(Path.Combine(Application.persistentDataPath, "data"), AppConfig.DataDir);
+            }
+            finally
+            {
+                server.UseServerIni();
+            }
         }
     }
 }

@@ -96,6 +96,8 @@ namespace Sydenor.Tests.UI.Workout
             Click("selectedWorkoutCard");
             int ftp = Service<IUserManager>().GetUser().Ftp;
             Assert.Contains("input  targetFtpInputField = \"" + ftp + "\"", WaitForScreen("Target FTP"));
+            // The test recommends no route: the default route is shown from the route list.
+            WaitForScreen("routeNameLabel \"River Loop\"");
 
             player.Execute("type targetFtpInputField 20");
             player.Execute("key Return");
@@ -103,6 +105,7 @@ namespace Sydenor.Tests.UI.Workout
             player.Execute("type targetFtpInputField 200");
             player.Execute("key Return");
             Assert.Contains("content \"00:46:00\"", player.DescribeScreen());
+            Assert.Contains("routeNameLabel \"River Loop\"", player.DescribeScreen());
             Click("startWorkoutButton");
             WaitForScreen("Subscribe to ride without limits.");
         }
