@@ -554,21 +554,29 @@ namespace Sydenor.Backend.AR
 		        {
 		            var result = isChunkSegment ? await GetChunkSegmentFileAsync(arModel.CustomUrl, token) : await GetModelFileAsync(arModel.CustomUrl, token);
 
-		            downloadResults[arModel.CustomUrl] = result;
+		            float fraction;
+		            lock (downloadResults)
+		            {
+		                downloadResults[arModel.CustomUrl] = result;
+		                loadedSum++;
+		                fraction = loadedSum / (float) downloadResults.Count;
+		            }
 		            
 		            if (string.IsNullOrEmpty(result))
 		            {
 		                log.Warn($"download model {arModel.CustomUrl} has failed");
 		            }
 
-		            loadedSum++;
-		            PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, loadedSum / (float) downloadResults.Count)); 
+		            PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, fraction)); 
 		            
 		        });
 
 			    // Registering the url before the download starts makes it count toward the total,
 			    // so progress is loadedSum over the number of unique urls.
-			    downloadResults[arModel.CustomUrl] = null;
+			    lock (downloadResults)
+			    {
+			        downloadResults[arModel.CustomUrl] = null;
+			    }
 			    downloadThreads.Add(task);
 				task.Start();
 			}
@@ -602,9 +610,15 @@ namespace Sydenor.Backend.AR
 
 			// Results that are still null after a timeout, and failed downloads, are skipped. A
 			// failure to load one model is logged and does not stop the rest.
-			foreach (var url in downloadResults.Keys)
+			List<KeyValuePair<string, string>> snapshot;
+			lock (downloadResults)
 			{
-				var path = downloadResults[url];
+				snapshot = downloadResults.ToList();
+			}
+			foreach (var entry in snapshot)
+			{
+				var url = entry.Key;
+				var path = entry.Value;
 				if (!string.IsNullOrEmpty(path))
 				{
 					try
