@@ -144,6 +144,14 @@ namespace Sydenor.Backend.Activity.Upload
                     .SendAsync(requestManager, QueueId.Activities)
                     .ConfigureAwait(false);
 
+                if (string.IsNullOrEmpty(activityId))
+                {
+                    log.Warn($"No activity ID returned by server, routeId: {activity.RouteId}, start time: {activity.StartTimeUtc}");
+                    UnsetActivityAsSending(activity.LocalId, false);
+                    this.Save(activity);
+                    return null;
+                }
+
                 UploadSendSucceeded(activity.LocalId, activityId);
                 return activityId;
             }

@@ -107,6 +107,26 @@ namespace Sydenor.Tests.Backend.Activity
             Assert.Equal(activity.Timeseries[((int)SydenorAttribute.Power).ToString()], Series(Activities(user).Single()));
             Assert.True(activity.CareerInfo.SydenorPoints > 0);
             Assert.Equal(activity.CareerInfo.SydenorPoints, (await container.GetInstance<CareerManager>().GetFreshCareerInfoAsync()).SydenorPointsOverall);
+
+            // An answer without an activity id leaves the ride stored for a later upload.
+            var messages = new MessageRecorder(container);
+            training = StartRide(container);
+            Ride(training, 40);
+            using (var endpoint = new LocalEndpoint())
+            {
+                try
+                {
+                    server.UseServerIni("ApiGatewayUrl = " + endpoint.Url);
+                    Assert.True(training.Finish());
+                    await Until(() => messages.Of<ActivityUploadStatusMessage>().Any(m => m.State == ActivitySendState.Error), "the upload without an id");
+                }
+                finally
+                {
+                    server.UseServerIni();
+                }
+            }
+            Assert.Single(container.GetInstance<ActivityManagerNew>().GetLocalActivities());
+            Assert.Single(Activities(user));
         }
 
         [Fact]
