@@ -39,9 +39,10 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
 
         protected override void DoDispose()
         {
-            // Unassign runs before the base close and dispose, so the slot is released while the
-            // channel object is still usable.
-            channel?.unassignChannel();
+            // The channel is closed and unassigned before the base dispose, so the slot is released
+            // while the channel object is still usable.
+            channel?.closeChannel(ResponseWaitTime);
+            channel?.unassignChannel(ResponseWaitTime);
             base.DoDispose();
         }
 
