@@ -413,7 +413,7 @@ namespace Sydenor.Backend.Http.RequestManager
             UriBuilder uriBuilder = this.GetUriBuilder();
             // The joined query already contains the separators, and the outer Join over one string
             // returns it unchanged. Any query already in the base URI is replaced.
-            uriBuilder.Query = "?" + string.Join("&", this.ConvertToQueryString(this.QueryParams));
+            uriBuilder.Query = string.Join("&", this.ConvertToQueryString(this.QueryParams));
             return uriBuilder.Uri;
          }
          return this.uri;
