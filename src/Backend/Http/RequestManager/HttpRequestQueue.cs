@@ -136,17 +136,18 @@ namespace Sydenor.Backend.Http.RequestManager
                     return;
                 }
 
-                if (!queue.TryDequeue(out var handle))
-                {
-                    return;
-                }
+                RequestOperationHandle handle;
 
                 // A cancelled handle is dropped without taking a slot. Its own waiter is woken by
                 // the cancellation registration.
-                if (handle.Operation.IsCancelled)
+                do
                 {
-                    return;
+                    if (!queue.TryDequeue(out handle))
+                    {
+                        return;
+                    }
                 }
+                while (handle.Operation.IsCancelled);
 
                 runningRequests.Add(handle);
 
