@@ -20,8 +20,6 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
     {
         private readonly IAppleAuthManager appleAuthManager;
 
-        private readonly TaskCompletionSource<AppleAuthResult> result;
-        
         private static readonly NLogger log = SydenorLogger.GetLogger();
         
         private static bool IsDebugLoggingEnabled => log.IsDebugEnabled && AppConfig.DebugUserAuth;
@@ -30,7 +28,6 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
         {
             var deserializer = new PayloadDeserializer();
             appleAuthManager = new AppleAuthManager(deserializer);
-            result = new TaskCompletionSource<AppleAuthResult>();
         }
 
         public async Task<AppleAuthResult> SignInWithAppleAsync()
@@ -53,6 +50,8 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
                 log.Debug("Try to call native login with apple ID.");
             }
             
+            var result = new TaskCompletionSource<AppleAuthResult>();
+
             try
             {
                 appleAuthManager.LoginWithAppleId(
@@ -97,8 +96,7 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
                         result.SetResult(new AppleAuthResult(SignInWithAppleStatus.Failed));
                     });
 
-                // The result source is per instance; a second sign-in on the same instance returns
-                // the first result.
+                // The result source is per call, so each sign-in waits for its own result.
                 return await result.Task;
             }
             catch (Exception ex)
