@@ -32,9 +32,9 @@ namespace Sydenor.Backend.Network
             // Records that fit after the UDP and message headers, using integer division.
             int maxCountPerPacket = (mtuSize - RuntimeDataPacketHeaderSize) / RuntimeDataSize;
             // Riders left after the high-rate packets, spread over full packets, with a minimum
-            // period of 1. With 40 records per packet, 300 riders and 5 packets: (300-200+4)/40 =
-            // 2.
-            LowRatePeriod = Math.Max((ridersCount - highRatePacketCount * maxCountPerPacket + highRatePacketCount - 1) / maxCountPerPacket, 1);
+            // period of 1. With 40 records per packet, 300 riders and 5 packets: (300-200+39)/40 =
+            // 3.
+            LowRatePeriod = Math.Max((ridersCount - highRatePacketCount * maxCountPerPacket + maxCountPerPacket - 1) / maxCountPerPacket, 1);
             DataCountPerPacket = maxCountPerPacket;
         }
     }

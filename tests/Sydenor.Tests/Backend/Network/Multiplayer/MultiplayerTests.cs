@@ -102,7 +102,7 @@ namespace Sydenor.Tests.Backend.Network.Multiplayer
         public void RecordsFillAPacketAfterTheHeadersAndTheRidersBeyondTheHighRatePacketsShareTheLowRateTicks()
         {
             var period = new NetworkRuntimeDataUpdatePeriod();
-            var cases = new[] { (300, 2), (240, 1), (10, 1) };
+            var cases = new[] { (300, 3), (240, 1), (10, 1) };
             foreach (var (riders, lowRatePeriod) in cases)
             {
                 period.UpdateLowRatePeriod(723, riders, NetworkRuntimeDataUpdatePeriod.HighRatePacketCount);
