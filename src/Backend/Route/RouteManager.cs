@@ -408,8 +408,15 @@ namespace Sydenor.Backend.Route
         /// </summary>
         public async void RateRoute(int routeId, int rating)
         {
-            await new ApiOperationRateRoute(routeId, rating).SendAsync().ConfigureAwait(false);
-            await RefreshRouteDetail(routeId, CancellationToken.None);
+            try
+            {
+                await new ApiOperationRateRoute(routeId, rating).SendAsync().ConfigureAwait(false);
+                await RefreshRouteDetail(routeId, CancellationToken.None);
+            }
+            catch (Exception e)
+            {
+                log.Error(e, "Route cannot be rated, cause: " + e.Message);
+            }
         }
 
         public void AddToFavourites(int routeId)
@@ -424,11 +431,18 @@ namespace Sydenor.Backend.Route
 
         private async void SetFavouriteRoute(int routeId, OperationFavouriteType type)
         {
-            await new ApiOperationFavourite(routeId, type).SendAsync().ConfigureAwait(false);
-            await RefreshRouteDetail(routeId, CancellationToken.None);
-            // Categories are refreshed too, because favourites can change which routes a category
-            // holds.
-            await RefreshCategories();
+            try
+            {
+                await new ApiOperationFavourite(routeId, type).SendAsync().ConfigureAwait(false);
+                await RefreshRouteDetail(routeId, CancellationToken.None);
+                // Categories are refreshed too, because favourites can change which routes a category
+                // holds.
+                await RefreshCategories();
+            }
+            catch (Exception e)
+            {
+                log.Error(e, "Favourite route cannot be set, cause: " + e.Message);
+            }
         }
 
         public RouteCompletion GetRouteCompletion(RouteInfoData routeInfo)
