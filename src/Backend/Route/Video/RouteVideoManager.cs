@@ -266,7 +266,7 @@ namespace Sydenor.Backend.Route.Video
         private void CancelVideoDownload(int routeId, bool pause)
         {
             var videoDownloadData = GetVideoDownloadData(routeId);
-            if (videoDownloadData == null) return;
+            if (videoDownloadData?.CancellationTokenSource == null || videoDownloadData.Downloader == null) return;
             
             // Only the first request counts: a later pause or cancel can't change whether the temp
             // file is kept.
