@@ -140,7 +140,11 @@ namespace Sydenor.Backend.Route.VirtualPartner
                     var matchItem = reg.Match(filterValue);
                     // Only the matched substring is parsed. A parse failure falls into the catch
                     // and yields null, so the next filter kind is tried.
-                    return TimeSpan.Parse(matchItem.Value);
+                    var value = matchItem.Value;
+                    // Two parts without a day part are minutes and seconds.
+                    if (value.Split(':').Length == 2 && !matchItem.Groups["dd"].Success)
+                        value = "0:" + value;
+                    return TimeSpan.Parse(value);
                 }
 
                 return null;

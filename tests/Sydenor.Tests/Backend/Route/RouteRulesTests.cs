@@ -25,7 +25,7 @@ namespace Sydenor.Tests.Backend.Route
 
         [Theory]
         [InlineData("anna rides", "anna", null, null)]
-        [InlineData("12:33", null, 45180d, null)]
+        [InlineData("12:33", null, 753d, null)]
         [InlineData("0:12:33", null, 753d, null)]
         [InlineData("3.5", null, null, 3.5f)]
         [InlineData("3,5", null, null, 3.5f)]
