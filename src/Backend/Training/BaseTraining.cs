@@ -748,7 +748,14 @@ namespace Sydenor.Backend.Training
 
             // Waits for any running save so two saves never run at once and the local id read
             // below is current.
-            await activitySavingTask;
+            try
+            {
+                await activitySavingTask;
+            }
+            catch (Exception e)
+            {
+                log.Error("Previous activity save failed: " + e.Message);
+            }
             ActivityDataNew activity = CreateActivityNew();
             if (activity == null)
             {
@@ -783,7 +790,14 @@ namespace Sydenor.Backend.Training
             }
 
             // if there is already process of saving activity, it is awaitted to avoid 2 simultaneous saving
-            await activitySavingTask;
+            try
+            {
+                await activitySavingTask;
+            }
+            catch (Exception e)
+            {
+                log.Error("Previous activity save failed: " + e.Message);
+            }
             ActivityData activity = CreateActivity();
             if (activity == null)
             {
