@@ -142,7 +142,7 @@ namespace Sydenor.Backend.Training.Drafting
             var cwOrig = PhysicalModel.GetCw(slope);
             var cwDraft = PhysicalModel.GetCw(slope, draftingFactor);
 
-            var originalForces = PhysicalModel.GetOpposingForce(speed, slope, draftingFactor);
+            var originalForces = PhysicalModel.GetOpposingForce(speed, slope, 0);
             
             return ComputePowerSaving(speed, cwOrig, cwDraft, originalForces);
         }
