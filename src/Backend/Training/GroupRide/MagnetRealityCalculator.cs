@@ -217,7 +217,7 @@ namespace Sydenor.Backend.Training.GroupRide {
                 data[^1] = new GapPair(rider);
 
                 // Reconstruct history
-                for (int i = 0; i < data.Count - 2; i++) {
+                for (int i = 0; i < data.Count - 1; i++) {
                     data[i].Time += deltaTime;
                 }
             }
