@@ -61,6 +61,12 @@ namespace Sydenor.Backend.Training.Riders.VirtualPartner
 
             foreach (var activity in activities)
             {
+                if (activity == null)
+                {
+                    result.Add(virtualPartners[activities.IndexOf(activity)], null);
+                    continue;
+                }
+
                 // Activities are matched back to partners by activity id; an activity with no
                 // matching partner is dropped.
                 var partner = virtualPartners.FirstOrDefault(p =>p.ActivityId == activity.Id);
