@@ -174,12 +174,17 @@ namespace Sydenor.Backend.User
 
         private async Task<UserData> GetUserFromApi()
         {
-            // The flag lets RefreshAsync skip overlapping fetches. It is not cleared if the fetch
+            // The flag lets RefreshAsync skip overlapping fetches. It is cleared even if the fetch
             // throws.
             requestInProgress = true;
-            var result = await DoGetUserFromApi().ConfigureAwait(false);
-            requestInProgress = false;
-            return result;
+            try
+            {
+                return await DoGetUserFromApi().ConfigureAwait(false);
+            }
+            finally
+            {
+                requestInProgress = false;
+            }
         }
 
         private async Task<UserData> DoGetUserFromApi()
@@ -207,9 +212,10 @@ namespace Sydenor.Backend.User
             {
                 // Local edits are newer, so only the locally editable fields are copied onto the
                 // server copy. Every other field still comes from the server.
-                if (user.LastUpdate > response.LastUpdate)
+                if (user != null && user.LastUpdate > response.LastUpdate)
                 {
                     UpdateFreshUserWithLocalData(response); // the response user data should not be used unless LastUpdate equals
+                    response.LastUpdate = user.LastUpdate;
                     hasNewerLocalData = true;
                 }
 
