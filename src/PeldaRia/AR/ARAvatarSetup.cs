@@ -38,8 +38,8 @@ namespace PeldaRia.AR
 		}
 
 		/// <summary>
-		/// Puts one copy of the wheel prefab on each wheel bone. The copies are not recorded in
-		/// usedParts, so a later call finds no Wheels entry and does not remove them.
+		/// Puts one copy of the wheel prefab on each wheel bone. The copies are recorded in
+		/// usedParts under Wheels, so a later call removes them first.
 		/// </summary>
 		public void SetupWheels(GameObject source)
 		{
@@ -62,12 +62,18 @@ namespace PeldaRia.AR
 			var go1 = Instantiate(source, mainSkeleton.FrontWheelBone.position,
 				mainSkeleton.FrontWheelBone.rotation, mainSkeleton.FrontWheelBone);
 			go1.transform.localScale = Vector3.one;
-			allRenderers.AddRange(go1.GetComponentsInChildren<Renderer>());
+			var wheelRenderers = new List<Renderer>(go1.GetComponentsInChildren<Renderer>());
 
 			var go2 = Instantiate(source, mainSkeleton.RearWheelBone.position,
 				mainSkeleton.RearWheelBone.rotation, mainSkeleton.RearWheelBone);
 			go2.transform.localScale = Vector3.one;
-			allRenderers.AddRange(go2.GetComponentsInChildren<Renderer>());
+			wheelRenderers.AddRange(go2.GetComponentsInChildren<Renderer>());
+			allRenderers.AddRange(wheelRenderers);
+			usedParts.Add(CharacterPartData.PartType.Wheels, new RenderersHolder
+			{
+				AllRenderers = wheelRenderers.ToArray(),
+				ChangableRenderers = new Renderer[0]
+			});
 		}
 
 		/// <summary>
