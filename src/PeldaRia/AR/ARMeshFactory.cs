@@ -36,13 +36,17 @@ namespace PeldaRia.AR
             var points = new Vector3[frameDifference * 2];
 
             Vector3 left, right;
-            // The start frame is stored without the validity check, so a NaN there reaches the
-            // mesh.
+            // The start frame is stored only when valid; otherwise the first valid pair starts the
+            // strip.
             CreateVertices(startFrame, route, lOffset, rOffset, out left, out right, margin);
-            points[0] = left;
-            points[1] = right;
+            var startValid = IsValidVertex(left) && IsValidVertex(right);
+            if (startValid)
+            {
+                points[0] = left;
+                points[1] = right;
+            }
 
-            var validPointIndex = 2;
+            var validPointIndex = startValid ? 2 : 0;
             var triIndex = 0;
             for (var i = startFrame + 1; i <= endFrame; i++)
             {
@@ -53,6 +57,9 @@ namespace PeldaRia.AR
 
                 points[validPointIndex++] = left;
                 points[validPointIndex++] = right;
+
+                if (validPointIndex < 4)
+                    continue;
 
                 // Each new left/right pair joins the previous pair into two triangles; with pairs
                 // at 0,1 and 2,3 the indices are 1,0,3 and 0,2,3.
@@ -66,8 +73,8 @@ namespace PeldaRia.AR
 
             var mesh = new Mesh
             {
-                vertices = points,
-                indexFormat = IndexFormat.UInt32
+                indexFormat = IndexFormat.UInt32,
+                vertices = points
             };
 
             mesh.SetIndices(triangles, MeshTopology.Triangles, 0);
