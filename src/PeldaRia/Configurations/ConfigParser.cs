@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -165,7 +166,7 @@ namespace PeldaRia.Configurations
         /// </summary>
         public double GetDoubleValue([CallerMemberName] string key = null, double defaultValue = double.NaN)
         {
-            return double.TryParse(GetValue(key), out var value)
+            return double.TryParse(GetValue(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value)
                 ? value
                 : defaultValue;
         }
