@@ -748,6 +748,12 @@ namespace Sydenor.UI.AR {
                 // Clearing auto panorama asynchronous code if panorama mode is manual
                 if (loadingAutoPanorama != null) {
                     loadingAutoPanoramaTask = null;
+                    if (autoPanoCreateRequest != null && autoPanoCreateRequest.assetBundle != null) {
+                        autoPanoCreateRequest.assetBundle.Unload(true);
+                    }
+                    if (loadingAutoPanoAssetBundle != null) {
+                        loadingAutoPanoAssetBundle.Unload(true);
+                    }
                     autoPanoCreateRequest = null;
                     autoPanoLoadRequest = null;
                     loadingAutoPanorama = null;
