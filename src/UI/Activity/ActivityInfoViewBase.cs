@@ -294,9 +294,9 @@ namespace Sydenor.UI.Activity
 			workLabel.Text = IsValid(work) ? Units.FormatEnergy(work) : "-";
         }
         /// <summary>
-        /// Cycling overload: shows TSS, IF, cadence, speed and power. It never sets Active back to
-        /// true, so a view that has already been filled by the running overload keeps those
-        /// elements hidden.
+        /// Cycling overload: shows TSS, IF, cadence, speed and power. It sets Active back to
+        /// true, so a view that has already been filled by the running overload shows those
+        /// elements again.
         /// </summary>
         public void Set(DateTime date, double difficulty, double tss, double intensity, double avgHeartRate, double avgCadence, double avgPower, double avgSpeed, UnitSystem unitSystem, double totalTime, double movingTime, double distance, double maxAltitude, double climb, double work)
         {
@@ -308,6 +308,14 @@ namespace Sydenor.UI.Activity
             // becomes "0.88"; NaN shows "-".
             tssValueLabel.Text = IsValid(tss) ? tss.ToString("0.0") : "-";
             ifValueLabel.Text = IsValid(intensity) ? intensity.ToString("0.00") : "-";
+			tssValueLabel.Active = true;
+			tssLabel.Active = true;
+			tssBackground.Active = true;
+			ifValueLabel.Active = true;
+			ifLabel.Active = true;
+			ifBackground.Active = true;
+			powerLabel.Active = true;
+			powerUnitsLabel.Active = true;
 
 			string[] cadenceFormat = Units.FormatCadenceParts(avgCadence);
 			cadenceLabel.Text = IsValid(avgCadence) ? cadenceFormat[0] : "-";
@@ -316,6 +324,8 @@ namespace Sydenor.UI.Activity
 			string[] speedFormat = Units.FormatSpeedParts(avgSpeed, unitSystem);
 			speedLabel.Text = IsValid(avgSpeed) ? speedFormat[0] : "-";
 			speedUnitsLabel.Text = speedFormat[1].ToUpper();
+			speedLabel.Width = 90;
+			speedUnitsLabel.Width = 50;
 
             string[] powerFormat = Units.FormatPowerParts(avgPower);
             powerLabel.Text = IsValid(avgPower) ? powerFormat[0] : "-";
