@@ -73,9 +73,12 @@ namespace Sydenor.UI.Activity
         {
             switch (importState)
             {
-                // Importing does not hide the button or clear the icon, so going back to this
-                // state after another one leaves the previous button and icon visible.
+                // Importing hides the button and clears the icon left by any previous state.
                 case ActivityImportState.Importing :
+
+					actionButton.Hidden = true;
+					actionButton.OnClick.RemoveAllListeners();
+					importStateImage.Sprite = null;
 
 					importStateInfoTextLabel.Text = I18n.Other.Get("activityDetailUploadingInfoLabel");
                     importStateLabel.Text = I18n.Other.Get("activityDetailUploadingStateLabel");
