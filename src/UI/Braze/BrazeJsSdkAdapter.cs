@@ -66,10 +66,10 @@ namespace Sydenor.UI.Braze {
                 }
             });
 
-            // Fires for any browser being destroyed, not just this one, and only tears down the JS
-            // SDK while Ready.
+            // Fires for any browser being destroyed, so it reacts only to this one, and only tears
+            // down the JS SDK while Ready.
             onAnyBrowserDestroyed += (browser) => {
-                if (State == BrazeAdapterState.Ready) {
+                if (browser == this && State == BrazeAdapterState.Ready) {
                     FreeBrazeJsSdk();
                 }
             };
