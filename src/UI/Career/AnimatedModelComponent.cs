@@ -14,19 +14,19 @@ namespace Sydenor.UI.Career
 		AnimationClip lastClip;
 
 		/// <summary>
-		/// The bounds check uses index, but the lookup uses index + indexOffset, so a non-zero
-		/// offset can still go out of range.
+		/// The bounds check and the lookup both use index + indexOffset.
 		/// </summary>
 		public void Play(int index)
 		{
-			if (animationNames == null || index < 0 || animationNames.Length <= index || animationNames[index] == null || string.IsNullOrWhiteSpace(animationNames[index]))
+			int offsetIndex = index + indexOffset;
+			if (animationNames == null || offsetIndex < 0 || animationNames.Length <= offsetIndex || animationNames[offsetIndex] == null || string.IsNullOrWhiteSpace(animationNames[offsetIndex]))
 			{
 				return;
 			}
 
-			animator.Play(animationNames[index + indexOffset]);
+			animator.Play(animationNames[offsetIndex]);
 			// This assumes the controller's clips are in the same order as animationNames.
-			lastClip = animator.runtimeAnimatorController.animationClips[index + indexOffset];
+			lastClip = animator.runtimeAnimatorController.animationClips[offsetIndex];
 		}
 
 		public float GetCurrentAnimationLength()
