@@ -52,7 +52,7 @@ namespace Sydenor.UI.Common.Route
             var button = ButtonFactory.CreateWhite25(transform, label, Resources.Load<Sprite>(iconPath), ButtonSize.Small, ButtonStyle.Round);
             button.Image.Height = iconHeight;
             // Keeps the icon's aspect ratio at the requested height.
-            button.Image.Width = button.Image.NativeSize.y / iconHeight * button.Image.NativeSize.x;
+            button.Image.Width = iconHeight / button.Image.NativeSize.y * button.Image.NativeSize.x;
             button.name = name;
             button.MinWidth = 0;
             button.SetPreferredWidth();
