@@ -32,7 +32,7 @@ namespace Sydenor.UI.Common
         {
             // Maps Value 0..1 onto the 256-entry gradient, e.g. Value 0.5 gives index round(255 *
             // 0.5) = 128.
-            get => gradient[(int) Mathf.Round((gradient.Length - 1) * Value)];
+            get => gradient[(int) Mathf.Round((gradient.Length - 1) * (Reverse ? 1 - Value : Value))];
             set
             {
                 // Picks the nearest gradient entry, so setting a color not in the gradient snaps
@@ -116,6 +116,10 @@ namespace Sydenor.UI.Common
 
         private void UpdateColorDot(float handlePosition)
         {
+            if (gradient == null)
+            {
+                return;
+            }
             handlePosition = Mathf.Clamp01(handlePosition);
             // Uses 255 directly, which assumes the gradient holds GradientMaxColorCount (256)
             // entries.
