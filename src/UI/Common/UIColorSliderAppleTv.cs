@@ -69,6 +69,7 @@ namespace Sydenor.UI.Common
             dummyHandleView.Size = new Vector2(handleSize, handleSize);
             dummyHandleView.SetCornerRadius(handleSize / 2);
             dummySliderView.SetCornerRadius(handleSize / 2);
+            AdjustDummyViewPosition(Value);
         }
 
         private void AdjustDummyViewPosition(float sliderValue)
