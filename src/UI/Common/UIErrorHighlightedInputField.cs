@@ -42,9 +42,12 @@ namespace Sydenor.UI.Common
 			BorderWidth = error ? 2 : 0;
 			ErrorLabel.Text = text;
 			ErrorLabel.Hidden = !error;
-			// Size is reset so the following layout sizes the label from the new text instead of
-			// the old one.
-			ErrorLabel.Size = Vector2.zero;
+			// Outside the static rect mode, size is reset so the following layout sizes the label
+			// from the new text instead of the old one.
+			if (ErrorMessageLabelLayout != ErrorMessageLayout.StaticRect)
+			{
+				ErrorLabel.Size = Vector2.zero;
+			}
 			LayoutChildren();
 		}
 
