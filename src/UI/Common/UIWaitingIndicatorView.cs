@@ -74,10 +74,10 @@ namespace Sydenor.UI.Common
         protected override void Start()
         {
             isStarted = true;
-            // Show may run before Start, when sibling order cannot yet be set, so it is repeated
-            // here with the stored cancel action.
+            // Show may run before Start, when sibling order cannot yet be set, so the sibling
+            // order is applied here.
             if(!Hidden)
-                Show(cancelAction);
+                transform.SetAsLastSibling();
         }
 
         protected override void OnDestroy()
@@ -156,7 +156,7 @@ namespace Sydenor.UI.Common
                 Hide();
             
             if (target is UIButton)
-                transform.parent.SetParent(target.transform);
+                transform.SetParent(target.transform.parent);
             else
                 transform.SetParent(target.transform);
             Position = new Vector2();
