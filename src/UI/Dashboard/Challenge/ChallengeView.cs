@@ -191,6 +191,7 @@ namespace Sydenor.UI.Dashboard.Challenge
             if (challenge.IsCompleted)
             {
                 progressInfoLabel.Active = true;
+                progressInfoLabel.Hidden = false;
                 progressInfoLabel.Text = I18n.Dashboard.Get("challengesChallengeCompleted");
                 JoinButton.Active = false;
                 JoinButton.Hidden = true;
@@ -198,6 +199,7 @@ namespace Sydenor.UI.Dashboard.Challenge
             else if (challenge.IsSigned)
             {
                 progressInfoLabel.Active = true;
+                progressInfoLabel.Hidden = false;
                 progressInfoLabel.Text = I18n.Dashboard.Get("challengesYouAreRegistered");
                 JoinButton.Active = false;
                 JoinButton.Hidden = true;
