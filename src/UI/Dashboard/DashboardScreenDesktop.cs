@@ -485,7 +485,7 @@ namespace Sydenor.UI.Dashboard {
 				
 				routeDownload?.Right(watch).Down(selectRoute).Up(connect);
 				watch?.Left(routeDownload).Up(settings).Down(selectRoute);
-				selectRoute.Down(startButton).Up(routeDownload ?? settings);
+				selectRoute?.Down(startButton).Up(routeDownload ?? settings);
 				type.Left(startButton).Right(sportProfile ?? type).Down(menu).Up(menu);
 				startButton.Left(sportProfile ?? type).Right(type).Down(settings).Up(selectRoute);
 				sportProfile?.Left(type).Right(startButton).Down(connect).Up(selectRoute);
