@@ -101,9 +101,11 @@ namespace Sydenor.UI.Dashboard
         {
             if (Content.transform.childCount > 0)
             {
-                // Destroy is deferred to the end of the frame, so the old child still counts in
-                // childCount until then.
-                Destroy(Content.transform.GetChild(0).gameObject);
+                // Destroy is deferred to the end of the frame, so the old child is detached first
+                // to keep it out of childCount and child lookups until then.
+                Transform oldChild = Content.transform.GetChild(0);
+                oldChild.SetParent(null, false);
+                Destroy(oldChild.gameObject);
             }
         }
 
