@@ -31,9 +31,9 @@ namespace Sydenor.UI.Dashboard.RouteDetail
                 return;
             }
             
-            // Reselecting the same route first clears the detail section so stale details are not
+            // Selecting a different route first clears the detail section so stale details are not
             // shown while new ones load.
-            if (newRouteInfo.Id == routeInfo?.Id)
+            if (newRouteInfo.Id != routeInfo?.Id)
             {
                 view.UpdateView((RouteDetailData)null, unitSystem);
             }
