@@ -68,6 +68,7 @@ namespace Sydenor.UI.Dashboard.Tutorial
             this.vertexColor = vertexColor;
             // No sprite is set here, so the quad below is drawn in vertexColor alone.
             sprite = null;
+            UpdateGeometry();
         }
 	    #endregion
 	    #region InternalMethods
