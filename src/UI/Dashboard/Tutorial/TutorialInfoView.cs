@@ -140,7 +140,7 @@ namespace Sydenor.UI.Dashboard.Tutorial
 
         private void AdjustHeight()
         {
-            descriptionLabel.TrimSize(Width - 36);
+            descriptionLabel.TrimSize(ViewWidth - 36);
             // 66 and 55 add fixed space above and below the description for the title and the
             // button row.
             Height = descriptionLabel.Height + 66 + 55;
@@ -151,6 +151,7 @@ namespace Sydenor.UI.Dashboard.Tutorial
             // Width is forced to ViewWidth on every layout pass, so setting Width anywhere else
             // has no lasting effect.
             Width = ViewWidth;
+            AdjustHeight();
             background.Width = ViewWidth;
             background.Height = Height;
 
