@@ -106,8 +106,8 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       base.Update();
       if (eventData == null)
         return;
-      double totalSeconds = timeToStart.TotalSeconds;
-      // lastUpdateSeconds starts at 0, so nothing is redrawn here until it has been set once.
+      double totalSeconds = eventData.StartTimeUtc.Subtract(GetServerTimeUtc()).TotalSeconds;
+      // lastUpdateSeconds holds the gap measured at the last SetTime call.
       if (totalSeconds >= 3600.0 || totalSeconds >= lastUpdateSeconds - 60.0)
         return;
       SetTime();
@@ -166,6 +166,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       bool showClockIcon = false;
       DateTime localStartTime = eventData.StartTimeUtc.ToLocalTime();
       timeToStart = eventData.StartTimeUtc.Subtract(serverTimeUtc);
+      lastUpdateSeconds = timeToStart.TotalSeconds;
       if (timeToStart.TotalMinutes < 0.0)
         startsInLabel.Text = I18n.Dashboard.Get("upcomingEventStartedAgo", (object) Mathf.Round((float) timeToStart.TotalMinutes * -1f).ToString((IFormatProvider) CultureInfo.InvariantCulture));
       else if (timeToStart.TotalHours < 1.0)
@@ -235,9 +236,9 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       label.Label.HorizontalAlignment = HorizontalAlignmentOptions.Left;
       label.Label.VerticalAlignment = VerticalAlignmentOptions.Middle;
       label.Image.Height = iconHeight;
-      // Icon width is NativeSize.y / iconHeight * NativeSize.x. For a 30x60 sprite (x=30, y=60) at
-      // height 12, that gives 60/12*30 = 150.
-      label.Image.Width = label.Image.NativeSize.y / iconHeight * label.Image.NativeSize.x;
+      // Icon width is NativeSize.x / NativeSize.y * iconHeight. For a 30x60 sprite (x=30, y=60) at
+      // height 12, that gives 30/60*12 = 6.
+      label.Image.Width = label.Image.NativeSize.x / label.Image.NativeSize.y * iconHeight;
       label.Image.TrimSize();
       label.Image.Color = color;
       label.Label.Color = color;
@@ -253,7 +254,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       {
         startsInLabel.Sprite = Resources.Load<Sprite>(ClockIconPath);
         startsInLabel.Image.Height = 15f;
-        startsInLabel.Image.Width = startsInLabel.Image.NativeSize.y / 15f * startsInLabel.Image.NativeSize.x;
+        startsInLabel.Image.Width = startsInLabel.Image.NativeSize.x / startsInLabel.Image.NativeSize.y * 15f;
       }
       else
       {
