@@ -126,9 +126,12 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
         waitingStateChanged(true);
       await eventManager.SynchronizeServerTimeAsync();
       cancellationToken.ThrowIfCancellationRequested();
-      // Throws if synchronization did not succeed. In that case the waiting indicator is left on.
+      // Throws if synchronization did not succeed. In that case the waiting indicator is cleared first.
       if (!eventManager.ServerTimeSynchronized)
+      {
+        WaitingStateChanged?.Invoke(false);
         throw new EnterTrainingOrWatchException(FailReason.OnlineRaceCheckFailed, "Server time not synchronized.", I18n.Other.Get("netMultiplayerConnectionFail"));
+      }
       waitingStateChanged = WaitingStateChanged;
       if (waitingStateChanged == null)
         return;
