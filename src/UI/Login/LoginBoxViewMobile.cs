@@ -34,9 +34,8 @@ namespace Sydenor.UI.Login
 
 			AreYouNewLabel.Top = LoginButton.Bottom + 48f;
 			SignUpButton.Top = AreYouNewLabel.Bottom + 16;
-			// Height stops at the forgotten-password row, so the sign-up elements fall outside
-			// this height.
-			Height = ForgottenPassword.Bottom;
+			// Height extends to the sign-up button, so all elements fall inside this height.
+			Height = SignUpButton.Bottom;
 		}
 
 		protected override void UpdateInnerWidth()
