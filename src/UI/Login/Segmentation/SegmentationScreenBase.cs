@@ -32,6 +32,8 @@ namespace Sydenor.UI.Login.Segmentation
 
         private SegmentationScreenController controller;
 
+        private bool questionsFinished;
+
         protected abstract SegmentationQuestionViewBase CreateQuestionView();
 
         protected override void Awake()
@@ -98,7 +100,7 @@ namespace Sydenor.UI.Login.Segmentation
                 {
                     // Clicks while the page view is still moving are ignored, so one answer cannot
                     // be recorded twice or skip a page.
-                    if (questionsPageView.IsStill == false)
+                    if (questionsPageView.IsStill == false || questionsFinished)
                     {
                         return;
                     }
@@ -120,12 +122,17 @@ namespace Sydenor.UI.Login.Segmentation
             questionNumberLabel.Text = $"{I18n.Other.Get("question").ToUpper()} {questionsPageView.CurrentPage + 1}/{questionsPageView.PageCount}";
             // The back button is hidden on the first page, where there is nothing to go back to.
             backButton.Hidden = questionsPageView.CurrentPage == 0;
+            questionsFinished = false;
 
             NeedsLayoutChildren = true;
         }
 
         private void SkipQuestion()
         {   
+            if (questionsPageView.IsStill == false || questionsFinished)
+            {
+                return;
+            }
             controller.QuestionSkipped(questionsPageView.CurrentPage);
 
             NextQuestion();
@@ -141,6 +148,7 @@ namespace Sydenor.UI.Login.Segmentation
                 }
                 else
                 {
+                    questionsFinished = true;
                     controller.GoToTrainerConnection();
                 }
         }

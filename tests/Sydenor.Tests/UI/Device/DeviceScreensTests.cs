@@ -119,6 +119,7 @@ namespace Sydenor.Tests.UI.Device
             for (int question = 1; question <= 3; question++)
             {
                 WaitForScreen("QUESTION " + question + "/3");
+                player.Wait(1f);
                 player.Execute("click skipButton");
             }
 
