@@ -136,9 +136,9 @@ namespace Sydenor.UI.Menu
             var lastActivitiesNode = Navigation.Add(lastActivities.Button.ButtonComponent);
             var aboutNode = Navigation.Add(about.Button.ButtonComponent);
             var tutorialNode = Navigation.Add(tutorial.Button.ButtonComponent);
-            // Uses logout unconditionally, so this map assumes the non-partner layout, where
-            // logout exists.
-            var logoutNode = Navigation.Add(logout.Button.ButtonComponent);
+            // In partner builds logout is null, so the Bluetooth button takes its place in this
+            // map.
+            var logoutNode = Navigation.Add((logout ?? bt).Button.ButtonComponent);
             var exitNode = Navigation.Add(exit.Button.ButtonComponent);
             var closeNode = Navigation.Add(title.CloseButton.ButtonComponent);
 
