@@ -81,6 +81,8 @@ namespace Sydenor.UI.Training
         {
             base.Close();
 
+            if (map == null) return;
+
             // On close, the map is restored to its zoomed-out state with its camera on before
             // deinitializing.
             map.ZoomOutMode = true;
