@@ -61,14 +61,15 @@ namespace Sydenor.UI.Training.Dialog.Results
             userNameLabel.Text = userName;
 
             userTimeLabel.Text = TimeFormatter.Format(userTime, TimeFormat.Style13);
-            // The leader has no gap. The diff label is only switched off here and never switched
-            // back on, so a reused view keeps it hidden after showing position 1.
+            // The leader has no gap. The diff label is switched off for position 1 and back on
+            // for every other position.
             if (position == 1)
             {
                 userTimeDiffLabel.Active = false;
             }
             else
             {
+                userTimeDiffLabel.Active = true;
                 userTimeDiffLabel.Text = "+" + TimeFormatter.Format(timeDiff, TimeFormat.Style13);
             }
         }
