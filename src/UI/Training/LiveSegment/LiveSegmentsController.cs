@@ -153,7 +153,8 @@ namespace Sydenor.UI.Training.LiveSegment
 
             this.segments = new List<TrainingLiveSegment>();
             this.completedSegments = new List<LiveSegmentResult>();
-            this.ConnectionType = liveSegments.ConnectionType;
+            if (liveSegments != null)
+                this.ConnectionType = liveSegments.ConnectionType;
             this.readySegmentsRiders = new Dictionary<long, List<StravaRider>>();
 
             messenger = eventAggregator ?? IoC.Get<IEventAggregator>();
