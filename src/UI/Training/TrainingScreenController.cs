@@ -834,9 +834,9 @@ namespace Sydenor.UI.Training
         
         private void StartTrainingInternal()
         {
-            // An event ride cannot start before network data arrives. UpdateCountDown keeps
-            // calling this each frame until DataReceived becomes true.
-            if (EventMode && !networkController.DataReceived) return;
+            // An event ride with a multiplayer controller cannot start before network data arrives.
+            // UpdateCountDown keeps calling this each frame until DataReceived becomes true.
+            if (EventMode && networkController != null && !networkController.DataReceived) return;
             
             if (training.Start())
             {
@@ -1953,9 +1953,9 @@ namespace Sydenor.UI.Training
                 countDown -= Time.deltaTime;
             }
 
-            // In event mode the countdown is shown only after the multiplayer controller has
+            // In event mode with a multiplayer controller, the countdown is shown only after it has
             // received data. StartTrainingInternal also refuses to start before that point.
-            if ((EventMode && networkController.DataReceived) || !EventMode)
+            if ((EventMode && (networkController == null || networkController.DataReceived)) || !EventMode)
                 Screen.ShowCountDown(countDown);
             // This runs every frame while countDown <= 0. Repeated starts are absorbed because
             // training.Start() presumably returns false once the training is already running.
