@@ -14,6 +14,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 		public override void Set(CareerAchievementData data)
 		{
 			base.Set(data);
+			ShowsInProgressAchievement = false;
 
 			// In-progress items swap in a shared placeholder badge and a "next achievement" label,
 			// and turn off the hover effect.
