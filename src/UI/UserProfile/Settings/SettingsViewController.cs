@@ -147,6 +147,7 @@ namespace Sydenor.UI.UserProfile.Settings
 				return;
 			}
 
+			this.user = user;
 			view.SetUserName(user.Username);
 			// An unparseable birth date leaves the previously shown value untouched.
 			if (TryParseDateOfBirth(out DateTime date))
