@@ -240,13 +240,13 @@ namespace Sydenor.UI.Workout.Common.TopBar
                 right = careerLevelImage.Left - 16;
             }
 
-            buyButton.CenterY = careerLevelImage.CenterY;
+            buyButton.CenterY = userButton.CenterY;
             buyButton.Right = right;
 
             var left = sensorsView.Right + 16;
             // Width taken on the right side, up to the buy button when shown, or else up to the
-            // career image, plus a 16 gap.
-            var rightSize = Width - (buyButton.Hidden ? careerLevelImage.Left : buyButton.Left) + 16;
+            // career image or, without it, the user button, plus a 16 gap.
+            var rightSize = Width - (buyButton.Hidden ? right + 16 : buyButton.Left) + 16;
 
             // The breadcrumb is centered, so it is sized by twice the wider side; e.g. Width 1920,
             // left 500, right 400 gives 1920 - 1000 = 920.
