@@ -94,7 +94,20 @@ namespace Sydenor.UI.Workout.SelectWorkout
             var text = searchText;
             cancellationSource = new CancellationTokenSource();
             searchTask = workoutManager.SearchWorkouts(text, cancellationSource.Token);
-            var results = await searchTask;
+            IReadOnlyList<WorkoutData> results = null;
+            var succeeded = false;
+            try
+            {
+                results = await searchTask;
+                succeeded = true;
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             if (cancellationSource != null)
             {
                 cancellationSource.Dispose();
@@ -110,7 +123,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
             // If the text changed, the stale results are dropped and searchTextChanged triggers a
             // fresh search.
-            if (string.Equals(text, searchText))
+            if (succeeded && string.Equals(text, searchText))
             {
                 this.workouts = results;
                 UpdateView();
