@@ -108,6 +108,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
         {
             this.workout = workout;
             this.categoryId = categoryId;
+            this.targetFtp = targetFtp ?? -1;
             
             screen.SetWorkout(workout, targetFtp);
             
