@@ -18,7 +18,7 @@ using Xunit;
 namespace Sydenor.Tests.UI.Workout
 {
     /// <summary>
-    /// Step 16's jobs run from the Player: workouts, profile, career, achievements and the
+    /// Jobs run from the Player: workouts, profile, career, achievements and the
     /// workouts' top bar.
     /// </summary>
     [Collection(ServerCollection.Name)]
