@@ -11,21 +11,21 @@ namespace Sydenor.Backend.Device.Ant.BikePower
         private const int InvalidRawCadence = 0xFF;
 
         /// <summary>
-        /// Layout: byte 1 ticks, byte 2 events, byte 3 cadence, bytes 4–5 accumulated torque, bytes
-        /// 6–7 period.
+        /// Layout: byte 1 events, byte 2 ticks, byte 3 cadence, bytes 4–5 period, bytes 6–7
+        /// accumulated torque.
         /// </summary>
         protected BaseTorqueMainDataPageValue(byte[] data) : base(data)
         {
-            var ticks = data.ToUInt8(1);
-            var events = data.ToUInt8(2);
+            var events = data.ToUInt8(1);
+            var ticks = data.ToUInt8(2);
             var rawCadence = data.ToUInt8(3);
             if (rawCadence != InvalidRawCadence)
             {
                 Cadence = rawCadence;
             }
-            var accTorque = data.ToUInt16(4);
-            var period = data.ToUInt16(6);
-            torque = new Torque(ticks, events, accTorque, period);
+            var period = data.ToUInt16(4);
+            var accTorque = data.ToUInt16(6);
+            torque = new Torque(events, ticks, period, accTorque);
         }
 
         protected Torque torque { get; }
