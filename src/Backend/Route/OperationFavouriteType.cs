@@ -1,8 +1,0 @@
-namespace Sydenor.Backend.Route
-{
-    public enum OperationFavouriteType
-    {
-        Add,
-        Remove
-    }
-}
