@@ -74,7 +74,7 @@ namespace Sydenor.Backend.Http.RequestManager
          T obj;
          try
          {
-            obj = await this.SendAsync((Func<Task<HttpResponseMessage>>) (() => requestManager.AddOperation((IAuthApiGatewayOperation) this, queueId)));
+            obj = await this.SendAsync(() => requestManager.AddOperation((IAuthApiGatewayOperation) this, queueId));
          }
          catch (OAuth2InvalidGrantException ex)
          {
@@ -84,7 +84,7 @@ namespace Sydenor.Backend.Http.RequestManager
                this.oAuthTokenContainer.InvalidateGrantToken();
             // The operation is queued again, so CreateOperation builds a fresh request that uses
             // the renewed grant.
-            obj = await this.SendAsync((Func<Task<HttpResponseMessage>>) (() => requestManager.AddOperation((IAuthApiGatewayOperation) this, queueId)));
+            obj = await this.SendAsync(() => requestManager.AddOperation((IAuthApiGatewayOperation) this, queueId));
          }
          return obj;
       }
@@ -195,17 +195,17 @@ namespace Sydenor.Backend.Http.RequestManager
       {
          // Dates use the round-trip "o" format with invariant culture, so the query text does not
          // depend on the device locale.
-         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString("o", (IFormatProvider) System.Globalization.CultureInfo.InvariantCulture) : null);
+         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString("o", System.Globalization.CultureInfo.InvariantCulture) : null);
       }
 
       public void AppendQueryParam(string paramName, int? paramValue)
       {
-         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture) : null);
+         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null);
       }
 
       public void AppendQueryParam(string paramName, long? paramValue)
       {
-         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture) : null);
+         this.AppendQueryParam(paramName, paramValue.HasValue ? paramValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null);
       }
 
       public void SetJsonBody(object body)
@@ -273,7 +273,7 @@ namespace Sydenor.Backend.Http.RequestManager
          // invalid-grant exception.
          if (response.StatusCode == HttpStatusCode.Unauthorized)
          {
-            OAuth2Error oauth2Error = this.TryToParseOAuth2Error(response.Content == null ? (string) null : await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+            OAuth2Error oauth2Error = this.TryToParseOAuth2Error(response.Content == null ? null : await response.Content.ReadAsStringAsync().ConfigureAwait(false));
             if (oauth2Error == null)
                throw new OAuth2InvalidGrantException(response.ReasonPhrase, false);
             this.OAuth2ErrorHandling(response, oauth2Error);
@@ -282,7 +282,7 @@ namespace Sydenor.Backend.Http.RequestManager
          // to the generic status check in ValidateResponse.
          if (response.StatusCode != HttpStatusCode.BadRequest)
             return;
-         OAuth2Error oauth2Error1 = this.TryToParseOAuth2Error(response.Content == null ? (string) null : await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+         OAuth2Error oauth2Error1 = this.TryToParseOAuth2Error(response.Content == null ? null : await response.Content.ReadAsStringAsync().ConfigureAwait(false));
          if (oauth2Error1 == null)
             return;
          this.OAuth2ErrorHandling(response, oauth2Error1);
@@ -316,13 +316,13 @@ namespace Sydenor.Backend.Http.RequestManager
             ApiError apiError = await this.TryToParseErrorMessage(response.Content);
             // If cancellation was requested, that is reported in preference to the status error.
             this.CancellationToken.ThrowIfCancellationRequested();
-            throw new ApiWrongResponseException("API: " + this.GetRequestId() + " status: " + string.Format("{0}, {1}", (object) response.StatusCode, (object) (apiError == null ? (object) null : apiError.Message) ?? (object) "unexpected error"));
+            throw new ApiWrongResponseException("API: " + this.GetRequestId() + " status: " + string.Format("{0}, {1}", response.StatusCode, apiError?.Message ?? "unexpected error"));
          }
       }
 
       protected virtual async Task<ApiError> TryToParseErrorMessage(HttpContent content)
       {
-         string stringContent = (string) null;
+         string stringContent = null;
          try
          {
             stringContent = await content.ReadAsStringAsync();
@@ -338,7 +338,7 @@ namespace Sydenor.Backend.Http.RequestManager
 
       private async Task<HttpResponseMessage> SendInternalAsync(Func<Task<HttpResponseMessage>> sendTaskCreateFnc)
       {
-         HttpResponseMessage response = (HttpResponseMessage) null;
+         HttpResponseMessage response = null;
          HttpResponseMessage httpResponseMessage;
          try
          {
@@ -346,49 +346,49 @@ namespace Sydenor.Backend.Http.RequestManager
             response = await sendTaskCreateFnc();
             await this.ValidateResponse(response);
             if (BaseHttpApiOperation<T>.Debug)
-               BaseHttpApiOperation<T>.log.Debug(string.Format("API: {0} response: [{1}]", (object) this.GetRequestId(), (object) response.StatusCode));
+               BaseHttpApiOperation<T>.log.Debug(string.Format("API: {0} response: [{1}]", this.GetRequestId(), response.StatusCode));
             httpResponseMessage = response;
          }
          catch (HttpRequestException ex1)
          {
             if (BaseHttpApiOperation<T>.Debug)
-               BaseHttpApiOperation<T>.log.Debug((Exception) ex1, "API: " + this.GetRequestId() + " network disconnected error: " + ex1.Message);
+               BaseHttpApiOperation<T>.log.Debug(ex1, "API: " + this.GetRequestId() + " network disconnected error: " + ex1.Message);
             throw;
          }
          catch (OperationCanceledException ex2)
          {
             if (BaseHttpApiOperation<T>.Debug)
-               BaseHttpApiOperation<T>.log.Debug((Exception) ex2, "API: " + this.GetRequestId() + " operation cancelled.");
+               BaseHttpApiOperation<T>.log.Debug(ex2, "API: " + this.GetRequestId() + " operation cancelled.");
             throw;
          }
          catch (TimeoutException ex)
          {
-            BaseHttpApiOperation<T>.log.Warn((Exception) ex, "API: " + this.GetRequestId() + " operation timeout.");
+            BaseHttpApiOperation<T>.log.Warn(ex, "API: " + this.GetRequestId() + " operation timeout.");
             throw;
          }
          catch (ApiWrongResponseException ex1)
          {
             // Validation and OAuth errors dispose the response before rethrowing, because the
             // caller never receives it.
-            BaseHttpApiOperation<T>.log.Warn((Exception) ex1, "API: " + this.GetRequestId() + " response validation error: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " response validation error: " + ex1.Message);
             response?.Dispose();
             throw;
          }
          catch (OAuth2InvalidClientException ex1)
          {
-            BaseHttpApiOperation<T>.log.Warn((Exception) ex1, "API: " + this.GetRequestId() + " invalid client: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " invalid client: " + ex1.Message);
             response?.Dispose();
             throw;
          }
          catch (OAuth2InvalidGrantException ex1)
          {
-            BaseHttpApiOperation<T>.log.Warn((Exception) ex1, "API: " + this.GetRequestId() + " invalid grant: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " invalid grant: " + ex1.Message);
             response?.Dispose();
             throw;
          }
          catch (OAuth2ErrorException ex1)
          {
-            BaseHttpApiOperation<T>.log.Warn((Exception) ex1, string.Format("API: {0} oauth error: {1}", (object) this.GetRequestId(), (object) ex1.Error));
+            BaseHttpApiOperation<T>.log.Warn(ex1, string.Format("API: {0} oauth error: {1}", this.GetRequestId(), ex1.Error));
             response?.Dispose();
             throw;
          }
@@ -403,7 +403,7 @@ namespace Sydenor.Backend.Http.RequestManager
 
       protected string ConvertToQueryString(IDictionary<string, string> queryParams)
       {
-         return string.Join("&", queryParams.Select<KeyValuePair<string, string>, string>((Func<KeyValuePair<string, string>, string>) (q => string.Format("{0}={1}", (object) HttpUtils.UrlEncode(q.Key), (object) HttpUtils.UrlEncode(q.Value)))).ToArray<string>());
+         return string.Join("&", queryParams.Select(q => string.Format("{0}={1}", HttpUtils.UrlEncode(q.Key), HttpUtils.UrlEncode(q.Value))).ToArray());
       }
 
       private Uri GetFullUri()
@@ -452,17 +452,17 @@ namespace Sydenor.Backend.Http.RequestManager
 
       public virtual async Task<T> SendAsync(HttpRequestManager requestManager, QueueId queueId)
       {
-         return await this.SendAsync((Func<Task<HttpResponseMessage>>) (() => requestManager.AddOperation((IHttpApiOperation) this, queueId)));
+         return await this.SendAsync(() => requestManager.AddOperation((IHttpApiOperation) this, queueId));
       }
 
       public async Task<T> SendAsync(HttpClient client)
       {
-         return await this.SendAsync((Func<Task<HttpResponseMessage>>) (() =>
+         return await this.SendAsync(() =>
          {
             // Each retry attempt calls CreateOperation, so every attempt sends a fresh
             // HttpRequestMessage; a request message cannot be sent twice.
-            return this.RetryPolicy.IsNeed ? this.RetryPolicy.SendRequest((Func<CancellationToken, Task<HttpResponseMessage>>) (async token => await this.CreateOperation().SendAsync(client)), this.CancellationToken) : this.CreateOperation().SendAsync(client);
-         }));
+            return this.RetryPolicy.IsNeed ? this.RetryPolicy.SendRequest(async token => await this.CreateOperation().SendAsync(client), this.CancellationToken) : this.CreateOperation().SendAsync(client);
+         });
       }
 
       /// <summary>
@@ -501,7 +501,7 @@ namespace Sydenor.Backend.Http.RequestManager
             // was and returns default(T).
             this.ResponseMetadata = new ApiOperationResponseMetadata()
             {
-               ETag = (response.Headers == null) ? (string) null : (response.Headers.ETag == null) ? (string) null : response.Headers.ETag.Tag
+               ETag = (response.Headers == null) ? null : (response.Headers.ETag == null) ? null : response.Headers.ETag.Tag
             };
             if (response.Content != null)
             {
@@ -516,7 +516,7 @@ namespace Sydenor.Backend.Http.RequestManager
       public string GetRequestId()
       {
          // Identifies the request in logs by method and base URI, without query parameters.
-         return string.Format("{0} {1}", (object) this.method, (object) this.uri);
+         return string.Format("{0} {1}", this.method, this.uri);
       }
    }
 }

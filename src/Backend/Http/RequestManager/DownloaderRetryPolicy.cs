@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Http.RequestManager
          // Retry count counts extra tries after the first, so retryCount 2 allows up to 3 calls in
          // total.
          if (retryCount < 1)
-            throw new ArgumentException(string.Format("Retry count must be bigger then zero - passe value [{0}]", (object) retryCount), nameof (retryCount));
+            throw new ArgumentException(string.Format("Retry count must be bigger then zero - passe value [{0}]", retryCount), nameof (retryCount));
          this.RetryCount = retryCount;
          this.DelayGenerator = delayGenerator ?? throw new ArgumentNullException(nameof (delayGenerator));
       }
@@ -105,7 +105,7 @@ namespace Sydenor.Backend.Http.RequestManager
                }
                catch (Exception ex)
                {
-                  DownloaderRetryPolicy.log.Info(ex, string.Format("Request cancelled when waiting for next attempt under retry policy control. Fired Attempts - [{0}]", (object) this.FiredAttempts));
+                  DownloaderRetryPolicy.log.Info(ex, string.Format("Request cancelled when waiting for next attempt under retry policy control. Fired Attempts - [{0}]", this.FiredAttempts));
                   responseMessage = DownloaderResult.CreateCancelled();
                   break;
                }
@@ -115,14 +115,14 @@ namespace Sydenor.Backend.Http.RequestManager
             if (!DownloaderRetryPolicy.IsTransient(responseMessage))
             {
                if (DownloaderRetryPolicy.Debug)
-                  DownloaderRetryPolicy.log.Debug(string.Format("Request end with result that is not transient -> skipping retry attempts. Fired Attempts - [{0}]", (object) this.FiredAttempts));
+                  DownloaderRetryPolicy.log.Debug(string.Format("Request end with result that is not transient -> skipping retry attempts. Fired Attempts - [{0}]", this.FiredAttempts));
                break;
             }
-            DownloaderRetryPolicy.log.Info(string.Format("Request end with result transient -> will retry after delay based on retry policy. Fired Attempts - [{0}]", (object) this.FiredAttempts));
+            DownloaderRetryPolicy.log.Info(string.Format("Request end with result transient -> will retry after delay based on retry policy. Fired Attempts - [{0}]", this.FiredAttempts));
             this.FiredAttempts = this.FiredAttempts + 1;
          }
          if (DownloaderRetryPolicy.IsTransient(responseMessage))
-            DownloaderRetryPolicy.log.Info(string.Format("Request failed after {0} attempts", (object) this.FiredAttempts));
+            DownloaderRetryPolicy.log.Info(string.Format("Request failed after {0} attempts", this.FiredAttempts));
          // The counter is reset so the same policy instance can be reused for the next request;
          // shared use by concurrent requests would mix their counters.
          this.FiredAttempts = 0;
