@@ -168,11 +168,11 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       timeToStart = eventData.StartTimeUtc.Subtract(serverTimeUtc);
       lastUpdateSeconds = timeToStart.TotalSeconds;
       if (timeToStart.TotalMinutes < 0.0)
-        startsInLabel.Text = I18n.Dashboard.Get("upcomingEventStartedAgo", (object) Mathf.Round((float) timeToStart.TotalMinutes * -1f).ToString((IFormatProvider) CultureInfo.InvariantCulture));
+        startsInLabel.Text = I18n.Dashboard.Get("upcomingEventStartedAgo", Mathf.Round((float) timeToStart.TotalMinutes * -1f).ToString(CultureInfo.InvariantCulture));
       else if (timeToStart.TotalHours < 1.0)
-        startsInLabel.Text = I18n.Dashboard.Get("upcomingEventStartsInMinutes", (object) timeToStart.Minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+        startsInLabel.Text = I18n.Dashboard.Get("upcomingEventStartsInMinutes", timeToStart.Minutes.ToString(CultureInfo.InvariantCulture));
       else if (timeToStart.TotalHours < 3.0)
-        startsInLabel.Text = I18n.Dashboard.Get(timeToStart.TotalHours < 2.0 ? "upcomingEventStartsInHour" : "upcomingEventStartsInHours", (object) timeToStart.Hours.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) timeToStart.Minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+        startsInLabel.Text = I18n.Dashboard.Get(timeToStart.TotalHours < 2.0 ? "upcomingEventStartsInHour" : "upcomingEventStartsInHours", timeToStart.Hours.ToString(CultureInfo.InvariantCulture), timeToStart.Minutes.ToString(CultureInfo.InvariantCulture));
       else if (eventData.StartTimeUtc.Date == serverTimeUtc.Date)
       {
         startsInLabel.Text = I18n.Dashboard.Get("upcomingEventToday") + " " + localStartTime.ToString("H:mm");
@@ -184,11 +184,11 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
         // Formatting with the current culture falls back to the invariant culture if it throws.
         try
         {
-          text = localStartTime.ToString((IFormatProvider) CultureInfo.CurrentCulture);
+          text = localStartTime.ToString(CultureInfo.CurrentCulture);
         }
         catch (Exception)
         {
-          text = localStartTime.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+          text = localStartTime.ToString(CultureInfo.InvariantCulture);
         }
         startsInLabel.Text = text;
       }
@@ -218,10 +218,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       // Navigation is notified only when the button's visibility actually changes.
       if (active == RegisterButton.Active)
         return;
-      Action navigationNeedsUpdate = NavigationNeedsUpdate;
-      if (navigationNeedsUpdate == null)
-        return;
-      navigationNeedsUpdate();
+      NavigationNeedsUpdate?.Invoke();
     }
 
     private UIImageLabel CreateStatLabel(

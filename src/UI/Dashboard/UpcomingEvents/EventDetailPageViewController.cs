@@ -156,9 +156,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       {
         // The waiting indicator is cleared on every exit, including after an exception.
         cancellationTokenSource?.Dispose();
-        Action<bool> waitingStateChanged = view.WaitingStateChanged;
-        if (waitingStateChanged != null)
-          waitingStateChanged(false);
+        view.WaitingStateChanged?.Invoke(false);
       }
     }
 
@@ -175,22 +173,17 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
         throw new PasswordRequiredException();
       if (selectedEvent.IsInAppRegistrationPossible())
       {
-        Action<bool> waitingStateChanged = view.WaitingStateChanged;
-        if (waitingStateChanged != null)
-          waitingStateChanged(true);
+        view.WaitingStateChanged?.Invoke(true);
         await eventManager.Register(selectedEvent, password, cancellationToken);
         cancellationToken.ThrowIfCancellationRequested();
       }
       else
       {
         if (!AppConfig.CanUseExternalBrowser)
-          throw new EnterTrainingOrWatchException(FailReason.TvOsNoWeb, "Race " + selectedEvent.Name + " needs external registration, web not supported on tvOS", I18n.Dashboard.Get("tvOsOnlineRaceExternalRegistrationMessage", (object) selectedEvent.Name));
+          throw new EnterTrainingOrWatchException(FailReason.TvOsNoWeb, "Race " + selectedEvent.Name + " needs external registration, web not supported on tvOS", I18n.Dashboard.Get("tvOsOnlineRaceExternalRegistrationMessage", selectedEvent.Name));
         UIUtils.OpenUrl(selectedEvent.ExternalRegistrationUrl);
       }
-      Action<bool> waitingStateChanged1 = view.WaitingStateChanged;
-      if (waitingStateChanged1 == null)
-        return;
-      waitingStateChanged1(false);
+      view.WaitingStateChanged?.Invoke(false);
     }
 
     void IHandle<RouteDetailRefreshedMessage>.Handle(RouteDetailRefreshedMessage message)

@@ -121,9 +121,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
     {
       if (eventManager.ServerTimeSynchronized)
         return;
-      Action<bool> waitingStateChanged = WaitingStateChanged;
-      if (waitingStateChanged != null)
-        waitingStateChanged(true);
+      WaitingStateChanged?.Invoke(true);
       await eventManager.SynchronizeServerTimeAsync();
       cancellationToken.ThrowIfCancellationRequested();
       // Throws if synchronization did not succeed. In that case the waiting indicator is cleared first.
@@ -132,10 +130,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
         WaitingStateChanged?.Invoke(false);
         throw new EnterTrainingOrWatchException(FailReason.OnlineRaceCheckFailed, "Server time not synchronized.", I18n.Other.Get("netMultiplayerConnectionFail"));
       }
-      waitingStateChanged = WaitingStateChanged;
-      if (waitingStateChanged == null)
-        return;
-      waitingStateChanged(false);
+      WaitingStateChanged?.Invoke(false);
     }
   }
 }
