@@ -349,16 +349,16 @@ namespace Sydenor.Backend.Http.RequestManager
                BaseHttpApiOperation<T>.log.Debug(string.Format("API: {0} response: [{1}]", this.GetRequestId(), response.StatusCode));
             httpResponseMessage = response;
          }
-         catch (HttpRequestException ex1)
+         catch (HttpRequestException ex)
          {
             if (BaseHttpApiOperation<T>.Debug)
-               BaseHttpApiOperation<T>.log.Debug(ex1, "API: " + this.GetRequestId() + " network disconnected error: " + ex1.Message);
+               BaseHttpApiOperation<T>.log.Debug(ex, "API: " + this.GetRequestId() + " network disconnected error: " + ex.Message);
             throw;
          }
-         catch (OperationCanceledException ex2)
+         catch (OperationCanceledException ex)
          {
             if (BaseHttpApiOperation<T>.Debug)
-               BaseHttpApiOperation<T>.log.Debug(ex2, "API: " + this.GetRequestId() + " operation cancelled.");
+               BaseHttpApiOperation<T>.log.Debug(ex, "API: " + this.GetRequestId() + " operation cancelled.");
             throw;
          }
          catch (TimeoutException ex)
@@ -366,29 +366,29 @@ namespace Sydenor.Backend.Http.RequestManager
             BaseHttpApiOperation<T>.log.Warn(ex, "API: " + this.GetRequestId() + " operation timeout.");
             throw;
          }
-         catch (ApiWrongResponseException ex1)
+         catch (ApiWrongResponseException ex)
          {
             // Validation and OAuth errors dispose the response before rethrowing, because the
             // caller never receives it.
-            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " response validation error: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex, "API: " + this.GetRequestId() + " response validation error: " + ex.Message);
             response?.Dispose();
             throw;
          }
-         catch (OAuth2InvalidClientException ex1)
+         catch (OAuth2InvalidClientException ex)
          {
-            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " invalid client: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex, "API: " + this.GetRequestId() + " invalid client: " + ex.Message);
             response?.Dispose();
             throw;
          }
-         catch (OAuth2InvalidGrantException ex1)
+         catch (OAuth2InvalidGrantException ex)
          {
-            BaseHttpApiOperation<T>.log.Warn(ex1, "API: " + this.GetRequestId() + " invalid grant: " + ex1.Message);
+            BaseHttpApiOperation<T>.log.Warn(ex, "API: " + this.GetRequestId() + " invalid grant: " + ex.Message);
             response?.Dispose();
             throw;
          }
-         catch (OAuth2ErrorException ex1)
+         catch (OAuth2ErrorException ex)
          {
-            BaseHttpApiOperation<T>.log.Warn(ex1, string.Format("API: {0} oauth error: {1}", this.GetRequestId(), ex1.Error));
+            BaseHttpApiOperation<T>.log.Warn(ex, string.Format("API: {0} oauth error: {1}", this.GetRequestId(), ex.Error));
             response?.Dispose();
             throw;
          }
