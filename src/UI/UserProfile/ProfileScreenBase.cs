@@ -231,13 +231,13 @@ namespace Sydenor.UI.UserProfile {
 			// coordinates.
 			AvatarView.Parent = transform;
 			LayoutAvatarView(topBarBottom);
-			// If the avatar would not fit with a 24 margin, everything goes into one scroll view;
-			// despite the name this is the compact layout.
-			bool useNormalLayout = Height < AvatarView.Bottom + 24f;
+			// If the avatar would not fit with a 24 margin, everything goes into one scroll view:
+			// the compact layout.
+			bool useCompactLayout = Height < AvatarView.Bottom + 24f;
 
 			ContentScrollView.Height = Height - topBarBottom;
 			ContentScrollView.Top = topBarBottom;
-			if (useNormalLayout) {
+			if (useCompactLayout) {
 				ContentScrollView.Width = Width;
 				ContentScrollView.Left = 0;
 
@@ -270,7 +270,7 @@ namespace Sydenor.UI.UserProfile {
 
 			// Repeated because topBarBottom may have changed to 0 after reparenting.
 			LayoutAvatarView(topBarBottom);
-			if (useNormalLayout) {
+			if (useCompactLayout) {
 				CheckContentHeight(AvatarView);
 			}
 

@@ -95,8 +95,7 @@ namespace Sydenor.UI.Login.Segmentation
 
                 questionView.name = "questionView";
                 questionView.Set(question);
-                // Despite its name, answerIdx is the FormAnswer object, not an index.
-                questionView.AnswerSelected += (q, answerIdx) =>
+                questionView.AnswerSelected += (q, answer) =>
                 {
                     // Clicks while the page view is still moving are ignored, so one answer cannot
                     // be recorded twice or skip a page.
@@ -104,7 +103,7 @@ namespace Sydenor.UI.Login.Segmentation
                     {
                         return;
                     }
-                    controller.QuestionAnswered(q, answerIdx);
+                    controller.QuestionAnswered(q, answer);
                     NextQuestion();
                 };
 
