@@ -739,6 +739,21 @@ namespace Sydenor.Backend.Training
             SavingActivity?.Invoke();
         }
 
+        /// <summary>
+        /// Waits for a save in progress; a failed one is logged so that it doesn't stop the next.
+        /// </summary>
+        private async Task WaitForPreviousSave()
+        {
+            try
+            {
+                await activitySavingTask;
+            }
+            catch (Exception e)
+            {
+                log.Error("Previous activity save failed: " + e.Message);
+            }
+        }
+
         private async Task SaveActivityNew(bool startImport = false)
         {
             if (TgManager.IsB2BGuest())
@@ -748,14 +763,7 @@ namespace Sydenor.Backend.Training
 
             // Waits for any running save so two saves never run at once and the local id read
             // below is current.
-            try
-            {
-                await activitySavingTask;
-            }
-            catch (Exception e)
-            {
-                log.Error("Previous activity save failed: " + e.Message);
-            }
+            await WaitForPreviousSave();
             ActivityDataNew activity = CreateActivityNew();
             if (activity == null)
             {
@@ -790,14 +798,7 @@ namespace Sydenor.Backend.Training
             }
 
             // if there is already process of saving activity, it is awaitted to avoid 2 simultaneous saving
-            try
-            {
-                await activitySavingTask;
-            }
-            catch (Exception e)
-            {
-                log.Error("Previous activity save failed: " + e.Message);
-            }
+            await WaitForPreviousSave();
             ActivityData activity = CreateActivity();
             if (activity == null)
             {

@@ -144,12 +144,11 @@ namespace Sydenor.Backend.Activity.Upload
                     .SendAsync(requestManager, QueueId.Activities)
                     .ConfigureAwait(false);
 
+                // Without an ID the upload can't be checked, so it takes the failure path below and
+                // the activity stays stored.
                 if (string.IsNullOrEmpty(activityId))
                 {
-                    log.Warn($"No activity ID returned by server, routeId: {activity.RouteId}, start time: {activity.StartTimeUtc}");
-                    UnsetActivityAsSending(activity.LocalId, false);
-                    this.Save(activity);
-                    return null;
+                    throw new Sydenor.Backend.Api.ApiWrongResponseException("No activity ID returned by server");
                 }
 
                 UploadSendSucceeded(activity.LocalId, activityId);

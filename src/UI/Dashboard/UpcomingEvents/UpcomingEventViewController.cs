@@ -124,13 +124,10 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
       WaitingStateChanged?.Invoke(true);
       await eventManager.SynchronizeServerTimeAsync();
       cancellationToken.ThrowIfCancellationRequested();
-      // Throws if synchronization did not succeed. In that case the waiting indicator is cleared first.
-      if (!eventManager.ServerTimeSynchronized)
-      {
-        WaitingStateChanged?.Invoke(false);
-        throw new EnterTrainingOrWatchException(FailReason.OnlineRaceCheckFailed, "Server time not synchronized.", I18n.Other.Get("netMultiplayerConnectionFail"));
-      }
       WaitingStateChanged?.Invoke(false);
+      // Throws if synchronization did not succeed; the waiting indicator is already cleared.
+      if (!eventManager.ServerTimeSynchronized)
+        throw new EnterTrainingOrWatchException(FailReason.OnlineRaceCheckFailed, "Server time not synchronized.", I18n.Other.Get("netMultiplayerConnectionFail"));
     }
   }
 }

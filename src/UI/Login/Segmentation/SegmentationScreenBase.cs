@@ -121,7 +121,6 @@ namespace Sydenor.UI.Login.Segmentation
             questionNumberLabel.Text = $"{I18n.Other.Get("question").ToUpper()} {questionsPageView.CurrentPage + 1}/{questionsPageView.PageCount}";
             // The back button is hidden on the first page, where there is nothing to go back to.
             backButton.Hidden = questionsPageView.CurrentPage == 0;
-            questionsFinished = false;
 
             NeedsLayoutChildren = true;
         }
