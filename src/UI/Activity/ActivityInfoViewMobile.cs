@@ -106,12 +106,15 @@ namespace Sydenor.UI.Activity
 
                     break;
 
-                // Pending leaves both texts as they were from the previous state. Its diary link
-                // passes an empty string instead of the activity id.
+                // Pending shows the activity as waiting to be uploaded. Its diary link passes an
+                // empty string instead of the activity id.
                 case ActivityImportState.Pending:
 					
 					importStateImage.Sprite = Resources.Load<Sprite>("Images/Icons/status-success");
 					importStateImage.Color = Colors.Orange;
+
+					importStateInfoTextLabel.Text = I18n.Other.Get("activityDetailPendingInfoLabel");
+					importStateLabel.Text = I18n.Other.Get("activityDetailUploadingStateLabel");
 
 					waitingIndicator.Hide();
 

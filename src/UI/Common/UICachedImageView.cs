@@ -51,6 +51,11 @@ namespace Sydenor.UI.Common
 
         void LoadUrlData(byte[] data)
         {
+            var sprite = PeldaRia.Utils.UIUtils.CreateSprite(data);
+            // Data that makes no sprite keeps the current sprite, and IsLoaded stays false.
+            if (sprite == null)
+                return;
+
             // Negative instance IDs mark objects created at runtime, so only textures built here
             // are destroyed, not loaded assets.
             if (this.Sprite != null &&
@@ -59,11 +64,6 @@ namespace Sydenor.UI.Common
             {
                 Destroy(this.Sprite.texture);
             }
-
-            var sprite = PeldaRia.Utils.UIUtils.CreateSprite(data);
-            // Data that makes no sprite keeps the current sprite, and IsLoaded stays false.
-            if (sprite == null)
-                return;
 
             Sprite = sprite;
 

@@ -48,6 +48,11 @@ namespace Sydenor.UI.Common
 
         void LoadUrlData(byte[] data)
         {
+            var texture = PeldaRia.Utils.UIUtils.CreateTexture(data);
+            // Data that makes no texture keeps the current one, and IsLoaded stays false.
+            if (texture == null)
+                return;
+
             // Only textures made at runtime have negative instance IDs; loaded assets are left
             // alone.
             if (Texture != null &&
@@ -55,11 +60,6 @@ namespace Sydenor.UI.Common
             {
                 Destroy(Texture);
             }
-
-            var texture = PeldaRia.Utils.UIUtils.CreateTexture(data);
-            // Data that makes no texture keeps the current one, and IsLoaded stays false.
-            if (texture == null)
-                return;
 
             Texture = texture;
 

@@ -182,7 +182,7 @@ namespace Sydenor.Backend.Device.Autoscan
                 analyticEventDataCollector.WithParameterValue(FinalAssignedDevices,
                     string.Join(",", deviceSet.SourceDevices.Select(d => d.Name)));
                 analyticEventDataCollector.WithParameterValue(Successful, deviceSourceType.HasFlag(DeviceSourceType.CyclingPower) ||
-                                                                          deviceSourceType.HasFlag(DeviceSourceType.CyclingPower));
+                                                                          deviceSourceType.HasFlag(DeviceSourceType.RunningSpeed));
 
                 // Devices that ended up assigned are taken off the failed list, so a device that
                 // failed once but connected later is not reported as failed.

@@ -45,9 +45,6 @@ namespace PeldaRia.AR.Objects
                     // optimization
                     if (visibilityChangeEnabled && previousVisibilityLevel != VisibilityLevel)
                     {
-                        // Stored on the first renderer, so the remaining renderers skip the alpha
-                        // update in the same frame.
-                        previousVisibilityLevel = VisibilityLevel;
                         // Reading renderer.material creates a per-renderer material instance.
                         var color = renderer.material.color;
                         color.a = VisibilityLevel;
@@ -57,6 +54,10 @@ namespace PeldaRia.AR.Objects
                     renderer.enabled = true;
                 }
             }
+
+            // Stored after every renderer has taken the new alpha.
+            if (VisibilityLevel != 0)
+                previousVisibilityLevel = VisibilityLevel;
         }
     }
 }

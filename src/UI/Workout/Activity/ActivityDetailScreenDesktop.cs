@@ -86,7 +86,7 @@ namespace Sydenor.UI.Workout.Activity
 
                 if (powerBarNode)
                 {
-                    powerBarNode.Down(saveNode);
+                    powerBarNode.Down(saveNode ?? discardNode);
                     saveNode?.Up(powerBarNode);
                     discardNode.Up(powerBarNode);
                 }

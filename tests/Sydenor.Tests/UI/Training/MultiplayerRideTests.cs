@@ -100,6 +100,8 @@ namespace Sydenor.Tests.UI.Training
                 TrainingARController ar = null;
                 Poll(() => (ar = UnityEngine.Object.FindObjectOfType<TrainingARController>())?.GetComponentsInChildren<SimpleRendererObject>(true).Count(o => o.CustomUrl != null) == 3);
                 Poll(() => ar.GetComponentsInChildren<RiderRenderer>().Any(r => r.name == "RiderFemale 1" && r.transform.position != new UnityEngine.Vector3(0, 1000, 0)));
+                // She stops at 1.5 km, so that the app has no speed to carry her on from there.
+                anna.Speed = 0;
                 anna.Distance = 1500;
                 WaitForScreen("gainedDistanceLabel \"1.50 km\"");
                 // The camera follows her there: her model and the tree at 1.5 km are placed.

@@ -34,11 +34,13 @@ namespace Sydenor.Tests.UI.Training
 
         public float Distance { get; set; } = 100;
 
+        public float Speed { get; set; } = 9;
+
         private void Send()
         {
             client.PollEvents();
             writer.Reset();
-            new RuntimeDataCommand { Data = new RiderRuntimeData { Id = 1, Status = RiderStatus.Running, Power = 200, Cadence = 85, Distance = Distance, Speed = 9 } }.Write(writer);
+            new RuntimeDataCommand { Data = new RiderRuntimeData { Id = 1, Status = RiderStatus.Running, Power = 200, Cadence = 85, Distance = Distance, Speed = Speed } }.Write(writer);
             peer.Send(writer, DeliveryMethod.Sequenced);
         }
 

@@ -288,11 +288,11 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
                     view.Hidden = false;
                     view.Set(achievements[offset]);
                     view.NeedsLayoutChildren = true;
+                    view.OnClick.RemoveAllListeners();
 
                     //do not respond to click action when not completed
                     if (!(view is OutdoorAchievementView outdoorView) || !outdoorView.ShowsInProgressAchievement)
                     {
-                        view.OnClick.RemoveAllListeners();
                         view.OnClick.AddListener(() => DisplayDetailedAchievement(achievements[offset]));
                     }
                 }

@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
+using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
 using Sydenor.Tests.Backend.DeviceSet;
+using Sydenor.UI.Device;
 using Xunit;
 
 namespace Sydenor.Tests.Backend.Device.Autoscan
@@ -59,6 +63,21 @@ namespace Sydenor.Tests.Backend.Device.Autoscan
                         return server.Host.Data.AnalyticsCollected.Any(b => b["events"][0]["name"].ToString() == AutoscanAnalytics.EventName);
                     }
                 }, "the autoscan event at the collect endpoint");
+
+                // A treadmill's scan ends successful with the run set's speed source.
+                var run = new RunDeviceSet();
+                run.SetSource(DeviceSourceType.RunningSpeed, new TestDevice("treadmill", DeviceSourceType.RunningSpeed, SydenorAttribute.Speed));
+                var analytics = IoC.Get<IAutoscanAnalytics>();
+                analytics.StartDeviceScan(AutoscanStartFromType.ConnectSensor, new ConnectionInterface[0]);
+                analytics.Done(run);
+                WaitUntil(() =>
+                {
+                    lock (server.Host.Data.Sync)
+                    {
+                        return server.Host.Data.AnalyticsCollected.Select(b => b["events"][0]["params"])
+                            .Any(p => (string)p["final_assigned_device"] == "treadmill" && p["successful"].ToString() == "true");
+                    }
+                }, "the treadmill's successful autoscan event");
             }
             finally
             {

@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using BestHTTP.SignalRCore;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Newtonsoft.Json.Linq;
 using PeldaRia.Configurations;
+using Sydenor.Backend.Network.SignalR;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.NetworkChecking;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
@@ -118,6 +122,31 @@ namespace Sydenor.Tests.Backend.Network.SignalR
             Assert.Equal(Enumerable.Range(0, 10).Select(i => (double?)(500 * i)).Append(null), delays);
         }
 
+        /// <summary>
+        /// A state change made while the previous state is being sent waits for that send.
+        /// </summary>
+        [Fact]
+        public async Task StateUpdatesGoOutOneAtATimeInTheirOrder()
+        {
+            var appState = new SignalRAppStateProvider(new TestClock());
+            var provider = new HeldSendsProvider();
+            var hub = new CompAppHub(provider, appState, new EventAggregator(), BuildConfig.GetInstance(), "1.0");
+
+            hub.CompAppConnectionInfo("Anna's phone", "3.1", 1);
+            appState.StartTrainingSessionState(new TrainingPrepareSettingsData { RouteId = 11 });
+            appState.EndTrainingSessionState();
+            Assert.Single(provider.Sends);
+            for (var i = 1; i < 3; i++)
+            {
+                provider.Sends[i - 1].held.SetResult(null);
+                await Until(() => provider.Sends.Count > i ? "sent" : null);
+                Assert.Equal(i + 1, provider.Sends.Count);
+            }
+
+            Assert.Equal(new[] { "noRide", "ride", "noRide" },
+                provider.Sends.Select(send => (string)JObject.Parse(send.data)["state"]));
+        }
+
         private static async Task<T> Until<T>(Func<T> value) where T : class
         {
             var clock = Stopwatch.StartNew();
@@ -126,6 +155,39 @@ namespace Sydenor.Tests.Backend.Network.SignalR
                 await Task.Delay(20);
             }
             return value() ?? throw new TimeoutException("Nothing arrived in 10 s");
+        }
+
+        /// <summary>
+        /// A connected hub whose sends complete when the test says so.
+        /// </summary>
+        private sealed class HeldSendsProvider : ISignalRProvider
+        {
+            public readonly List<(string data, TaskCompletionSource<object> held)> Sends = new List<(string, TaskCompletionSource<object>)>();
+
+            public event Action OnConnectionStateChange;
+            public event Action<string> OnError;
+
+            public SignalRStateType State => SignalRStateType.Connected;
+            public IAuthenticationProvider AuthenticationProvider => null;
+            public IRetryPolicy ReconnectPolicy { get; set; }
+
+            public Task<object> SendAsync(string target, params object[] args)
+            {
+                var held = new TaskCompletionSource<object>();
+                lock (Sends)
+                {
+                    Sends.Add(((string)args[0], held));
+                }
+                return held.Task;
+            }
+
+            public Task<object> SendAsync(string target, CancellationToken cancellationToken = default, params object[] args) => SendAsync(target, args);
+            public Task ConnectAsync() => Task.CompletedTask;
+            public Task DisconnectAsync() => Task.CompletedTask;
+            public void On(string methodName, Action callback) { }
+            public void On<T1>(string methodName, Action<T1> callback) { }
+            public void On<T1, T2>(string methodName, Action<T1, T2> callback) { }
+            public void On<T1, T2, T3>(string methodName, Action<T1, T2, T3> callback) { }
         }
 
         private sealed class TestClock : ICurrentDateTimeProvider

@@ -75,6 +75,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 		/// </summary>
 		bool disconnectedByNetwork = true;
 		private readonly ConcurrentQueue<AppStateData> appChangeStateQueue =  new ConcurrentQueue<AppStateData>();
+		private bool processingAppChangeStateQueue;
 
 		public CompAppHub(ISignalRProvider signalRProvider,
 			ISignalRAppStateProvider appStateProvider, IEventAggregator messenger,
@@ -512,12 +513,18 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 			// Updates go through a queue so they are sent one at a time, in the order they
 			// arrived.
 			appChangeStateQueue.Enqueue(appState.AppState);
-			// Not awaited; every caller adds to the queue and starts a drain loop.
+			// Not awaited; a drain loop starts only when none is running, and the running one also
+			// sends what is added meanwhile.
 			ProcessAppChangeStateQueue();
 		}
 
 		async Task ProcessAppChangeStateQueue()
 		{
+			if (processingAppChangeStateQueue)
+			{
+				return;
+			}
+			processingAppChangeStateQueue = true;
 			while (true)
 			{
 				if (appChangeStateQueue == null || appChangeStateQueue.Count == 0)
@@ -530,6 +537,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 					await CompStateUpdateAsync(appState);
 				}
 			}
+			processingAppChangeStateQueue = false;
 		}
 
 		private void OnRideChanged(object sender, RideDataEventArgs rideData)
